@@ -1,0 +1,9 @@
+using System;
+
+namespace Internal
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    class ClassOnlyAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Internal
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    [LogicToolkit.IgnoreGenerator]
+    class FlowTagAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace LogicToolkit.BehaviorTrees
+{
+    public abstract class Decorator : ActivatableComponent
+    {
+    }
+}

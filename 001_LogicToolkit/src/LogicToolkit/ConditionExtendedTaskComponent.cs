@@ -1,0 +1,46 @@
+using System;
+using Core;
+using Internal;
+using UnityEngine;
+
+namespace LogicToolkit
+{
+    [Serializable]
+    [MenuName("")]
+    [TargetType(typeof(TaskComponent))]
+    internal class ConditionExtendedTaskComponent : ExtendedActivatableComponent, IOperationEvaluator, IEvaluator
+    {
+        [SerializeField, FieldPlacement(FieldPlacement.Top)]
+        private LogicalCondition _LogicalCondition;
+
+        private bool _Result;
+        private event Action ResultEvent;
+
+        LogicalOperation IOperationEvaluator.Check() => _LogicalCondition.LogicalOperation;
+        public bool IsSatisfied() => _Result;
+        private void SetResult(bool value) => _Result = value;
+        public void AddSatisfiedChangedHandler(Action callback) => ResultEvent += callback;
+        public void SetSatisfiedChangedHandler(Action callback) => ResultEvent -= callback;
+
+        public bool Evaluate()
+        {
+            var source1 = GetComponent() as ITaskExecutor;
+            bool value = source1 != null && SafeInvokeExtensions.SafeInvoke(source1) == TaskStatus.Success;
+
+            if (_LogicalCondition.Invert)
+            {
+                value = !value;
+            }
+
+            if (IsSatisfied() == value)
+            {
+                return IsSatisfied();
+            }
+
+            SetResult(value);
+
+            ResultEvent?.Invoke();
+            return IsSatisfied();
+        }
+    }
+}

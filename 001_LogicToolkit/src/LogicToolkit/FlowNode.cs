@@ -1,0 +1,11 @@
+using UnityEngine;
+using Internal;
+
+namespace LogicToolkit
+{
+    [UssClass("flow-node")]
+    [FlowTag]
+    abstract class FlowNode : ExecuteNode
+    {
+    }
+}

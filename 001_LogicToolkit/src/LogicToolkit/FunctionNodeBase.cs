@@ -1,0 +1,10 @@
+using Internal;
+using UnityEngine;
+
+namespace LogicToolkit
+{
+    [UssClass("function-node")]
+    internal abstract class FunctionNodeBase : ActivatableNode
+    {
+    }
+}

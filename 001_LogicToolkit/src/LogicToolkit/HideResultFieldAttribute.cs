@@ -1,0 +1,11 @@
+using System;
+
+namespace LogicToolkit
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
+    [IgnoreGenerator]
+    public sealed class HideResultFieldAttribute : Attribute
+    {
+    }
+
+}

@@ -1,0 +1,10 @@
+using Internal;
+using UnityEngine;
+
+namespace LogicToolkit
+{
+    [FlowTag]
+    internal abstract class OrganizeNodeBase : Node
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace LogicToolkit
+{
+    public abstract class ServiceComponent : ActivatableComponent
+    {
+    }
+}

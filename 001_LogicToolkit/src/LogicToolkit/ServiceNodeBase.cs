@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace LogicToolkit
+{
+    public abstract class ServiceNodeBase : ActivatableNode
+    {
+    }
+}

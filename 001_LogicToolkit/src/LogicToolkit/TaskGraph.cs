@@ -1,0 +1,11 @@
+using System;
+using Internal;
+
+namespace LogicToolkit
+{
+    [Serializable]
+    [AssetGuid("")]
+    internal sealed class TaskGraph : FunctionGraphBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace LogicToolkit
+{
+    /// <summary>
+    /// Type that implements a port for transitional.
+    /// </summary>
+    public abstract class TransitionalPort : Port
+    {
+    }
+}

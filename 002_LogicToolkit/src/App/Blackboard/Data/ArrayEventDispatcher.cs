@@ -1,0 +1,269 @@
+using System.Collections.Generic;
+using LogicToolkit;
+using UnityEditor;
+using UnityEngine.Pool;
+
+namespace App.Blackboard.Data
+{
+    /// <summary>
+    /// When doing debounce processing(every editor update), list data cannot allocate memory every update.
+    /// Instead, it has to be eliminated after one round of processing to prevent memory allocation to the extreme. 
+    /// </summary>
+    internal class ListBatcher<T0>
+    {
+        static ObjectPool<ListBatcher<T0>> Pool = new(
+            createFunc: () => new ListBatcher<T0>(),
+
+            actionOnGet: eventData =>
+            {
+                EditorApplication.update += eventData.Update;
+            },
+
+            actionOnRelease: eventData =>
+            {
+                EditorApplication.update -= eventData.Update;
+            });
+
+        public static ListBatcher<T0> Get()
+        {
+            return Pool.Get();
+        }
+
+        public static void Release(ListBatcher<T0> value)
+        {
+            Pool.Release(value);
+        }
+
+        public List<System.Action<List<T0>>> Listeners = new();
+        /// <summary>
+        /// Reused across rounds and cleared after dispatch; listeners must copy anything they keep,
+        /// because the list is emptied right after they return.
+        /// </summary>
+        List<T0> DispatchData = new();
+        bool Dirty = false;
+
+        ListBatcher()
+        {
+            // Constructor can not public when use pool
+        }
+        
+        /// <summary>
+        /// Values pile up until the next editor update; three calls in one frame reach listeners as
+        /// one list of three.
+        /// </summary>
+        public void Add(T0 value)
+        {
+            Dirty = true;
+            DispatchData.Add(value);
+        }
+
+        void Update()
+        {
+            // Skips frames with no new values, so listeners never receive an empty list.
+            if (!Dirty)
+            {
+                return;
+            }
+
+            foreach (System.Action<List<T0>> action in Listeners)
+            {
+                action?.Invoke(DispatchData);
+            }
+
+            // Cleared only after every listener ran, so all of them see the same batch.
+            Dirty = false;
+            DispatchData.Clear();
+        }
+    }
+
+    /// <summary>
+    /// Shares one pooled batcher among all handlers of a single source; the source is subscribed
+    /// once on the first handler and released when the last one leaves.
+    /// </summary>
+    internal class BatchedListRegistry<T0>
+    {
+        ListBatcher<T0> m_EvenData;
+        System.Action<System.Action<T0>> m_Subscribe;
+        System.Action<System.Action<T0>> m_Unsubscribe;
+
+        public BatchedListRegistry(System.Action<System.Action<T0>> subscribe, System.Action<System.Action<T0>> unsubscribe)
+        {
+            m_Subscribe = subscribe;
+            m_Unsubscribe = unsubscribe;
+        }
+
+        public void Subscribe(System.Action<List<T0>> handler)
+        {
+            if (m_EvenData == null)
+            {
+                m_EvenData = ListBatcher<T0>.Get();
+                // The batcher's Add is passed as the delegate, and the same method group is passed
+                // on unsubscribe so the source can match it.
+                m_Subscribe?.Invoke(m_EvenData.Add);
+            }
+
+            m_EvenData.Listeners.Add(handler);
+        }
+
+        public void Unsubscribe(System.Action<List<T0>> handler)
+        {
+            if (m_EvenData != null)
+            {
+                m_EvenData.Listeners.Remove(handler);
+                // Removing a handler that was never added still releases the batcher when the list
+                // is empty.
+                if (m_EvenData.Listeners.Count == 0)
+                {
+                    m_Unsubscribe?.Invoke(m_EvenData.Add);
+                    ListBatcher<T0>.Release(m_EvenData);
+                    m_EvenData = null;
+                }
+            }
+        }
+    }
+    
+    /// <summary>
+    /// When doing debounce processing(every editor update), list data cannot allocate memory every update.
+    /// Instead, it has to be eliminated after one round of processing to prevent memory allocation to the extreme. 
+    /// </summary>
+    internal class KeyedBatchRegistry<T0, T1>
+    {
+        Dictionary<T0, ListBatcher<T1>> m_EvenDataDics;
+        System.Action<T0, System.Action<T1>> m_Subscribe;
+        System.Action<T0, System.Action<T1>> m_Unsubscribe;
+
+        public KeyedBatchRegistry(System.Action<T0, System.Action<T1>> subscribe, System.Action<T0, System.Action<T1>> unsubscribe, IEqualityComparer<T0> comparer = null)
+        {
+            m_Subscribe = subscribe;
+            m_Unsubscribe = unsubscribe;
+            m_EvenDataDics = new(comparer);
+        }
+
+        public void Subscribe(T0 obj, System.Action<List<T1>> handler)
+        {
+            // Keys compare with the comparer given at construction; the registries below pass an
+            // identity comparer so distinct objects that compare equal keep separate batches.
+            if (!m_EvenDataDics.TryGetValue(obj, out ListBatcher<T1> dataStruct))
+            {
+                dataStruct = ListBatcher<T1>.Get();
+                m_Subscribe?.Invoke(obj, dataStruct.Add);
+                m_EvenDataDics.Add(obj, dataStruct);
+            }
+
+            dataStruct.Listeners.Add(handler);
+        }
+
+        public void Unsubscribe(T0 obj, System.Action<List<T1>> handler)
+        {
+            if (m_EvenDataDics.TryGetValue(obj, out ListBatcher<T1> evenData))
+            {
+                evenData.Listeners.Remove(handler);
+                if (evenData.Listeners.Count == 0)
+                {
+                    m_Unsubscribe?.Invoke(obj, evenData.Add);
+                    m_EvenDataDics.Remove(obj);
+                    ListBatcher<T1>.Release(evenData);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Matches keys by reference only, while the hash still comes from the object's own
+    /// GetHashCode; this stays consistent as long as that hash does not change while the object is
+    /// a key.
+    /// </summary>
+    internal class IdentityComparer<T0> : IEqualityComparer<T0>
+    {
+        private static IdentityComparer<T0> instance;
+
+        public static IdentityComparer<T0> Instance()
+        {
+            instance ??= new IdentityComparer<T0>();
+            return instance;
+        }
+
+        public bool Equals(T0 x, T0 y)
+        {
+            return ReferenceEquals(x, y);
+        }
+
+        public int GetHashCode(T0 obj)
+        {
+            // Throws for a null key, as Dictionary does anyway.
+            return obj.GetHashCode();
+        }
+    }
+    
+    internal static class ExecuteWireRegistry
+    {
+        static KeyedBatchRegistry<ExecuteWire, PlayState> PlayStateChangedDispatcher = new(
+            (wire, handler) => wire.AddListener(handler),
+            (wire, handler) => wire.RemoveListener(handler),
+            IdentityComparer<ExecuteWire>.Instance());
+
+        static KeyedBatchRegistry<ExecuteWire, Blackboard2.ExecuteState> ExecuteStateChangedDispatcher = new(
+            (wire, handler) => wire.AddListener(handler),
+            (wire, handler) => wire.RemoveListener(handler),
+            IdentityComparer<ExecuteWire>.Instance());
+
+        public static void SubscribeToPlayStates(ExecuteWire wire, System.Action<List<PlayState>> handler)
+        {
+            PlayStateChangedDispatcher.Subscribe(wire, handler);
+        }
+
+        public static void UnsubscribeFromPlayStates(ExecuteWire wire, System.Action<List<PlayState>> handler)
+        {
+            PlayStateChangedDispatcher.Unsubscribe(wire, handler);
+        }
+
+        /// <summary>
+        /// Same name as the play-state overload; the handler's list element type picks the
+        /// dispatcher.
+        /// </summary>
+        public static void SubscribeToPlayStates(ExecuteWire wire, System.Action<List<Blackboard2.ExecuteState>> handler)
+        {
+            ExecuteStateChangedDispatcher.Subscribe(wire, handler);
+        }
+
+        public static void UnsubscribeFromPlayStates(ExecuteWire wire, System.Action<List<Blackboard2.ExecuteState>> handler)
+        {
+            ExecuteStateChangedDispatcher.Unsubscribe(wire, handler);
+        }
+    }
+
+    internal static class BoolListenerRegistry
+    {
+        static KeyedBatchRegistry<Blackboard2.InputFieldMultiBase, bool> HandshakingStateChangeDispatcher = new(
+            (input, handler) => input.AddListener(handler),
+            (input, handler) => input.RemoveListener(handler),
+            IdentityComparer<Blackboard2.InputFieldMultiBase>.Instance());
+
+        public static void SubscribeToBools(Blackboard2.InputFieldMultiBase input, System.Action<List<bool>> handler)
+        {
+            HandshakingStateChangeDispatcher.Subscribe(input, handler);
+        }
+
+        public static void UnsubscribeFromBools(Blackboard2.InputFieldMultiBase input, System.Action<List<bool>> handler)
+        { 
+            HandshakingStateChangeDispatcher.Unsubscribe(input, handler);
+        }
+    }
+
+    internal static class NodeListRegistry
+    {
+        static BatchedListRegistry<LogicToolkit.Node> NodeTexturesChangedEvenDispatcher = new(
+            handler => Blackboard2.NodeTextureEvents.AddListener(handler),
+            handler => Blackboard2.NodeTextureEvents.RemoveListener(handler));
+
+        public static void SubscribeToNodes(System.Action<List<LogicToolkit.Node>> handler)
+        {
+            NodeTexturesChangedEvenDispatcher.Subscribe(handler);
+        }
+
+        public static void UnsubscribeFromNodes(System.Action<List<LogicToolkit.Node>> handler)
+        { 
+            NodeTexturesChangedEvenDispatcher.Unsubscribe(handler);
+        }
+    }
+}

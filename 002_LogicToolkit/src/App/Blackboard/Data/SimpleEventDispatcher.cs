@@ -1,0 +1,190 @@
+using System.Collections.Generic;
+using App.Blackboard.Data;
+using LogicToolkit;
+using UnityEditor;
+using UnityEngine.Pool;
+
+namespace App.Blackboard.Data
+{
+    /// <summary>
+    /// Using pool
+    /// </summary>
+    internal class UpdateSlot
+    {
+        static ObjectPool<UpdateSlot> Pool = new(
+            createFunc: () => new UpdateSlot(),
+
+            actionOnGet: eventData =>
+            {
+                EditorApplication.update += eventData.Update;
+            },
+
+            actionOnRelease: eventData =>
+            {
+                EditorApplication.update -= eventData.Update;
+            });
+
+        public static UpdateSlot Get()
+        {
+            return Pool.Get();
+        }
+
+        public static void Release(UpdateSlot value)
+        {
+            Pool.Release(value);
+        }
+
+        public List<System.Action> ActionList = new();
+        bool Dirty = false;
+
+        UpdateSlot()
+        {
+            // Constructor can not public when use pool
+        }
+        
+        public void SetDirty()
+        {
+            Dirty = true;
+        }
+
+        void Update()
+        {
+            if (!Dirty)
+            {
+                return;
+            }
+
+            // The handlers get no payload, only the fact that something changed since the last
+            // update.
+            foreach (System.Action action in ActionList)
+            {
+                action?.Invoke();
+            }
+
+            Dirty = false;
+        }
+    }
+
+    /// <summary>
+    /// One UpdateSlot per key; subscribes the source once and releases the slot when its last
+    /// handler leaves.
+    /// </summary>
+    internal class KeyedUpdateDispatcher<T0>
+    {
+        Dictionary<T0, UpdateSlot> m_EvenDataDics;
+        System.Action<T0, System.Action> m_Subscribe;
+        System.Action<T0, System.Action> m_Unsubscribe;
+
+        public KeyedUpdateDispatcher(System.Action<T0, System.Action> subscribe, System.Action<T0, System.Action> unsubscribe, IEqualityComparer<T0> comparer = null)
+        {
+            m_Subscribe = subscribe;
+            m_Unsubscribe = unsubscribe;
+            m_EvenDataDics = new(comparer);
+        }
+
+        public void Subscribe(T0 obj, System.Action handler)
+        {
+            if (!m_EvenDataDics.TryGetValue(obj, out UpdateSlot eventData))
+            {
+                eventData = UpdateSlot.Get();
+                m_Subscribe?.Invoke(obj, eventData.SetDirty);
+                m_EvenDataDics.Add(obj, eventData);
+            }
+
+            eventData.ActionList.Add(handler);
+        }
+
+        public void Unsubscribe(T0 obj, System.Action handler)
+        {
+            if (m_EvenDataDics.TryGetValue(obj, out UpdateSlot eventData))
+            {
+                eventData.ActionList.Remove(handler);
+                if (eventData.ActionList.Count == 0)
+                {
+                    m_Unsubscribe?.Invoke(obj, eventData.SetDirty);
+                    m_EvenDataDics.Remove(obj);
+                    UpdateSlot.Release(eventData);
+                }
+            }
+        }
+    }
+}
+
+namespace PropertyDrawers
+{
+    internal static class ValueChangeRegistry
+    {
+        /// <summary>
+        /// No comparer is given, so keys use the value's own equality, unlike the identity-keyed
+        /// registries.
+        /// </summary>
+        static KeyedUpdateDispatcher<Blackboard2.ObservableValue> ValueChangedDispatcher = new(
+            (value, handler) => value.AddListener(handler),
+            (value, handler) => value.RemoveListener(handler),
+            null);
+
+        public static void Subscribe(Blackboard2.ObservableValue value, System.Action handler)
+        {
+            ValueChangedDispatcher.Subscribe(value, handler);
+        }
+
+        public static void Unsubscribe(Blackboard2.ObservableValue value, System.Action handler)
+        {
+            ValueChangedDispatcher.Unsubscribe(value, handler);
+        }
+    }
+
+    internal static class AssignorEventRegistry
+    {
+        static KeyedUpdateDispatcher<ComponentTypes.ActivatableComponent> ActivationChangedDispatcher = new(
+            (component, handler) => component.AddActivationListener(handler),
+            (component, handler) => component.RemoveActivationListener(handler),
+            IdentityComparer<ComponentTypes.ActivatableComponent>.Instance());
+
+        public static void Subscribe(ComponentTypes.ActivatableComponent component, System.Action handler)
+        {
+            ActivationChangedDispatcher.Subscribe(component, handler);
+        }
+
+        public static void Unsubscribe(ComponentTypes.ActivatableComponent component, System.Action handler)
+        {
+            ActivationChangedDispatcher.Unsubscribe(component, handler);
+        }
+    }
+
+    internal static class NodeGraphEventRegistry
+    {
+        static KeyedUpdateDispatcher<NodeGraph> NodeGraphChangedDispatcher = new(
+            (graph, handler) => graph.AddListener(handler),
+            (graph, handler) => graph.RemoveListener(handler),
+            IdentityComparer<NodeGraph>.Instance());
+
+        public static void Subscribe(NodeGraph graph, System.Action handler)
+        {
+            NodeGraphChangedDispatcher.Subscribe(graph, handler);
+        }
+
+        public static void Unsubscribe(NodeGraph graph, System.Action handler)
+        {
+            NodeGraphChangedDispatcher.Unsubscribe(graph, handler);
+        }
+    }
+    
+    internal static class ProgressRegistry
+    {
+        static KeyedBatchRegistry<ProgressPlayer, float> ProgressChangedDispatcher = new(
+            (component, handler) => component.AddListener(handler),
+            (component, handler) => component.RemoveListener(handler),
+            IdentityComparer<ProgressPlayer>.Instance());
+
+        public static void SubscribeToProgress(ProgressPlayer component, System.Action<List<float>> handler)
+        {
+            ProgressChangedDispatcher.Subscribe(component, handler);
+        }
+
+        public static void UnsubscribeFromProgress(ProgressPlayer component, System.Action<List<float>> handler)
+        { 
+            ProgressChangedDispatcher.Unsubscribe(component, handler);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using LogicToolkit.Editors;
+using Metadata;
+
+namespace Connectors
+{
+    /// <summary>
+    /// Models an open generic parameter. It has a name and a position but no full or
+    /// assembly-qualified name, and it always counts as a generic definition.
+    /// </summary>
+    [Serializable]
+    internal class GenericParameter2 : TypeModel, INameProvider
+    {
+        private string _this_name;
+        [SpecialName]
+        public override string Name() => _this_name;
+
+        [SpecialName]
+        public override string FullName() => null;
+
+        [SpecialName]
+        public override string AssemblyQualifiedName() => null;
+
+        [SpecialName]
+        string INameProvider.Label() => Name();
+
+        internal int position;
+        [SpecialName]
+        public override int GenericParameterPosition() => position;
+
+        internal GenericParameterAttributes genericAttributes;
+        [SpecialName]
+        public override GenericParameterAttributes GenericParameterFlags() => genericAttributes;
+
+        internal GenericParameterType parameterKind;
+        
+        [SpecialName]
+        public override bool IsGenericTypeParameter() => parameterKind == GenericParameterType.Type;
+        
+        /// <summary>
+        /// Method-level parameters report through IsGenericArgument, type-level ones through
+        /// IsGenericTypeParameter; any other kind answers false to both.
+        /// </summary>
+        [SpecialName]
+        public override bool IsGenericArgument() => parameterKind == GenericParameterType.Method;
+
+        [SpecialName]
+        public override bool IsGenericDefinition() => true;
+        [SpecialName]
+        public override string Namespace() 
+        {
+            // A parameter with no declaring type, or one declared on an interface, has no
+            // namespace, which keeps it in line with how SubstitutedType names interfaces.
+            if (DeclaringType() == null || DeclaringType().IsInterface())
+                return null;
+            else
+                return DeclaringType().Namespace();
+        }
+        public GenericParameter2(string name)
+        {
+            _this_name = name;
+            attributeFlags = TypeAttributes.Public;
+        }
+    }
+}

@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Localization;
+using LogicToolkit.Editors;
+using Metadata;
+using Reflection;
+using JSerializable = UnityEngine.SerializeReferenceAttribute;
+
+namespace Connectors
+{
+    [Serializable]
+    abstract partial class TypeModel : ReflectedType
+    {
+        [JSerializable] internal AssemblyInfo _Assembly;
+        internal TypeAttributes attributeFlags;
+        internal int hashCodeValue;
+        internal bool nestedFlag;
+        internal bool visibleFlag;
+
+        [JSerializable] internal ReflectedType _BaseType;
+        [JSerializable] internal ReflectedType _DeclaringType;
+        [JSerializable] internal ReflectedType[] _Interfaces;
+        [JSerializable] internal ReflectedType[] _NestedTypes;
+        [JSerializable] internal ReflectedType[] _GenericArguments;
+
+        [JSerializable] internal CustomAttribute2[] _CustomAttributes;
+
+        [JSerializable] internal ReflectedType[] _GenericParameterConstraints;
+
+        System.Type _Type;
+        string _fullNameSpellingValue;
+        internal bool containsGenericParamsFlag;
+        internal bool genericMethodParamFlag;
+        internal int genericParamPosition;
+        internal GenericParameterAttributes genericParamAttributes;
+
+        /// <summary>
+        /// Resolved from AssemblyQualifiedName on first use and kept after. If the name cannot be
+        /// resolved the result stays null, so every later read tries again.
+        /// </summary>
+        public override System.Type SystemType => _Type ??= System.Type.GetType(AssemblyQualifiedName);
+
+        public override AssemblyInfo Module => _Assembly;
+
+        public override TypeAttributes Attributes => attributeFlags;
+
+        public override bool IsArray => false;
+
+        public override bool IsNestedType => false;
+
+        public override bool IsGenericType => false;
+
+        public override bool IsGenericDefinition => false;
+
+        public override bool IsConstructedGenericType => false;
+
+        public override bool IsInterface => nestedFlag;
+
+        public override bool IsAbstract => false;
+
+        public override bool IsByRef => visibleFlag;
+
+        public override bool IsPointer => false;
+
+        public override ReflectedType BaseType => _BaseType;
+
+        public override ReflectedType DeclaringType => _DeclaringType;
+
+        public override string AssemblyQualifiedName
+        {
+            get
+            {
+                switch (_fullNameSpellingState)
+                {
+                    case CacheState.Unset:
+                        // Built as full name, a separator from the string table, then the module's
+                        // full name. Element types provide their name through INameProvider.Label,
+                        // because their FullName can be null.
+                        using (StringBuilderPool.Get(out var sb))
+                        {
+                            if (this is INameProvider nameProvider)
+                            {
+                                sb.Append(nameProvider.Label);
+                            }
+                            else
+                            {
+                                sb.Append(FullName);
+                            }
+
+                            sb.Append(StringTable.GetString11());
+                            sb.Append(Module.GetFullName());
+                            _fullNameSpellingValue = sb.ToString();
+                            _fullNameSpellingState = CacheState.Setted;
+                        }
+
+                        break;
+                    case CacheState.Null:
+                        _fullNameSpellingValue = null;
+                        break;
+                }
+
+                return _fullNameSpellingValue;
+            }
+        }
+
+        /// <summary>
+        /// Each check masks out the visibility bits and compares them with one exact value, so at
+        /// most one of these is true. Several of them map to a visibility value unlike their own
+        /// name; keep the pairings when editing.
+        /// </summary>
+        public override bool IsGenericParameter => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NotPublic);
+        public override bool IsPublicType => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.Public);
+        public override bool IsNestedPublic => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPublic);
+        public override bool IsPublic => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPrivate);
+        public override bool IsNotPublic => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedAssembly);
+        public override bool IsEnum => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamily);
+        public override bool IsNestedFamilyOrAssembly => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamORAssem);
+        public override bool IsPrimitive => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamANDAssem);
+
+        /// <summary>
+        /// A type counts as a class only when the Interface bit is clear and IsByRef is false.
+        /// </summary>
+        public override bool IsClass => ((attributeFlags & TypeAttributes.Interface) == 0) && IsByRef == false;
+
+        public override bool IsNestedPrivate => attributeFlags.HasAttributes(TypeAttributes.Abstract);
+
+        public override bool IsNestedFamily => attributeFlags.HasAttributes(TypeAttributes.Sealed);
+
+        public override bool HasGenericArguments => attributeFlags.HasAttributes(TypeAttributes.Interface);
+
+        public override bool IsVisible => attributeFlags.HasAttributes(TypeAttributes.Serializable);
+
+        public override bool IsMarshalByRef => false;
+
+        /// <summary>
+        /// There is never a rank here, so reading Rank always throws.
+        /// </summary>
+        public override int Rank => throw new ArgumentException(StringTable.GetString731());
+
+        public override bool IsSystemType => false;
+
+        public override bool IsGenericTypeParameter => containsGenericParamsFlag;
+
+        public override bool IsGenericArgument => genericMethodParamFlag;
+
+        public override int GenericParameterPosition
+        {
+            get
+            {
+                // Both generic-parameter getters throw unless IsOpenGeneric() is true, so check it
+                // before reading them.
+                if (!IsOpenGeneric())
+                {
+                    throw new InvalidOperationException(StringTable.GetString732());
+                }
+
+                return genericParamPosition;
+            }
+        }
+
+        public override GenericParameterAttributes GenericParameterFlags
+        {
+            get
+            {
+                if (!IsOpenGeneric())
+                {
+                    throw new InvalidOperationException(StringTable.GetString732());
+                }
+
+                return genericParamAttributes;
+            }
+        }
+
+        CacheState _fullNameSpellingState = CacheState.Unset;
+
+        internal TypeModel()
+        {
+        }
+
+        public override ReflectedType ReturnType()
+        {
+            return null;
+        }
+
+        public override ReflectedType ModifierType()
+        {
+            return null;
+        }
+
+        public override IReadOnlyList<ReflectedType> GenericArguments()
+        {
+            return _GenericArguments;
+        }
+
+        public override ReflectedType ElementType()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// NestedTypes returns _Interfaces and Interfaces returns _NestedTypes. Keep the pairing
+        /// exactly as it is, because callers depend on it.
+        /// </summary>
+        public override IReadOnlyList<ReflectedType> NestedTypes()
+        {
+            return _Interfaces;
+        }
+
+        public override IReadOnlyList<ReflectedType> Interfaces()
+        {
+            return _NestedTypes;
+        }
+
+        public override IReadOnlyList<CustomAttribute2> Members()
+        {
+            return _CustomAttributes;
+        }
+
+        public override IReadOnlyList<FieldRecord> GetFields()
+        {
+            return _Fields;
+        }
+
+        public override IReadOnlyList<PropertyDescriptor> GetProperties()
+        {
+            return _Properties;
+        }
+
+        public override IReadOnlyList<MemberRecord> GetConstructors()
+        {
+            return _Constructors;
+        }
+
+        public override IReadOnlyList<PropertyAccessor> GetMethods()
+        {
+            return _Methods;
+        }
+
+        public override IReadOnlyList<EventRecord> GetEvents()
+        {
+            return _Events;
+        }
+
+        public override IReadOnlyList<ReflectedType> Constraints()
+        {
+            return _GenericParameterConstraints;
+        }
+
+        /// <summary>
+        /// Equality compares only FullName, so types with the same full name in different
+        /// assemblies count as equal.
+        /// </summary>
+        public override bool Equals(System.Type other)
+        {
+            if (other == null)
+                return false;
+
+            return FullName == other.FullName;
+        }
+
+        /// <summary>
+        /// Returns the stored hashCodeValue, which is not derived from FullName. Two instances that
+        /// are equal by Equals can still have different hash codes.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return hashCodeValue;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace Controls
+{
+    /// <summary>
+    /// Layout that receives bounds, rebuilds itself and reports whether it is visible.
+    /// </summary>
+    internal interface IRectLayout
+    {
+        void SetBounds(Rect bounds);
+        void Rebuild2();
+        bool IsVisible();
+    }
+}

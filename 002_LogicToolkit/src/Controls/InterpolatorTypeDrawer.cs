@@ -1,0 +1,33 @@
+using LogicToolkit;
+using LogicToolkit.Editors;
+using UnityEditor;
+using UnityEditor.UIElements;
+using UnityEngine.UIElements;
+
+namespace Controls
+{
+    /// <summary>
+    /// Restricts the type picker to Interpolator&lt;&gt; closed over the value type found on the
+    /// field's own declared type.
+    /// </summary>
+    sealed class InterpolatorTypeDrawer : PropertyDrawer
+    {
+        public override VisualElement CreatePropertyGUI(SerializedProperty property)
+        {
+            var typeProp = property.FindPropertyRelative(nameof(Interpolator<int>.type));
+            var typeType = fieldInfo.FieldType;
+            // The value type comes from the Interpolator<> base of the field type, so the choices
+            // always match the field's generic argument.
+            var valueType = typeType.FindTypeAsBase(typeof(Interpolator<>), true);
+            var field = new SerializableTypeField(preferredLabel)
+            {
+                ShowNoneItem = false,
+                BaseType = typeof(LogicToolkit.Interpolator<>).MakeGenericType(valueType)
+            };
+            field.BindProperty(typeProp);
+
+            return field;
+        }
+
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Linq;
+using UnityEditor;
+using UnityEditor.UIElements;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+namespace LogicToolkit.Editors {
+
+    [CustomNodeEditor(typeof(FunctionStartNode))]
+    partial class FunctionStartNodeEditor : NodeEditor {
+
+        protected override void OnSetupElement() {
+
+            base.OnSetupElement();
+
+            SerializedProperty idProperty = NodeProperty.FindPropertyRelative(nameof(FunctionStartNode.id));
+            PortField portField = new PortField(idProperty);
+            GetNodeView().SetFooter(portField);
+
+        }
+
+        /// <summary>
+        /// Rows can be dragged onto the blackboard as function argument variables.
+        /// </summary>
+        public override VisualElement CreateElement() {
+
+            SerializedProperty dataPortsProperty = NodeProperty.FindPropertyRelative(nameof(FunctionStartNode.dataPorts));
+            SerializedProperty dataPortsListProperty = dataPortsProperty.FindPropertyRelative(nameof(UniqueIdDictionary<UniqueId, OutputDataPortWithType>.list));
+
+            portList = new PropertyDrawers.PortListView(dataPortsListProperty);
+            ListView listView = portList.listView;
+            listView.reorderMode = ListViewReorderMode.Simple;
+            listView.canStartDrag += args => true;
+            listView.setupDragAndDrop += args => {
+                // The first selected id is used as the index into the drawer items. With no
+                // selection it falls back to 0.
+                int index = args.selectedIds.FirstOrDefault();
+                PropertyDrawers.TypedPortDrawer drawer = portList.GetItems()[index];
+                StartDragArgs dragArgs = args.startDragArgs;
+                UnityEngine.Object target = drawer.Property.serializedObject.targetObject;
+                UniqueId id = drawer.GetUniqueId();
+                Type dataType = drawer.TypedConnector.DataType;
+                App.Blackboard.Data.DragPayload.Create(ref dragArgs, target, VariableSource.FunctionArgument, BlackboardSource.Graph, id, -2L, dataType);
+                return dragArgs;
+            };
+            // When this list both started the drag and holds mouse capture, it releases the mouse
+            // so the drop can reach another element.
+            listView.RegisterCallback<MouseCaptureEvent>(evt => {
+                BaseListView draggedListView = Controls.DragDropHelper.GetDraggedListView();
+                IEventHandler capturingElement = (evt.target as VisualElement).panel.GetCapturingElement(PointerId.mousePointerId);
+                if (listView == draggedListView && listView == capturingElement) {
+                    listView.ReleaseMouse();
+                }
+            });
+
+            return portList;
+
+        }
+
+        /// <summary>
+        /// Restores the label of the row for id. A data extract is cancelled only when that row
+        /// exists.
+        /// </summary>
+        internal void RemoveElementFor(UniqueId id) {
+            VisualElement field = portList.ShowLabelForItem(id);
+            if (field != null) {
+                GraphEditor.functionPrototypesView.CancelDataExtract(field);
+            }
+        }
+
+    }
+
+}

@@ -1,0 +1,163 @@
+using System.Collections.Generic;
+using UnityEditor;
+using UnityEngine.UIElements;
+using UnityEditor.UIElements;
+using UnityEngine;
+using Localization;
+using PropertyDrawers;
+using Metadata;
+using Controls;
+using Reflection;
+
+namespace LogicToolkit.Editors
+{
+    [CustomNodeComponentEditor(typeof(ReceiveEventComponent))]
+    internal partial class ReceiveEventComponentEditor : NodeComponentEditor
+    {
+        /// <summary>
+        /// The same selection flow as InvokeEventActionEditor, with a receiving port list in place
+        /// of parameter inputs.
+        /// </summary>
+        private SerializedObjectScope _EventInterfaceFile;
+        private PanelAttachManipulator _EventNodeRetriever;
+        private GraphObjectField _EventSelector;
+
+        /// <summary>
+        /// The fields are added in order: the extra fields, then the port list, then the header
+        /// picker.
+        /// </summary>
+        protected override void SetupFields(SerializedProperty property, NodeContentContainer contentContainer)
+        {
+            // Keep reference to the component data.
+            SerializedProperty componentSerializedObject = property;
+
+            // Draw remaining type fields
+            contentContainer.AddPropertyField(componentSerializedObject.FindPropertyRelative(ReceiveEventComponent.FieldsPropertyName), false);
+
+
+            // Event Parameters
+            SerializedProperty eventMap = componentSerializedObject.FindPropertyRelative(ReceiveEventComponent.MapsPropertyName);
+            connectionsField = new InputPortList(eventMap);
+            contentContainer.AddField(eventMap, connectionsField);
+
+
+            // Event Search
+            SerializedProperty interfaceIndex = componentSerializedObject.FindPropertyRelative(ReceiveEventComponent.EventInterfaceIndexPropertyName);
+            _EventSelector = new GraphObjectField(StringTable.GetString0(), interfaceIndex);
+            _EventSelector.RegisterCallback<AttachToPanelEvent>(OnAttachToPanel);
+            _EventSelector.RegisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);
+            _EventSelector.AddValueChanged(OnEventSelected);
+            // Drops are accepted only when the dragged object is the graph asset being edited.
+            _EventSelector.SetDropFilter(IsSelfSource);
+
+
+            GetContentView().HeaderElement.TitleContainer.Add(_EventSelector);
+
+            // Rebuilds the map watcher and port list each time the view is attached, with no undo
+            // step.
+            void OnAttachToPanel(AttachToPanelEvent evt)
+            {
+                Object target = _EventSelector.Target;
+                UniqueId targetId = _EventSelector.TargetId;
+                OnEventSelected(target, targetId, false);
+            }
+
+            // Frees the cached serialized object while detached; attaching acquires it again.
+            void OnDetachFromPanel(DetachFromPanelEvent evt)
+            {
+                if (_EventInterfaceFile != null)
+                {
+                    _EventInterfaceFile.Dispose();
+                    _EventInterfaceFile = null;
+                }
+            }
+
+            bool IsSelfSource(DragDropContext context)
+            {
+                ComponentTypes.GraphAsset graphAsset = componentSerializedObject.serializedObject.targetObject as ComponentTypes.GraphAsset;
+                return ReferenceEquals(graphAsset, context.DraggedObject);
+            }
+        }
+
+        private void OnEventSelected(Object asset, UniqueId instanceId, bool stackCallback)
+        {
+            OnEventSelected(asset);
+            OnEventAssets(asset, instanceId, stackCallback);
+        }
+
+        /// <summary>
+        /// The previous scope and watcher are always dropped first so an earlier asset is never
+        /// observed.
+        /// </summary>
+        private void OnEventSelected(Object asset)
+        {
+            if (_EventInterfaceFile != null)
+            {
+                _EventInterfaceFile.Dispose();
+                _EventInterfaceFile = null;
+            }
+
+            if (_EventNodeRetriever != null)
+            {
+                _EventNodeRetriever.ClearTarget();
+                _EventNodeRetriever = null;
+            }
+
+            if (asset != null)
+            {
+                _EventInterfaceFile = SerializedObjectCache.Acquire(asset);
+
+                SerializedProperty mapProperty = null;
+                // Graph assets keep their event map under the controller globals, while interface
+                // assets keep it in a field at the top level.
+                bool isCustomEvent = asset is ComponentTypes.GraphAsset;
+                if (isCustomEvent)
+                {
+                    SerializedProperty globalsProperty = LogicEditorWindow.FindTargetFieldProperty(_EventInterfaceFile.SerializedObject);
+                    mapProperty = globalsProperty.FindPropertyRelative(LogicToolkit.LogicController.EventInterfaceMapPropertyName);
+                }
+                else
+                {
+                    bool isEventContainer = asset is EventInterfaceAsset;
+                    if (isEventContainer)
+                    {
+                        mapProperty = _EventInterfaceFile.SerializedObject.FindProperty(EventInterfaceAsset.TargetMapField);
+                    }
+                }
+
+                // Other asset types get no watcher, so later edits never refresh the ports.
+                if (mapProperty != null)
+                {
+                    _EventNodeRetriever = new PanelAttachManipulator(mapProperty, OnPropertyChanged);
+                    _EventSelector.AddManipulator(_EventNodeRetriever);
+                }
+            }
+
+            void OnPropertyChanged(SerializedProperty changedProperty)
+            {
+                // Reads TargetId when the change fires, so the id selected at that moment is used.
+                OnEventAssets(asset, _EventSelector.TargetId, false);
+            }
+        }
+
+        /// <summary>
+        /// A missing owner or an unknown id clears the port list by passing null.
+        /// </summary>
+        private void OnEventAssets(Object asset, UniqueId instanceId, bool stackCallback)
+        {
+            Blackboard2.ReferenceTable data = null;
+            if (asset is Blackboard2.IReferenceTableOwner tableOwner)
+            {
+                data = tableOwner.GetReferenceTable();
+            }
+
+            IReadOnlyCollection<ComponentTypes.EventParameter> eventInterfaceMap = null;
+            if (data != null && data.TryGetValue(instanceId, out Blackboard2.ReferenceEntry eventMap))
+            {
+                eventInterfaceMap = eventMap.GetParameters();
+            }
+
+            connectionsField.SetItems(eventInterfaceMap, stackCallback);
+        }
+    }
+}

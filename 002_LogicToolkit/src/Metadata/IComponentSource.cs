@@ -1,0 +1,10 @@
+namespace Metadata
+{
+    /// <summary>
+    /// Exposes the instance reference a component is taken from.
+    /// </summary>
+    internal interface IComponentSource
+    {
+        InstanceReference2 Target { get; }
+    }
+}

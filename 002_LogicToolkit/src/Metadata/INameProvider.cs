@@ -1,0 +1,10 @@
+namespace Metadata
+{
+    /// <summary>
+    /// Supplies the text label used for display.
+    /// </summary>
+    internal interface INameProvider
+    {
+        string Label { get; }
+    }
+}

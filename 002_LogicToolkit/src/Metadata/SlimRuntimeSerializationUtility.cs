@@ -1,0 +1,103 @@
+using System;
+using LogicToolkit;
+using UnityEditor;
+using UnityEngine.Serialization;
+
+namespace Metadata
+{
+	/// <summary>
+	/// Wraps a serialized UniqueId so it can be read and written as a value through its two ulong
+	/// halves instead of as separate child properties.
+	/// </summary>
+	internal struct SerializedUniqueId : IValueProperty<LogicToolkit.UniqueId>
+	{
+		public readonly SerializedProperty Property;
+		private readonly SerializedProperty fieldId1;
+		private readonly SerializedProperty fieldId2;
+
+		SerializedProperty IValueProperty<LogicToolkit.UniqueId>.Property2() => Property;
+
+		/// <summary>
+		/// Builds the id from the two stored halves, so the result always reflects what the
+		/// serialized object currently holds.
+		/// </summary>
+		public LogicToolkit.UniqueId Value3()
+		{
+			var id = default(LogicToolkit.UniqueId);
+			id.Set(
+				fieldId1.ulongValue, fieldId2.ulongValue);
+			return id;
+		}
+
+		/// <summary>
+		/// Writes both halves, so a caller that applies modified properties afterwards stores the
+		/// whole id at once.
+		/// </summary>
+		public void Value2(LogicToolkit.UniqueId value)
+		{
+			value.Get(out ulong fieldId1Value, out ulong fieldId2Value);
+			fieldId1.ulongValue = fieldId1Value;
+			fieldId2.ulongValue = fieldId2Value;
+		}
+
+		/// <summary>
+		/// The child lookups use the field names that UniqueId reports, so renaming its fields does
+		/// not break this wrapper.
+		/// </summary>
+		public SerializedUniqueId(SerializedProperty obj)
+	  {
+		  Property = obj;
+		  fieldId1 = obj.FindPropertyRelative(LogicToolkit.UniqueId.GetFirstFieldName());
+			fieldId2 = obj.FindPropertyRelative(LogicToolkit.UniqueId.GetSecondFieldName());
+	  }
+  }
+
+  /// <summary>
+	/// A struct that enables read and write access to managed reference properties.
+	/// </summary>
+	internal struct SerializedManagedReference
+	{
+		public readonly SerializedProperty Property;
+		private readonly SerializedProperty _PropReferenceType;
+		private readonly SerializedProperty _PropReferenceObject;
+
+	  public UnityEngine.Object GetObjectReference()
+	  {
+		  return _PropReferenceObject.objectReferenceValue;
+	  }
+	
+	  public void SetObjectReference(UnityEngine.Object obj)
+	  {
+		  _PropReferenceObject.objectReferenceValue = obj;
+	  }
+
+	  public long GetReferenceId()
+	  {
+		  return _PropReferenceType.longValue;
+	  }
+	
+	  public void SetReferenceId(long refId)
+	  {
+	    // Leaves the property untouched when the id is unchanged, so an identical write does not
+	    // mark it modified.
+	    if (_PropReferenceType.longValue == refId) return;
+		  _PropReferenceType.longValue = refId;
+	  }
+
+	  /// <summary>
+	  /// Resolves the object from the stored object reference and reference id together, so both
+	  /// must be set before calling this.
+	  /// </summary>
+	  public object GetManagedReference()
+	  {
+	    return ManagedReferenceUtility.GetManagedReference(GetObjectReference(), GetReferenceId());
+	  }
+
+	  public SerializedManagedReference (SerializedProperty obj)
+	  {
+		  Property = obj;
+		  _PropReferenceType = obj.FindPropertyRelative (ComponentTypes.ManagedReferenceFieldNames.GetReferenceIdFieldName());
+		  _PropReferenceObject = obj.FindPropertyRelative (ComponentTypes.ManagedReferenceFieldNames.GetObjectReferenceFieldName());
+	  }
+	}
+}

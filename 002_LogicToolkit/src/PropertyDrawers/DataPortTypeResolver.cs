@@ -1,0 +1,15 @@
+using System;
+
+namespace PropertyDrawers
+{
+    /// <summary>
+    /// Finds the DataPort&lt;&gt; implementation in the base types of the given type.
+    /// </summary>
+    static class DataPortTypeResolver
+    {
+        public static Type GetDataPortType(Type dataType)
+        {
+            return LogicToolkit.TypeUtility.GetImplementationInBaseType(dataType, typeof(LogicToolkit.DataPort<>), true);
+        }
+    }
+}

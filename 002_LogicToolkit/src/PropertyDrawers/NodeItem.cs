@@ -1,0 +1,54 @@
+using LogicToolkit;
+using Metadata;
+
+using UnityEditor;
+
+namespace PropertyDrawers
+{
+    /// <summary>
+    /// Gives typed access to a node's serialized data: name, bounds, pinned, hidden, note and the
+    /// Node reference.
+    /// </summary>
+    internal sealed class NodeItem : ManagedReferenceEditor<NodeItem>
+    {
+        public SerializedProperty NameProperty { get; private set; }
+
+        public SerializedProperty BoundsProperty { get; private set; }
+
+        public SerializedProperty PinnedProperty { get; private set; }
+
+        public SerializedProperty HiddenProperty { get; private set; }
+
+        public SerializedProperty NoteProperty { get; private set; }
+
+        public Node Node
+        {
+            get => Reference as Node;
+            set => Reference = value;
+        }
+
+        protected override void Initialize12()
+        {
+            base.Initialize3();
+            NameProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetNamePath());
+            BoundsProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetBoundsPath());
+            PinnedProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetPinnedPath());
+            HiddenProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetHiddenPath());
+            NoteProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetNotePath());
+        }
+
+        /// <summary>
+        /// Copies every stored field from the data into the serialized properties, the reference
+        /// first; nothing is applied to the serialized object here.
+        /// </summary>
+        public void LoadFrom(Blackboard2.NodeData data)
+        {
+            Node = data.GetReference();
+            NameProperty.stringValue = data.Name;
+            BoundsProperty.rectIntValue = data.Bounds;
+            PinnedProperty.boolValue = data.Pinned;
+            HiddenProperty.boolValue = data.Hidden;
+            NoteProperty.stringValue = data.Note;
+        }
+    }
+}

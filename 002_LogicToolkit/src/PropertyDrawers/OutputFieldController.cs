@@ -1,0 +1,36 @@
+using System;
+
+using LogicToolkit;
+using LogicToolkit.Editors;
+
+using UnityEngine.UIElements;
+
+namespace PropertyDrawers
+{
+    internal class OutputFieldController : ArgumentElement<OutputValueItem, OutputDataPortWithType>
+    {
+        public OutputFieldController(int index, OutputValueItem item, Blackboard2.VariableData data)
+            : base(index, item, data)
+        {
+        }
+
+        /// <summary>
+        /// The value type is the generic argument of the InputFieldBase&lt;&gt; that the stored
+        /// field instance derives from.
+        /// </summary>
+        protected override Type GetValueType(OutputValueItem item)
+        {
+            var property = item.OutputProperty;
+            var valueType = property.managedReferenceValue.GetType();
+            // The stored managed reference must be non-null, or GetType throws.
+            return TypeUtility.GetGenericArgument(valueType, typeof(InputFieldBase<>), true);
+        }
+
+        protected override VisualElement CreateValueElement(OutputValueItem item, string label)
+        {
+            var property = item.OutputProperty;
+            var valueType = property.managedReferenceValue.GetType();
+            return InputFieldElementUtility.CreateElement(property, valueType, label);
+        }
+    }
+}

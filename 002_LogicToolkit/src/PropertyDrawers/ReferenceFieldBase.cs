@@ -1,0 +1,75 @@
+using LogicToolkit;
+using Metadata;
+using UnityEditor;
+using UnityEngine.UIElements;
+
+namespace PropertyDrawers
+{
+    /// <summary>
+    /// Editor for a reference that pairs a unique-id property with a string property, both looked
+    /// up relative to the bound property.
+    /// </summary>
+    internal abstract class ReferenceFieldBase<T> : PooledPropertyEditor<T> where T : ReferenceFieldBase<T>, new()
+    {
+        SerializedUniqueId _mappingPropertyArray;
+        SerializedProperty _enumOrIdProperty;
+
+        public SerializedUniqueId GetNodeReference()
+        {
+            return _mappingPropertyArray;
+        }
+
+        public SerializedProperty GetSerializedProperty()
+        {
+            return _enumOrIdProperty;
+        }
+
+        private void SetSerializedProperty(SerializedProperty serializedProperty)
+        {
+            _enumOrIdProperty = serializedProperty;
+        }
+
+        /// <summary>
+        /// Reads through Value3 and writes through Value2 on the same SerializedUniqueId.
+        /// </summary>
+        public UniqueId GetUniqueId()
+        {
+            return _mappingPropertyArray.Value3();
+        }
+
+        public void SetUniqueId(UniqueId enumOrId)
+        {
+            _mappingPropertyArray.Value2(enumOrId);
+        }
+
+        public string GetStringValue()
+        {
+            return GetSerializedProperty().stringValue;
+        }
+
+        public void SetStringValue(string mapValue)
+        {
+            GetSerializedProperty().stringValue = mapValue;
+        }
+
+        /// <summary>
+        /// Both wrappers are resolved again from Property() each time the pooled editor is
+        /// initialized, so they follow the current binding.
+        /// </summary>
+        protected override void Initialize6()
+        {
+            _mappingPropertyArray = CreateNodeReference(Property());
+            SetSerializedProperty(FindSerializedProperty(Property()));
+        }
+
+        public static SerializedUniqueId CreateNodeReference(SerializedProperty arrayProperty)
+        {
+            return new(arrayProperty.FindPropertyRelative(Blackboard2.PropertyDrawerDependency.IdFieldName()));
+        }
+
+        public static SerializedProperty FindSerializedProperty(SerializedProperty arrayProperty)
+        {
+            return arrayProperty.FindPropertyRelative(Blackboard2.PropertyDrawerDependency.LocalIdFieldName());
+        }
+    }
+}

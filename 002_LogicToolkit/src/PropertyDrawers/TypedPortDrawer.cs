@@ -1,0 +1,29 @@
+using LogicToolkit.Editors;
+using UnityEditor;
+using LogicToolkit;
+using Connectors;
+namespace PropertyDrawers;
+using Reflection;
+
+internal partial class TypedPortDrawer : ReferenceFieldBase<TypedPortDrawer>
+{
+    public TypedDataPortConnector TypedConnector() => typedConnector;
+
+    private void TypedConnector(TypedDataPortConnector value) => typedConnector = value;
+
+    protected override void BindConnector()
+    {
+        base.Initialize6();
+        // The connector is built from the nested port field of the holder; the result is null if
+        // the factory returns another connector type.
+        TypedConnector(PortConnector.CreateFromProperty(Property().FindPropertyRelative(ComponentTypes.DataPortHolder<DataPortWithType>.PortFieldName())) as TypedDataPortConnector);
+    }
+
+    protected override void UnbindConnector()
+    {
+        // The connector is released before the reference is cleared, so it is not left alive after
+        // unbinding.
+        PortConnector.ReleaseConnector(TypedConnector());
+        TypedConnector(null);
+    }
+}

@@ -1,0 +1,52 @@
+using Metadata;
+
+using UnityEditor;
+
+namespace Reflection
+{
+    /// <summary>
+    /// Edits a serialized name entry and keeps an instance reference made of the owning object's
+    /// instance id and this entry's id.
+    /// </summary>
+    internal class NameEditor : ManagedReferenceEditor<NameEditor>, IComponentSource
+    {
+        InstanceReference2 m_Target;
+
+        public SerializedProperty NameProperty { get; private set; }
+
+        public string Name
+        {
+            get => NameProperty.stringValue;
+            set
+            {
+                NameProperty.stringValue = value;
+            }
+        }
+
+        public NameEditor AsSelf => this;
+
+        public NameEditor AsEditable => this;
+
+        public InstanceReference2 Target => m_Target;
+
+        protected override void Initialize13()
+        {
+            base.Initialize3();
+            NameProperty = Property.FindPropertyRelative(Blackboard2.NameData.GetNamePath());
+            UpdateTarget();
+        }
+
+        /// <summary>
+        /// The target is rebuilt whenever the reference changes so it never keeps a stale id.
+        /// </summary>
+        protected override void OnReferenceChanged()
+        {
+            UpdateTarget();
+        }
+
+        void UpdateTarget()
+        {
+            m_Target = new InstanceReference2(Property.serializedObject.targetObject.GetInstanceID(), Id);
+        }
+    }
+}

@@ -1,0 +1,448 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using LogicToolkit;
+using UnityEngine;
+using UnityEngine.Profiling;
+using Object = System.Object;
+
+namespace Reflection {
+    using Metadata;
+    using Localization;
+    /// <summary>
+    /// Abstract model of a reflected type; subclasses supply every query, while this base adds
+    /// awaiter detection, member lookup, inheritance, nesting and assignability checks.
+    /// </summary>
+    [System.Serializable]
+    internal abstract class ReflectedType : MetadataHolder, IEquatable<ReflectedType>
+    {
+        [SerializeReference]
+        internal ReflectedType _AwaiterResultType;
+        /// <summary>
+        /// Null until IsAwaiter first runs; afterwards caches the result so the shape test runs
+        /// once per instance.
+        /// </summary>
+        private bool? _IsAwaiter;
+        [SerializeReference]
+        internal ReflectedType _AwaiterType;
+        public abstract Type SystemType();
+
+        public abstract AssemblyInfo Module();
+
+        public abstract TypeAttributes Attributes();
+
+        public abstract bool IsByRef();
+
+        public abstract bool IsPointer();
+
+        public abstract bool IsArray();
+
+        public abstract bool IsGenericType();
+
+        public abstract bool IsNestedType();
+
+        public abstract bool IsClass();
+
+        public abstract bool IsInterface();
+
+        public abstract bool IsAbstract();
+
+        public abstract string Name();
+
+        public abstract string FullName();
+
+        public abstract string AssemblyQualifiedName();
+
+        public abstract string Namespace();
+
+        public abstract ReflectedType BaseType();
+
+        public abstract ReflectedType DeclaringType();
+
+        public abstract bool IsGenericParameter();
+
+        public abstract bool IsSealed();
+
+        public abstract bool IsValueType();
+
+        public abstract bool IsPublic();
+
+        public abstract bool IsNotPublic();
+
+        public abstract bool IsEnum();
+
+        public abstract bool IsSerializable();
+
+        public abstract bool IsPrimitive();
+
+        public abstract bool IsNestedPublic();
+
+        public abstract bool IsNestedPrivate();
+
+        public abstract bool IsNestedFamily();
+
+        public abstract bool HasGenericArguments();
+
+        public abstract bool IsVisible();
+
+        public abstract bool IsMarshalByRef();
+
+        public abstract int Rank();
+
+        public abstract bool IsSystemType();
+
+        public abstract bool IsGenericTypeParameter();
+
+        public abstract bool IsGenericArgument();
+
+        public abstract bool IsGenericDefinition();
+
+        public abstract int GenericParameterPosition();
+
+        public abstract GenericParameterAttributes GenericParameterFlags();
+
+        public abstract ReflectedType ElementType();
+        public abstract ReflectedType ReturnType();
+        public abstract ReflectedType ModifierType();
+
+        public abstract IReadOnlyList<ReflectedType> GenericArguments();
+        public abstract IReadOnlyList<ReflectedType> NestedTypes();
+        public abstract IReadOnlyList<ReflectedType> Interfaces();
+        public abstract IReadOnlyList<CustomAttribute2> Members();
+        public abstract IReadOnlyList<ReflectedType> Constraints();
+
+        public abstract bool Equals(Type other);
+
+        public bool IsOpenGeneric() => IsGenericTypeParameter() || IsGenericArgument();
+
+        public string GetRelativeName() {
+            if (string.IsNullOrEmpty(Namespace())) {
+                return FullName();
+            }
+
+            // Drops the namespace and its dot; for namespace "A.B" and full name "A.B.C+D" this
+            // gives "C+D".
+            return FullName().Substring(Namespace().Length + 1);
+        }
+
+        public ReflectedType GetAwaiterResultType() => _AwaiterResultType;
+
+        /// <summary>
+        /// Fills _AwaiterResultType as a side effect, so GetAwaiterResultType returns null until
+        /// this has been called.
+        /// </summary>
+        internal bool IsAwaiter() {
+            if (!_IsAwaiter.HasValue) {
+                _IsAwaiter = TryGetAwaiterResultType(this, out var typeReference);
+                _AwaiterResultType = typeReference;
+            }
+
+            return _IsAwaiter.Value;
+        }
+
+        public ReflectedType GetAwaiterType() => _AwaiterType;
+
+        public bool HasAwaiterType() => GetAwaiterType() != null;
+
+        /// <summary>
+        /// A type counts as an awaiter if its base type is one, or if it has a bool property, a
+        /// one-argument method taking Action, and a parameterless method, matched by the names from
+        /// the string table.
+        /// </summary>
+        private static bool TryGetAwaiterResultType(ReflectedType a, out ReflectedType b) {
+            // The base type's IsAwaiter call caches its result type, which is what
+            // GetAwaiterResultType reads next.
+            if (a.BaseType() != null && a.BaseType().IsAwaiter()) {
+                // Reads this instance's own cached field, which is still null while IsAwaiter is
+                // assigning it.
+                b = a.GetAwaiterResultType();
+                return true;
+            }
+
+            var isCompleted = a.Properties().Where(d => d.GetName() == StringTable.GetString733()).FirstOrDefault();
+
+            if (isCompleted == null || isCompleted.GetPropertyType().FullName() != typeof(bool).FullName) {
+                b = null;
+                return false;
+            }
+
+            var isAwaiter = a.Methods().Any(d => { return d.GetName() == StringTable.GetString734() && d.GetParameters().Count == 1 && d.GetParameters()[0].ParameterType().SystemType() == typeof(Action); });
+
+            if (!isAwaiter) {
+                b = null;
+                return false;
+            }
+
+            var methodinfo = a.Methods()
+                .Where(d => d.GetName() == StringTable.GetString735() && d.GetParameters().Count == 0)
+                .FirstOrDefault();
+
+            if (methodinfo == null) {
+                b = null;
+                return false;
+            }
+
+            var genericParam = methodinfo.GetHandle();
+            b = genericParam.ParameterType();
+            return true;
+        }
+
+        /// <summary>
+        /// Matches attributes by full name only, so types with the same full name from different
+        /// assemblies match. When b is true the search walks the base type chain, and the first
+        /// match wins.
+        /// </summary>
+        public virtual CustomAttribute2 FindMember(Type a, bool b) {
+            var name = a.FullName;
+
+            foreach (var param in Members()) {
+                if (param.GetAttributeType().FullName() == name) {
+                    return param;
+                }
+            }
+
+            if (b) {
+                var baseT = BaseType();
+
+                if (baseT != null) {
+                    return baseT.FindMember(a, b);
+                }
+            }
+
+            return null;
+        }
+
+        public virtual bool ContainsMember(Type a, bool b) {
+            return FindMember(a, b) != null;
+        }
+
+        /// <summary>
+        /// Returns false when this type equals a, so a type never counts as derived from itself.
+        /// </summary>
+        public virtual bool IsDerivedFrom(Type a) {
+            var typeReference = this;
+            if (typeReference.Equals(a)) {
+                return false;
+            }
+
+            while (typeReference != null) {
+                if (typeReference.Equals(a)) {
+                    return true;
+                }
+
+                typeReference = typeReference.BaseType();
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Same rule as the Type overload, but compares with the == operator, which here means
+        /// reference identity.
+        /// </summary>
+        public bool IsDerivedFrom(ReflectedType a) {
+            var base_Type = this;
+            if (base_Type == a) {
+                return false;
+            }
+
+            while (base_Type != null) {
+                if (base_Type == a) {
+                    return true;
+                }
+
+                base_Type = base_Type.BaseType();
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Searches nested types recursively, including those declared on every base type.
+        /// </summary>
+        internal bool ContainsNestedType(ReflectedType a) {
+            for (var @base = this; @base != null; @base = @base.BaseType()) {
+                var nestedTypes = @base.NestedTypes();
+
+                if (nestedTypes != null) {
+                    for (var i = 0; i < nestedTypes.Count; i++) {
+                        if (nestedTypes[i] == a || nestedTypes[i] != null && nestedTypes[i].ContainsNestedType(a)) {
+                            return true;
+                        }
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        internal bool ContainsNestedType(Type a) {
+            for (var @base = this; @base != null; @base = @base.BaseType()) {
+                var nestedTypes = @base.NestedTypes();
+
+                if (nestedTypes != null) {
+                    for (var i = 0; i < nestedTypes.Count; i++) {
+                        if (IsSameType(nestedTypes[i], a) || (nestedTypes[i] != null && nestedTypes[i].ContainsNestedType(a))) {
+                            return true;
+                        }
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Checks in order: equality, inheritance, nesting for generic types, then the constraints
+        /// of open generic parameters. An open parameter with no constraints accepts any non-null
+        /// type.
+        /// </summary>
+        public bool IsAssignableFrom(ReflectedType a) {
+            if (a == null) {
+                return false;
+            }
+
+            if (Equals(a)) {
+                return true;
+            }
+
+            if (a.IsDerivedFrom(this)) {
+                return true;
+            }
+
+            // Generic types return here, so they never reach the constraint check below.
+            if (HasGenericArguments()) {
+                return a.ContainsNestedType(this);
+            }
+
+            if (IsOpenGeneric()) {
+                var constraints = Constraints();
+
+                for (var i = 0; i < constraints.Count; i++) {
+                    if (!constraints[i].IsAssignableFrom(a)) {
+                        return false;
+                    }
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+
+        public bool IsAssignableFrom(Type a) {
+            if (a == null) {
+                return false;
+            }
+
+            if (Equals(a)) {
+                return true;
+            }
+             
+            // Delegates to helper extensions on System.Type, since a runtime Type cannot walk this
+            // model's base chain.
+            if (TypeExtensions.IsDerivedFrom(a, this)) {
+                return true;
+            }
+
+            if (HasGenericArguments()) {
+                return TypeExtensions.ImplementsInterface(a, this);
+            }
+
+            if (IsOpenGeneric()) {
+                var constraints = Constraints();
+
+                for (var i = 0; i < constraints.Count; i++) {
+                    if (!constraints[i].IsAssignableFrom(a)) {
+                        return false;
+                    }
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Keeps the default object hash, which fits the reference equality used in
+        /// Equals(ReflectedType).
+        /// </summary>
+        public override int GetHashCode() {
+            return base.GetHashCode();
+        }
+
+        public override bool Equals(object other) {
+            // A Type is checked first and goes to the subclass's Equals(Type).
+            if (other is Type typeReference) {
+                return Equals(typeReference);
+            }
+
+            if (other is ReflectedType _t) {
+                return Equals(_t);
+            }
+
+            return false;
+        }
+
+        public bool Equals(ReflectedType other) {
+            // Equality between reflected types is identity only; two instances describing the same
+            // type are not equal.
+            return (object)this == (object)other;
+        }
+
+        public SerializableType ToSerializableType() {
+            return new SerializableType(Module().GetName(), Namespace() ?? string.Empty, GetRelativeName());
+        }
+
+        public static bool IsSameType(ReflectedType instance, Type other) {
+            // Casting to object avoids calling the overloaded == operators recursively.
+            if ((object)instance == null && (object)other == null) {
+                return true;
+            }
+
+            if ((object)instance == null || (object)other == null) {
+                return false;
+            }
+
+            return instance.Equals(other);
+        }
+
+        public static bool operator ==(ReflectedType a, ReflectedType b) {
+            if ((object)a == (object)b) {
+                return true;
+            }
+
+            if ((object)a == null || (object)b == null) {
+                return false;
+            }
+
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(ReflectedType a, ReflectedType b) {
+            return !(a == b);
+        }
+
+
+        /// <summary>
+        /// Lets code compare a System.Type and a ReflectedType directly; two nulls are equal.
+        /// </summary>
+        public static bool operator ==(Type a, ReflectedType b) {
+            if ((object)b == null && (object)a == null) {
+                return true;
+            }
+
+            if ((object)b == null || (object)a == null) {
+                return false;
+            }
+
+            return b.Equals(a);
+        }
+
+        public static bool operator !=(Type a, ReflectedType b) {
+            return !(a == b);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace LogicToolkit.ScriptGenerator.Core;
+
+/// <seealso cref="ComputableScript"/>
+public class SetPropertyScript : ComputableScript
+{
+    
+}
