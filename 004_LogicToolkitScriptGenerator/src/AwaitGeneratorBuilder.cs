@@ -27,10 +27,11 @@ namespace LogicToolkit.ScriptGenerator
             // This check comes first because the type that IsAsyncOperation accepts may also pass
             // IsAwaitableType, and it must take the async-operation path.
             bool opAsync = this.CompilationContext.IsAsyncOperation(methodSymbol.ReturnType);
+            bool isFieldPlacementBottom = false;
             if (opAsync)
             {
                 // Value propaged connections are awaitable as well, so only return true when the type is a UnityEngine.AsyncOperation
-                ParameterInfo[] parameters = GetParameters(CompilationContext, methodSymbol, out _).ToArray();
+                ParameterInfo[] parameters = GetParameters(CompilationContext, methodSymbol, ref isFieldPlacementBottom).ToArray();
                 // Only the parameters and the return type name are passed here; no awaited result
                 // type is extracted.
                 AsyncOperationData data = new(parameters, GetCodingStyleName(methodSymbol.ReturnType));
@@ -49,16 +50,16 @@ namespace LogicToolkit.ScriptGenerator
                 {
                     returnType = GetCodingStyleName(typeArgSymbol);
                 }
-                ParameterInfo[] parameters = GetParameters(CompilationContext, methodSymbol, out _).ToArray();
+                ParameterInfo[] parameters = GetParameters(CompilationContext, methodSymbol, ref isFieldPlacementBottom).ToArray();
                 AwaitData data = new(parameters, returnType);
                 AwaitGenerator generator = Create<AwaitGenerator, AwaitData>(data);
                 return generator;
             }
             else
             {
-                // The existing diagnostics are copied so the not-awaitable entry is added without
-                // changing the builder's own collection.
-                List<DiagnosticInfo> diagnosticInfos = new(DiagnosticInfos);
+                // The existing diagnostics (null when there were none) are copied so the
+                // not-awaitable entry is added without changing the builder's own collection.
+                List<DiagnosticInfo> diagnosticInfos = new(DiagnosticInfos ?? new DiagnosticInfo[0]);
                 diagnosticInfos.Add(new NotAwaitableDiagnosticInfo(DeclaringTypeShortName, member.Name));
                 return new GeneratorBase
                 {

@@ -16,7 +16,8 @@ namespace LogicToolkit.ScriptGenerator
             MemberIdentifier member = Script.Member;
 
             IMethodSymbol memberMethodSymbol = (IMethodSymbol)MemberSymbol!;
-            ParameterInfo[] parameterInfos = GetParameters(CompilationContext, memberMethodSymbol, out _).ToArray();
+            bool isFieldPlacementBottom = false;
+            ParameterInfo[] parameterInfos = GetParameters(CompilationContext, memberMethodSymbol, ref isFieldPlacementBottom).ToArray();
 
             // Void methods keep isBool false and returnType null, so they always take the invoke
             // path with no output.

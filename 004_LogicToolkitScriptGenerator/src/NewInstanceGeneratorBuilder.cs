@@ -16,7 +16,8 @@ namespace LogicToolkit.ScriptGenerator
 
             // The as cast yields null when MemberSymbol is not a method; that null goes straight
             // into GetParameters.
-            ParameterInfo[] parameterInfos = GetParameters(CompilationContext, MemberSymbol as Microsoft.CodeAnalysis.IMethodSymbol, out _).ToArray();
+            bool isFieldPlacementBottom = false;
+            ParameterInfo[] parameterInfos = GetParameters(CompilationContext, MemberSymbol as Microsoft.CodeAnalysis.IMethodSymbol, ref isFieldPlacementBottom).ToArray();
 
             NewInstanceData data = new
             (

@@ -64,7 +64,7 @@ internal record struct ScriptDisplayInfo(
 
         AppendMemberName(sb, true);
 
-        if (MethodType != MethodType.Property)
+        if (MethodType != MethodType.None)
         {
             sb.Append("(");
             if (parameters != null)

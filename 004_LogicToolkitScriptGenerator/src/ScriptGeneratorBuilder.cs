@@ -510,7 +510,7 @@ namespace LogicToolkit.ScriptGenerator
                     {
                         return "DefaultRecomputeMode(RecomputeMode." + script.RecomputeMode + ")";
                     }
-                case RecomputeModeSettings.Fix:
+                case RecomputeModeSettings.Fixed:
                     {
                         return "FixedRecomputeMode(RecomputeMode." + script.RecomputeMode + ")";
                     }

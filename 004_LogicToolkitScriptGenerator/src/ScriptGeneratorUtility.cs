@@ -3,7 +3,6 @@ using LogicToolkit.ScriptGenerator;
 using LogicToolkit.ScriptGenerator.Core;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Emit;
-using Microsoft.CodeAnalysis.FindSymbols;
 
 namespace LogicToolkit.ScriptGenerator
 {
