@@ -25,11 +25,13 @@ namespace Core
 
         public T0 Evaluator => _Evaluator;
 
-        LogicalOperation IOperationEvaluator.Check => _LogicalCondition.LogicalOperation;
+        LogicalOperation IOperationEvaluator.Check() => _LogicalCondition.LogicalOperation;
 
         public bool IsSatisfied { get; private set; }
 
-        public void AddValueChangedHandler(Action handler)
+        bool IOperationEvaluator.IsSatisfied() => IsSatisfied;
+
+        public void AddChangedHandler(Action handler)
         {
             _SatisfiedChanged += handler;
         }

@@ -29,6 +29,7 @@ namespace Core
     {
         LogicalOperation Check();
         bool IsSatisfied();
+        void AddChangedHandler(Action handler);
         void SetSatisfiedChangedHandler(Action handler);
     }
 

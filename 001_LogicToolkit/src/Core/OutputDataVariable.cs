@@ -10,27 +10,27 @@ namespace Core
 
         public object GetValueObject()
         {
-            return ((IValueGetter)Port()).GetValueObject();
+            return ((IValueGetter)Port).GetValueObject();
         }
 
         public string GetValueString()
         {
-            return ((IValueGetter)Port()).GetValueString();
+            return ((IValueGetter)Port).GetValueString();
         }
 
         public Type GetValueType()
         {
-            return ((IValueBase)Port()).GetValueType();
+            return ((IValueBase)Port).GetValueType();
         }
 
         public bool IsAssignableFrom(Type type)
         {
-            return ((IValueSetter)Port()).IsAssignableFrom(type);
+            return ((IValueSetter)Port).IsAssignableFrom(type);
         }
 
         public bool SetDefault()
         {
-            if (((IValueSetter)Port()).SetDefault())
+            if (((IValueSetter)Port).SetDefault())
             {
                 ValueChanged?.Invoke();
                 return true;
@@ -40,7 +40,7 @@ namespace Core
 
         public bool SetValue(IValueGetter valueGetter)
         {
-            if (Port().SetValue(valueGetter))
+            if (Port.SetValue(valueGetter))
             {
                 ValueChanged?.Invoke();
                 return true;
@@ -50,7 +50,7 @@ namespace Core
 
         public bool SetValueObject(object value)
         {
-            if (((IValueSetter)Port()).SetValueObject(value))
+            if (((IValueSetter)Port).SetValueObject(value))
             {
                 ValueChanged?.Invoke();
                 return true;
@@ -60,12 +60,12 @@ namespace Core
 
         public bool TryGetValue<T>(out T value)
         {
-            return ((IValueTryGetter)Port()).TryGetValue<T>(out value);
+            return ((IValueTryGetter)Port).TryGetValue<T>(out value);
         }
 
-        public bool TrySetValue2<T>(in T value)
+        public bool TrySetValue<T>(in T value)
         {
-            if (((IValueTrySetter)Port()).TrySetValue<T>(in value))
+            if (((IValueTrySetter)Port).TrySetValue<T>(in value))
             {
                 ValueChanged?.Invoke();
                 return true;

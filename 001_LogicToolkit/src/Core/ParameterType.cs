@@ -20,6 +20,6 @@ namespace Core
         /// <summary>
         /// Returns whatever the serialized type yields, which may be null if it cannot be resolved.
         /// </summary>
-        public override Type ValueType() => _Type.Type;
+        public override Type ValueType => _Type.Type;
     }
 }

@@ -15,7 +15,7 @@ namespace Core
                 {
                     continue;
                 }
-                switch (signalWire.GetState())
+                switch (signalWire.GetState)
                 {
                     case SignalState.On:
                         return SignalState.On;

@@ -33,7 +33,7 @@ namespace Internal
             }
             else
             {
-                switch (evaluator.Check)
+                switch (evaluator.Check())
                 {
                     case LogicalOperation.And:
                         if (!_Result)

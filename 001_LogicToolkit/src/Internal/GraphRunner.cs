@@ -168,7 +168,7 @@ namespace Internal
 
             _PlayingPort = port;
             var node = port.Node;
-            _Guard = node.NodeGraph.Player.AssignedStaticPlayer;
+            _Guard = node.NodeGraph.Player.GetDebugSettings();
             SetPlayState(PlayState.Playing);
             _PlayingPort.TriggerWire();
 

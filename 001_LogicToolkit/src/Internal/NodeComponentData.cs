@@ -16,7 +16,7 @@ namespace Internal
 
         public bool IsExpanded => _Expanded;
 
-        public bool IsEnabled => _Enabled;
+        public bool IsEnabled() => _Enabled;
 
         [SerializeField]
         private bool _Expanded = false;

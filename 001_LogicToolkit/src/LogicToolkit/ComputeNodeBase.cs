@@ -34,9 +34,9 @@ namespace LogicToolkit
 
             using var handle = CollectionPool<HashSet<ComputeNodeBase>, ComputeNodeBase>.Get(out var prevList);
 
-            for (int i = 0, count = this.GetDataPortsCount(); i < count; i++)
+            for (int i = 0, count = nodeRecord.PortCount(); i < count; i++)
             {
-                var port = this.GetDataPortAt(i);
+                var port = nodeRecord.GetPort(i);
                 if (port is not IInputDataPortBase input)
                     continue;
 

@@ -19,7 +19,7 @@ namespace LogicToolkit
         LogicalOperation IOperationEvaluator.Check() => _LogicalCondition.LogicalOperation;
         public bool IsSatisfied() => _Result;
         private void SetResult(bool value) => _Result = value;
-        public void AddSatisfiedChangedHandler(Action callback) => ResultEvent += callback;
+        public void AddChangedHandler(Action callback) => ResultEvent += callback;
         public void SetSatisfiedChangedHandler(Action callback) => ResultEvent -= callback;
 
         public bool Evaluate()

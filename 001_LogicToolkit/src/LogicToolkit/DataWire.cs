@@ -21,8 +21,8 @@ namespace LogicToolkit
             var outputPort = OutputPort;
             while (outputPort is RerouteDataPort rerouteDataPort)
             {
-                outputPort = rerouteDataPort.AsInputPort.ConnectedWiresCount > 0 ?
-                            (rerouteDataPort.AsInputPort.GetConnectedWireAt(0) as DataWire)
+                outputPort = rerouteDataPort.AsInputPort().ConnectedWiresCount > 0 ?
+                            (rerouteDataPort.AsInputPort().GetConnectedWireAt(0) as DataWire)
                            ?.OutputPort : null;
             }
 

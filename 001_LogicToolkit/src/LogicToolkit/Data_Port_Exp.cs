@@ -28,7 +28,7 @@ namespace LogicToolkit
                 node.MarkDirty();
         }
 
-        private IOutputPort FindPreviousPort() => WireExtensions.FindWireConnected<DataWire>(this)?.GetSourceOutputPort();
+        private IOutputPort FindPreviousPort() => WireExtensions.GetConnectedWire<DataWire>(this)?.GetSourceOutputPort();
 
         public bool TryGetValue(out T value)
         {
@@ -77,7 +77,7 @@ namespace LogicToolkit
                 node.MarkDirty();
         }
 
-        private IOutputPort FindPreviousPort() => WireExtensions.FindWireConnected<DataWire>(this)?.GetSourceOutputPort();
+        private IOutputPort FindPreviousPort() => WireExtensions.GetConnectedWire<DataWire>(this)?.GetSourceOutputPort();
 
         #region Value
 

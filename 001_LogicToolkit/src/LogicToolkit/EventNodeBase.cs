@@ -60,7 +60,7 @@ namespace LogicToolkit
         protected override void OnActivated()
         {
             base.OnActivated();
-            if (!Player.IsRunning())
+            if (!Player.GetIsStartingPlay())
             {
                 OnUpdate();
             }

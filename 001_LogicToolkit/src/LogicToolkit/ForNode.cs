@@ -115,7 +115,7 @@ namespace LogicToolkit
             if (!runloop)
                 return;
 
-            var accessor = Player.GetExecutionGuard();
+            var accessor = Player.GetDebugSettings();
             var loopCount = 0;
             do
             {

@@ -51,7 +51,7 @@ namespace LogicToolkit
         {
             get
             {
-                if (_InputPort.Find<DataWire>() != null)
+                if (_InputPort.GetConnectedWire<DataWire>() != null)
                 {
                     return _InputPort.GetValue();
                 }

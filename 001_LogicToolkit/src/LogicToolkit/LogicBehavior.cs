@@ -25,7 +25,7 @@ namespace LogicToolkit
             {
                 return;
             }
-            _LogicController.op = this;
+            _LogicController._Player = this;
             _LogicController.SetOwner(this);
         }
 

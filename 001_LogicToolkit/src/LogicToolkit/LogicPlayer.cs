@@ -196,7 +196,7 @@ namespace LogicToolkit
         /// Builds the copy only once per assigned asset; later calls return the existing
         /// controller.
         /// </summary>
-        private protected override LogicController CreateRuntimeController()
+        private protected override LogicController CreateController()
         {
             if (___Asset == null && _Asset != null)
             {
@@ -207,7 +207,7 @@ namespace LogicToolkit
                 ___Asset = Instantiate(_Asset);
                 // The copy's controller is pointed at this player and at the copy, so it refers to
                 // neither the source asset nor another player.
-                ___Asset.LogicController.__LogicPlayer = this;
+                ___Asset.LogicController._Player = this;
                 ___Asset.LogicController.SetOwner(___Asset);
 
                 // setup the variable overrides

@@ -17,7 +17,7 @@ namespace LogicToolkit
             => _NodeRecord?.GetManagedReference();
 
         public LogicPlayerBase Player
-            => _NodeRecord?.Owner?.Player;
+            => _NodeRecord?.Owner()?.Player;
 
         #region implementation
 

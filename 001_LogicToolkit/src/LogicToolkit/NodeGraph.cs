@@ -139,7 +139,7 @@ namespace LogicToolkit
 
         internal void Play()
         {
-            if (Trial.IsTrialExpired)
+            if (Trial.IsTrialExpired())
             {
                 return;
             }
@@ -196,7 +196,7 @@ namespace LogicToolkit
 
         internal void RunUpdate()
         {
-            if (Trial.IsTrialExpired)
+            if (Trial.IsTrialExpired())
             {
                 return;
             }
@@ -209,7 +209,7 @@ namespace LogicToolkit
 
         internal void RunLateUpdate()
         {
-            if (Trial.IsTrialExpired)
+            if (Trial.IsTrialExpired())
             {
                 return;
             }
@@ -222,7 +222,7 @@ namespace LogicToolkit
 
         internal void RunFixedUpdate()
         {
-            if (Trial.IsTrialExpired)
+            if (Trial.IsTrialExpired())
             {
                 return;
             }
@@ -287,7 +287,7 @@ namespace LogicToolkit
                 var item = _Nodes.GetAt(n);
                 item.Initialize(this);
 
-                for (int i = 0, portCount = item.PortCount; i < portCount; i++)
+                for (int i = 0, portCount = item.PortCount(); i < portCount; i++)
                 {
                     var port = item.GetPort(i);
                     List<long> deleteWireIdList = null;
@@ -361,7 +361,7 @@ namespace LogicToolkit
 
         void ISerializationCallbackReceiver.OnAfterDeserialize()
         {
-            if (!SubGraphObject.IsCloning)
+            if (!SubGraphObject.IsCloning())
             {
                 ReconnectWires();
             }

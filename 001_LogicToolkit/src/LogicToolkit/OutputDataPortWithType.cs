@@ -10,7 +10,7 @@ namespace LogicToolkit
     /// current Type and tells downstream wires when that value changes.
     /// </summary>
     [Serializable]
-    public class OutputDataPortWithType : DataPortWithType, IOutputDataPort, INamed, IValueTrySetter
+    public class OutputDataPortWithType : DataPortWithType, IOutputDataPort, INamed, IValueTrySetter, IValueGetter, IValueTryGetter
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool _HasValue;

@@ -69,7 +69,7 @@ namespace LogicToolkit
         {
             foreach (var task in _Tasks)
             {
-                if (task.PlayState != ExecuteState.Stopped)
+                if (task.PlayState != PlayState.Stopped)
                 {
                     return true;
                 }

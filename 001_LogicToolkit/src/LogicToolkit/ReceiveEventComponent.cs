@@ -34,11 +34,11 @@ namespace LogicToolkit
                 OutputArgument argument = arguments.Current;
                 if (container.TryGetById(argument.Id, out InputArgument data))
                 {
-                    argument.OutputValue().SetValue(data.InputValue());
+                    argument.OutputValue.SetValue(data.InputValue);
                 }
                 else
                 {
-                    argument.OutputValue().SetDefault();
+                    argument.OutputValue.SetDefault();
                 }
             }
             OnEvent();

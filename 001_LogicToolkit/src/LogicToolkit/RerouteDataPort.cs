@@ -17,9 +17,9 @@ namespace LogicToolkit
         [SerializeField] private SerializableType _ConnectableType;
         void IInputDataPortBase.ValueChanged()
         {
-            for (int i = 0, count = AsOutputPort.ConnectedWiresCount; i < count; i++)
+            for (int i = 0, count = AsOutputPort().ConnectedWiresCount; i < count; i++)
             {
-                if (AsOutputPort.GetConnectedWireAt(i) is DataWire dataWire)
+                if (AsOutputPort().GetConnectedWireAt(i) is DataWire dataWire)
                     dataWire.NotifyValueChanged();
             }
         }

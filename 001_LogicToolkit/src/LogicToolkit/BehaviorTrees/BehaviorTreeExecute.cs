@@ -17,7 +17,7 @@ namespace LogicToolkit.BehaviorTrees
 
         protected override TaskStatus StartChild()
         {
-            var wire = WireExtensions.UnsafeAs<BehaviorTreeWire>(_Execute);
+            var wire = WireExtensions.GetConnectedWire<BehaviorTreeWire>(_Execute);
             if (wire != null && RunChild(wire))
             {
                 return TaskStatus.Running;
@@ -30,7 +30,7 @@ namespace LogicToolkit.BehaviorTrees
         {
             base.OnDeactivated();
 
-            var wire = WireExtensions.UnsafeAs<BehaviorTreeWire>(_Execute);
+            var wire = WireExtensions.GetConnectedWire<BehaviorTreeWire>(_Execute);
             if (wire != null)
             {
                 wire.Stop();

@@ -268,8 +268,8 @@ namespace LogicToolkit.BehaviorTrees
                     break;
             }
 
-            maxEnabled = @return.HasStarted();
-            return @return.Result();
+            maxEnabled = @return.HasStarted;
+            return @return.Result;
         }
 
         internal void NotifyAbortReceivers()

@@ -8,6 +8,7 @@ namespace LogicToolkit.BehaviorTrees
     [Flags]
     public enum AbortFlags
     {
+        None = 0,
         Self = 1,
         LowerPriority = 2,
     }

@@ -46,8 +46,8 @@ namespace LogicToolkit.StateMachines
             {
                 var condition = _Conditions[i];
 
-                var component = condition.Component;
-                if (condition.IsEnabled)
+                var component = condition.GetManagedReference();
+                if (condition.IsEnabled())
                 {
                     if (component is IActivatable activatableComponent && !activatableComponent.IsActive)
                     {
@@ -111,12 +111,12 @@ namespace LogicToolkit.StateMachines
             for (var i = 0; i < _Conditions.Count; ++i)
             {
                 var condition = _Conditions[i];
-                if (!condition.IsEnabled)
+                if (!condition.IsEnabled())
                 {
                     continue;
                 }
 
-                var component = condition.Component;
+                var component = condition.GetManagedReference();
                 if (component is IActivatable activatableComponent)
                 {
                     activatableComponent.IsActive = isActive;
@@ -149,12 +149,12 @@ namespace LogicToolkit.StateMachines
             for (var i = 0; i < _Conditions.Count; ++i)
             {
                 var condition = _Conditions[i];
-                if (!condition.IsEnabled)
+                if (!condition.IsEnabled())
                 {
                     continue;
                 }
 
-                var component = condition.Component;
+                var component = condition.GetManagedReference();
                 if (component is IActivatable activatableComponent && !activatableComponent.IsActive)
                 {
                     continue;

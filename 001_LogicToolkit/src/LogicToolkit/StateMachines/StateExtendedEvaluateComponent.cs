@@ -15,7 +15,7 @@ namespace LogicToolkit.StateMachines
 
         public void OnUpdate()
         {
-            if (ActiveNode is IEvaluator evaluator)
+            if (GetComponent() is IEvaluator evaluator)
             {
                 _Signal.Send(evaluator.Evaluate());
             }

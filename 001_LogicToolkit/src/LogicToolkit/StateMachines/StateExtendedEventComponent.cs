@@ -25,7 +25,7 @@ namespace LogicToolkit.StateMachines
             base.OnActivated();
             _Received = false;
             _SelfSending = false;
-            if (ActiveNode is IActionNotifier actionNotifier)
+            if (GetComponent() is IActionNotifier actionNotifier)
             {
                 actionNotifier.AddCompletedHandler(OnReceived);
             }
@@ -34,7 +34,7 @@ namespace LogicToolkit.StateMachines
         protected override void OnDeactivated()
         {
             base.OnDeactivated();
-            if (ActiveNode is IActionNotifier actionNotifier)
+            if (GetComponent() is IActionNotifier actionNotifier)
             {
                 actionNotifier.RemoveCompletedHandler(OnReceived);
             }
@@ -51,7 +51,7 @@ namespace LogicToolkit.StateMachines
 
         void IUpdateReceiver.OnUpdate()
         {
-            if (ActiveNode is IUpdateReceiver updateReceiver)
+            if (GetComponent() is IUpdateReceiver updateReceiver)
             {
                 _SelfSending = true;
                 try

@@ -19,7 +19,7 @@ namespace LogicToolkit.StateMachines
 
         public void OnUpdate()
         {
-            if (ActiveNode is ITaskExecutor taskExecutor)
+            if (GetComponent() is ITaskExecutor taskExecutor)
             {
                 switch (SafeInvokeExtensions.SafeInvoke(taskExecutor))
                 {

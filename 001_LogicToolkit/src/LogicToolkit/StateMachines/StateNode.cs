@@ -46,8 +46,8 @@ namespace LogicToolkit.StateMachines
             using var __pooledStack = StackPool<NodeRecord>.RentPooled(out var nodeStack);
             using var __pooledHashSet = HashSetPool<NodeRecord>.Get(out var visited);
             {
-                nodeStack.Push(Record);
-                visited.Add(Record);
+                nodeStack.Push(nodeRecord);
+                visited.Add(nodeRecord);
 
                 HashSet<SignalEvaluationNodeBase> unusedSignalEvaluationNodes = null;
                 if (resultResetUnusedNodes)
@@ -69,7 +69,7 @@ namespace LogicToolkit.StateMachines
                 while (nodeStack.Count > 0)
                 {
                     var eachNode = nodeStack.Pop();
-                    for (var portCount = eachNode.PortCount; portCount-- != 0;)
+                    for (var portCount = eachNode.PortCount(); portCount-- != 0;)
                     {
                         // Get a copy of current port count, in case a port has added during iteration
                         var port = eachNode.GetPort(portCount);
@@ -108,12 +108,12 @@ namespace LogicToolkit.StateMachines
                                 }
                                 if (inputPort is RerouteSignalPort reroutePort)
                                 {
-                                    outputPortStack.Push(reroutePort.OutputPort);
+                                    outputPortStack.Push(reroutePort.AsOutputPort());
                                     continue;
                                 }
 
                                 var nextGraphNode = inputPort.GetOwner();
-                                if (nextGraphNode.Node is not SignalEvaluationNodeBase nextSignalEvaluationNode)
+                                if (nextGraphNode.GetManagedReference() is not SignalEvaluationNodeBase nextSignalEvaluationNode)
                                 {
                                     continue;
                                 }
@@ -130,7 +130,7 @@ namespace LogicToolkit.StateMachines
                                 while (nextNodeContainer.Count > 0)
                                 {
                                     var nextNextNode = nextNodeContainer.Pop();
-                                    for (var targetVisitedCount = nextNextNode.PortCount; targetVisitedCount-- != 0;)
+                                    for (var targetVisitedCount = nextNextNode.PortCount(); targetVisitedCount-- != 0;)
                                     {
                                         var targetPort = nextNextNode.GetPort(targetVisitedCount);
                                         if (targetPort == inputPort || targetPort is not InputSignalPort targetInputPort)
@@ -158,7 +158,7 @@ namespace LogicToolkit.StateMachines
 
                                                 if (outputPort2 is RerouteSignalPort rerouteSignalPort)
                                                 {
-                                                    inputPortStack.Push(rerouteSignalPort.InputPort);
+                                                    inputPortStack.Push(rerouteSignalPort.AsInputPort());
                                                     continue;
                                                 }
 
@@ -175,7 +175,7 @@ namespace LogicToolkit.StateMachines
                                                 }
 
                                                 var signalEvaluationGraphNode = outputPort2.GetOwner();
-                                                if (signalEvaluationGraphNode.Node is not SignalEvaluationNodeBase signalEvaluationNode ||
+                                                if (signalEvaluationGraphNode.GetManagedReference() is not SignalEvaluationNodeBase signalEvaluationNode ||
                                                     visited.Contains(signalEvaluationGraphNode))
                                                 {
                                                     continue;
@@ -290,8 +290,8 @@ namespace LogicToolkit.StateMachines
         {
             base.OnActivated();
 
-            var record = Record;
-            for (var i = 0; i < record.PortCount; ++i)
+            var record = nodeRecord;
+            for (var i = 0; i < record.PortCount(); ++i)
             {
                 if (record.GetPort(i) is not OutputSignalPort outputPort)
                 {
@@ -308,12 +308,12 @@ namespace LogicToolkit.StateMachines
             for (var i = 0; i < _Components.Count; ++i)
             {
                 var mappedComponent = _Components[i];
-                if (!mappedComponent.IsEnabled)
+                if (!mappedComponent.IsEnabled())
                 {
                     continue;
                 }
 
-                var component = mappedComponent.Component;
+                var component = mappedComponent.GetManagedReference();
                 if (component is IActivatable activatableComponent)
                 {
                     activatableComponent.IsActive = true;
@@ -330,17 +330,17 @@ namespace LogicToolkit.StateMachines
                 EvaluateSignalEvaluations();
             }
 
-            if (!Player.IsActiveResponse)
+            if (!Player.GetIsStartingPlay())
             {
                 for (var i = 0; i < _Components.Count; ++i)
                 {
                     var mappedComponent = _Components[i];
-                    if (!mappedComponent.IsEnabled)
+                    if (!mappedComponent.IsEnabled())
                     {
                         continue;
                     }
 
-                    var component = mappedComponent.Component;
+                    var component = mappedComponent.GetManagedReference();
                     if (component is not ServiceExtendedActionComponent and IUpdateReceiver updateReceiver)
                     {
                         using var __component = PooledScope<NodeComponent>.Acquire(component);
@@ -361,8 +361,8 @@ namespace LogicToolkit.StateMachines
             for (var i = 0; i < _Components.Count; ++i)
             {
                 var mappedComponent = _Components[i];
-                var component = mappedComponent.Component;
-                if (mappedComponent.IsEnabled)
+                var component = mappedComponent.GetManagedReference();
+                if (mappedComponent.IsEnabled())
                 {
                     if (component is IActivatable activatableComponent && !activatableComponent.IsActive)
                     {
@@ -408,12 +408,12 @@ namespace LogicToolkit.StateMachines
             for (var i = 0; i < _Components.Count; ++i)
             {
                 var mappedComponent = _Components[i];
-                if (!mappedComponent.IsEnabled)
+                if (!mappedComponent.IsEnabled())
                 {
                     continue;
                 }
 
-                var component = mappedComponent.Component;
+                var component = mappedComponent.GetManagedReference();
                 if (component is IActivatable activatableComponent)
                 {
                     activatableComponent.IsActive = false;
@@ -429,12 +429,12 @@ namespace LogicToolkit.StateMachines
             for (var i = 0; i < _Components.Count; ++i)
             {
                 var mappedComponent = _Components[i];
-                if (!mappedComponent.IsEnabled)
+                if (!mappedComponent.IsEnabled())
                 {
                     continue;
                 }
 
-                var component = mappedComponent.Component;
+                var component = mappedComponent.GetManagedReference();
                 if (component is IActivatable activatableComponent && !activatableComponent.IsActive)
                 {
                     continue;

@@ -1,0 +1,10 @@
+namespace LogicToolkit
+{
+    /// <summary>
+    /// Marks an object that holds a blackboard.
+    /// </summary>
+    [IgnoreGenerator]
+    public interface IBlackboardHost
+    {
+    }
+}

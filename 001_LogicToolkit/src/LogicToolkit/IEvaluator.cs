@@ -1,0 +1,11 @@
+namespace LogicToolkit
+{
+    /// <summary>
+    /// A boolean condition.
+    /// </summary>
+    [IgnoreGenerator]
+    public interface IEvaluator
+    {
+        bool Evaluate();
+    }
+}

@@ -1,0 +1,10 @@
+namespace LogicToolkit
+{
+    /// <summary>
+    /// Marks an object that holds a graph: an asset or a player.
+    /// </summary>
+    [IgnoreGenerator]
+    public interface IGraphObject
+    {
+    }
+}

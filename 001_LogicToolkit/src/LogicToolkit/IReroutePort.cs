@@ -1,0 +1,10 @@
+namespace LogicToolkit
+{
+    /// <summary>
+    /// Marks the port of a reroute node, which is an input and an output at once.
+    /// </summary>
+    [IgnoreGenerator]
+    public interface IReroutePort
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace LogicToolkit
+{
+    /// <summary>
+    /// Kind flags of a node.
+    /// </summary>
+    [Flags]
+    public enum NodeAttributes
+    {
+        Unique = 1,
+        DontDelete = 2,
+    }
+}
