@@ -9,7 +9,7 @@ namespace Core
 {
 	[Serializable]
 	[IgnoreGenerator]
-	internal class ManagedReference<T0> : IIdentifiable<long>, ISerializationCallbackReceiver, IIdResolver
+	internal class ManagedReference<T0> : IIdentifiable<long>, ISerializationCallbackReceiver, IIdResolver, IValueSource<T0>
 		where T0 : class
 	{
 		[SerializeReference]
@@ -22,6 +22,8 @@ namespace Core
 		public long Id => _Id;
 
 		public T0 GetManagedReference() => _ManagedReferenceValue;
+
+		T0 IValueSource<T0>.GetValue() => _ManagedReferenceValue;
 		
 		protected void SetManagedReference(T0 value) => _ManagedReferenceValue = value;
 

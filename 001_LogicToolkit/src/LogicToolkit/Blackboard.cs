@@ -21,6 +21,8 @@ namespace LogicToolkit
       [SerializeField] private IdentifiedList<long, BlackboardEntry> _Variables =
          new IdentifiedList<long, BlackboardEntry>();
 
+      internal static string GetVariablesPropertyName() => nameof(_Variables);
+
       /// <summary>
       /// Gets the number of named variables in the blackboard.
       /// </summary>

@@ -42,6 +42,8 @@ namespace LogicToolkit
         [SerializeField]
         private GameObjectConstantType _ConstantType = GameObjectConstantType.Self;
 
+        internal static string GetTypePropertyName() => nameof(_ConstantType);
+
         [NonSerialized]
         private NodeGraph _NodeGraph;
 

@@ -10,6 +10,8 @@ namespace LogicToolkit
         [SerializeField]
         private FunctionDefinitionMap _EventDefinitions = new();
 
+        internal static string GetBlackboardPropertyName() => nameof(_EventDefinitions);
+
         internal static string InterfaceTitleKey()
         {
             return StringTable.GetString84();

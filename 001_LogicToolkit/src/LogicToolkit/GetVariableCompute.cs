@@ -15,6 +15,10 @@ namespace LogicToolkit
         [SerializeReference]
         private IOutputDataPort _Output;
 
+        internal static string DataPortPropertyName() => nameof(_Output);
+
+        internal static string GetVariablePropertyName() => nameof(_VariableReference);
+
         internal static string Category => StringTable.GetString97();
 
         internal static string Title => StringTable.GetString98();

@@ -31,6 +31,7 @@ namespace LogicToolkit
         private IdentifiedList<long, NodeGraphData> _Functions = new IdentifiedList<long, NodeGraphData>();
         [SerializeField]
         private Blackboard _Blackboard = new Blackboard();
+        internal static string GetBlackboardPropertyName() => nameof(_Blackboard);
         [SerializeField]
         private Blackboard _PrivateBlackboard = new Blackboard();
         [SerializeField]

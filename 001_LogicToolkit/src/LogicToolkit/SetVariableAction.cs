@@ -15,6 +15,10 @@ namespace LogicToolkit
         [SerializeReference]
         private InputFieldBase _Input;
 
+        internal static string DataPropertyName() => nameof(_Input);
+
+        internal static string GetVariablePropertyName() => nameof(_VariableReference);
+
         internal static string CategoryName => StringTable.GetString97();
 
         internal static string SetterTitle => StringTable.GetString99();
