@@ -21,7 +21,7 @@ namespace Connectors
         {
         }
 
-        protected override void OnConnected(Wire wire)
+        protected override void OnWireChanged(Wire wire)
         {
             var behaviorTreeWire = wire as BehaviorTreeWire;
             if (behaviorTreeWire != null)
@@ -105,7 +105,7 @@ namespace Connectors
             var previousColor = flowIndicatorColor;
             var isRunning = false;
             // When the graph is stopped the indicator is always white, whatever the last state.
-            if (CurrentGraph().PlayState == PlayState.Stopped)
+            if (CurrentGraph.PlayState == PlayState.Stopped)
             {
                 flowIndicatorColor = Color.white;
             }
@@ -142,7 +142,7 @@ namespace Connectors
             // the stopped state fade from the previous colour.
             if (isRunning)
             {
-                DragWire().SetFlowProgressColor(flowIndicatorColor);
+                DragWire.SetFlowProgressColor(flowIndicatorColor);
             }
             else
             {

@@ -16,9 +16,11 @@ internal abstract partial class DataPortConnectorBase : WirePortConnector, IData
     {
     }
 
+    protected abstract Type ResolveDataType();
+
     private protected override void OnInitialized()
     {
-        base.Initialize();
+        base.OnInitialized();
         InitializeDataType();
         // The order matters: subclasses set up their type source in InitializeDataType, and
         // ResolveDataType then reads it.
@@ -55,7 +57,7 @@ internal abstract partial class DataPortConnectorBase : WirePortConnector, IData
         {
             return true;
         }
-        else if (ComponentTypes.TypeConversion.CanConvert(sourceType, targetType))
+        else if (Core.NumericConversions.CanConvert(sourceType, targetType))
         {
             return true;
         }
@@ -94,7 +96,7 @@ internal abstract partial class DataPortConnectorBase : WirePortConnector, IData
         using UnityEngine.Pool.PooledObject<HashSet<long>> pooledSet = UnityEngine.Pool.CollectionPool<HashSet<long>, long>.Get(out HashSet<long> incompatibleWires);
         foreach (long wireId in EnumerateWireIds())
         {
-            graphEditor.GetGraphView().GetWirePortFields(wireId, out PortField fromField, out PortField toField);
+            graphEditor.GetGraphView().FindPortsForConnection(wireId, out PortField toField, out PortField fromField);
             // Wires with a missing end are skipped, not removed.
             if ((fromField is null) || (toField is null))
             {
@@ -127,7 +129,7 @@ internal abstract partial class DataPortConnectorBase : WirePortConnector, IData
         }
         // Any-type data ports accept any data port; other fields must be DataPort<T> with a
         // connectable T.
-        if (typeof(ComponentTypes.AnyDataPort).IsAssignableFrom(fieldType))
+        if (typeof(LogicToolkit.DataPortWithType).IsAssignableFrom(fieldType))
         {
             return true;
         }

@@ -16,7 +16,7 @@ namespace Connectors
     {
         ValueView portGetter;
 
-        protected override void OnWireConnected(Wire wire)
+        protected override void OnWireChanged(Wire wire)
         {
             if (wire is DataWire dataWire)
             {
@@ -47,12 +47,12 @@ namespace Connectors
                 this.portGetter.RegisterCallback<DetachFromPanelEvent>(OnPortGetterDetachFromPanel);
                 this.portGetter.RegisterCallback<GeometryChangedEvent>(OnPortGetterGeometryChanged);
                 // Created once and reused; later calls only rebind the value.
-                DragWire().Add(this.portGetter);
+                DragWire.Add(this.portGetter);
             }
             this.portGetter.BindValue(portGetter as IValueGetter);
         }
 
-        internal override void OnVisibilityChanged(bool playMode)
+        internal override void OnHoverStateChanged(bool playMode)
         {
             base.OnHoverStateChanged(playMode);
             if (!playMode)
@@ -64,7 +64,7 @@ namespace Connectors
                 return;
 
             isDataWirePortGetterPositionChanged = false;
-            if (CurrentWire() is DataWire dataWire && dataWire.Value is IOutputDataPort portGetter && portGetter.HasValue)
+            if (CurrentWire is DataWire dataWire && dataWire.Value is IOutputDataPort portGetter && portGetter.HasValue)
             {
                 OnDataWireInputFieldValueChanged(portGetter);
             }
@@ -72,27 +72,27 @@ namespace Connectors
         
         protected override void RefreshGraphView()
         {
-            if (CurrentGraph() == null)
+            if (CurrentGraph == null)
             {
                 return;
             }
             
             // Stopping play removes the value label and resets the color, so nothing from the last
             // run stays on screen.
-            if (CurrentGraph().PlayState == PlayState.Stop)
+            if (CurrentGraph.PlayState == PlayState.Stop)
             {
                 StopColorFade();
-                DragWire().SetColor(Color.white);
+                DragWire.SetColor(Color.white);
                 portGetter?.RemoveFromHierarchy();
                 portGetter = null;
                 isDataWirePortGetterPositionChanged = false;
             }
-            else if (CurrentWire() is DataWire dataWire)
+            else if (CurrentWire is DataWire dataWire)
             {
                 if (dataWire.Value is IOutputDataPort outputPort && outputPort.HasValue)
                 {
                     StartColorFade(Color.gray, Color.white);
-                    if (DragWire().visible)
+                    if (DragWire.visible)
                         OnDataWireInputFieldValueChanged(outputPort);
                     else
                         isDataWirePortGetterPositionChanged = true;
@@ -100,7 +100,7 @@ namespace Connectors
                 else
                 {
                     StopColorFade();
-                    DragWire().SetColor(Color.gray);
+                    DragWire.SetColor(Color.gray);
                     portGetter?.RemoveFromHierarchy();
                     portGetter = null;
                     isDataWirePortGetterPositionChanged = false;
@@ -116,14 +116,14 @@ namespace Connectors
         /// </summary>
         void OnPortGetterAttachToPanel(AttachToPanelEvent evt)
         {
-            DragWire().AddChangedCallback(UpdatePortGetterPosition);
-            DragWire().RegisterCallback<GeometryChangedEvent>(OnVisualWireGeometryChanged);
+            DragWire.AddChangedCallback(UpdatePortGetterPosition);
+            DragWire.RegisterCallback<GeometryChangedEvent>(OnVisualWireGeometryChanged);
         }
 
         void OnPortGetterDetachFromPanel(DetachFromPanelEvent evt)
         {
-            DragWire().RemoveChangedCallback(UpdatePortGetterPosition);
-            DragWire().UnregisterCallback<GeometryChangedEvent>(OnVisualWireGeometryChanged);
+            DragWire.RemoveChangedCallback(UpdatePortGetterPosition);
+            DragWire.UnregisterCallback<GeometryChangedEvent>(OnVisualWireGeometryChanged);
         }
 
         void OnVisualWireGeometryChanged(GeometryChangedEvent evt)
@@ -140,8 +140,8 @@ namespace Connectors
             // Midpoint of the wire ends, converted from graph view space into the label parent's
             // space and offset by half the label size to center it. For ends at (0,0) and (100,40)
             // with a 20x10 label, left is 40 and top is 15.
-            var center = (DragWire().GetInputPosition() + DragWire().GetOutputPosition()) / 2;
-            var graphView = EditorGraph().GetGraphView();
+            var center = (DragWire.GetInputPosition() + DragWire.GetOutputPosition()) / 2;
+            var graphView = EditorGraph.GetGraphView();
             center = graphView.ChangeCoordinatesTo(portGetter.parent, center);
             portGetter.style.left = center.x - portGetter.resolvedStyle.width / 2;
             portGetter.style.top = center.y - portGetter.resolvedStyle.height / 2;

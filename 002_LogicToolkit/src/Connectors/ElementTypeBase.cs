@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using LogicToolkit.Editors;
 using Metadata;
 using Reflection;
-using JSerializable = UnityEngine.SerializeReferenceAttribute;
+using JSerializable = UnityEngine.SerializeReference;
 
 namespace Connectors
 {
@@ -21,18 +21,16 @@ namespace Connectors
         /// Namespace and generic arguments are taken directly from the element type. _ElementType
         /// must not be null, or these throw.
         /// </summary>
-        public override string Namespace => _ElementType.Namespace;
+        public override string Namespace() => _ElementType.Namespace();
 
-        public override string Name
+        public override string Name()
         {
-            get
-            {
                 switch (__shortSpellingState)
                 {
                     case CacheState.Unset:
                         using (StringBuilderPool.Get(out var sb))
                         {
-                            sb.Append(_ElementType.Name);
+                            sb.Append(_ElementType.Name());
                             AppendSuffix(sb);
                             __shortSpellingValue = sb.ToString();
                             __shortSpellingState = CacheState.Setted;
@@ -43,19 +41,16 @@ namespace Connectors
                         break;
                 }
                 return __shortSpellingValue;
-            }
         }
 
-        public override string FullName
+        public override string FullName()
         {
-            get
-            {
                 // Unlike the other caches, this one records Null. If the element type's FullName
                 // is null, this FullName stays null from then on and is never recomputed.
                 switch (__cachedElementTypeFullNameState)
                 {
                     case CacheState.Unset:
-                        if (_ElementType.FullName == null)
+                        if (_ElementType.FullName() == null)
                         {
                             __cachedElementTypeFullNameValue = null;
                         }
@@ -63,7 +58,7 @@ namespace Connectors
                         {
                             // Otherwise the result is the same as Label, which is the element's
                             // label or full name followed by the suffix.
-                            __cachedElementTypeFullNameValue = ((INameProvider)this).Label;
+                            __cachedElementTypeFullNameValue = ((INameProvider)this).Label();
                         }
                         __cachedElementTypeFullNameState =
                             __cachedElementTypeFullNameValue == null ? CacheState.Null : CacheState.Setted;
@@ -73,13 +68,10 @@ namespace Connectors
                         break;
                 }
                 return __cachedElementTypeFullNameValue;
-            }
         }
 
-        string INameProvider.Label
+        string INameProvider.Label()
         {
-            get
-            {
                 switch (__assemblyOfFullNameSpellingState)
                 {
                     case CacheState.Unset:
@@ -90,11 +82,11 @@ namespace Connectors
                             // element "T*" gives "T**".
                             if (_ElementType is INameProvider middle)
                             {
-                                sb.Append(middle.Label);
+                                sb.Append(middle.Label());
                             }
                             else
                             {
-                                sb.Append(_ElementType.FullName);
+                                sb.Append(_ElementType.FullName());
                             }
                             AppendSuffix(sb);
 
@@ -107,10 +99,9 @@ namespace Connectors
                         break;
                 }
                 return __assemblyOfFullNameSpellingValue;
-            }
         }
 
-        public override bool IsGenericDefinition => _ElementType.IsGenericDefinition;
+        public override bool IsGenericDefinition() => _ElementType.IsGenericDefinition();
 
         public override ReflectedType ModifierType()
         {

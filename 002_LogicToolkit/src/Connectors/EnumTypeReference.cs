@@ -1,6 +1,6 @@
 using System;
 using Reflection;
-using JSerializable = UnityEngine.SerializeReferenceAttribute;
+using JSerializable = UnityEngine.SerializeReference;
 
 namespace Connectors
 {
@@ -16,26 +16,26 @@ namespace Connectors
         [JSerializable] internal ReflectedType _EnumUnderlyingType;
         internal bool genericDefinitionFlag;
 
-        public override bool IsPointer => isEnumFlag;
+        public override bool IsPointer() => isEnumFlag;
 
-        public override bool IsAbstract => arrayFlag;
+        public override bool IsAbstract() => arrayFlag;
 
         public override ReflectedType ReturnType()
         {
             return _EnumUnderlyingType;
         }
 
-        public override bool IsArray => true;
+        public override bool IsArray() => true;
 
-        public override bool IsNestedType => genericDefinitionFlag;
-        public override bool IsGenericType => IsNestedType;
+        public override bool IsNestedType() => genericDefinitionFlag;
+        public override bool IsGenericType() => IsNestedType();
 
         /// <summary>
         /// When genericDefinitionFlag is set, the element type is this same instance. A caller that
         /// walks element types must stop here, or it will loop forever.
         /// </summary>
         public override ReflectedType ElementType() => genericDefinitionFlag ? this : null;
-        public override bool IsGenericDefinition => genericDefinitionFlag;
+        public override bool IsGenericDefinition() => genericDefinitionFlag;
 
         public EnumTypeReference(string name, string space) : base(name, space)
         {

@@ -34,7 +34,7 @@ namespace Connectors
         /// with isRoot the entries sit at the top level with no prefix.
         /// </summary>
         void AddMenuItems(
-            Blackboard2.ReferenceTable events,
+            Internal.FunctionDefinitionMap events,
             bool isMyself,
             bool isMyAssetChild,
             LogicPlayerBase logicPlayer,
@@ -166,7 +166,7 @@ namespace Connectors
                             obj = go.GetComponent<LogicPlayerBase>();
                         }
 
-                        if (obj is ComponentTypes.GraphAsset controller)
+                        if (obj is Core.IControllerHost controller)
                         {
                             LogicPlayerBase behavior = obj as LogicPlayerBase;
                             // For a LogicPlayer the menu owner becomes its asset, while the
@@ -348,7 +348,7 @@ namespace Reflection
                     obj = go.GetComponent<LogicPlayerBase>();
                 }
 
-                if (obj is ComponentTypes.GraphAsset || obj is EventInterfaceAsset)
+                if (obj is Core.IControllerHost || obj is EventInterfaceAsset)
                 {
                     Assignor.MarkAssigned();
                 }
@@ -379,22 +379,22 @@ namespace Reflection
             UniqueId eventGUID,
             SerializedProperty property)
         {
-            Blackboard2.ReferenceTable map = null;
-            var eventInterface = owner as Blackboard2.IEventInterface;
+            Internal.FunctionDefinitionMap map = null;
+            var eventInterface = owner as Internal.INodeFactory;
             if (eventInterface != null)
             {
                 map = eventInterface.GetEvents();
             }
 
             if (map != null &&
-                map.TryGetValue(eventGUID, out Blackboard2.ReferenceEntry evt))
+                map.TryGetValue(eventGUID, out Internal.FunctionDefinition evt))
             {
                 SerializedProperty propertyListProp =
                     property.FindPropertyRelative(
                         InvokeEventAction.GetArgumentsFieldName());
                 SerializedProperty keyValuesProp = propertyListProp.FindPropertyRelative(
-                    Blackboard2.ReferenceMap<UniqueId, ComponentTypes.OutputValueData>.GetKeyValuesFieldName());
-                foreach (Blackboard2.ValueDefinition portDataDefinition in evt.GetPortDefinitions())
+                    Internal.IdentifiedList<UniqueId, Core.InputArgument>.GetKeyValuesFieldName());
+                foreach (Internal.ArgumentBase portDataDefinition in evt.GetPortDefinitions())
                 {
                     // Grows the array by one and uses the old size as the index of the new
                     // element.

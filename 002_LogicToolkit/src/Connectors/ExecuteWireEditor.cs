@@ -28,7 +28,7 @@ namespace Connectors
             outputPortOnAction = OnOutputPortOn;
         }
 
-        protected override void AssignWire(Wire aWire)
+        protected override void OnWireChanged(Wire aWire)
         {
             // Other wire types are ignored and nothing is subscribed.
             if (aWire is not ExecuteWire executeWire) return;
@@ -100,7 +100,7 @@ namespace Connectors
 
                     // Added to the overlay layer after its points are set; layout completes on
                     // attach if it could not run before.
-                    EditorGraph.DrawingSurface.GetOverlayLayer().Add(wireChip);
+                    EditorGraph.GetGraphView().GetOverlayLayer().Add(wireChip);
                 }
 
 
@@ -191,22 +191,22 @@ namespace Connectors
                 OnPlayStateChanged();
                 // A fade already running is only restarted if the final state differs from the one
                 // before this batch.
-                if (!IsColorFading || this.playState != previousPlayState)
+                if (!IsColorFading() || this.playState != previousPlayState)
                 {
                     RefreshGraphView();
                 }
             }
         }
 
-        private void OnStepChanged(List<Blackboard2.IStep> steps)
+        private void OnStepChanged(List<Internal.IBindable> steps)
         {
-            Blackboard2.IStep currentStep = steps.Last();
+            Internal.IBindable currentStep = steps.Last();
             OnStepChanged(currentStep);
         }
         /// <summary>
         /// Non-node steps and unknown node editors leave the overlay end where it is.
         /// </summary>
-        private void OnStepChanged(Blackboard2.IStep currentStep)
+        private void OnStepChanged(Internal.IBindable currentStep)
         {
             if (wireChip == null)
                 return;
@@ -221,7 +221,7 @@ namespace Connectors
                 PortField outputPort = null;
                 for (int i = 0; i < nodeEditor.GetNodeView().GetPortCount(); i++)
                 {
-                    var port = nodeEditor.GetNodeView().GetPortAt(i);
+                    var port = nodeEditor.GetNodeView().GetPort(i);
                     // The first input execute port of the step becomes the overlay end.
                     if (port.PortConnector.FieldType == typeof(InputExecutePort))
                     {
@@ -266,7 +266,7 @@ namespace Connectors
         {
             if (wireChip != null)
             {
-                var drawingSurface = EditorGraph.DrawingSurface;
+                var drawingSurface = EditorGraph.GetGraphView();
 
                 var portConnector = outputPort.PortConnector;
                 var point = drawingSurface.ResolvePortAnchor(outputPort);
@@ -318,7 +318,7 @@ namespace Connectors
              StartColorFade(previousColor, inputPortColor);
         }
 
-        public override bool CanConnectPorts(PortConnector aPortConnector, PortType aPortType, PortConnector wireConnector, Type fieldType)
+        public override bool CanConnect(PortConnector aPortConnector, PortType aPortType, PortConnector wireConnector, Type fieldType)
         {
             // The base rule takes precedence; transition checks are only tried when it refuses.
             if (base.CanConnect(aPortConnector, aPortType, wireConnector, fieldType))

@@ -80,7 +80,7 @@ namespace Connectors
                         string path = MenuPathUtility.Combine(FunctionMenuPath, graph.Name);
                         // Function graphs embedded in the controller are referenced by graph id,
                         // while asset graphs below are referenced by the asset.
-                        var graphReference = new Blackboard2.FunctionGraphReference(graph.Id);
+                        var graphReference = new Internal.FunctionGraphReference(graph.Id);
                         var assignor = new FunctionFieldAssignor
                         {
                             Editor = GraphEditor,
@@ -122,7 +122,7 @@ namespace Connectors
                     string path = MenuPathUtility
                         .Combine(FunctionMenuPath, GraphAssetField.GetAssetLabel(asset));
 
-                    var graphReference = new Blackboard2.FunctionGraphReference(asset);
+                    var graphReference = new Internal.FunctionGraphReference(asset);
                     var assignor = new FunctionFieldAssignor
                     {
                         Editor = GraphEditor,
@@ -155,7 +155,7 @@ namespace Connectors
             Type dataType = dataPortConnector.DataType;
             if (portType == PortType.Output)
             {
-                foreach (Blackboard2.ValueDefinition parameter in functionGraph.GetInputParameters()._Parameters)
+                foreach (Internal.ArgumentBase parameter in functionGraph.GetInputParameters()._Parameters)
                 {
                     if (DataPortConnectorBase.CanConnectTypes(dataType, parameter.GetValueType()))
                     {
@@ -165,7 +165,7 @@ namespace Connectors
             }
             else
             {
-                foreach (Blackboard2.ValueDefinition parameter in functionGraph.GetOutputParameters()._Parameters)
+                foreach (Internal.ArgumentBase parameter in functionGraph.GetOutputParameters()._Parameters)
                 {
                     if (DataPortConnectorBase.CanConnectTypes(parameter.GetValueType(), dataType))
                     {

@@ -17,8 +17,8 @@ namespace Connectors
     internal class EventRecord : MemberInfoBase
     {
         private EventAttributes _Attributes;
-        private ReflectedType _EventHandlerType;
-        private bool _IsEventEnabled;
+        internal ReflectedType _EventHandlerType;
+        internal bool _IsEventEnabled;
 
         public EventAttributes EventAttributes
         {
@@ -28,7 +28,7 @@ namespace Connectors
 
         public ReflectedType EventHandlerType => _EventHandlerType;
 
-        public override bool IsEventEnabled => _IsEventEnabled;
+        public override bool IsVisible() => _IsEventEnabled;
     }
 
     /// <summary>
@@ -39,7 +39,7 @@ namespace Connectors
     internal class FieldRecord : MemberInfoBase
     {
         private FieldAttributes _Attributes;
-        private ReflectedType _FieldType;
+        internal ReflectedType _FieldType;
 
         public FieldAttributes FieldAttributes
         {
@@ -68,7 +68,7 @@ namespace Connectors
         /// <summary>
         /// The remaining members test single flag bits, so any other bits set do not affect them.
         /// </summary>
-        public override bool IsStatic => (FieldAttributes & FieldAttributes.Static) != 0;
+        public override bool IsVisible() => (FieldAttributes & FieldAttributes.Static) != 0;
 
         public bool IsInitOnly => (FieldAttributes & FieldAttributes.InitOnly) != 0;
 

@@ -35,7 +35,7 @@ namespace Connectors
         /// For collection fields it grows the array by one but always writes element 0, so the new
         /// component sits in the first slot, not the last.
         /// </summary>
-        protected override SerializedProperty ResolveTargetProperty2(SerializedProperty editComponentsProperty)
+        protected override SerializedProperty ResolveSourceProperty(SerializedProperty editComponentsProperty)
         {
             SerializedProperty itemProperty = editComponentsProperty.FindPropertyRelative(TargetFieldName);
             if (IsArray)
@@ -53,7 +53,7 @@ namespace Connectors
                 link.SetManagedReferenceIdWithoutNotify(true);
                 link.GoToManagedReferenceFieldValue(true);
 
-                var extProp = link.ReferenceProperty();
+                var extProp = link.ReferenceProperty;
                 linkObj = PooledPropertyEditor<ComponentItem>.Get(extProp.FindPropertyRelative(ExtendedComponent.ComponentFieldName()));
             }
 
@@ -68,7 +68,7 @@ namespace Connectors
             // the declared values.
             if (ItemType == typeof(ComputeNode))
             {
-                var attr = ComponentTypes.AttributeLookup.GetCustomAttribute<DefaultRecomputeModeAttribute>(ComponentType);
+                var attr = Core.AttributeCache.GetCustomAttribute<DefaultRecomputeModeAttribute>(ComponentType);
                 if (attr != null)
                 {
                     var recomputeProp = editComponentsProperty.FindPropertyRelative(ComputeNode.RecomputeModeFieldName());
@@ -76,11 +76,11 @@ namespace Connectors
                 }
             }
 
-            return linkObj.ReferenceProperty();
+            return linkObj.ReferenceProperty;
         }
 
         /// <summary>
-        /// Mirrors the layout from ResolveTargetProperty2: element 0 for arrays, and the wrapper's
+        /// Mirrors the layout from ResolveSourceProperty: element 0 for arrays, and the wrapper's
         /// inner component when FindComponentType returns a type.
         /// </summary>
         void GetDefPropertyAndFieldType(SerializedProperty editComponentsProperty, out SerializedProperty item, out SerializedProperty itemLink, out Type fieldType)
@@ -102,7 +102,7 @@ namespace Connectors
             }
         }
 
-        protected override SerializedProperty ResolveInnerProperty(SerializedProperty editComponentsProperty)
+        protected override SerializedProperty ResolveTargetProperty(SerializedProperty editComponentsProperty)
         {
             GetDefPropertyAndFieldType(editComponentsProperty, out var item, out var itemLink, out var fieldType);
             return item;
@@ -113,13 +113,13 @@ namespace Connectors
         /// nothing is assignable, it falls back to the wrapped component, then the plain item,
         /// without the filter.
         /// </summary>
-        protected override SerializedProperty ResolveAssignedProperty (FieldAssignor assignor, SerializedProperty defProperty, out Func<FieldInfo, bool> ignore)
+        protected override SerializedProperty ResolveAssignorProperty (FieldAssignor assignor, SerializedProperty defProperty, out Func<FieldInfo, bool> ignore)
         {
             ignore = null;
             if (fieldHandler != null)
             {
-                fieldHandler.ApplyTargetType(ComponentType);
-                if (fieldHandler.IsEnabled())
+                fieldHandler.TargetType = ComponentType;
+                if (fieldHandler.IsEnabled)
                 {
                     ignore = fieldHandler.IsFieldSupported;
                 }

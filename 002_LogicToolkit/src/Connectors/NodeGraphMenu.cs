@@ -265,7 +265,7 @@ namespace Connectors
         {
             // The click arrives in window coordinates, so it is converted to view space before the
             // paste position is used.
-            Vector2 localVec = graphView.WindowPosToViewPos(_position);
+            Vector2 localVec = graphView.WorldToContent(_position);
             graphEditor.PasteNodes(localVec);
         }
         void CreateMenu(Vector2 _position)
@@ -280,7 +280,7 @@ namespace Connectors
             // created; _position is captured and converted to view space only when the call runs.
             EditorApplication.delayCall += () =>
             {
-                Vector2 localVec = graphView.WindowPosToViewPos(_position);
+                Vector2 localVec = graphView.WorldToContent(_position);
                 graphEditor.CreateGroupAround(localVec);
             };
         }
@@ -290,7 +290,7 @@ namespace Connectors
             // Deferred the same way as CreateGroupMenu.
             EditorApplication.delayCall += () =>
             {
-                Vector2 localVec = graphView.WindowPosToViewPos(_position);
+                Vector2 localVec = graphView.WorldToContent(_position);
                 graphEditor.CreateCommentAt(localVec);
             };
         }

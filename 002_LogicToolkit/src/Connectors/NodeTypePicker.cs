@@ -66,7 +66,7 @@ namespace Connectors
         /// <summary>
         /// The list counts as narrowed when at least one allowed script kind is deselected.
         /// </summary>
-        public override bool IsNarrowed() => base.IsNarrowed() || (GetFilters() & allowedFilters) != allowedFilters;
+        public override bool IsNarrowed => base.IsNarrowed || (GetFilters() & allowedFilters) != allowedFilters;
 
         public ScriptTypeFilterField(TypeFilters initialtypeFilters, AssemblySources assemblySources, ScriptTypeFilters initialScriptTypeFilters) : base(initialtypeFilters, assemblySources)
         {
@@ -84,7 +84,7 @@ namespace Connectors
             }
             // The script-kind selector is only shown when more than one kind is allowed, since a
             // single choice leaves nothing to pick.
-            if (ComponentTypes.EnumExtensions.Cardinality(allowedFilters) > 1)
+            if (Core.EnumHelper.Cardinality(allowedFilters) > 1)
             {
                 var enumField = new EnumFlagsField2<ScriptTypeFilters>(L10n.Tr(Localization.StringTable.GetString701()), allowedFilters);
                 enumField.RegisterValueChangedCallback(HandleScriptChanged);
@@ -131,7 +131,7 @@ namespace PropertyDrawers
         {
             var interim = new Dictionary<Type, List<Type>>();
 
-            var sortedDataPortSerializers = TypeCache.GetTypesDerivedFrom<Blackboard2.IDataPortSerializer>();
+            var sortedDataPortSerializers = TypeCache.GetTypesDerivedFrom<Internal.IValueProvider>();
             foreach (var serialzier in sortedDataPortSerializers)
             {
                 // Abstract types and closed generic types are skipped, so open generic definitions
@@ -176,7 +176,7 @@ namespace PropertyDrawers
             // The field lookup is assumed to succeed, and the field must carry ReturnTypeAttribute
             // to be registered.
             var field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            var returnAttribute = field.GetCustomAttribute<Blackboard2.ReturnTypeAttribute>();
+            var returnAttribute = field.GetCustomAttribute<Internal.TargetTypeAttribute>();
             if (returnAttribute is not null)
             {
                 dataPortType = returnAttribute.TargetType;
@@ -193,7 +193,7 @@ namespace PropertyDrawers
         /// Returns each graph type that has at least one serializer the binding supports; break
         /// stops checking the rest of the serializers for that type.
         /// </summary>
-        public static HashSet<Type> GetTypesAccepting(FieldBinding serializedAttribute)
+        public static HashSet<Type> GetTypesAccepting(global::Reflection.FieldBinding serializedAttribute)
         {
             var filteredList = new HashSet<Type>();
             foreach (var kvp in _reverseLookup)

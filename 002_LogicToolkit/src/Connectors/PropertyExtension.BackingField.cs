@@ -46,7 +46,7 @@ namespace Connectors
 		/// <summary>
 		/// Reports the stored flag only; no default value itself is kept here.
 		/// </summary>
-		public override bool HasDefaultValue() => _HasDefaultValue;
+		public override bool IsVisible() => _HasDefaultValue;
 
 	}
 }

@@ -34,7 +34,7 @@ namespace Connectors
         /// under the owner's name, using the GameObject name for components.
         /// </summary>
         private void AddMenuItems(
-            Blackboard2.ReferenceTable events,
+            Internal.FunctionDefinitionMap events,
             UnityEngine.Object owner)
         {
             // An empty table adds no submenu.
@@ -124,22 +124,22 @@ namespace Connectors
             UniqueId eventGUID,
             SerializedProperty property)
         {
-            Blackboard2.ReferenceTable map = null;
-            var eventInterface = owner as Blackboard2.IEventInterface;
+            Internal.FunctionDefinitionMap map = null;
+            var eventInterface = owner as Internal.INodeFactory;
             if (eventInterface != null)
             {
                 map = eventInterface.GetEvents();
             }
 
             if (map != null &&
-                map.TryGetValue(eventGUID, out Blackboard2.ReferenceEntry evt))
+                map.TryGetValue(eventGUID, out Internal.FunctionDefinition evt))
             {
                 SerializedProperty propertyListProp =
                     property.FindPropertyRelative(
                         ReceiveEventComponent.GetArgumentsFieldName());
                 SerializedProperty keyValuesProp = propertyListProp.FindPropertyRelative(
-                    Blackboard2.ReferenceMap<UniqueId, ComponentTypes.InputPortData>.GetKeyValuesFieldName());
-                foreach (Blackboard2.ValueDefinition portDataDefinition in evt.GetPortDefinitions())
+                    Internal.IdentifiedList<UniqueId, Core.OutputArgument>.GetKeyValuesFieldName());
+                foreach (Internal.ArgumentBase portDataDefinition in evt.GetPortDefinitions())
                 {
                     // Grows the array by one and uses the old size as the index of the new
                     // element.

@@ -15,25 +15,20 @@ namespace Connectors
         string _namespace;
         string _fullNameSpellingValue;
 
-        public override string Name => _name;
+        public override string Name() => _name;
 
-        public override string Namespace
+        public override string Namespace()
         {
-            get
-            {
                 // When IsInterface is set, the namespace comes from the declaring type. _namespace
                 // is then ignored.
-                if (IsInterface)
-                    return _DeclaringType.Namespace;
+                if (IsInterface())
+                    return _DeclaringType.Namespace();
 
                 return _namespace;
-            }
         }
 
-        public override string FullName
+        public override string FullName()
         {
-            get
-            {
                 switch (_fullNameSpellingState)
                 {
                     // A nested type's full name joins the declaring type's full name with '+', as
@@ -42,18 +37,18 @@ namespace Connectors
                     case CacheState.Unset:
                         using (StringBuilderPool.Get(out var sb))
                         {
-                            if (IsInterface)
+                            if (IsInterface())
                             {
-                                sb.Append(DeclaringType.FullName);
+                                sb.Append(DeclaringType().FullName());
                                 sb.Append('+');
                             }
-                            else if (!string.IsNullOrEmpty(Namespace))
+                            else if (!string.IsNullOrEmpty(Namespace()))
                             {
-                                sb.Append(Namespace);
+                                sb.Append(Namespace());
                                 sb.Append('.');
                             }
 
-                            sb.Append(Name);
+                            sb.Append(Name());
 
                             _fullNameSpellingValue = sb.ToString();
                             _fullNameSpellingState = CacheState.Setted;
@@ -68,7 +63,6 @@ namespace Connectors
                 }
 
                 return _fullNameSpellingValue;
-            }
         }
 
         CacheState _fullNameSpellingState = CacheState.Unset;

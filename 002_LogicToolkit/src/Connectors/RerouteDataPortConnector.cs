@@ -26,7 +26,7 @@ internal partial class RerouteDataPortConnector : RerouteConnector, IDataPortCon
         }
     }
 
-    private protected override void InitializeReroute()
+    private protected override void OnInitialized()
     {
         // Base initialization runs before typeProperty is created, and UpdateDataType needs
         // typeProperty.
@@ -72,13 +72,13 @@ internal partial class RerouteDataPortConnector : RerouteConnector, IDataPortCon
     /// These rules are the same as in DataPortConnectorBase.CanConnectWireType: any-type data ports
     /// pass, and otherwise only DataPort&lt;T&gt; with a connectable T passes.
     /// </summary>
-    internal override bool IsPortCompatible(Type fieldType, PortType portType)
+    internal override bool CanConnectWireType(Type fieldType, PortType portType)
     {
         if (!base.CanConnectWireType(fieldType, portType))
         {
             return false;
         }
-        if (typeof(ComponentTypes.AnyDataPort).IsAssignableFrom(fieldType))
+        if (typeof(LogicToolkit.DataPortWithType).IsAssignableFrom(fieldType))
         {
             return true;
         }

@@ -39,11 +39,11 @@ namespace Connectors
 		/// <summary>
 		/// Reads the value from the serialized property.
 		/// </summary>
-		protected override T ReadValue3()
+		protected override T ReadValue()
 		{
 			// Starts from the current Value so that any property kind or T that no case matches
 			// leaves the value unchanged instead of resetting it.
-			var currentValue = Value;
+			var currentValue = Value();
 			switch (property.propertyType)
 			{
 				// Each case reinterprets in place with UnsafeUtility.As, which is only sound
@@ -129,7 +129,7 @@ namespace Connectors
 				case SerializedPropertyNumericType.Int8: if (underlyingType == typeof(sbyte)) { var intValue = (sbyte)property.intValue; value = (Enum)Enum.ToObject(enumType, intValue); } break;
 				// A numeric kind outside the eight integer widths returns the current Value
 				// unchanged.
-				default: return Value;
+				default: return Value();
 			}
 			// If the width check failed value is still null, so a mismatch yields a null Enum
 			// rather than the previous value.
@@ -156,7 +156,7 @@ namespace Connectors
 				case SerializedPropertyNumericType.UInt8: if (underlyingType == typeof(byte)) { var value = (byte)property.uintValue; return UnsafeUtility.As<byte, T>(ref value); } break;
 				case SerializedPropertyNumericType.Int8: if (underlyingType == typeof(sbyte)) { var value = (sbyte)property.intValue; return UnsafeUtility.As<sbyte, T>(ref value); } break;
 			}
-			return Value;
+			return Value();
 		}
 		/// <summary>
 		/// Writes the value back to the serialized property and applies the modification.

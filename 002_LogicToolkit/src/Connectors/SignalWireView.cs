@@ -19,7 +19,7 @@ namespace Connectors
         private bool isOpen;
         private Color color = Color.white;
 
-        protected override void Attach(Wire builder)
+        protected override void OnWireChanged(Wire builder)
         {
             if (builder is SignalWire wire)
             {
@@ -135,7 +135,7 @@ namespace Connectors
             var oldColor = color;
 
             var isDirty = false;
-            if (CurrentGraph().PlayState == PlayState.Editor)
+            if (CurrentGraph.PlayState == PlayState.Editor)
             {
                 color = Color.white;
                 isDirty = true;
@@ -172,7 +172,7 @@ namespace Connectors
 
             if (isDirty)
             {
-                DragWire().SetColor(color);
+                DragWire.SetColor(color);
             }
             else
             {

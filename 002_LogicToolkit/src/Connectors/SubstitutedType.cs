@@ -217,9 +217,9 @@ namespace Connectors
                 {
                     var p = plist[i];
                     var pn = new ParameterModel();
-                    pn.Name(p.Name());
-                    pn.Attributes(p.Attributes());
-                    pn._ParameterType = GetMetadataCache().VisitGenericType(p.ParameterType(), _GenericArguments);
+                    pn.Name = p.Name;
+                    pn.Attributes = p.Attributes;
+                    pn._ParameterType = GetMetadataCache().VisitGenericType(p.ParameterType, _GenericArguments);
                     pn._CustomAttributes = p._CustomAttributes;
                     pn._Member = deang;
                     arr[i] = pn;
@@ -247,10 +247,10 @@ namespace Connectors
             tm.SetPartial(method.IsPartial());
             if (ret != null)
             {
-                var newret = GetMetadataCache().VisitGenericType(ret.ParameterType(), _GenericArguments);
+                var newret = GetMetadataCache().VisitGenericType(ret.ParameterType, _GenericArguments);
                 var pn = new ParameterModel();
-                pn.Name(ret.Name());
-                pn.Attributes(ret.Attributes());
+                pn.Name = ret.Name;
+                pn.Attributes = ret.Attributes;
                 pn._ParameterType = newret;
                 pn._Member = tm;
                 pn._CustomAttributes = ret._CustomAttributes;
@@ -303,12 +303,12 @@ namespace Connectors
                     for (int i = 0; i < origfields.Count; i++)
                     {
                         var origfield = origfields[i];
-                        var newtype = GetMetadataCache().VisitGenericType(origfield.FieldType(), _GenericArguments);
+                        var newtype = GetMetadataCache().VisitGenericType(origfield.FieldType, _GenericArguments);
                         var newfieldinfo = new FieldRecord();
                         newfieldinfo.SetMetadataCache(GetMetadataCache());
                         newfieldinfo.SetName(origfield.GetName());
                         newfieldinfo._DeclaringType = this;
-                        newfieldinfo.SetFieldAttributes(origfield.FieldAttributes());
+                        newfieldinfo.SetFieldAttributes(origfield.FieldAttributes);
                         // Custom attributes are copied into a new array here, while the other
                         // member kinds share the definition's array.
                         newfieldinfo._CustomAttributes = System.Linq.Enumerable.ToArray(origfield.GetCustomAttributes());
@@ -392,11 +392,11 @@ namespace Connectors
                         newevent.SetName(origevent.GetName());
                         newevent._DeclaringType = this;
                         newevent._CustomAttributes = origevent._CustomAttributes;
-                        newevent.SetEventAttributes(origevent.EventAttributes());
+                        newevent.SetEventAttributes(origevent.EventAttributes);
                         // The handler type is substituted like a field type, so an event on an
                         // open delegate gets the concrete delegate.
-                        newevent._EventHandlerType = GetMetadataCache().VisitGenericType(origevent.EventHandlerType(), _GenericArguments);
-                        newevent._IsVisible = origevent.IsVisible();
+                        newevent._EventHandlerType = GetMetadataCache().VisitGenericType(origevent.EventHandlerType, _GenericArguments);
+                        newevent._IsEventEnabled = origevent.IsVisible();
                         _Events[i] = newevent;
                     }
                 }
@@ -449,7 +449,7 @@ namespace Connectors
                         newproperty.SetCanWrite(origproperty.CanWrite());
                         newproperty._GetMethod = newget;
                         newproperty._SetMethod = newset;
-                        newproperty._IsVisible = origproperty.IsVisible();
+                        newproperty._HasDefaultValue = origproperty.IsVisible();
                         _Properties[i] = newproperty;
                     }
                 }

@@ -19,7 +19,7 @@ namespace Connectors
         private Color color = Color.white;
         private bool isHot;
 
-        protected override void OnWireAttached(Wire wire)
+        protected override void OnWireChanged(Wire wire)
         {
             if (wire is not TransitionWire transitionWire)
             {
@@ -39,7 +39,7 @@ namespace Connectors
                 return;
             }
 
-            // Must mirror the subscription in OnWireAttached, or the handler keeps firing for a
+            // Must mirror the subscription in OnWireChanged, or the handler keeps firing for a
             // wire that has left the graph.
             BoolListenerRegistry.UnsubscribeFromBools(transitionWire, ActiveChanged);
         }
@@ -94,7 +94,7 @@ namespace Connectors
             var oldColor = color;
             var changedColor = false;
             // In edit mode every wire is plain white, whatever its history says.
-            if (CurrentGraph().PlayState == PlayState.Edit)
+            if (CurrentGraph.PlayState == PlayState.Edit)
             {
                 color = Color.white;
                 changedColor = true;
@@ -120,7 +120,7 @@ namespace Connectors
             // previous colour.
             if (changedColor)
             {
-                DragWire().SetWireColor(color);
+                DragWire.SetWireColor(color);
             }
             else
             {
@@ -128,7 +128,7 @@ namespace Connectors
             }
         }
 
-        public override bool CanConnectPorts(PortConnector newConnector, PortType draggedType, PortConnector otherConnector,
+        public override bool CanConnect(PortConnector newConnector, PortType draggedType, PortConnector otherConnector,
             Type wireType)
         {
             // The base rules win; the path check below only widens what may connect.
@@ -146,12 +146,12 @@ namespace Connectors
             // end swap with draggedType.
             var start = draggedType == PortType.Execution ? newConnector : otherConnector;
             var end = draggedType == PortType.Execution ? otherConnector : newConnector;
-            if (!EditorGraph().TryGetNodeSource(start.Property, out var from))
+            if (!EditorGraph.TryGetNodeEditorFromProperty(start.Property, out var from))
             {
                 return false;
             }
 
-            if (!EditorGraph().TryGetNodeSource(end.Property, out var to))
+            if (!EditorGraph.TryGetNodeEditorFromProperty(end.Property, out var to))
             {
                 return false;
             }
@@ -172,19 +172,19 @@ namespace Connectors
             }
 
             PortTooltipController targetValueExecute = null;
-            if (newWire.PortValueType() == typeof(ExecuteWire))
+            if (newWire.PortValueType == typeof(ExecuteWire))
             {
                 targetValueExecute = newWire;
             }
             else
             {
-                var firstNodeStart = newWire.OutputPortField().RootNode.NodeEditor;
+                var firstNodeStart = newWire.OutputPortField.RootNode.NodeEditor;
                 using var
                     targetValueSourcesPool =
                         UnityEngine.Pool.CollectionPool<HashSet<NodeEditor>, NodeEditor>.Get(out var targetValueSources);
                 // The wire's own input node is marked as visited so the search from the output
                 // node does not walk back through it.
-                targetValueSources.Add(newWire.InputPortField().RootNode.NodeEditor);
+                targetValueSources.Add(newWire.InputPortField.RootNode.NodeEditor);
                 targetValueExecute = TransitionalConnector.FindExecuteWire(firstNodeStart, null, false, targetValueSources, out _);
             }
 

@@ -28,7 +28,7 @@ namespace Connectors
 		internal static PortTooltipController? FindExecuteWire(NodeEditor nodeEditor, PortConnector portConnector, bool searchOutput, HashSet<NodeEditor> visitedNodeEditors, out int executeConnectionCount)
 		{
 			executeConnectionCount = 0;
-			using var pooledObject = Blackboard2.StackPool<(NodeEditor, bool)>.Get(out Stack<(NodeEditor, bool)> nodeEditorStack);
+			using var pooledObject = Internal.StackPool<(NodeEditor, bool)>.Get(out Stack<(NodeEditor, bool)> nodeEditorStack);
 			nodeEditorStack.Push((nodeEditor, searchOutput));
 			// The start node is marked visited so a cycle back to it does not push it again.
 			visitedNodeEditors.Add(nodeEditor);
@@ -37,9 +37,9 @@ namespace Connectors
 			while (nodeEditorStack.Count > 0)
 			{
 				(NodeEditor currentNodeEditor, bool currentSearchOutput) = nodeEditorStack.Pop();
-				for (int i = 0; i < currentNodeEditor.GetNodeView().GetElementCount(); ++i)
+				for (int i = 0; i < currentNodeEditor.GetNodeView().GetPortCount(); ++i)
 				{
-					PortField connectorElement = currentNodeEditor.GetNodeView().GetPortField(i);
+					PortField connectorElement = currentNodeEditor.GetNodeView().GetPort(i);
 
 					// The port being connected is skipped, so its own current wires do not count.
 					if (ReferenceEquals(portConnector, connectorElement.PortConnector))
@@ -56,13 +56,13 @@ namespace Connectors
 							for (int j = 0; j < outputWiresInstanceIds.Length; ++j)
 							{
 								long outputWireInstanceId = outputWiresInstanceIds[j];
-								if (currentNodeEditor.GraphEditor.TryGetWireEditor(outputWireInstanceId, out PortTooltipController? wireEditor) && typeof(TransitionalWire).IsAssignableFrom(wireEditor.PortValueType()))
+								if (currentNodeEditor.GraphEditor.TryGetWireEditor(outputWireInstanceId, out PortTooltipController? wireEditor) && typeof(TransitionalWire).IsAssignableFrom(wireEditor.PortValueType))
 								{
-									PortField destinationPortField = wireEditor.InputPortField();
+									PortField destinationPortField = wireEditor.InputPortField;
 									// A node is pushed only the first time it is added to the set,
 									// which bounds the walk on cyclic graphs.
-									if (visitedNodeEditors.Add(destinationPortField.GetNodeView().GetOwner()))
-										nodeEditorStack.Push((destinationPortField.GetNodeView().GetOwner(), true));
+									if (visitedNodeEditors.Add(destinationPortField.GetNodeView().GetEditor()))
+										nodeEditorStack.Push((destinationPortField.GetNodeView().GetEditor(), true));
 								}
 							}
 						}
@@ -76,17 +76,17 @@ namespace Connectors
 							if (currentNodeEditor.GraphEditor.TryGetWireEditor(inputWireInstanceId, out PortTooltipController? wireEditor))
 							{
 								// Find execute wire
-								if (typeof(ExecuteWire).IsAssignableFrom(wireEditor.PortValueType()))
+								if (typeof(ExecuteWire).IsAssignableFrom(wireEditor.PortValueType))
 								{
 									executeWireEditor = wireEditor;
 
 									++executeConnectionCount;
 								}
-								else if (typeof(TransitionalWire).IsAssignableFrom(wireEditor.PortValueType()))
+								else if (typeof(TransitionalWire).IsAssignableFrom(wireEditor.PortValueType))
 								{
-									PortField sourcePortField = wireEditor.OutputPortField();
-									if (visitedNodeEditors.Add(sourcePortField.GetNodeView().GetOwner()))
-										nodeEditorStack.Push((sourcePortField.GetNodeView().GetOwner(), false));
+									PortField sourcePortField = wireEditor.OutputPortField;
+									if (visitedNodeEditors.Add(sourcePortField.GetNodeView().GetEditor()))
+										nodeEditorStack.Push((sourcePortField.GetNodeView().GetEditor(), false));
 								}
 							}
 						}
@@ -106,16 +106,16 @@ namespace Connectors
 			if (nodeEditors.Contains(nodeEditor))
 				return true;
 
-			using var pooledObject = Blackboard2.StackPool<NodeEditor>.Get(out Stack<NodeEditor> nodeEditorStack);
+			using var pooledObject = Internal.StackPool<NodeEditor>.Get(out Stack<NodeEditor> nodeEditorStack);
 			using var hashSetPooledObject = CollectionPool<HashSet<NodeEditor>, NodeEditor>.Get(out HashSet<NodeEditor> visitedNodeEditors);
 			nodeEditorStack.Push(nodeEditor);
 			visitedNodeEditors.Add(nodeEditor);
 			while (nodeEditorStack.Count > 0)
 			{
 				NodeEditor currentNodeEditor = nodeEditorStack.Pop();
-				for (int i = 0; i < currentNodeEditor.GetNodeView().GetElementCount(); ++i)
+				for (int i = 0; i < currentNodeEditor.GetNodeView().GetPortCount(); ++i)
 				{
-					PortField connectorElement = currentNodeEditor.GetNodeView().GetPortField(i);
+					PortField connectorElement = currentNodeEditor.GetNodeView().GetPort(i);
 
 					Type portFieldType = connectorElement.PortConnector.FieldType;
 					if (typeof(TransitionalPort).IsAssignableFrom(portFieldType) || typeof(RerouteTransitionalPort).IsAssignableFrom(portFieldType))
@@ -126,10 +126,10 @@ namespace Connectors
 							long inputWireInstanceId = inputWiresInstanceIds[j];
 							if (currentNodeEditor.GraphEditor.TryGetWireEditor(inputWireInstanceId, out PortTooltipController? wireEditor))
 							{
-								if (typeof(ExecuteWire).IsAssignableFrom(wireEditor.PortValueType()) || typeof(TransitionalWire).IsAssignableFrom(wireEditor.PortValueType()))
+								if (typeof(ExecuteWire).IsAssignableFrom(wireEditor.PortValueType) || typeof(TransitionalWire).IsAssignableFrom(wireEditor.PortValueType))
 								{
-									PortField sourcePortField = wireEditor.OutputPortField();
-									NodeEditor sourceNodeEditor = sourcePortField.GetNodeView().GetOwner();
+									PortField sourcePortField = wireEditor.OutputPortField;
+									NodeEditor sourceNodeEditor = sourcePortField.GetNodeView().GetEditor();
 									if (nodeEditors.Contains(sourceNodeEditor))
 										return true;
 									if (visitedNodeEditors.Add(sourceNodeEditor))
@@ -165,7 +165,7 @@ namespace Connectors
 						return false;
 
 					// Reconnecting the same execute wire to the destination is allowed.
-					if (destinationPortConnector.ContainsWire(PortType.Output, executeWireEditor.ManagedReferenceId()))
+					if (destinationPortConnector.ContainsWire(PortType.Output, executeWireEditor.ManagedReferenceId))
 						return false;
 
 					return true;
@@ -187,17 +187,17 @@ namespace Connectors
 				if (upstreamExecuteWireEditor != null)
 					return !ReferenceEquals(upstreamExecuteWireEditor, executeWireEditor);
 
-				PortField sourcePortField = executeWireEditor.OutputPortField();
+				PortField sourcePortField = executeWireEditor.OutputPortField;
 				// Looped if the driver of the downstream side is itself upstream of the
 				// destination network.
-				return IsTransitionLoop(sourcePortField.GetNodeView().GetOwner(), upstreamNodeEditors);
+				return IsTransitionLoop(sourcePortField.GetNodeView().GetEditor(), upstreamNodeEditors);
 			}
 
 			if (upstreamExecuteWireEditor != null)
 			{
 				// Hierarchy checking
-				PortField sourcePortField = upstreamExecuteWireEditor.OutputPortField();
-				NodeEditor upstreamNodeEditor = sourcePortField.GetNodeView().GetOwner();
+				PortField sourcePortField = upstreamExecuteWireEditor.OutputPortField;
+				NodeEditor upstreamNodeEditor = sourcePortField.GetNodeView().GetEditor();
 				return IsTransitionLoop(upstreamNodeEditor, downstreamNodeEditors);
 			}
 

@@ -5,7 +5,7 @@ using Localization;
 using LogicToolkit.Editors;
 using Metadata;
 using Reflection;
-using JSerializable = UnityEngine.SerializeReferenceAttribute;
+using JSerializable = UnityEngine.SerializeReference;
 
 namespace Connectors
 {
@@ -28,6 +28,12 @@ namespace Connectors
 
         [JSerializable] internal ReflectedType[] _GenericParameterConstraints;
 
+        [JSerializable] internal FieldRecord[] _Fields;
+        [JSerializable] internal PropertyDescriptor[] _Properties;
+        [JSerializable] internal MemberRecord[] _Constructors;
+        [JSerializable] internal PropertyAccessor[] _Methods;
+        [JSerializable] internal EventRecord[] _Events;
+
         System.Type _Type;
         string _fullNameSpellingValue;
         internal bool containsGenericParamsFlag;
@@ -39,38 +45,38 @@ namespace Connectors
         /// Resolved from AssemblyQualifiedName on first use and kept after. If the name cannot be
         /// resolved the result stays null, so every later read tries again.
         /// </summary>
-        public override System.Type SystemType => _Type ??= System.Type.GetType(AssemblyQualifiedName);
+        public override System.Type SystemType() => _Type ??= System.Type.GetType(AssemblyQualifiedName());
 
-        public override AssemblyInfo Module => _Assembly;
+        public override AssemblyInfo Module() => _Assembly;
 
-        public override TypeAttributes Attributes => attributeFlags;
+        public override TypeAttributes Attributes() => attributeFlags;
 
-        public override bool IsArray => false;
+        public override bool IsArray() => false;
 
-        public override bool IsNestedType => false;
+        public override bool IsNestedType() => false;
 
-        public override bool IsGenericType => false;
+        public override bool IsGenericType() => false;
 
-        public override bool IsGenericDefinition => false;
+        public override bool IsGenericDefinition() => false;
 
-        public override bool IsConstructedGenericType => false;
+        public override bool IsConstructedGenericType() => false;
 
-        public override bool IsInterface => nestedFlag;
+        public override bool IsInterface() => nestedFlag;
 
-        public override bool IsAbstract => false;
+        public override bool IsAbstract() => false;
 
-        public override bool IsByRef => visibleFlag;
+        public override bool IsByRef() => visibleFlag;
 
-        public override bool IsPointer => false;
+        public override bool IsByReference() => false;
 
-        public override ReflectedType BaseType => _BaseType;
+        public override bool IsPointer() => false;
 
-        public override ReflectedType DeclaringType => _DeclaringType;
+        public override ReflectedType BaseType() => _BaseType;
 
-        public override string AssemblyQualifiedName
+        public override ReflectedType DeclaringType() => _DeclaringType;
+
+        public override string AssemblyQualifiedName()
         {
-            get
-            {
                 switch (_fullNameSpellingState)
                 {
                     case CacheState.Unset:
@@ -81,15 +87,15 @@ namespace Connectors
                         {
                             if (this is INameProvider nameProvider)
                             {
-                                sb.Append(nameProvider.Label);
+                                sb.Append(nameProvider.Label());
                             }
                             else
                             {
-                                sb.Append(FullName);
+                                sb.Append(FullName());
                             }
 
                             sb.Append(StringTable.GetString11());
-                            sb.Append(Module.GetFullName());
+                            sb.Append(Module().GetFullName());
                             _fullNameSpellingValue = sb.ToString();
                             _fullNameSpellingState = CacheState.Setted;
                         }
@@ -101,7 +107,6 @@ namespace Connectors
                 }
 
                 return _fullNameSpellingValue;
-            }
         }
 
         /// <summary>
@@ -109,45 +114,43 @@ namespace Connectors
         /// most one of these is true. Several of them map to a visibility value unlike their own
         /// name; keep the pairings when editing.
         /// </summary>
-        public override bool IsGenericParameter => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NotPublic);
-        public override bool IsPublicType => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.Public);
-        public override bool IsNestedPublic => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPublic);
-        public override bool IsPublic => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPrivate);
-        public override bool IsNotPublic => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedAssembly);
-        public override bool IsEnum => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamily);
-        public override bool IsNestedFamilyOrAssembly => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamORAssem);
-        public override bool IsPrimitive => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamANDAssem);
+        public override bool IsGenericParameter() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NotPublic);
+        public override bool IsPublicType() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.Public);
+        public override bool IsNestedPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPublic);
+        public override bool IsPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPrivate);
+        public override bool IsNotPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedAssembly);
+        public override bool IsEnum() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamily);
+        public override bool IsNestedFamilyOrAssembly() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamORAssem);
+        public override bool IsPrimitive() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamANDAssem);
 
         /// <summary>
         /// A type counts as a class only when the Interface bit is clear and IsByRef is false.
         /// </summary>
-        public override bool IsClass => ((attributeFlags & TypeAttributes.Interface) == 0) && IsByRef == false;
+        public override bool IsClass() => ((attributeFlags & TypeAttributes.Interface) == 0) && IsByRef() == false;
 
-        public override bool IsNestedPrivate => attributeFlags.HasAttributes(TypeAttributes.Abstract);
+        public override bool IsNestedPrivate() => attributeFlags.HasAttributes(TypeAttributes.Abstract);
 
-        public override bool IsNestedFamily => attributeFlags.HasAttributes(TypeAttributes.Sealed);
+        public override bool IsNestedFamily() => attributeFlags.HasAttributes(TypeAttributes.Sealed);
 
-        public override bool HasGenericArguments => attributeFlags.HasAttributes(TypeAttributes.Interface);
+        public override bool HasGenericArguments() => attributeFlags.HasAttributes(TypeAttributes.Interface);
 
-        public override bool IsVisible => attributeFlags.HasAttributes(TypeAttributes.Serializable);
+        public override bool IsVisible() => attributeFlags.HasAttributes(TypeAttributes.Serializable);
 
-        public override bool IsMarshalByRef => false;
+        public override bool IsMarshalByRef() => false;
 
         /// <summary>
         /// There is never a rank here, so reading Rank always throws.
         /// </summary>
-        public override int Rank => throw new ArgumentException(StringTable.GetString731());
+        public override int Rank() => throw new ArgumentException(StringTable.GetString731());
 
-        public override bool IsSystemType => false;
+        public override bool IsSystemType() => false;
 
-        public override bool IsGenericTypeParameter => containsGenericParamsFlag;
+        public override bool IsGenericTypeParameter() => containsGenericParamsFlag;
 
-        public override bool IsGenericArgument => genericMethodParamFlag;
+        public override bool IsGenericArgument() => genericMethodParamFlag;
 
-        public override int GenericParameterPosition
+        public override int GenericParameterPosition()
         {
-            get
-            {
                 // Both generic-parameter getters throw unless IsOpenGeneric() is true, so check it
                 // before reading them.
                 if (!IsOpenGeneric())
@@ -156,20 +159,16 @@ namespace Connectors
                 }
 
                 return genericParamPosition;
-            }
         }
 
-        public override GenericParameterAttributes GenericParameterFlags
+        public override GenericParameterAttributes GenericParameterFlags()
         {
-            get
-            {
                 if (!IsOpenGeneric())
                 {
                     throw new InvalidOperationException(StringTable.GetString732());
                 }
 
                 return genericParamAttributes;
-            }
         }
 
         CacheState _fullNameSpellingState = CacheState.Unset;
@@ -256,7 +255,7 @@ namespace Connectors
             if (other == null)
                 return false;
 
-            return FullName == other.FullName;
+            return FullName() == other.FullName;
         }
 
         /// <summary>

@@ -68,9 +68,9 @@ namespace Connectors
         /// Adds an item that binds to an existing blackboard entry. ContextObject and Player carry
         /// the providing object for ProvideObject sources and are null otherwise.
         /// </summary>
-        void AddVariableMenu(string menuRoot, BlackboardSource blackboardSource, UniqueId uniqueId, VariableEntry entry, Object _object, LogicPlayerBase logicPlayerBase)
+        void AddVariableMenu(string menuRoot, BlackboardSource blackboardSource, UniqueId uniqueId, Internal.BlackboardEntry entry, Object _object, LogicPlayerBase logicPlayerBase)
         {
-            KeyedValue<Variable> keyedVariable = entry;
+            Core.ManagedReference<Variable> keyedVariable = entry;
             string menuPath = Combine(menuRoot, string.Concat(entry.GetDisplayName(), StringTable.GetString697(), GetMenuTitle(Type), StringTable.GetString500()));
             Type variableType = keyedVariable.GetValue().GetType();
             // type can be null, and the icon and tint lookups then receive null.
@@ -186,8 +186,8 @@ namespace Connectors
 
             for (int i = 0; i < blackboard.VariablesCount; i++)
             {
-                VariableEntry entry = blackboard.GetEntry(i);
-                KeyedValue<Variable> keyedVariable = entry;
+                Internal.BlackboardEntry entry = blackboard.GetEntry(i);
+                Core.ManagedReference<Variable> keyedVariable = entry;
                 Variable variable = keyedVariable.GetValue();
 
                 // Empty entries are skipped, so later calls can rely on GetValue being non-null.
@@ -257,7 +257,7 @@ namespace Connectors
 
             string menuRoot = parameterMenuLabel;
 
-            foreach (ExposedVariableModel exposedVariableModel in functionStartNode._Parameters)
+            foreach (Core.OutputDataVariable exposedVariableModel in functionStartNode._Parameters)
             {
                 if (exposedVariableModel == null)
                 {
@@ -398,7 +398,7 @@ namespace Connectors
 
                 if (obj != null)
                 {
-                    if (obj is GraphAsset graphAsset)
+                    if (obj is Core.IControllerHost graphAsset)
                     {
                         string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.ProvideObject.ToString());
                         menuPath1 = Combine(menuPath1, graphFieldAssignor.Obj.name);
@@ -447,8 +447,8 @@ namespace Connectors
             AddMenuItem(BlackboardSource.Local);
 
             // The controller-level scopes are offered only when the window's selected target is a
-            // GraphAsset.
-            if (globalLogicGraphAsset is GraphAsset)
+            // Core.IControllerHost.
+            if (globalLogicGraphAsset is Core.IControllerHost)
             {
                 AddMenuItem(BlackboardSource.Global);
                 AddMenuItem(BlackboardSource.Blueprint);
@@ -472,7 +472,7 @@ namespace Connectors
                     continue;
                 }
 
-                GraphAsset asset = logicPlayerBase;
+                Core.IControllerHost asset = logicPlayerBase;
                 Object logicProvideAsset = logicPlayerBase;
 
                 // A LogicPlayer offers its assigned asset's blackboard and uses that asset as the

@@ -106,18 +106,18 @@ namespace Controls
                 // Find the node connected as input
                 foreach (long portHashCode in parentPortField.PortConnector.GetConnectedWireIds(PortType.Input))
                 {
-                    if (!parentPortField.GetGraphView().GetGraphEditor().TryGetWireElement(portHashCode, out PortTooltipController wireEditor))
+                    if (!parentPortField.GetGraphView().GetGraphEditor().TryGetWireEditor(portHashCode, out PortTooltipController wireEditor))
                     {
                         continue;
                     }
 
-                    var componentElement = wireEditor.OutputPortField().GetFirstOfType<NodeComponentElement>();
+                    var componentElement = wireEditor.OutputPortField.GetFirstOfType<NodeComponentElement>();
                     if (componentElement == null)
                     {
                         continue;
                     }
 
-                    var parentType = componentElement.EditorProxy().ReferenceType();
+                    var parentType = componentElement.EditorProxy.ReferenceType;
                     if (typeof(Selector).IsAssignableFrom(parentType))
                     {
                         // Selector parents, including derived types, do not restrict the flags;

@@ -24,7 +24,7 @@ namespace Controls
 		{
 			this.source = source;
 		}
-		protected override T ReadValue3()
+		protected override T ReadValue()
 		{
 			// Reads are delegated to the source instead of the serialized property, so the source
 			// decides how the value is derived.
@@ -32,7 +32,7 @@ namespace Controls
 		}
 		protected override void WriteToProperty()
 		{
-			source.Value2(Value);
+			source.Value2(Value());
 		}
 	}
 }

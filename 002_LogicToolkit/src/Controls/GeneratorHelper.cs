@@ -63,7 +63,7 @@ namespace Controls
 
         public static ReturnIdentifier ToReturnIdentifier(ParameterModel bridgedReturnParameter)
         {
-            ReflectedType returnBridgedType = bridgedReturnParameter.ParameterType();
+            ReflectedType returnBridgedType = bridgedReturnParameter.ParameterType;
             // Void is compared by full name because ReflectedType is a metadata model, not a
             // System.Type. A void return gives a default ReturnIdentifier instead of a type.
             if (returnBridgedType.FullName() == typeof(void).FullName)
@@ -88,7 +88,7 @@ namespace Controls
         public static ParameterIdentifier ToParameterIdentifier(ParameterModel bridgedParameter)
         {
             ParameterModifier parameterModifier = GetParameterModifier(bridgedParameter);
-            ReflectedType parameterBridgedType = bridgedParameter.ParameterType();
+            ReflectedType parameterBridgedType = bridgedParameter.ParameterType;
             // The by-ref wrapper is removed here because ref, out and in are carried by the
             // Modifier field instead.
             if (parameterBridgedType.IsByReference())
@@ -98,7 +98,7 @@ namespace Controls
             return new ParameterIdentifier
             {
                 ParameterType = ToTypeIdentifier(parameterBridgedType),
-                Name = bridgedParameter.Name(),
+                Name = bridgedParameter.Name,
                 Modifier = parameterModifier
             };
         }
@@ -201,7 +201,7 @@ namespace Controls
                 {
                     return true;
                 }
-                if (bridgedMethod.GetHandle().ParameterType().FullName() != typeof(void).FullName)
+                if (bridgedMethod.GetHandle().ParameterType.FullName() != typeof(void).FullName)
                 {
                     return true;
                 }
@@ -230,11 +230,11 @@ namespace Controls
             ReflectedType bridgedType = null;
             if (bridgedMember is PropertyAccessor bridgedMethod)
             {
-                bridgedType = bridgedMethod.GetHandle()?.ParameterType();
+                bridgedType = bridgedMethod.GetHandle()?.ParameterType;
             }
             else if (bridgedMember is FieldRecord bridgedField)
             {
-                bridgedType = bridgedField.FieldType();
+                bridgedType = bridgedField.FieldType;
             }
             else if (bridgedMember is PropertyDescriptor bridgedProperty)
             {
@@ -317,15 +317,15 @@ namespace Controls
             {
                 return ParameterModifier.Params;
             }
-            if (bridgedParameter.IsOut() && bridgedParameter.ParameterType().IsByReference())
+            if (bridgedParameter.IsOut && bridgedParameter.ParameterType.IsByReference())
             {
                 return ParameterModifier.Out;
             }
-            if (bridgedParameter.IsIn())
+            if (bridgedParameter.IsIn)
             {
                 return ParameterModifier.In;
             }
-            if (bridgedParameter.ParameterType().IsByReference())
+            if (bridgedParameter.ParameterType.IsByReference())
             {
                 return ParameterModifier.Ref;
             }
@@ -458,7 +458,7 @@ namespace Controls
                             // into namespace and type name and rendered by calling this method
                             // again, so nested generics, arrays and by-ref forms inside arguments
                             // are handled the same way.
-                            TypeNameConverter.ParseAssemblyQualifiedType(typeReference, ref argAssembly, ref argNS, ref argType);
+                            Core.TypeNameResolver.ParseAssemblyQualifiedType(typeReference, ref argAssembly, ref argNS, ref argType);
                             stringBuilder.Append(ToCodeString(argNS, argType));
                             if (unsupported)
                             {
@@ -564,10 +564,10 @@ namespace Controls
                         ParameterModel bridgedParameter = bridgedMethodInfo2.GetParameters()[i];
                         ParameterModifier parameterModifier = GetParameterModifier(bridgedParameter);
                         AppendParameterModifier(stringBuilder, parameterModifier);
-                        string typeName = TypeDisplayUtility.GetTypeName(bridgedParameter.ParameterType(), false);
+                        string typeName = TypeDisplayUtility.GetTypeName(bridgedParameter.ParameterType, false);
                         stringBuilder.Append(typeName);
                         stringBuilder.Append(StringTable.GetString3());
-                        stringBuilder.Append(bridgedParameter.Name());
+                        stringBuilder.Append(bridgedParameter.Name);
                     }
                     stringBuilder.Append(')');
                 }
@@ -871,7 +871,7 @@ namespace Controls
                     var param = addMethodInfo.GetParameters().FirstOrDefault();
                     if (param is not null)
                     {
-                        eventType = param.ParameterType();
+                        eventType = param.ParameterType;
                     }
                 }
             }
@@ -913,7 +913,7 @@ namespace Controls
             {
                 return false;
             }
-            else if (delMethodInfo.GetHandle() is not null && delMethodInfo.GetHandle().ParameterType().FullName() != typeof(void).FullName)
+            else if (delMethodInfo.GetHandle() is not null && delMethodInfo.GetHandle().ParameterType.FullName() != typeof(void).FullName)
             {
                 return false;
             }
@@ -921,7 +921,7 @@ namespace Controls
             {
                 foreach (ParameterModel parameter in delMethodInfo.GetParameters())
                 {
-                    if (parameter.IsOut() && parameter.ParameterType().IsByReference())
+                    if (parameter.IsOut && parameter.ParameterType.IsByReference())
                     {
                         return false;
                     }
@@ -1149,7 +1149,7 @@ namespace Controls
         /// </summary>
         public static bool IsAsyncMethod(PropertyAccessor bridgedMethod)
         {
-            ReflectedType returnType = bridgedMethod.GetHandle()?.ParameterType();
+            ReflectedType returnType = bridgedMethod.GetHandle()?.ParameterType;
             if (TryGetAwaitResultType(returnType, out _))
             {
                 return true;
@@ -1251,14 +1251,14 @@ namespace Controls
         {
             foreach (ParameterModel parameter in bridgedMethod.GetParameters())
             {
-                if (!IsLegalType(parameter.ParameterType()))
+                if (!IsLegalType(parameter.ParameterType))
                 {
                     return false;
                 }
             }
             if (bridgedMethod is PropertyAccessor accessor)
             {
-                if (accessor.GetHandle() != null && !IsLegalType(accessor.GetHandle().ParameterType()))
+                if (accessor.GetHandle() != null && !IsLegalType(accessor.GetHandle().ParameterType))
                 {
                     return false;
                 }
@@ -1290,7 +1290,7 @@ namespace Controls
                 }
                 // A field whose type resolves to a delegate becomes an Event candidate only. It is
                 // never also offered as Get or Set.
-                var fieldEventType = GetEventDelegateType(bridgedField.FieldType());
+                var fieldEventType = GetEventDelegateType(bridgedField.FieldType);
                 if (fieldEventType != null)
                 {
                     if (IsSimpleVoidDelegate(fieldEventType))
@@ -1300,18 +1300,18 @@ namespace Controls
                 }
                 else
                 {
-                    if (bridgedField.FieldType().IsGenericType() || !IsLegalType(bridgedField.FieldType()))
+                    if (bridgedField.FieldType.IsGenericType() || !IsLegalType(bridgedField.FieldType))
                     {
                         continue;
                     }
                     // set candidates
-                    if (!bridgedField.IsInitOnly() && !bridgedField.HasDefault())
+                    if (!bridgedField.IsInitOnly && !bridgedField.HasDefault)
                     {
                         ret.Add(new(bridgedField, ScriptType.Set));
                         // Tween also needs the declaring type to be a value type or the member to
                         // report IsVisible(), and the value type must have at least one
                         // interpolator.
-                        if ((bridgedType.IsValueType() || bridgedField.IsVisible()) && HasInterpolators(bridgedField.FieldType()))
+                        if ((bridgedType.IsByRef() || bridgedField.IsVisible()) && HasInterpolators(bridgedField.FieldType))
                         {
                             ret.Add(new(bridgedField, ScriptType.Tween));
                         }
@@ -1360,7 +1360,7 @@ namespace Controls
                     // since the tween reads the start value and writes each step.
                     if (setLegal && getLegal)
                     {
-                        if ((bridgedType.IsValueType() || bridgedProperty.IsVisible()) && HasInterpolators(bridgedProperty.GetPropertyType()))
+                        if ((bridgedType.IsByRef() || bridgedProperty.IsVisible()) && HasInterpolators(bridgedProperty.GetPropertyType()))
                         {
                             ret.Add(new(bridgedProperty, ScriptType.Tween));
                         }
@@ -1408,7 +1408,7 @@ namespace Controls
                 {
                     continue;
                 }
-                var bridgedType2 = bridgedEvent.EventHandlerType();
+                var bridgedType2 = bridgedEvent.EventHandlerType;
                 if (IsSimpleVoidDelegate(bridgedType2))
                 {
                     ret.Add(new(bridgedEvent, ScriptType.Event));
@@ -1535,7 +1535,7 @@ namespace Controls
                         if (bridgedMember is FieldRecord bridgedField)
                         {
                             isStatic = bridgedField.IsVisible();
-                            valueType = bridgedField.FieldType();
+                            valueType = bridgedField.FieldType;
                         }
                         else if (bridgedMember is PropertyDescriptor bridgedProperty)
                         {
@@ -1563,11 +1563,11 @@ namespace Controls
                             {
                                 // out parameters only produce values, so they are never inputs to
                                 // match.
-                                if (parameter.IsOut() && parameter.ParameterType().IsByReference())
+                                if (parameter.IsOut && parameter.ParameterType.IsByReference())
                                 {
                                     continue;
                                 }
-                                Type parameterType = parameter.ParameterType().SystemType();
+                                Type parameterType = parameter.ParameterType.SystemType();
                                 if ((constraintType == null || constraintType.IsAssignableFrom(parameterType)) && parameterType.IsAssignableFrom(targetType))
                                 {
                                     return true;
@@ -1618,7 +1618,7 @@ namespace Controls
                     {
                         if (bridgedMember is FieldRecord bridgedField)
                         {
-                            Type fieldType = bridgedField.FieldType().SystemType();
+                            Type fieldType = bridgedField.FieldType.SystemType();
                             if (type.IsAssignableFrom(fieldType))
                             {
                                 return true;
@@ -1663,11 +1663,11 @@ namespace Controls
                             foreach (ParameterModel parameter in bridgedConstructor.GetParameters())
                             {
                                 // Here only out parameters count, because they are the outputs.
-                                if (!parameter.IsOut() || !parameter.ParameterType().IsByReference())
+                                if (!parameter.IsOut || !parameter.ParameterType.IsByReference())
                                 {
                                     continue;
                                 }
-                                Type parameterType = parameter.ParameterType().SystemType();
+                                Type parameterType = parameter.ParameterType.SystemType();
                                 if (type.IsAssignableFrom(parameterType))
                                 {
                                     return true;
@@ -1685,7 +1685,7 @@ namespace Controls
                             {
                                 return true;
                             }
-                            ReflectedType returnType = bridgedMethod.GetHandle()?.ParameterType();
+                            ReflectedType returnType = bridgedMethod.GetHandle()?.ParameterType;
                             if (returnType != null)
                             {
                                 Type resultType = null;
@@ -1706,11 +1706,11 @@ namespace Controls
                             }
                             foreach (ParameterModel parameter in bridgedMethod.GetParameters())
                             {
-                                if (!parameter.IsOut() || !parameter.ParameterType().IsByReference())
+                                if (!parameter.IsOut || !parameter.ParameterType.IsByReference())
                                 {
                                     continue;
                                 }
-                                Type parameterType = parameter.ParameterType().SystemType();
+                                Type parameterType = parameter.ParameterType.SystemType();
                                 if (type.IsAssignableFrom(parameterType))
                                 {
                                     return true;
@@ -1726,7 +1726,7 @@ namespace Controls
                         ReflectedType delegateType = null;
                         if (bridgedMember is FieldRecord bridgedField)
                         {
-                            delegateType = GetEventDelegateType(bridgedField.FieldType());
+                            delegateType = GetEventDelegateType(bridgedField.FieldType);
                         }
                         else if (bridgedMember is PropertyDescriptor bridgedProperty)
                         {
@@ -1734,18 +1734,18 @@ namespace Controls
                         }
                         else if (bridgedMember is EventRecord bridgedEvent)
                         {
-                            delegateType = bridgedEvent.EventHandlerType();
+                            delegateType = bridgedEvent.EventHandlerType;
                         }
                         PropertyAccessor invokeMethod = GetDelegateInvokeMethod(delegateType);
                         if (invokeMethod != null)
                         {
                             foreach (ParameterModel parameter in invokeMethod.GetParameters())
                             {
-                                if (parameter.IsOut() && parameter.ParameterType().IsByReference())
+                                if (parameter.IsOut && parameter.ParameterType.IsByReference())
                                 {
                                     continue;
                                 }
-                                Type parameterType = parameter.ParameterType().SystemType();
+                                Type parameterType = parameter.ParameterType.SystemType();
                                 if (type.IsAssignableFrom(parameterType))
                                 {
                                     return true;
@@ -1796,7 +1796,7 @@ namespace Controls
                         ParameterModel bridgedParameter = bridgedMethod.GetParameters()[i];
                         ParameterModifier parameterModifier = GetParameterModifier(bridgedParameter);
                         AppendParameterModifier(stringBuilder, parameterModifier);
-                        stringBuilder.Append(bridgedParameter.ParameterType().FullName());
+                        stringBuilder.Append(bridgedParameter.ParameterType.FullName());
                     }
                     stringBuilder.Append(')');
                     string arguments = stringBuilder.ToString();

@@ -7,7 +7,7 @@ namespace Controls
     /// </summary>
     internal interface ISerializedObjectHost
     {
-        SerializedObject TargetObject { get; }
+        SerializedObject TargetObject();
         void ApplyChanges();
     }
 }

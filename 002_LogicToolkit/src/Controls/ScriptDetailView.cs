@@ -136,7 +136,7 @@ namespace Controls
                         // Generic, obsolete, delegate and UnityEvent value types are excluded from
                         // value-based script kinds.
                         bool IsPlainValue(MemberInfoBase candidate, ReflectedType valueType) =>
-                            !valueType.IsGenericType
+                            !valueType.IsGenericType()
                             && !candidate.HasCustomAttribute(typeof(ObsoleteAttribute), false)
                             && !TypeExtensions.MatchesModel(typeof(Delegate), valueType)
                             && !TypeExtensions.MatchesModel(typeof(UnityEventBase), valueType);
@@ -159,7 +159,7 @@ namespace Controls
                                 }
                                 foreach (PropertyDescriptor property in ownerType.Properties)
                                 {
-                                    if (IsPlainValue(property, property.GetPropertyType()) && IsAvailable(property, selected) && property.CanRead)
+                                    if (IsPlainValue(property, property.GetPropertyType()) && IsAvailable(property, selected) && property.CanRead())
                                         candidates.Add(property);
                                 }
                                 break;
@@ -174,7 +174,7 @@ namespace Controls
                                 }
                                 foreach (PropertyDescriptor property in ownerType.Properties)
                                 {
-                                    if (IsPlainValue(property, property.GetPropertyType()) && IsAvailable(property, selected) && property.CanWrite)
+                                    if (IsPlainValue(property, property.GetPropertyType()) && IsAvailable(property, selected) && property.CanWrite())
                                         candidates.Add(property);
                                 }
                                 break;
@@ -193,7 +193,7 @@ namespace Controls
                             case ScriptType.Invoke:
                                 foreach (PropertyAccessor method in ownerType.Methods)
                                 {
-                                    if (!method.IsPartial && !IsObsolete(method) && IsAvailable(method, bound.boundMember))
+                                    if (!method.IsPartial() && !IsObsolete(method) && IsAvailable(method, bound.boundMember))
                                         candidates.Add(method);
                                 }
                                 break;
@@ -220,8 +220,8 @@ namespace Controls
                                     // are added to the existing instance; other delegate
                                     // properties need both get and set.
                                     var accessible = TypeExtensions.MatchesModel(typeof(UnityEventBase), property.GetPropertyType())
-                                        ? property.CanRead
-                                        : property.CanRead && property.CanWrite;
+                                        ? property.CanRead()
+                                        : property.CanRead() && property.CanWrite();
                                     if (accessible && IsAvailable(property, selected))
                                         candidates.Add(property);
                                 }
@@ -249,7 +249,7 @@ namespace Controls
                                     // Tweening reads and writes the value, so both accessors and
                                     // an interpolator for the type are required.
                                     if (IsPlainValue(property, property.GetPropertyType()) && IsAvailable(property, selected)
-                                        && property.CanWrite && property.CanRead && GeneratorHelper.HasInterpolators(property.GetPropertyType()))
+                                        && property.CanWrite() && property.CanRead() && GeneratorHelper.HasInterpolators(property.GetPropertyType()))
                                         candidates.Add(property);
                                 }
                                 break;
@@ -257,7 +257,7 @@ namespace Controls
                             case ScriptType.Await:
                                 foreach (PropertyAccessor method in ownerType.Methods)
                                 {
-                                    if (!method.IsPartial && !IsObsolete(method) && GeneratorHelper.IsAsyncMethod(method)
+                                    if (!method.IsPartial() && !IsObsolete(method) && GeneratorHelper.IsAsyncMethod(method)
                                         && IsAvailable(method, bound.boundMember))
                                         candidates.Add(method);
                                 }

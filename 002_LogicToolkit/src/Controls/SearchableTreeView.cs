@@ -47,7 +47,7 @@ namespace Controls
                     // Detach from the old source before switching, otherwise its refreshes would
                     // keep rebuilding this view.
                     m_PopupField.style.display = DisplayStyle.None;
-                    m_DataSource.RemoveRefreshedHandler(Refresh);
+                    m_DataSource.Refreshed -= Refresh;
                 }
                 m_DataSource = value;
                 // The search text is cleared without notification, so the new source does not get
@@ -61,7 +61,7 @@ namespace Controls
                         m_PopupField.style.display = DisplayStyle.Flex;
                         UpdateActivePopupFilterLabel();
                     }
-                    m_DataSource.AddRefreshedHandler(Refresh);
+                    m_DataSource.Refreshed += Refresh;
                     if (m_DataSource.SelectedIndex != -1)
                     {
                         m_TreeView.SetSelectionById(m_DataSource.SelectedIndex);
@@ -117,7 +117,7 @@ namespace Controls
 
             if (m_DataSource != null)
             {
-                m_DataSource.AddRefreshedHandler(Refresh);
+                m_DataSource.Refreshed += Refresh;
                 if(m_DataSource.Filter != null)
                 {
                     m_PopupField.style.display = DisplayStyle.Flex;

@@ -61,7 +61,7 @@ namespace Controls
             m_Items.AddIndexRemovedHandler(OnItemChanged);
 
             // Baseline size; a bind is skipped while the live array size differs from it.
-            m_PreviousItemCount = m_Items.Property().arraySize;
+            m_PreviousItemCount = m_Items.Property.arraySize;
 
             // Rebuilds the list when the source property changes from outside this view.
             var tracker = new PanelAttachManipulator(m_SourceProperty, UpdateCount);
@@ -134,7 +134,7 @@ namespace Controls
 
             m_Items.Refresh();
             // Resync the baseline before rebuilding, or BindItemCallback would skip every row.
-            m_PreviousItemCount = m_Items.Property().arraySize;
+            m_PreviousItemCount = m_Items.Property.arraySize;
 
             RebuildList();
             FocusListView();
@@ -162,7 +162,7 @@ namespace Controls
         {
             // Array size changed since the last sync, so the index may no longer match an element;
             // skip binding until the rebuild after the resync.
-            if ((m_PreviousItemCount != -1) && (m_Items.Property().arraySize != m_PreviousItemCount))
+            if ((m_PreviousItemCount != -1) && (m_Items.Property.arraySize != m_PreviousItemCount))
             {
                 return;
             }
@@ -181,7 +181,7 @@ namespace Controls
 
         void OnItemsAdded(IEnumerable<int> indexes)
         {
-            m_PreviousItemCount = m_Items.Property().arraySize;
+            m_PreviousItemCount = m_Items.Property.arraySize;
             m_AsyncRefresh = true;
             // With several items added only the last index is focused; an empty set makes Last()
             // throw.
@@ -192,7 +192,7 @@ namespace Controls
         {
             // Refresh before reading the size so the baseline matches the shrunken array.
             m_Items.Refresh();
-            m_PreviousItemCount = m_Items.Property().arraySize;
+            m_PreviousItemCount = m_Items.Property.arraySize;
             m_AsyncRefresh = true;
         }
 

@@ -77,7 +77,7 @@ namespace Controls
 
         int GetItemsMinCount()
         {
-            return GetSource()?.Property().minArraySize ?? 0;
+            return GetSource()?.Property.minArraySize ?? 0;
         }
 
         public override void ClearItems()

@@ -28,7 +28,7 @@ namespace Controls
         
         internal override int GetItemsMinCount()
         {
-            return GetSource()?.Property().minArraySize ?? 0;
+            return GetSource()?.Property.minArraySize ?? 0;
         }
 
         public override void AddItems(int itemCount)
@@ -103,7 +103,7 @@ namespace Controls
             // Negative minimum counts are clamped so the range is never given a negative length.
             var indexes = Enumerable.Range(0, Math.Max(0, count));
             // Clears by setting the array size to zero rather than calling Clear on the list.
-            GetSource().Property().arraySize = 0;
+            GetSource().Property.arraySize = 0;
             GetSource().ApplyChanges();
             RaiseItemsRemoved(indexes);
             RaiseOnSizeChanged();

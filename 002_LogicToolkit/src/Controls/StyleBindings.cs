@@ -12,7 +12,7 @@ namespace Controls
 		public ColorStyleBinding(string name) : base(name)
 		{
 		}
-		public override void ApplyStyle(ICustomStyle style)
+		public override void ResolveFromStyle(ICustomStyle style)
 		{
 			// A missing custom property clears the value to null rather than keeping an earlier
 			// one, so removing the style rule resets it.
@@ -34,7 +34,7 @@ namespace Controls
 		public FloatStyleBinding(string name) : base(name)
 		{
 		}
-		public override void ApplyStyle(ICustomStyle style)
+		public override void ResolveFromStyle(ICustomStyle style)
 		{
 			// Same rule as the color binding: an absent property sets null.
 			if (style.TryGetValue(styleProperty, out float value))

@@ -273,7 +273,7 @@ namespace Controls
 
                 TreeViewItemData<TreeItemModel> itemData = refs[i];
                 var item = itemData.data;
-                if(!Filter.__nabfbd10daf8965c8860b3582(item))
+                if(!Filter.Matches(item))
                 {continue;}
 
                 if (itemData.hasChildren)

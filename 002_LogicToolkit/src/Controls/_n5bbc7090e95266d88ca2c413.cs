@@ -66,7 +66,7 @@ namespace Controls
             {
                 throw new ArgumentException(Localization.StringTable.GetString405(), Localization.StringTable.GetString396());
             }
-            var attribute = ComponentTypes.AttributeLookup.GetAttribute<ValueTypeAttribute>(variableType);
+            var attribute = Core.AttributeCache.GetAttribute<ValueTypeAttribute>(variableType);
             if (attribute != null)
             {
                 return attribute.ValueType;
@@ -311,7 +311,7 @@ namespace Controls
                     builder.Append(type.Name());
                     return;
                 }
-                if (type.IsByRefType())
+                if (type.IsByReference())
                 {
                     var elementType = type.ModifierType();
                     builder.Append(GetTypeName(elementType, qualified));
@@ -799,7 +799,7 @@ namespace Controls
         {
             // Refreshes the editor settings of each child property assignable to
             // VariableProperty<>. Each pooled editor is returned when its using block ends.
-            foreach (var child in property.EnumerateAssignableProperties(typeof(ComponentTypes.VariableProperty<>), true))
+            foreach (var child in property.EnumerateAssignableProperties(typeof(Core.ManagedReference<>), true))
             {
                 using (Metadata.PooledPropertyEditor<Metadata.DefaultSettings>.Get(child, out var settings))
                 {

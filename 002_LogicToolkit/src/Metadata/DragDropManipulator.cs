@@ -91,7 +91,7 @@ namespace Metadata
             // matches, the drag is treated as coming from the edited graph asset itself.
             if (source == VariableSource.Graph && blackboardSource == BlackboardSource.Scene)
             {
-                if (dashboardObject is ComponentTypes.GraphAsset graphAsset)
+                if (dashboardObject is Core.IControllerHost graphAsset)
                 {
                     var link = graphAsset.LogicController.BlackboardDataLink;
                     if (link.TryGet(uniqueId, out var dataLink))

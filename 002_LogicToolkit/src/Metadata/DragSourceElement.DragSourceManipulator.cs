@@ -54,8 +54,8 @@ namespace Metadata
 					// the enclosing component is dragged with index -1.
 					if(selector != null)
 					{
-						component = selector.Component();
-						index = selector.SelectedIndex();
+						component = selector.Component;
+						index = selector.SelectedIndex;
 					}
 					else
 					{

@@ -56,7 +56,7 @@ namespace Metadata
 
             this.valueToggle = new Toggle()
             {
-                bindingPath = Blackboard2.BoundComponentData.GetEnabledBindingPath(),
+                bindingPath = Internal.NodeComponentData.GetEnabledBindingPath(),
                 pickingMode = PickingMode.Ignore,
                 focusable = false
             };
@@ -89,7 +89,7 @@ namespace Metadata
 
             this.labelToggle = new Toggle()
             {
-                bindingPath = Blackboard2.BoundComponentData.GetDefaultBindingPath(),
+                bindingPath = Internal.NodeComponentData.GetDefaultBindingPath(),
                 label = StringTable.GetString0(),
             };
 
@@ -144,8 +144,8 @@ namespace Metadata
             // Either proxy may carry the progress, activation or condition behaviour; the first
             // proxy wins when both implement the same interface.
             IProgressComponent progressComponent = editorComponent as IProgressComponent ?? editorScriptComponent as IProgressComponent;
-            state = editorComponent as ComponentTypes.ActivatableComponent ?? editorScriptComponent as ComponentTypes.ActivatableComponent;
-            conditionComponent = editorComponent as Blackboard2.IActiveState ?? editorScriptComponent as Blackboard2.IActiveState;
+            state = editorComponent as Core.IOperationEvaluator ?? editorScriptComponent as Core.IOperationEvaluator;
+            conditionComponent = editorComponent as Internal.IActivatable ?? editorScriptComponent as Internal.IActivatable;
 
             if (progressComponent is not null)
             {
@@ -297,8 +297,8 @@ namespace Metadata
         {
             // The proxies are refreshed here, and BindNodeComponents reads them. RefreshHeader
             // must therefore have run before the element is attached to a panel.
-            componentItem = host.ComponentProxy();
-            scriptComponentItem = host.EditorProxy();
+            componentItem = host.ComponentProxy;
+            scriptComponentItem = host.EditorProxy;
 
             Type componentType = scriptComponentItem.ReferenceType();
 
@@ -334,12 +334,12 @@ namespace Metadata
             RequestRebuild();
         }
 
-        private Blackboard2.BoundComponentData GetComponentData()
+        private Internal.NodeComponentData GetComponentData()
         {
             // The bound component data is read from the field behind the serialized property, not
             // from SerializedProperty values, so the clipboard gets the live object.
             FieldInfo fieldInfo = ScriptAttributeUtilityBridge.GetFieldInfoFromProperty(componentItem.Property(), out _);
-            Blackboard2.BoundComponentData componentInfo = LogicToolkit.Editors.Extensions.SerializedPropertyExtensions.GetFieldValue<Blackboard2.BoundComponentData>(componentItem.Property(), fieldInfo);
+            Internal.NodeComponentData componentInfo = LogicToolkit.Editors.Extensions.SerializedPropertyExtensions.GetFieldValue<Internal.NodeComponentData>(componentItem.Property(), fieldInfo);
             return componentInfo;
         }
 
@@ -367,8 +367,8 @@ namespace Metadata
             if (!ScriptableSingleton<Clipboard>.instance.TryGetContext(out WireBundle cachedData))
                 return;
 
-            Blackboard2.BoundComponentData info = cachedData.ComponentData;
-            NodeComponent copiedComponent = ((ComponentTypes.IValueProvider<NodeComponent>)info).GetValue();
+            Internal.NodeComponentData info = cachedData.ComponentData;
+            NodeComponent copiedComponent = ((Internal.IValueSource<NodeComponent>)info).GetValue();
 
             if (copiedComponent is null)
                 return;
@@ -380,7 +380,7 @@ namespace Metadata
             // When the copied type does not match the component proxy's type, the paste goes into
             // the script proxy. An ExtendedComponent is then reduced to its base component so the
             // types line up.
-            if (item.ReferenceType() != type)
+            if (item.ReferenceType != type)
             {
                 item = scriptComponentItem;
 
@@ -391,7 +391,7 @@ namespace Metadata
                 }
             }
             
-            SerializedObject serializedObject = item.Property().serializedObject;
+            SerializedObject serializedObject = item.Property.serializedObject;
             // Update pulls in any outside changes before the edits, so ApplyModifiedProperties at
             // the end does not overwrite them with stale data.
             serializedObject.Update();
@@ -401,7 +401,7 @@ namespace Metadata
             NodeComponent newComponent = System.Activator.CreateInstance(type) as NodeComponent;
             EditorUtility.CopySerializedManagedFieldsOnly(copiedComponent, newComponent);
 
-            SerializedProperty sourceProperty = item.ReferenceProperty();
+            SerializedProperty sourceProperty = item.ReferenceProperty;
             NodeEditor destinationEditor = host.Editor;
 
             GraphEditor graphEditor = destinationEditor.GraphEditor;
@@ -416,7 +416,7 @@ namespace Metadata
             // property are cleared after assignment.
             if(newComponent is ExtendedComponent)
             {
-                ManagedReferenceUtility2.ClearSerializedReferences(item.ReferenceProperty());
+                ManagedReferenceUtility2.ClearSerializedReferences(item.ReferenceProperty);
             }
 
             // The cast assumes the copied SerializableObjectRef converts back to a
@@ -448,8 +448,8 @@ namespace Metadata
             if (!ScriptableSingleton<Clipboard>.instance.TryGetContext(out WireBundle cachedData))
                 return false;
             
-            Blackboard2.BoundComponentData info = cachedData.ComponentData;
-            NodeComponent copiedComponent = ((ComponentTypes.IValueProvider<NodeComponent>)info).GetValue();
+            Internal.NodeComponentData info = cachedData.ComponentData;
+            NodeComponent copiedComponent = ((Internal.IValueSource<NodeComponent>)info).GetValue();
             // Both sides are reduced to their base component before comparing, so pasting is
             // allowed whenever the underlying types are equal. An empty clipboard or a null
             // component disables it.
@@ -500,7 +500,7 @@ namespace Metadata
                 }
                 else
                 {
-                    ScriptGeneratedAttribute scriptGeneratedAttribute = ComponentTypes.AttributeLookup.GetAttribute<ScriptGeneratedAttribute>(type);
+                    ScriptGeneratedAttribute scriptGeneratedAttribute = Core.AttributeCache.GetAttribute<ScriptGeneratedAttribute>(type);
                     if (scriptGeneratedAttribute is not null)
                     {
                         menu.AppendAction(L10n.Tr(StringTable.GetString203()), OpenScriptGenerator, DropdownMenuAction.AlwaysEnabled, scriptGeneratedAttribute);

@@ -15,13 +15,13 @@ namespace Metadata
 		public event Action Entered;
 		public event Action Left;
 		public event Action Exited;
-		private Blackboard2.DroppedObjectReference? _objectsBeingDragged;
+		private Internal.FunctionGraphReference? _objectsBeingDragged;
 		private Type _graphType;
-		private readonly Action<DragPerformEvent, Blackboard2.DroppedObjectReference, Type> _onPerformed;
+		private readonly Action<DragPerformEvent, Internal.FunctionGraphReference, Type> _onPerformed;
 
 		public List<Type> AllowedTypes;
 
-		public DropTargetManipulator(Action<DragPerformEvent, Blackboard2.DroppedObjectReference, Type> a, params Type[] allowTypes)
+		public DropTargetManipulator(Action<DragPerformEvent, Internal.FunctionGraphReference, Type> a, params Type[] allowTypes)
 		{
 			_objectsBeingDragged = null;
 			_graphType = null;
@@ -65,7 +65,7 @@ namespace Metadata
 			_objectsBeingDragged = null;
 			_graphType = null;
 			var entryKey = DragDataHelper<PooledEntryKey>.GetDragData();
-			var source = entryKey?.Entry;
+			var source = entryKey?.Entry();
 			if (source != null)
 			{
 				if (source.AsSelf() == null)
@@ -77,7 +77,7 @@ namespace Metadata
 				// object, so the drag is never accepted.
 				if (_obj1 == null || _obj1 != _obj2)
 					return;
-				_objectsBeingDragged = new Blackboard2.DroppedObjectReference(source.AsSelf().Id);
+				_objectsBeingDragged = new Internal.FunctionGraphReference(source.AsSelf().Id);
 				_graphType = source.AsSelf().ReferenceType;
 				Entered?.Invoke();
 			}
@@ -88,7 +88,7 @@ namespace Metadata
 				var functionGraph = DragAndDrop.objectReferences[0] as FunctionGraphAssetBase;
 				if (functionGraph != null)
 				{
-					_objectsBeingDragged = new Blackboard2.DroppedObjectReference(functionGraph);
+					_objectsBeingDragged = new Internal.FunctionGraphReference(functionGraph);
 					_graphType = functionGraph.Graph.AsEditable()?.GetType();
 					Entered?.Invoke();
 				}

@@ -196,7 +196,7 @@ namespace Metadata
         void UpdateSelectionBox()
         {
             GraphView controller = graphEditor.GetGraphView();
-            Rect controllerRect = controller.ElementToScreenSpace(controller, controller.layout);
+            Rect controllerRect = controller.LocalToContent(controller, controller.layout);
             Rect toolbarPosition = ContentRectToScreen(controllerRect);
             selectionBox.style.left = toolbarPosition.xMin;
             selectionBox.style.top = toolbarPosition.yMin;

@@ -572,7 +572,7 @@ namespace Metadata
                         if (graphEditor.TryGetWireEditor(wireId, out var wire))
                         {
                             // 连线另一端的端口
-                            var otherPort = followOutputs ? wire.InputPortField() : wire.OutputPortField();
+                            var otherPort = followOutputs ? wire.InputPortField : wire.OutputPortField;
 
                             var second = otherPort.GetNodeView();
                             if (hashSet.Add(second))
@@ -1147,7 +1147,7 @@ namespace Metadata
             // registered again under the same id.
             nodeContainerDict.Add(netId, nodeElement);
             // Nodes that are already active when their view appears are highlighted at once.
-            if (nodeElement.GetBoundProperty().GetTargetValue() is ActiveStateNode activeNode)
+            if (nodeElement.GetBoundProperty().GetTargetValue() is Internal.IActivatable activeNode)
             {
                 SetNodeHighlight(netId, activeNode.IsActive);
             }
@@ -1445,7 +1445,7 @@ namespace Metadata
                         // otherwise all are disabled. Non-execute nodes are ignored.
                         if (!edit)
                         {
-                            if (!executeNode.IsEnabled())
+                            if (!executeNode.IsEnabled)
                             {
                                 edit = true;
                             }
@@ -1491,7 +1491,7 @@ namespace Metadata
         /// <param name="evnt">可拖动拖放事件</param>
         /// <param name="node">节点类型</param>
         /// <param name="type">inspectorModel类型</param>
-        private void InsertNodeInspectorModelNodeHandle(DragPerformEvent evnt, NodeInspectorModel node, Type type)
+        private void InsertNodeInspectorModelNodeHandle(DragPerformEvent evnt, Internal.FunctionGraphReference node, Type type)
         {
             var assignor = new FunctionFieldAssignor()
             {
@@ -1542,7 +1542,7 @@ namespace Metadata
             var eventBase = evnt as EventBase;
 
             // A drag over a node is left to that node unless its value type has
-            // IgnoreDragAdditionAttribute. A node with a null value also keeps the drag.
+            // Internal.FlowTagAttribute. A node with a null value also keeps the drag.
             if (eventBase.target != this &&
                 eventBase.target is VisualElement targetView)
             {
@@ -1553,7 +1553,7 @@ namespace Metadata
                     var value = firstOfType.GetBoundProperty().GetValue()?.GetType();
 
                     if (value == null ||
-                        !value.IsDefined(typeof(IgnoreDragAdditionAttribute), true))
+                        !value.IsDefined(typeof(Internal.FlowTagAttribute), true))
                     {
                         return;
                     }
@@ -2182,7 +2182,7 @@ namespace Metadata
             transformKey = InstanceReference2.Empty;
             if (property != null)
             {
-                transformKey = source.Target();
+                transformKey = source.Target;
                 var nodeGraph = property.managedReferenceValue as NodeGraph;
                 var type = nodeGraph?.GetType();
                 var menuInfo = TypeMenuInfo.Get(type);

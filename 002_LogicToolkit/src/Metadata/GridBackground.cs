@@ -125,7 +125,7 @@ namespace Metadata
                 if (painter2D.strokeColor.a <= 0)
                     continue;
                 painter2D.BeginPath();
-                var transVector = graphView.GraphPosToElementPos(this, new Vector2(gridIndex * GridSpacing, 0));
+                var transVector = graphView.ContentToLocal(this, new Vector2(gridIndex * GridSpacing, 0));
                 // Flooring and then adding 0.5 puts a 1-pixel line on a pixel center so it stays
                 // sharp instead of smearing over two pixels.
                 transVector.x = Mathf.Floor(transVector.x) + 0.5f;
@@ -142,7 +142,7 @@ namespace Metadata
                 if (painter2D.strokeColor.a <= 0)
                     continue;
                 painter2D.BeginPath();
-                var transVector = graphView.GraphPosToElementPos(this, new Vector2(0, gridIndex * GridSpacing));
+                var transVector = graphView.ContentToLocal(this, new Vector2(0, gridIndex * GridSpacing));
                 transVector.y = Mathf.Floor(transVector.y) + 0.5f;
                 painter2D.MoveTo(new Vector2(bR.xMin, transVector.y));
                 painter2D.LineTo(new Vector2(bR.xMax, transVector.y));

@@ -5,6 +5,6 @@ namespace Metadata
     /// </summary>
     internal interface INameProvider
     {
-        string Label { get; }
+        string Label();
     }
 }

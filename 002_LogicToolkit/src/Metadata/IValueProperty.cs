@@ -7,8 +7,8 @@ namespace Metadata
     /// </summary>
     internal interface IValueProperty<T>
     {
-        SerializedProperty Property2 { get; }
-        T Value3 { get; }
-        T Value2 { set; }
+        SerializedProperty Property2();
+        T Value3();
+        void Value2(T value);
     }
 }

@@ -167,7 +167,7 @@ namespace Metadata
             if (type == null)
                 return NullMemberIcon;
 
-            LogicToolkit.MemberIconAttribute memberIcon = ComponentTypes.AttributeLookup.GetCustomAttribute<LogicToolkit.MemberIconAttribute>(type);
+            LogicToolkit.MemberIconAttribute memberIcon = Core.AttributeCache.GetCustomAttribute<LogicToolkit.MemberIconAttribute>(type);
             if (memberIcon is not null)
             {
                 switch (memberIcon.Kind)
@@ -198,7 +198,7 @@ namespace Metadata
             // when FallbackIcon itself failed to load.
             if (!types.TryGetValue(type, out Texture2D texture))
             {
-                Blackboard2.MetadataAttribute metadata = ComponentTypes.AttributeLookup.GetCustomAttribute<Blackboard2.MetadataAttribute>(type);
+                Internal.AssetGuidAttribute metadata = Core.AttributeCache.GetCustomAttribute<Internal.AssetGuidAttribute>(type);
                 if (metadata is not null)
                     texture = GetTextureByGuid(metadata.GUID);
 

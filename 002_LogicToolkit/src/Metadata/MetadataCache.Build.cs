@@ -17,6 +17,10 @@ using Connectors;
 using Controls;
 using Localization;
 using Reflection;
+using AssemblyInfo = Reflection.AssemblyInfo;
+using CustomAttribute = Mono.Cecil.CustomAttribute;
+using GenericParameterType = Mono.Cecil.GenericParameterType;
+using PointerType = Mono.Cecil.PointerType;
 
 namespace Metadata
 {
@@ -305,7 +309,7 @@ namespace Metadata
                 {
                     var assembly = info.Assembly;
                     var movedFromContext = new MovedFromContext();
-                    movedFromContext.MovedFromTypes = new SerializableLookup<ComponentTypes.MovedFromKey, ReflectedType>();
+                    movedFromContext.MovedFromTypes = new SerializableLookup<Core.TypeIdentity, ReflectedType>();
                     foreach (var type in assembly.GetTypes())
                     {
                         SearchForMovedFromAttribute(type, ref movedFromContext);
@@ -417,7 +421,7 @@ namespace Metadata
                 var isExtension = false;
                 if (methodInfo.IsVisible() && methodInfo.HasCustomAttribute(typeof(ExtensionAttribute), false) && methodInfo.GetParameters().Count == 1)
                 {
-                    possibleAwaiterType = methodInfo.GetParameters()[0].ParameterType();
+                    possibleAwaiterType = methodInfo.GetParameters()[0].ParameterType;
                     isExtension = true;
                 }
                 else if (methodInfo.GetParameters().Count != 0)
@@ -427,7 +431,7 @@ namespace Metadata
 
                 // The handle holds the return parameter, so this is the return type, which must
                 // itself be an awaiter.
-                var awaiterType = methodInfo.GetHandle().ParameterType();
+                var awaiterType = methodInfo.GetHandle().ParameterType;
                 if (awaiterType.IsAwaiter())
                 {
                     if (isExtension)
@@ -539,8 +543,8 @@ namespace Metadata
                 var parameterModel = new GenericParameter2(typeReference.Name);
                 parameterModel.SetMetadataCache(metadataCache);
                 parameterModel.position = genericParameter.Position;
-                parameterModel.genericAttributes = genericParameter.Attributes;
-                parameterModel.parameterKind = genericParameter.Type;
+                parameterModel.genericAttributes = (System.Reflection.GenericParameterAttributes)genericParameter.Attributes;
+                parameterModel.parameterKind = (LogicToolkit.Editors.GenericParameterType)genericParameter.Type;
                 typeModel = parameterModel;
             }
             else if (typeReference is ByReferenceType byReferenceType)
@@ -992,8 +996,8 @@ namespace Metadata
                     }
                     parameterType = BaseTypeFor(parameterType, declaringType);
                     var parameterModel = new ParameterModel();
-                    parameterModel.Name(parameter.Name);
-                    parameterModel.Attributes(parameter.Attributes);
+                    parameterModel.Name = parameter.Name;
+                    parameterModel.Attributes = (System.Reflection.ParameterAttributes)parameter.Attributes;
                     parameterModel._ParameterType = GetSymbol(parameterType);
                     parameterModel._CustomAttributes = CreateCustomAttributes(parameter.CustomAttributes);
                     parameterModel._Member = methodModel;
@@ -1019,7 +1023,7 @@ namespace Metadata
             {
                 typeModel.genericMethodParamFlag = genericParameter.Owner.GenericParameterType == GenericParameterType.Method;
                 typeModel.containsGenericParamsFlag = genericParameter.Owner.GenericParameterType == GenericParameterType.Type;
-                typeModel.genericParamAttributes = genericParameter.Attributes;
+                typeModel.genericParamAttributes = (System.Reflection.GenericParameterAttributes)genericParameter.Attributes;
                 if (genericParameter.HasConstraints)
                 {
                     var constraints = new List<ReflectedType>();
@@ -1255,13 +1259,13 @@ namespace Metadata
                         propertyDescriptor.SetName(property.Name);
                         propertyDescriptor._DeclaringType = typeModel;
                         propertyDescriptor._CustomAttributes = CreateCustomAttributes(property.CustomAttributes);
-                        propertyDescriptor.SetAttributes(property.Attributes);
+                        propertyDescriptor.SetAttributes((System.Reflection.PropertyAttributes)property.Attributes);
                         propertyDescriptor._PropertyType = GetSymbol(propertyType);
                         propertyDescriptor.SetCanRead(canRead);
                         propertyDescriptor.SetCanWrite(canWrite);
                         propertyDescriptor._GetMethod = getMethod;
                         propertyDescriptor._SetMethod = setMethod;
-                        propertyDescriptor.isStaticFlag = isStatic;
+                        propertyDescriptor._HasDefaultValue = isStatic;
                         properties ??= new List<PropertyDescriptor>();
                         properties.Add(propertyDescriptor);
                     }
@@ -1316,7 +1320,7 @@ namespace Metadata
                         eventRecord._CustomAttributes = CreateCustomAttributes(eventDefinition.CustomAttributes);
                         eventRecord.SetEventAttributes(eventDefinition.Attributes);
                         eventRecord._EventHandlerType = GetSymbol(eventType);
-                        eventRecord.isStaticFlag = isStatic;
+                        eventRecord._IsEventEnabled = isStatic;
                         events ??= new List<EventRecord>();
                         events.Add(eventRecord);
                     }
@@ -1359,7 +1363,7 @@ namespace Metadata
                         constructorRecord.SetName(constructor.Name);
                         constructorRecord._DeclaringType = typeModel;
                         constructorRecord._CustomAttributes = CreateCustomAttributes(constructor.CustomAttributes);
-                        constructorRecord.SetAttributes(constructor.Attributes);
+                        constructorRecord.SetAttributes((System.Reflection.MethodAttributes)constructor.Attributes);
                         constructorRecord.SetPartial(constructor.HasGenericParameters);
                         InitializeParameters(constructor, typeReference, constructorRecord);
                         if (constructorRecord.GetParameters().Count == 0)
@@ -1386,7 +1390,7 @@ namespace Metadata
                         defaultConstructor.SetName(StringTable.GetString309());
                         defaultConstructor._DeclaringType = typeModel;
                         defaultConstructor._CustomAttributes = Array.Empty<CustomAttribute2>();
-                        defaultConstructor.SetAttributes(MethodAttributes.Public);
+                        defaultConstructor.SetAttributes(System.Reflection.MethodAttributes.Public);
                         defaultConstructor.SetPartial(typeReference.HasGenericParameters);
                         defaultConstructor.parameters = Array.Empty<ParameterModel>();
                         constructors ??= new List<MemberRecord>();
@@ -1454,7 +1458,7 @@ namespace Metadata
             methodModel.SetName(method.Name);
             methodModel._DeclaringType = owner;
             methodModel._CustomAttributes = CreateCustomAttributes(method.CustomAttributes);
-            methodModel.SetAttributes(method.Attributes);
+            methodModel.SetAttributes((System.Reflection.MethodAttributes)method.Attributes);
             methodModel.SetPartial(method.HasGenericParameters);
             if (method.MethodReturnType != null)
             {
@@ -1466,8 +1470,8 @@ namespace Metadata
                 }
                 returnType = BaseTypeFor(returnType, declaringType);
                 var returnParameter = new ParameterModel();
-                returnParameter.Name(null);
-                returnParameter.Attributes(ParameterAttributes.Retval);
+                returnParameter.Name = null;
+                returnParameter.Attributes = System.Reflection.ParameterAttributes.Retval;
                 returnParameter._ParameterType = GetSymbol(returnType);
                 returnParameter._CustomAttributes = CreateCustomAttributes(methodReturnType.CustomAttributes);
                 returnParameter._Member = methodModel;
@@ -1528,7 +1532,7 @@ namespace Metadata
                     oldAssembly = (string)val.GetArguments()[2].GetValue() ?? assemblyTypeNode.Module().GetName();
                     oldType = (string)val.GetArguments()[3].GetValue() ?? assemblyTypeNode.GetRelativeName();
                 }
-                var key = new ComponentTypes.MovedFromKey(oldAssembly, oldNamespace, oldType);
+                var key = new Core.TypeIdentity(oldAssembly, oldNamespace, oldType);
                 movedFromContext.MovedFromTypes[key] = assemblyTypeNode;
             }
 

@@ -14,6 +14,8 @@ namespace Metadata
     using UnityEditor.UIElements;
     using UnityEngine;
     using UnityEngine.UIElements;
+    using FieldBinding = Reflection.FieldBinding;
+    using AssemblyInfo = Controls.AssemblyInfo;
 
     /// <summary>
     ///   Line with node component toggle wrapped in node component container.
@@ -161,8 +163,8 @@ namespace Metadata
             EditorApplication.update += Update;
             // Removing before adding keeps a single registration when the element is attached
             // again without having been detached.
-            Editor.GraphEditor.RemoveNewScriptCallback(AddNewScriptCallback);
-            Editor.GraphEditor.AddNewScriptCallback(AddNewScriptCallback);
+            Editor.GraphEditor.RemoveNewScriptCacheHandler(AddNewScriptCallback);
+            Editor.GraphEditor.AddNewScriptCacheHandler(AddNewScriptCallback);
         }
 
         private void OnDetachFromPanel(DetachFromPanelEvent evt)
@@ -171,7 +173,7 @@ namespace Metadata
             // This must match the subscription in OnAttachToPanel, or detached elements keep being
             // polled every editor frame.
             EditorApplication.update -= Update;
-            Editor.GraphEditor.RemoveNewScriptCallback(AddNewScriptCallback);
+            Editor.GraphEditor.RemoveNewScriptCacheHandler(AddNewScriptCallback);
         }
 
         /// <summary>
@@ -366,7 +368,7 @@ namespace Metadata
                 // AddNewScriptCallback, once the new type can be loaded.
                 if (script != null)
                 {
-                    Type assetType = ComponentTypes.TypeNameConverter.ResolveType(assembly.Name, ScriptBase.DefaultNamespace, script.ScriptName, out bool _);
+                    Type assetType = Core.TypeNameResolver.ResolveType(assembly.Name, ScriptBase.DefaultNamespace, script.ScriptName, out bool _);
                     NewComponentCallback(assetType, null);
                 }
                 else

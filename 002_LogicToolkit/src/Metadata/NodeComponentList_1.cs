@@ -18,6 +18,8 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using FieldInfo = System.Reflection.FieldInfo;
 using Object = UnityEngine.Object;
+using FieldBinding = Reflection.FieldBinding;
+using AssemblyInfo = Controls.AssemblyInfo;
 
 namespace Metadata
 {
@@ -101,14 +103,14 @@ namespace Metadata
         void OnListElementAdded(AttachToPanelEvent evt)
         {
             // Removing first keeps a repeated attach from registering the handler twice.
-            OwnerEditor.GraphEditor.RemoveNewScriptHandler(TryUpdateScriptCache);
-            OwnerEditor.GraphEditor.AddNewScriptHandler(TryUpdateScriptCache);
+            OwnerEditor.GraphEditor.RemoveNewScriptCacheHandler(TryUpdateScriptCache);
+            OwnerEditor.GraphEditor.AddNewScriptCacheHandler(TryUpdateScriptCache);
         }
 
         void OnListElementRemoved(DetachFromPanelEvent evt)
         {
             // A detached list must stop receiving new-script notifications.
-            OwnerEditor.GraphEditor.RemoveNewScriptHandler(TryUpdateScriptCache);
+            OwnerEditor.GraphEditor.RemoveNewScriptCacheHandler(TryUpdateScriptCache);
         }
 
         async Task<bool> TryUpdateScriptCache(NewScriptCache cache)
@@ -216,7 +218,7 @@ namespace Metadata
                 // insert is deferred to TryUpdateScriptCache through the cache.
                 if (existingScript != null)
                 {
-                    var type = ComponentTypes.TypeNameConverter.ResolveType(assemblyInfo.Name, ScriptBase.DefaultNamespace, existingScript.ScriptName, out _);
+                    var type = Core.TypeNameResolver.ResolveType(assemblyInfo.Name, ScriptBase.DefaultNamespace, existingScript.ScriptName, out _);
                     AddNodeComponent(type, index, null, fieldAssignor);
                 }
                 else
@@ -232,7 +234,7 @@ namespace Metadata
                     cache.cachedName = ComponentsProperty.propertyPath;
                     cache.selectedIndex = index;
                     cache.isValid = useDefaultFlag;
-                    cache.sourceType = new SerializableType(scriptFile.AssemblyName(), ScriptBase.DefaultNamespace, newScript.ScriptName);
+                    cache.sourceType = new SerializableType(scriptFile.AssemblyName, ScriptBase.DefaultNamespace, newScript.ScriptName);
                     cache.FieldAssignor = fieldAssignor;
 
                     scriptFile.AddScript(newScript);
@@ -347,12 +349,12 @@ namespace Metadata
                     serializedProperty_component_VE_pair.Add(id, item);
                     updateProp = true;
                 }
-                else if (item.SelectedIndex() != i)
+                else if (item.SelectedIndex != i)
                 {
                     updateProp = true;
                 }
 
-                item.SelectedIndex(i);
+                item.SelectedIndex = i;
 
                 if (updateProp)
                 {

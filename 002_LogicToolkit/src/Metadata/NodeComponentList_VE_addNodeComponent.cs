@@ -26,13 +26,13 @@ namespace Metadata
             {
                 if (context != null)
                 {
-                    var createdProp = item.ReferenceProperty();
+                    var createdProp = item.ReferenceProperty;
                     // For an extended wrapper the context receives the inner content property, not
                     // the wrapper.
-                    if (typeof(ExtendedComponent).IsAssignableFrom(item.ReferenceType()))
+                    if (typeof(ExtendedComponent).IsAssignableFrom(item.ReferenceType))
                     {
                         createdProp = ManagedReferenceEditor<ComponentItem>.FindReferenceProperty(
-                            item.ReferenceProperty().FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
+                            item.ReferenceProperty.FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
                     }
                     context.OnCreated(createdProp);
                 }
@@ -56,8 +56,8 @@ namespace Metadata
 
         static void AssignField(ITypeMenuContext context, NodeEditor nodeEditor, ComponentItem item, FieldAssignor fieldAssignor, bool afterApply)
         {
-            var type = item.ReferenceType();
-            var prop = item.ReferenceProperty();
+            var type = item.ReferenceType;
+            var prop = item.ReferenceProperty;
             var contentProp = prop;
             if (typeof(ExtendedComponent).IsAssignableFrom(type))
             {
@@ -110,7 +110,7 @@ namespace Metadata
             {
                 item.SetIsNode(true);
                 item.SetIsExtended(true);
-                var extendedProp = item.ReferenceProperty();
+                var extendedProp = item.ReferenceProperty;
                 target = PooledPropertyEditor<ComponentItem>.Get(extendedProp.FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
             }
 
@@ -141,7 +141,7 @@ namespace Metadata
             var so = ComponentsProperty.serializedObject;
             so.Update();
 
-            InsertComponent(index, ((ComponentTypes.IComponentSource<NodeComponent>)payload.ComponentData).GetComponent(),
+            InsertComponent(index, ((Internal.IValueSource<NodeComponent>)payload.ComponentData).GetComponent(),
                 payload.ComponentData.IsNode(), payload.ComponentData.IsExtended(), payload.Obj, payload.Wires);
             
             so.ApplyModifiedProperties();
@@ -153,7 +153,7 @@ namespace Metadata
                 return false;
 
             // extracts component from extended component
-            var component = ((ComponentTypes.IComponentSource<NodeComponent>)payload.ComponentData).GetComponent();
+            var component = ((Internal.IValueSource<NodeComponent>)payload.ComponentData).GetComponent();
             // Wrapped components are checked by the component they apply.
             if (component is ExtendedComponent extendedComponent)
             {
@@ -201,7 +201,7 @@ namespace Metadata
                 {
                     item.SetIsNode(isNode);
                     item.SetIsExtended(isExtended);
-                    var extendedProp = item.ReferenceProperty();
+                    var extendedProp = item.ReferenceProperty;
                     item.Dispose();
                     item = PooledPropertyEditor<ComponentItem>.Get(extendedProp.FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
                     isNode = true;
@@ -220,14 +220,14 @@ namespace Metadata
             switch (tempObj)
             {
                 case ExtendedComponent _:
-                    ManagedReferenceUtility2.ClearSerializedReferences(item.ReferenceProperty());
+                    ManagedReferenceUtility2.ClearSerializedReferences(item.ReferenceProperty);
                     break;
             }
 
             RefreshList();
 
             // copy all wires attached to this new component from the copied object
-            OwnerEditor.GraphEditor.PasteWires(OwnerEditor, item.ReferenceProperty(), obj, wires);
+            OwnerEditor.GraphEditor.ReconnectWiresFromProperty(OwnerEditor, item.ReferenceProperty, obj, wires);
 
             // Disposes whichever editor holds the component, the inner one when it was wrapped.
             item.Dispose();
@@ -265,7 +265,7 @@ namespace Metadata
                 {
                     item.SetIsNode(isNode);
                     item.SetIsExtended(isExtended);
-                    var extendedProp = item.ReferenceProperty();
+                    var extendedProp = item.ReferenceProperty;
                     item.Dispose();
                     item = PooledPropertyEditor<ComponentItem>.Get(extendedProp.FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
                     isNode = true;

@@ -52,7 +52,7 @@ namespace Metadata
         {
             // The pooled set is taken here but the type names are gathered into a separate new
             // set.
-            PooledObject<HashSet<Type>> pooledTypes = CollectionPool<HashSet<Type>, Type>.Get(out HashSet<Type> types);
+            UnityEngine.Pool.PooledObject<HashSet<Type>> pooledTypes = CollectionPool<HashSet<Type>, Type>.Get(out HashSet<Type> types);
             var names = new HashSet<string>();
             foreach (Type t in searchItem.SearchableTypes)
             {

@@ -50,7 +50,7 @@ namespace Metadata
         bool _titleBound;
         readonly VisualElement _titleContainer;
         bool _resizeSubmitted;
-        Blackboard2.BoolSignal _signal;
+        Internal.IActivatable _signal;
         readonly VisualElement _controlRow;
         string _title;
         readonly Label _titleLabel;
@@ -223,7 +223,7 @@ namespace Metadata
 
             EditableLabel nameLabel = new EditableLabel();
             nameLabel.SetFocusSource(this);
-            nameLabel.bindingPath = Blackboard2.PropertyPaths.GetNamePath();
+            nameLabel.bindingPath = Internal.NodeRecord.GetNamePath();
             nameLabel.DoubleClickEdit = true;
             _nameLabel = nameLabel;
             _nameLabel.RegisterValueChangedCallback(evt =>
@@ -231,10 +231,10 @@ namespace Metadata
                 if (evt.target == _nameLabel)
                 {
                     // The first change event comes from binding the name, not from the user, so it
-                    // is not recorded as a graph change; only later edits are.
+                    // does not re-sort the node list; only later edits do.
                     if (_titleBound)
                     {
-                        editor.GraphEditor.LogicToolkit.RecordGraphViewChange();
+                        editor.GraphEditor.NodeListView.SortNodes();
                     }
 
                     _titleBound = true;
@@ -334,7 +334,7 @@ namespace Metadata
             }
         }
 
-        public bool GetHighlighted() => _highlight.Pinned();
+        public bool GetHighlighted() => _highlight.Pinned;
 
         public void SetHighlighted(bool highlighted) => _highlight.SetPinned(highlighted);
 
@@ -357,7 +357,7 @@ namespace Metadata
             // Drops any earlier subscription first, so re-attaching or a play mode change never
             // registers OnSignalValues twice.
             UnsubscribeFromSignal();
-            _signal = GetBoundProperty().ReferenceProperty().managedReferenceValue as Blackboard2.BoolSignal;
+            _signal = GetBoundProperty().ReferenceProperty.managedReferenceValue as Internal.IActivatable;
             if (_signal != null)
             {
                 BoolListenerRegistry.SubscribeToBools(_signal, OnSignalValues);
@@ -471,7 +471,7 @@ namespace Metadata
 
         void BindToProperty(NodeItem item)
         {
-            this.BindProperty(item.Property());
+            this.BindProperty(item.Property);
 
             // Drops the old bounds binding before making a new one, so two bindings never write
             // the same property.
@@ -481,7 +481,7 @@ namespace Metadata
                 _boundsBinding = null;
             }
 
-            _boundsBinding = new SerializedPropertyBinding<RectInt>(item.BoundsProperty(), OnResizableSubmitCallback);
+            _boundsBinding = new SerializedPropertyBinding<RectInt>(item.BoundsProperty, OnResizableSubmitCallback);
             this.AddManipulator(_boundsBinding);
         }
 
@@ -644,7 +644,7 @@ namespace Metadata
         {
             if (UseBodyRect)
             {
-                return Canvas.ConvertRect(_body.parent, _body.layout);
+                return Canvas.LocalToContent(_body.parent, _body.layout);
             }
             else return layout;
         }
@@ -676,7 +676,7 @@ namespace Metadata
 
         internal bool CanConnect(NodeElement other, PortType type, Type valueType)
         {
-            return Canvas.GetGraphEditor().CheckLinkBetweenNodes(GetEditor(), other.GetEditor(), type, valueType);
+            return Canvas.GetGraphEditor().CanReachNodeThroughReroutes(GetEditor(), other.GetEditor(), type, valueType);
         }
 
         internal void AddConnection(ColorHighlight target)
@@ -698,7 +698,7 @@ namespace Metadata
             if (_selected == selected) return;
             _selected = selected;
             _colorAnimator.SetHighlighted(selected);
-            Canvas.SetNodeHighlight(GetBoundProperty().Id(), selected);
+            Canvas.SetNodeHighlight(GetBoundProperty().Id, selected);
         }
 
         void UpdateTopBackgroundColor()
@@ -732,7 +732,7 @@ namespace Metadata
                 r.height = 0;
             }
             _boundsBinding.WriteValue(r);
-            _editor.GetSerializedNode().BoundsProperty().rectIntValue = r;
+            _editor.GetSerializedNode().BoundsProperty.rectIntValue = r;
         }
 
         void OnRenameClicked(DropdownMenuAction action)
@@ -752,32 +752,32 @@ namespace Metadata
 
         void OnCopyNodeClicked(DropdownMenuAction action)
         {
-            _editor.GraphEditor.OnMenuCopy();
+            _editor.GraphEditor.CopySelection();
         }
 
         DropdownMenuAction.Status OnCopyNodeStatus(DropdownMenuAction action)
         {
-            return _editor.GraphEditor.CanCopy() ? DropdownMenuAction.Status.Normal : DropdownMenuAction.Status.Disabled;
+            return _editor.GraphEditor.SelectionHasNodes() ? DropdownMenuAction.Status.Normal : DropdownMenuAction.Status.Disabled;
         }
 
         void OnPasteNodeClicked(DropdownMenuAction action)
         {
-            _editor.GraphEditor.OnMenuPaste();
+            _editor.GraphEditor.PasteNodes(Canvas.WorldToContent(action.eventInfo.mousePosition));
         }
 
         DropdownMenuAction.Status OnPasteNodeStatus(DropdownMenuAction action)
         {
-            return _editor.GraphEditor.CanPaste() ? DropdownMenuAction.Status.Normal : DropdownMenuAction.Status.Disabled;
+            return _editor.GraphEditor.CanPasteNodes() ? DropdownMenuAction.Status.Normal : DropdownMenuAction.Status.Disabled;
         }
 
         void OnDeleteNodeClicked(DropdownMenuAction action)
         {
-            _editor.GraphEditor.OnMenuDelete();
+            _editor.GraphEditor.DeleteSelection();
         }
 
         DropdownMenuAction.Status OnDeleteNodeStatus(DropdownMenuAction action)
         {
-            return _editor.GraphEditor.CanDelete() ? DropdownMenuAction.Status.Normal : DropdownMenuAction.Status.Disabled;
+            return _editor.GraphEditor.SelectionHasEditableNodes() ? DropdownMenuAction.Status.Normal : DropdownMenuAction.Status.Disabled;
         }
 
         /// <summary>

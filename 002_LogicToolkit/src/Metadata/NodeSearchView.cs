@@ -155,7 +155,7 @@ namespace Metadata
       GraphView graphView = _graphEditor.GetGraphView();
       // Pastes at the centre of the visible graph area, converted to content coordinates, since a
       // list click has no useful canvas position.
-      Vector2 localMousePosition = graphView.ToContentPosition(graphView, graphView.layout.center);
+      Vector2 localMousePosition = graphView.LocalToContent(graphView, graphView.layout.center);
       _graphEditor.PasteNodes(localMousePosition);
     }
 
@@ -367,7 +367,7 @@ namespace Metadata
         Add(_input);
 
         m_ToggleElement = new EditableLabel {
-          bindingPath = Blackboard2.Paths.GetTitlePath(),
+          bindingPath = Internal.NodeRecord.GetTitlePath(),
         };
         m_ToggleElement.AddToClassList(LabelClass);
         m_ToggleElement.SetFocusSource(this);
@@ -455,7 +455,7 @@ namespace Metadata
       {
         UnregisterToggle();
 
-        _graphNode = _nodeEditor?.GetSerializedNode().GetManagedProperty().managedReferenceValue as Blackboard2.BoolNode;
+        _graphNode = _nodeEditor?.GetSerializedNode().GetManagedProperty().managedReferenceValue as Internal.IActivatable;
 
         if (_graphNode != null) {
           BoolListenerRegistry.SubscribeToBools(_graphNode, new Action<List<bool>>(UpdateIcons));

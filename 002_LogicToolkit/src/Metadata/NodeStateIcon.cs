@@ -46,7 +46,7 @@ namespace Metadata
         }
         void OnAttachToPanel(AttachToPanelEvent _evt)
         {
-            m_Canvas.AddViewChanged(OnViewChanged);
+            m_Canvas.ViewChanged += OnViewChanged;
             m_NodeEditor.GetNodeView().RegisterCallback<GeometryChangedEvent>(OnGeometryChanged);
             UpdateCache();
         }
@@ -57,7 +57,7 @@ namespace Metadata
         void OnAttachToPanel(DetachFromPanelEvent _evt)
         {
             ClearCache();
-            m_Canvas.RemoveViewChanged(OnViewChanged);
+            m_Canvas.ViewChanged -= OnViewChanged;
             m_NodeEditor.GetNodeView().UnregisterCallback<GeometryChangedEvent>(OnGeometryChanged);
         }
 
@@ -85,7 +85,7 @@ namespace Metadata
             ClearCache();
             // Only nodes whose managed reference is an ActiveState get a subscription; for any
             // other node the icon stays unhighlighted.
-            cacheAssetReference = m_NodeEditor?.GetSerializedNode().GetNodeProperty().managedReferenceValue as Blackboard2.ActiveState;
+            cacheAssetReference = m_NodeEditor?.GetSerializedNode().GetNodeProperty().managedReferenceValue as Internal.IActivatable;
             if (cacheAssetReference != null)
             {
                 BoolListenerRegistry.SubscribeToBools(cacheAssetReference, Change);

@@ -8,9 +8,9 @@ namespace Metadata
 	{
 		public partial class SerializedListBinder : NodeTreeItem
 		{
-			public override NameEditor BoundItems() => nameEditor;
+			public override NameEditor GetGraphObject() => nameEditor;
 
-			public override NameEditor BoundItemsView() => nameEditor;
+			public override NameEditor GetActiveGraphObject() => nameEditor;
 
 	        /// <summary>
 	        /// Rebuilds the item binders from the list property while the owner is flagged as

@@ -13,6 +13,7 @@ using Connectors;
 using LogicToolkit;
 using LogicToolkit.Editors.Extensions;
 using Object = UnityEngine.Object;
+using FieldBinding = Reflection.FieldBinding;
 
 namespace Metadata
 {
@@ -166,7 +167,7 @@ namespace Metadata
                 for (int i = 0; i < this.editors.GetItemCount(); i++)
                 {
                     NameEditor editor = this.editors.GetItemAt(i);
-                    if (editor.Id() == id)
+                    if (editor.Id == id)
                     {
                         entry = editor;
                         return true;
@@ -195,7 +196,7 @@ namespace Metadata
                 this.rootItem = listBinder;
                 TreeViewItemData<NodeTreeController.NodeTreeItem> item = new TreeViewItemData<NodeTreeController.NodeTreeItem>(listBinder.Id, listBinder, listBinder.children);
                 this.items.Add(item);
-                this.editorsById.Add(editor.Id(), listBinder);
+                this.editorsById.Add(editor.Id, listBinder);
                 // This retries every entry that could not be resolved yet, now that the root
                 // editor is registered. RemoveWhere drops the entries that resolve.
                 this.pendingEntries.RemoveWhere(new Predicate<NodeTreeController.GraphEntry>(this.TryResolvePending));
@@ -287,6 +288,10 @@ namespace Metadata
             /// </summary>
             protected abstract void OnRelease();
 
+            public abstract NameEditor GetGraphObject();
+
+            public abstract NameEditor GetActiveGraphObject();
+
             /// <summary>
             /// OnRelease runs before the children are released, so subclass scopes are disposed
             /// first. After that, the maps no longer contain this item.
@@ -302,7 +307,7 @@ namespace Metadata
 
             public virtual Texture2D GetIcon()
             {
-                Type type = this.GetGraphObject().Reference()?.GetType();
+                Type type = this.GetGraphObject().Reference?.GetType();
                 return MemberIcons.IconForTypeOrMember(type);
             }
 
@@ -325,10 +330,7 @@ namespace Metadata
                 owner.keysById.Add(this.Id, this.key);
             }
 
-            public InstanceReference2 Target()
-            {
-                return this.key;
-            }
+            public InstanceReference2 Target => this.key;
 
             /// <summary>
             /// Children are released recursively, so the whole subtree is dropped from the owner's
@@ -367,7 +369,7 @@ namespace Metadata
         /// </summary>
         private class ManagedReferenceBinding
         {
-            public ManagedReferenceBinding(NodeTreeController.SerializedListBinder listBinder, SerializedProperty property, SubGraphComponent component)
+            public ManagedReferenceBinding(NodeTreeController.SerializedListBinder listBinder, SerializedProperty property, Internal.IValueProvider component)
             {
                 this.listBinder = listBinder;
                 Type type = component.GetType();
@@ -469,7 +471,7 @@ namespace Metadata
                     this.nodeBinding.Unbind();
                     this.nodeBinding = null;
                 }
-                SubGraphComponent subGraphComponent = property.managedReferenceValue as SubGraphComponent;
+                Internal.IValueProvider subGraphComponent = property.managedReferenceValue as Internal.IValueProvider;
                 if (subGraphComponent != null)
                 {
                     this.nodeBinding = new NodeTreeController.ManagedReferenceBinding(this.listBinder, property, subGraphComponent);
@@ -631,7 +633,7 @@ namespace Metadata
                     this.Fields = Array.Empty<NodeTreeController.SerializedFieldRef>();
                     return;
                 }
-                FieldGroupAttribute group = groupInfo.Group;
+                Internal.FieldGroupAttribute group = groupInfo.Group;
                 List<string> list = new List<string>();
                 list.Add(group.FieldName);
                 foreach (string item in group.SubFieldNames)
@@ -652,11 +654,11 @@ namespace Metadata
                     Type fieldType = field.FieldType;
                     // Only the exact types are matched. A field of any other type is skipped
                     // without notice.
-                    if (fieldType == typeof(BoundComponentData))
+                    if (fieldType == typeof(Internal.NodeComponentData))
                     {
                         list2.Add(new NodeTreeController.SerializedFieldRef(false, fieldName));
                     }
-                    else if (fieldType == typeof(List<BoundComponentData>))
+                    else if (fieldType == typeof(List<Internal.NodeComponentData>))
                     {
                         list2.Add(new NodeTreeController.SerializedFieldRef(true, fieldName));
                     }
@@ -757,7 +759,7 @@ namespace Metadata
                 // The subscriptions are set up before applying state, because ApplyGraph and
                 // ApplyFileId both compare against the current value. The graph is applied before
                 // the file id.
-                this.BindNode(this.property.managedReferenceValue as SubGraphComponent);
+                this.BindNode(this.property.managedReferenceValue as Internal.IValueProvider);
                 this.SetSubGraph(this.node?.Source().SubGraph());
                 this.ApplyGraph(serializedProperty.objectReferenceValue as FunctionGraphAssetBase);
                 this.ApplyFileId(serializedProperty2.longValue);
@@ -844,7 +846,7 @@ namespace Metadata
                 if (this.Graph() != null)
                 {
                     this.graphScope = SerializedObjectCache.Acquire(newGraph);
-                    TargetFieldNameAttribute attribute = global::ComponentTypes.AttributeLookup.GetAttribute<TargetFieldNameAttribute>(newGraph.GetType());
+                    TargetFieldNameAttribute attribute = Core.AttributeCache.GetAttribute<TargetFieldNameAttribute>(newGraph.GetType());
                     string fieldName = attribute != null ? attribute.FieldName : null;
                     // When the graph type has no field-name attribute, a default field name is
                     // used.
@@ -852,7 +854,7 @@ namespace Metadata
                     {
                         fieldName = StringTable.GetString117();
                     }
-                    SerializedProperty rootProperty = this.graphScope.SerializedObject().FindProperty(fieldName);
+                    SerializedProperty rootProperty = this.graphScope.SerializedObject.FindProperty(fieldName);
                     if (rootProperty != null)
                     {
                         this.graphEditor = PooledPropertyEditor<NameEditor>.Get(rootProperty);
@@ -1021,9 +1023,9 @@ namespace Metadata
                 if (this.subGraph != null)
                 {
                     this.subGraphScope = SerializedObjectCache.Acquire(newSubGraph);
-                    SerializedProperty serializedProperty = this.subGraphScope.SerializedObject().FindProperty(SubGraphObject.RootFieldName());
+                    SerializedProperty serializedProperty = this.subGraphScope.SerializedObject.FindProperty(SubGraphObject.RootFieldName());
                     this.subGraphEditor = PooledPropertyEditor<NameEditor>.Get(serializedProperty);
-                    foreach (SerializedProperty serializedProperty2 in SerializedPropertyExtensions.EnumerateAssignableProperties(this.subGraphEditor.ReferenceProperty(), typeof(SubGraphComponent), false))
+                    foreach (SerializedProperty serializedProperty2 in SerializedPropertyExtensions.EnumerateAssignableProperties(this.subGraphEditor.ReferenceProperty, typeof(Internal.IValueProvider), false))
                     {
                         Type type = serializedProperty2.managedReferenceValue.GetType();
                         string fieldName = DerivedTypeRegistry.GetTargetFieldName(type);
@@ -1128,14 +1130,14 @@ namespace Metadata
                 {
                     return;
                 }
-                this.BindNode(this.property.managedReferenceValue as SubGraphComponent);
+                this.BindNode(this.property.managedReferenceValue as Internal.IValueProvider);
                 this.OnNodeChanged();
             }
 
             /// <summary>
             /// Only one change subscription is kept at a time, and it is moved along with the node.
             /// </summary>
-            private void BindNode(SubGraphComponent newNode)
+            private void BindNode(Internal.IValueProvider newNode)
             {
                 if (this.node == newNode)
                 {
@@ -1162,7 +1164,7 @@ namespace Metadata
 
             private readonly SerializedProperty property;
 
-            private SubGraphComponent node;
+            private Internal.IValueProvider node;
 
             private IComponentSource entry;
 

@@ -19,6 +19,8 @@ using Reflection;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;
+using FieldBinding = Reflection.FieldBinding;
+using AssemblyInfo = Controls.AssemblyInfo;
 
 namespace Metadata
 {
@@ -135,13 +137,13 @@ namespace Metadata
                         if (!string.IsNullOrEmpty(menuName) && !menuName.StartsWith('/'))
                         {
                             // Prefer the group of the target type, then the group of the component itself
-                            Blackboard2.MenuGroupAttribute? groupProperty = null;
+                            Internal.GroupNameAttribute? groupProperty = null;
                             if (targetType != null)
                             {
-                                groupProperty = ComponentTypes.AttributeLookup.GetAttribute<Blackboard2.MenuGroupAttribute>(targetType);
+                                groupProperty = Core.AttributeCache.GetAttribute<Internal.GroupNameAttribute>(targetType);
                             }
 
-                            groupProperty ??= ComponentTypes.AttributeLookup.GetAttribute<Blackboard2.MenuGroupAttribute>(type);
+                            groupProperty ??= Core.AttributeCache.GetAttribute<Internal.GroupNameAttribute>(type);
 
                             string? groupName = groupProperty?.GroupName;
 
@@ -163,7 +165,7 @@ namespace Metadata
                 MenuBuilder.AddTypeItem(advancedMenu, type, in menuInfo, menuName);
             }
 
-            return new MenuSearcher(advancedMenu.RootItem());
+            return new MenuSearcher(advancedMenu.RootItem);
         }
 
         private async Task<TreeViewDataSource> ResolveNodeInfoContext(ScriptKey[] nodeInfoContexts,
@@ -228,7 +230,7 @@ namespace Metadata
                     && extensionMember.HasCustomAttribute(typeof(ExtensionAttribute), false)
                     && extensionMember.GetParameters().Count >= 1)
                 {
-                    parent = extensionMember.GetParameters()[0].ParameterType();
+                    parent = extensionMember.GetParameters()[0].ParameterType;
                     isElementOf = true;
                 }
 
@@ -286,7 +288,7 @@ namespace Metadata
                         sourceNode = parent,
                         targetType = member
                     };
-                    nodeInfoItemData.Path(GeneratorHelper.GetDisplayTypeName(parent));
+                    nodeInfoItemData.Path = GeneratorHelper.GetDisplayTypeName(parent);
                     var treeViewItemData__ = new TreeViewItemData<TreeItemModel>(index++, nodeInfoItemData, nodeInfoItemData.children);
                     parentTreeViewItemData.AddChild(treeViewItemData__);
                 }
@@ -364,7 +366,7 @@ namespace Metadata
                     sourceNode = groupType,
                     targetType = member
                 };
-                nodeInfoItemData.Path(displayName);
+                nodeInfoItemData.Path = displayName;
                 var treeViewItemData__ = new TreeViewItemData<TreeItemModel>(index++, nodeInfoItemData, nodeInfoItemData.children);
                 parentTreeViewItemData.AddChild(treeViewItemData__);
             }

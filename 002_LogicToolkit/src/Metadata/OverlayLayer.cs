@@ -48,8 +48,8 @@ namespace Metadata
             canvas.ViewChanged += UpdateMarker;
 
             WireView wire = m_TooltipController.DragWire;
-            wire.AddLayoutCompletedHandler(UpdateMarker);
-            wire.AddRefreshedHandler(UpdateColors);
+            wire.LayoutCompleted += UpdateMarker;
+            wire.Refreshed += UpdateColors;
             wire.RegisterCallback<GeometryChangedEvent>(OnWireGeometryChanged);
 
             UpdateMarker();
@@ -66,8 +66,8 @@ namespace Metadata
             canvas.ViewChanged -= UpdateMarker;
 
             WireView wire = m_TooltipController.DragWire;
-            wire.RemoveLayoutCompletedHandler(UpdateMarker);
-            wire.RemoveRefreshedHandler(UpdateColors);
+            wire.LayoutCompleted -= UpdateMarker;
+            wire.Refreshed -= UpdateColors;
             wire.UnregisterCallback<GeometryChangedEvent>(OnWireGeometryChanged);
         }
 
@@ -91,7 +91,7 @@ namespace Metadata
             {
                 // Each point goes from the wire parent's space to graph screen space, then through
                 // the minimap transform.
-                Vector2 point = graphView.ElementToScreenSpace(source.parent, source.GetPoint(i));
+                Vector2 point = graphView.LocalToContent(source.parent, source.GetPoint(i));
                 m_Marker.SetPoint(i, canvas.ContentPointToScreen(point));
             }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Diagnostics;
 using Reflection;
-using JSerializable = UnityEngine.SerializeReferenceAttribute;
+using JSerializable = UnityEngine.SerializeReference;
 
 namespace Metadata
 {
@@ -50,7 +50,7 @@ namespace Metadata
             var attrName = attributeType.FullName;
             foreach (var attrInfo in CustomAttributes)
             {
-                if (attrInfo.GetAttributeType().FullName == attrName)
+                if (attrInfo.GetAttributeType().FullName() == attrName)
                 {
                     return attrInfo;
                 }

@@ -80,7 +80,7 @@ namespace Metadata
             var arrProperty = bindingProperty.GetArrayElementAtIndex(arrIndex);
 
             var srcPos = graphView.ResolvePortAnchor(draggedPortViewer);
-            var labelPosition = graphView.GetElementRect(portLabel.parent, portLabel.layout);
+            var labelPosition = graphView.LocalToContent(portLabel.parent, portLabel.layout);
             Vector2 dstPos;
             // Inputs connect at the label's right edge, outputs at its left, matching
             // PortDropLabel's port position.

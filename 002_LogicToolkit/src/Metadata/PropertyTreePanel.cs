@@ -31,7 +31,7 @@ namespace Metadata {
             hiddenHost = new VisualElement() {style = {display = DisplayStyle.None}};
             Add(hiddenHost);
             treeController = new NodeTreeController(hiddenHost, property, names);
-            treeController.AddChanged(OnTreeChanged);
+            treeController.Changed += OnTreeChanged;
 
             // The manipulator runs on the hidden host so property change notifications follow the
             // panel's attach and detach; each change rebuilds the controller, which raises
@@ -68,7 +68,7 @@ namespace Metadata {
         public InstanceReference2 GetSelectedKey() {
             return ViewModel
                 .RootItem()
-                ?.Target() ?? default(InstanceReference2);
+                ?.Target ?? default(InstanceReference2);
         }
 
         public bool ContainsItem(InstanceReference2 key) {
@@ -120,7 +120,7 @@ namespace Metadata {
                 icon.AddToClassList(IconClass);
 
                 Add(icon);
-                nameLabel = new EditableLabel {bindingPath = Blackboard2.BindingPaths.GetNamePath()};
+                nameLabel = new EditableLabel {bindingPath = Internal.NodeRecord.GetNamePath()};
 
                 nameLabel.AddToClassList(StringTable.GetString361());
                 nameLabel.AddToClassList(FieldClass);
@@ -147,7 +147,7 @@ namespace Metadata {
                 BoundItem = item;
                 NameEditor editor = BoundItem
                     .GetGraphObject();
-                this.BindProperty(editor.Property());
+                this.BindProperty(editor.Property);
                 icon.image = BoundItem
                     .GetIcon();
 
@@ -228,7 +228,7 @@ namespace Metadata {
                     // later has nothing to dispose.
                     if (value != null) {
                         scope = SerializedObjectCache.Acquire(value);
-                        this.Bind(scope.SerializedObject());
+                        this.Bind(scope.SerializedObject);
                     }
                 }
 
@@ -327,7 +327,7 @@ namespace Metadata {
                         NodeTreeController.NodeTreeItem item = controller.GetItemForIndex(index) as NodeTreeController.NodeTreeItem;
                         // An item that is not a NodeTreeItem makes the cast yield null and this
                         // line throw, so every tree item is expected to be one.
-                        expanded.Add(item.Target());
+                        expanded.Add(item.Target);
                     }
                 }
             }

@@ -32,7 +32,7 @@ namespace Metadata
                     continue;
                 }
 
-                var rerouteAttribute = ComponentTypes.AttributeLookup.GetAttribute<Blackboard2.RerouteNodeAttribute>(type);
+                var rerouteAttribute = Core.AttributeCache.GetAttribute<Internal.NodeKindAttribute>(type);
                 // Types whose reroute attribute carries any non-zero flags are left out of the
                 // map.
                 if (rerouteAttribute != null && rerouteAttribute.Attributes != 0)
@@ -41,7 +41,7 @@ namespace Metadata
                 }
 
                 var rerouteBaseType = TypeUtility.GetGenericBaseType(type, typeof(RerouteNode<>), true);
-                var wireTypes = ComponentTypes.AttributeLookup.GetAttribute<Blackboard2.WireTypesAttribute>(rerouteBaseType)?.WireTypes;
+                var wireTypes = Core.AttributeCache.GetAttribute<Internal.AllowedWireTypesAttribute>(rerouteBaseType)?.WireTypes;
                 if (wireTypes == null)
                 {
                     continue;

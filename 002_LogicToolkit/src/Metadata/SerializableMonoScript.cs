@@ -110,7 +110,7 @@ namespace Metadata
             Controls.ObjectFieldElement element = new Controls.ObjectFieldElement();
             // Relies on the drawer being attached through ObjectTypeAttribute; any other attribute
             // leaves this null and the next line throws.
-            var typeAttribute = attribute as ComponentTypes.ObjectTypeAttribute;
+            var typeAttribute = attribute as Core.ObjectTypeAttribute;
             element.SetObjectType(typeAttribute.ObjType);
             Controls.ObjectFieldElement field = element;
             field.ConfigureField(preferredLabel, property);

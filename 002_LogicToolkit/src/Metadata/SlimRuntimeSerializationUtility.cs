@@ -96,8 +96,8 @@ namespace Metadata
 	  public SerializedManagedReference (SerializedProperty obj)
 	  {
 		  Property = obj;
-		  _PropReferenceType = obj.FindPropertyRelative (ComponentTypes.ManagedReferenceFieldNames.GetReferenceIdFieldName());
-		  _PropReferenceObject = obj.FindPropertyRelative (ComponentTypes.ManagedReferenceFieldNames.GetObjectReferenceFieldName());
+		  _PropReferenceType = obj.FindPropertyRelative (Core.ManagedReferenceHolder.GetReferenceIdFieldName());
+		  _PropReferenceObject = obj.FindPropertyRelative (Core.ManagedReferenceHolder.GetObjectReferenceFieldName());
 	  }
 	}
 }

@@ -128,7 +128,7 @@ namespace Metadata
                     if (_window == null)
                         return;
 
-                    var controller = _window.GetGraphEditor().GetGraph().LogicController;
+                    var controller = _window.GetGraphEditor().GetNodeGraph().LogicController;
                     if (controller != null &&
                         controller.BlackboardDataLink.TryGet(_state.UniqueId,
                             out BlackboardDataLinkReference blackboardDataLinkReference))
@@ -267,7 +267,7 @@ namespace Metadata
             if (_window == null)
                 return;
 
-            var flowGraph = _window.GetGraphEditor().GetGraph();
+            var flowGraph = _window.GetGraphEditor().GetNodeGraph();
 
             // Every call tears down the previous lookup first: the old watcher, the cached
             // serialized object, the resolved variable and any scheduled callback. This keeps
@@ -285,7 +285,7 @@ namespace Metadata
                     {
                         case BlackboardSource.Graph:
                         {
-                            var assetObject = _window.GetGraphEditor().GetWindow().GetSelectedTarget();
+                            var assetObject = _window.GetGraphEditor().GetEditorWindow().GetSelectedTarget();
                             if (assetObject != null)
                             {
                                 _findReference = SerializedObjectCache.Acquire(assetObject);
@@ -295,14 +295,14 @@ namespace Metadata
                                 }
 
                                 var asset = LogicEditorWindow.FindTargetFieldProperty(_findReference.SerializedObject);
-                                blackboardProperty = asset.FindPropertyRelative(LogicController.blackboardPropertyName);
+                                blackboardProperty = asset.FindPropertyRelative(LogicController.GetBlackboardPropertyName());
                             }
 
                             break;
                         }
                         case BlackboardSource.AssetGraph:
                         {
-                            var assetObject = _window.GetGraphEditor().GetWindow().GetSelectedTarget();
+                            var assetObject = _window.GetGraphEditor().GetEditorWindow().GetSelectedTarget();
                             if (assetObject != null)
                             {
                                 _findReference = SerializedObjectCache.Acquire(assetObject);
@@ -373,7 +373,7 @@ namespace Metadata
                                 }
 
                                 var asset = LogicEditorWindow.FindTargetFieldProperty(_findReference.SerializedObject);
-                                blackboardProperty = asset.FindPropertyRelative(LogicController.blackboardPropertyName);
+                                blackboardProperty = asset.FindPropertyRelative(LogicController.GetBlackboardPropertyName());
                             }
 
                             break;
@@ -382,9 +382,9 @@ namespace Metadata
 
                     if (blackboardProperty != null)
                     {
-                        var serializeReferences = blackboardProperty.FindPropertyRelative(Blackboard.variablesPropertyName)
-                            .FindPropertyRelative(Blackboard2.ReferenceMap<long,
-                                Blackboard2.VariableEntry>.serializeReferencesPropertyName);
+                        var serializeReferences = blackboardProperty.FindPropertyRelative(Blackboard.GetVariablesPropertyName())
+                            .FindPropertyRelative(Internal.IdentifiedList<long,
+                                Internal.BlackboardEntry>.serializeReferencesPropertyName);
                         // The first entry whose id matches wins. When nothing matches, _variable
                         // stays null, which UpdateName shows as a missing variable.
                         for (int i = 0; i < serializeReferences.arraySize; i++)
@@ -418,8 +418,8 @@ namespace Metadata
                         if (editor != null)
                         {
                             var nodes = editor.FindPropertyRelative(NodeGraph.nodesPropertyName);
-                            var serializeReferences = nodes.FindPropertyRelative(Blackboard2.ReferenceMap<long,
-                                Blackboard2.NodeEntry>.serializeReferencesPropertyName);
+                            var serializeReferences = nodes.FindPropertyRelative(Internal.IdentifiedList<long,
+                                Internal.NodeRecord>.serializeReferencesPropertyName);
                             for (int i = 0; i < serializeReferences.arraySize; i++)
                             {
                                 var itemProperty = serializeReferences.GetArrayElementAtIndex(i);
@@ -430,8 +430,8 @@ namespace Metadata
                                     var parameters =
                                         nodeProperty.FindPropertyRelative(FunctionStartNode.parametersPropertyName);
                                     var serializeReferences2 =
-                                        parameters.FindPropertyRelative(Blackboard2.ReferenceMap<UniqueId,
-                                            ComponentTypes.ParameterEntry>.serializeReferencesPropertyName);
+                                        parameters.FindPropertyRelative(Internal.IdentifiedList<UniqueId,
+                                            Core.OutputDataVariable>.serializeReferencesPropertyName);
                                     // All parameters are scanned without breaking, so if ids were
                                     // duplicated the last match wins and OnVariableChanged runs
                                     // once per match.
@@ -439,7 +439,7 @@ namespace Metadata
                                     {
                                         var itemProperty2 = serializeReferences2.GetArrayElementAtIndex(j);
                                         var wrapper = ReferenceFieldBase<TypedPortDrawer>.CreateNodeReference(itemProperty2);
-                                        if (_state.UniqueId == wrapper.Value3)
+                                        if (_state.UniqueId == wrapper.Value3())
                                         {
                                             _variable = itemProperty2;
                                             OnVariableChanged(_variable);
@@ -547,7 +547,7 @@ namespace Metadata
         {
             SerializedProperty result = null;
             var target = serializedObject.targetObject;
-            if (target is ComponentTypes.GraphAsset)
+            if (target is Core.IControllerHost)
             {
                 var serializedProperty = LogicEditorWindow.FindTargetFieldProperty(serializedObject);
                 if (fg is LogicGraph)
@@ -558,13 +558,13 @@ namespace Metadata
                 {
                     var subgraphsProperty = serializedProperty.FindPropertyRelative(LogicController.subgraphsPropertyName);
                     var serializeReferencesProperty =
-                        subgraphsProperty.FindPropertyRelative(Blackboard2.ReferenceMap<long, Blackboard2.GraphEntry>
+                        subgraphsProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeGraphData>
                             .serializeReferencesPropertyName);
                     for (int i = 0; i < serializeReferencesProperty.arraySize; i++)
                     {
                         var itemProperty = serializeReferencesProperty.GetArrayElementAtIndex(i);
                         var graphId = ManagedReferenceEditor<NameEditor>.GetId(itemProperty);
-                        if (((ComponentTypes.IIdentifiable<NodeGraph>)fg.Identity).Id == graphId)
+                        if (((Core.ManagedReference<NodeGraph>)fg.Identity).Id == graphId)
                         {
                             result = itemProperty;
                             break;
@@ -572,7 +572,7 @@ namespace Metadata
                     }
                 }
             }
-            else if (target is ComponentTypes.GraphObject)
+            else if (target is LogicToolkit.FunctionGraphAssetBase)
             {
                 result = LogicEditorWindow.FindTargetAltProperty(serializedObject);
             }
@@ -670,7 +670,7 @@ namespace Metadata
             if (_variable != null)
             {
                 using (StringBuilderPool.Get(out var builder))
-                using (Blackboard2.StackPool<string>.Get(out var items))
+                using (Internal.StackPool<string>.Get(out var items))
                 {
                     var variableSource = _state.VariableSource;
                     switch (variableSource)
@@ -784,13 +784,13 @@ namespace Metadata
                         }
                         else
                         {
-                            var window = _window.GetGraphEditor().GetWindow();
+                            var window = _window.GetGraphEditor().GetEditorWindow();
                             window.SelectBlackboardItem(_state);
                         }
                     }
                     else if (_state.VariableSource is VariableSource.Local)
                     {
-                        if (_window.GetGraphEditor().TryGetEditor(_controllerProperty, out NodeEditor fieldEditor))
+                        if (_window.GetGraphEditor().TryGetNodeEditorFromProperty(_controllerProperty, out NodeEditor fieldEditor))
                         {
                             if (fieldEditor is FunctionStartNodeEditor functionStartNodeEditor)
                             {

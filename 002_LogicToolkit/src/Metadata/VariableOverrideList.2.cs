@@ -83,7 +83,7 @@ namespace Metadata
 
             public void Bind(SerializedProperty serializedProperty)
             {
-                Blackboard2.VariableData variableData = null;
+                Internal.BlackboardEntry variableData = null;
 
                 var asset = parent.SerializedTarget?.targetObject as LogicAsset;
 
@@ -113,7 +113,7 @@ namespace Metadata
                     if (variable != null)
                     {
                         var valueType = variable.GetValueType();
-                        var containerType = Blackboard2.ValueContainers.GetContainerType(valueType);
+                        var containerType = Internal.VariableOverrideEntry.GetContainerType(valueType);
 
                         image.image = MemberIcons.IconForType(valueType);
                         image.tintColor = TypeDisplayUtility.GetTypeColor(valueType);

@@ -39,9 +39,9 @@ namespace Metadata
                 {
                     var rootProperty = LogicEditorWindow.FindTargetFieldProperty(m_SerializedObject);
 
-                    var blackboardProperty = rootProperty.FindPropertyRelative(LogicController.BlackboardFieldName);
-                    var variablesProperty = blackboardProperty.FindPropertyRelative(Blackboard.VariablesFieldName);
-                    var storageProperty = variablesProperty.FindPropertyRelative(Blackboard2.ReferenceMap<long, Blackboard2.VariableData>.StorageFieldName);
+                    var blackboardProperty = rootProperty.FindPropertyRelative(LogicController.GetBlackboardPropertyName());
+                    var variablesProperty = blackboardProperty.FindPropertyRelative(Blackboard.GetVariablesPropertyName());
+                    var storageProperty = variablesProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.BlackboardEntry>.StorageFieldName);
 
                     m_DataBinding = new PanelAttachManipulator(storageProperty, p => OnSharedBlackboardValuesChanged(p));
 
@@ -210,7 +210,7 @@ namespace Metadata
             {
                 var variableData = newMenu.Data;
                 var valueType = variableData.GetVariable().GetValueType();
-                var containerType = Blackboard2.ValueContainers.GetContainerType(valueType);
+                var containerType = Internal.VariableOverrideEntry.GetContainerType(valueType);
 
                 // The new array element gets its id and an empty container only inside the
                 // itemsAdded callback, because it does not exist before AddItems runs.
@@ -240,7 +240,7 @@ namespace Metadata
 
         private class VariableMenuItem : AdvancedMenuItem
         {
-            public Blackboard2.VariableData Data;
+            public Internal.BlackboardEntry Data;
         }
     }
 }

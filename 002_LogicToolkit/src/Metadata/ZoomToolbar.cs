@@ -72,7 +72,7 @@ namespace Metadata
 
         void OnResetZoomClick()
         {
-            graphView.SetZoom(graphView.GetViewCenter(), 1.0f);
+            graphView.SetZoomAt(graphView.GetViewCenter(), 1.0f);
         }
 
         void OnPlusZoomClick()
@@ -81,7 +81,7 @@ namespace Metadata
             // Snaps to the next tenth above: 1.23 floors to 12, plus one gives 1.3. An exact 1.2
             // goes to 1.3.
             zoom = (float)(Mathf.FloorToInt(zoom * 10.0f) + 1) / 10.0f;
-            graphView.SetZoom(graphView.GetViewCenter(), zoom);
+            graphView.SetZoomAt(graphView.GetViewCenter(), zoom);
         }
 
         void OnMinusZoomClick()
@@ -89,7 +89,7 @@ namespace Metadata
             var zoom = graphView.GetScale().x;
             // Snaps to the next tenth below: 1.23 ceils to 13, minus one gives 1.2.
             zoom = (float)(Mathf.CeilToInt(zoom * 10.0f) - 1) / 10.0f;
-            graphView.SetZoom(graphView.GetViewCenter(), zoom);
+            graphView.SetZoomAt(graphView.GetViewCenter(), zoom);
         }
 
         void OnFrameZoomClick()

@@ -25,9 +25,9 @@ namespace PropertyDrawers
         /// The id wrapper is created only when the proxy is initialized, so GetId and SetId must
         /// not run before that.
         /// </summary>
-        protected override void Initialize8()
+        protected override void Initialize()
         {
-            _id = new SerializedUniqueId(Property().FindPropertyRelative(StringTable.GetString119()));
+            _id = new SerializedUniqueId(Property.FindPropertyRelative(StringTable.GetString119()));
         }
     }
 }

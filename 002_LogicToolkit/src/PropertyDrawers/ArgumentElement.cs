@@ -28,9 +28,9 @@ namespace PropertyDrawers
         /// The provider makes a new entry for a parameter and returns its index along with the
         /// entry, or a null entry when nothing was made.
         /// </summary>
-        public void AddValueProvider(Func<Blackboard2.IParameter, (Int32, T0)> value) => _createElementRequest += value;
+        public void AddValueProvider(Func<Internal.ArgumentBase, (Int32, T0)> value) => _createElementRequest += value;
 
-        public void RemoveValueProvider(Func<Blackboard2.IParameter, (Int32, T0)> value) => _createElementRequest -= value;
+        public void RemoveValueProvider(Func<Internal.ArgumentBase, (Int32, T0)> value) => _createElementRequest -= value;
 
         public void AddChangedHandler(Action<ArgumentElement<T0, T1>> value) => _cancelMenuRequested += value;
 
@@ -42,7 +42,7 @@ namespace PropertyDrawers
         /// A null entry shows a placeholder for a parameter that has no stored argument; a null
         /// parameter means the stored argument no longer matches any parameter.
         /// </summary>
-        public ArgumentElement(Int32 index, T0 entryData, Blackboard2.IParameter parameter)
+        public ArgumentElement(Int32 index, T0 entryData, Internal.ArgumentBase parameter)
         {
             Index = index;
             this.AddToClassList(StringTable.GetString120());
@@ -58,7 +58,7 @@ namespace PropertyDrawers
             }
         }
 
-        private void InitializeAddNewElementView(Blackboard2.IParameter parameter)
+        private void InitializeAddNewElementView(Internal.ArgumentBase parameter)
         {
             this.AddToClassList(StringTable.GetString121());
             String name = (parameter != null) ? parameter.Name : L10n.Tr(StringTable.GetString122());
@@ -141,9 +141,9 @@ namespace PropertyDrawers
                     this.RemoveFromClassList(StringTable.GetString121());
                     // Update, write the type, then apply, so the change is saved and can be undone
                     // before the view is rebuilt.
-                    entryData.Property().serializedObject.Update();
+                    entryData.Property.serializedObject.Update();
                     entryData.SetTargetType(originalType);
-                    entryData.Property().serializedObject.ApplyModifiedProperties();
+                    entryData.Property.serializedObject.ApplyModifiedProperties();
                     _valueElement = this.CreateValueElement(entryData, displayName);
                     Add(_valueElement);
                 }

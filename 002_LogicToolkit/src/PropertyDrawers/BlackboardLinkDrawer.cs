@@ -17,14 +17,14 @@ namespace PropertyDrawers
         /// <summary>
         /// Goes through the serialized id wrapper, so changes land on the property.
         /// </summary>
-        public UniqueId LinkId { get => linkReference.Value3; set => linkReference.Value2 = value; }
+        public UniqueId LinkId { get => linkReference.Value3(); set => linkReference.Value2(value); }
         public SerializedProperty SourceProperty { get; private set; }
 
-        protected override void Initialize5()
+        protected override void Initialize()
         {
-            NameProperty = Property.FindPropertyRelative(Blackboard2.ReferenceEntry.NamePath());
-            linkReference = new SerializedUniqueId(Property.FindPropertyRelative(Blackboard2.ReferenceEntry.IdPath()));
-            SourceProperty = Property.FindPropertyRelative(Blackboard2.ReferenceEntry.SourcePath());
+            NameProperty = Property.FindPropertyRelative(Internal.FunctionDefinition.NamePath());
+            linkReference = new SerializedUniqueId(Property.FindPropertyRelative(Internal.FunctionDefinition.IdPath()));
+            SourceProperty = Property.FindPropertyRelative(Internal.FunctionDefinition.SourcePath());
         }
     }
 }

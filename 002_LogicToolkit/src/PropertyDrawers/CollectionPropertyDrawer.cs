@@ -13,13 +13,13 @@ namespace PropertyDrawers
         /// </summary>
         public override VisualElement CreatePropertyGUI(SerializedProperty property)
         {
-            if (ComponentTypes.ManagedReferenceRegistry.IsInputIterable(fieldInfo.FieldType) == false)
+            if (Core.SerializableTypes.IsInputIterable(fieldInfo.FieldType) == false)
             {
                 return PropertyFieldUtility.CreatePropertyField(property, true, null);
             }
 
-            var list = new PortListView();
-            list.SetPickerText(preferredLabel);
+            var list = new Metadata.PortListView();
+            list.PickerText = preferredLabel;
             list.reorderable = true;
             // Reordering is turned on so items can be dragged into a new order, with animation.
             list.reorderMode = ListViewReorderMode.Animated;
@@ -28,7 +28,7 @@ namespace PropertyDrawers
             // The name is derived from the property, so each list can be found by the same key
             // used by PropertyFieldUtility.
             list.name = PropertyFieldUtility.BuildPropertyKey(property);
-            list.AddToClassList(PortListView.ElementLabel);
+            list.AddToClassList(Metadata.PortListView.ElementLabel);
 
             return list;
         }

@@ -18,7 +18,7 @@ namespace PropertyDrawers
             var type = fieldInfo.FieldType;
             // For array or list fields Unity calls the drawer per element, so the element type is
             // what carries the generic argument.
-            if (ManagedReferenceRegistry.IsArrayOrList(type))
+            if (Core.SerializableTypes.IsArrayOrList(type))
             {
                 type = TypeUtility.GetArrayOrListElementType(type);
             }

@@ -38,11 +38,11 @@ namespace PropertyDrawers
         /// Property paths are resolved once here; the getters throw if the data has no active or
         /// linked field.
         /// </summary>
-        protected override void Initialize11()
+        protected override void Initialize()
         {
-            base.Initialize3();
-            ActiveProperty = Property.FindPropertyRelative(Blackboard2.BoundComponentData.GetActivePath());
-            LinkedProperty = Property.FindPropertyRelative(Blackboard2.BoundComponentData.GetLinkedPath());
+            base.Initialize();
+            ActiveProperty = Property.FindPropertyRelative(Internal.NodeComponentData.GetActivePath());
+            LinkedProperty = Property.FindPropertyRelative(Internal.NodeComponentData.GetLinkedPath());
         }
     }
 }

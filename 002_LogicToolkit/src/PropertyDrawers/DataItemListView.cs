@@ -18,7 +18,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
     /// Lists the entries of the blackboard reference map found under the given property, so each
     /// row is one shared graph item.
     /// </summary>
-    public DataItemListView(SerializedProperty property, ComponentTypes.GraphAsset asset, string title) : base(property.FindPropertyRelative(Blackboard2.ReferenceMap<UniqueId, Blackboard2.ReferenceEntry>.EntriesFieldName()))
+    public DataItemListView(SerializedProperty property, Core.IControllerHost asset, string title) : base(property.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Internal.FunctionDefinition>.EntriesFieldName()))
     {
         StyleSheetLoader.ApplyStyleSheets(this);
         graphAsset = asset;
@@ -51,15 +51,15 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
         name = ObjectNames.GetUniqueName(existingNames, name);
         // Each new entry gets a fresh id, because it may be a copy of an existing element's
         // serialized data and would otherwise share that element's id.
-        property.LinkId(UniqueId.NewId());
-        property.Name(name);
-        SerializedProperty typesProperty = property.SourceProperty().FindPropertyRelative(Blackboard2.ReferenceMap<UniqueId, ComponentTypes.TypeReference>.EntriesFieldName());
+        property.LinkId = UniqueId.NewId();
+        property.Name = name;
+        SerializedProperty typesProperty = property.SourceProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.ParameterType>.EntriesFieldName());
         // Clearing the copied type list gives the new item an empty type list rather than one
         // inherited from the element it was copied from.
         typesProperty.ClearArray();
     }
 
-    protected override void UnbindItemAt(int index)
+    protected override void OnItemChanged(int index)
     {
         VisualElement element = listView.GetRootElementForIndex(index);
         // The root element for an index may be a wrapper around the row, so the row is also
@@ -68,9 +68,9 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
         row.Unbind();
     }
 
-    protected override VisualElement MakeItem3() => new ItemRow(this);
+    protected override VisualElement MakeItem() => new ItemRow(this);
 
-    protected override void BindItem3(VisualElement element, int index)
+    protected override void BindItem(VisualElement element, int index)
     {
         BlackboardLinkDrawer item = GetItems()[index];
         ItemRow row = element as ItemRow;
@@ -85,7 +85,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
         }
     }
 
-    protected override void RefreshItemAsync(VisualElement element, int index)
+    protected override void OnItemFocused(VisualElement element, int index)
     {
         ItemRefreshContext context = new ItemRefreshContext()
         {
@@ -119,7 +119,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
             {
                 continue;
             }
-            names[nameIndex] = item.Name();
+            names[nameIndex] = item.Name;
             nameIndex++;
         }
         return names;
@@ -150,7 +150,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
         for (int itemIndex = 0; itemIndex < items.GetItemCount(); itemIndex++)
         {
             BlackboardLinkDrawer item = items.GetItemAt(itemIndex);
-            if (item.LinkId() != id)
+            if (item.LinkId != id)
             {
                 continue;
             }
@@ -224,7 +224,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
             owner = listOwner;
             nameLabel = new EditableLabel()
             {
-                bindingPath = Blackboard2.ReferenceEntry.NameFieldName(),
+                bindingPath = Internal.FunctionDefinition.NameFieldName(),
                 style =
                 {
                     flexGrow = 1
@@ -243,13 +243,13 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
             boundItem = item;
             // Any type list from an earlier binding is removed before a new one is built, so a
             // recycled row never shows two type lists.
-            this.BindProperty(item.Property());
+            this.BindProperty(item.Property);
             if (typeList is not null)
             {
                 typeList.RemoveFromHierarchy();
                 typeList = null;
             }
-            SerializedProperty typesProperty = item.SourceProperty().FindPropertyRelative(Blackboard2.ReferenceMap<UniqueId, ComponentTypes.TypeReference>.EntriesFieldName());
+            SerializedProperty typesProperty = item.SourceProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.ParameterType>.EntriesFieldName());
             typeList = new SerializableTypeListView(typesProperty);
             typeList.AddChangedListener(new Action(OnTypeListChanged));
             typeList.AddToClassList(StringTable.GetString546());
@@ -334,7 +334,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
                 evt.StopPropagation();
             }
 
-            protected override void OnMouseDown2(MouseDownEvent evt)
+            protected override void OnMouseDown(MouseDownEvent evt)
             {
                 mouseDownPosition = evt.localMousePosition;
                 BaseVerticalCollectionView collectionView = row.owner.listView;
@@ -350,22 +350,22 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
                 evt.StopPropagation();
             }
 
-            protected override void OnMouseMove2(MouseMoveEvent evt)
+            protected override void OnMouseMove(MouseMoveEvent evt)
             {
                 // The drag starts only after the pointer moves more than 6 units from the press
                 // point, so a plain click still selects or edits.
                 if (Vector2.Distance(mouseDownPosition, evt.localMousePosition) > dragThreshold)
                 {
                     BlackboardLinkDrawer item = row.boundItem;
-                    Object owner = item.Property().serializedObject.targetObject;
-                    UniqueId id = item.LinkId();
-                    Blackboard2.ObjectTarget target = new(owner, id);
-                    ComponentTypes.GraphAsset asset = row.owner.graphAsset;
+                    Object owner = item.Property.serializedObject.targetObject;
+                    UniqueId id = item.LinkId;
+                    Internal.OwnerIdKey target = new(owner, id);
+                    Core.IControllerHost asset = row.owner.graphAsset;
                     DragAndDrop.PrepareStartDrag();
                     // The drag payload carries the graph asset and the item's owner/id target for
                     // the graph view to read on drop; the item name is the drag title.
                     DragDropContext.SetDragData(asset, target);
-                    DragAndDrop.StartDrag(item.Name());
+                    DragAndDrop.StartDrag(item.Name);
                     // Ending capture on drag start hands the pointer to DragAndDrop and prevents a
                     // second StartDrag on later moves.
                     EndCapture();
@@ -373,7 +373,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
                 evt.StopPropagation();
             }
 
-            protected override void OnMouseUp2(MouseUpEvent evt)
+            protected override void OnMouseUp(MouseUpEvent evt)
             {
                 base.OnMouseUp(evt);
                 row.owner.listView.SetSelection(row.rowIndex);
@@ -391,7 +391,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
             label = new Label
             {
                 pickingMode = PickingMode.Ignore,
-                text = item.Name()
+                text = item.Name
             };
             base.Add(label);
         }

@@ -28,11 +28,11 @@ namespace PropertyDrawers
             this.fieldInfo = fieldInfo;
             style.flexDirection = FlexDirection.Row;
 
-            SerializedProperty headerProperty = serializedProperty.FindPropertyRelative(ComponentTypes.FieldNames<IEvaluator>.Header());
+            SerializedProperty headerProperty = serializedProperty.FindPropertyRelative(Core.ConditionalEvaluator<IEvaluator>.Header());
             UnityEngine.UIElements.VisualElement header = func(serializedProperty, headerProperty);
             hierarchy.Add(header);
 
-            SerializedProperty conditionalProperty = serializedProperty.FindPropertyRelative(ComponentTypes.FieldNames<IEvaluator>.Condition());
+            SerializedProperty conditionalProperty = serializedProperty.FindPropertyRelative(Core.ConditionalEvaluator<IEvaluator>.Condition());
 
             var conditionalField = new ToggleEnumField
                                    {
@@ -76,7 +76,7 @@ namespace PropertyDrawers
         {
             CleanUp();
 
-            item = serializedProperty.GetFieldValue<ComponentTypes.ActivatableComponent>(fieldInfo);
+            item = serializedProperty.GetFieldValue<Core.IOperationEvaluator>(fieldInfo);
             if (item != null)
             {
                 // The marker colour is set at once after subscribing, so it is correct before the
@@ -85,10 +85,10 @@ namespace PropertyDrawers
                 OnItemUpdateState();
             }
 
-            SerializedProperty argumentsSerializedProperty = serializedProperty.FindAssignableProperty(typeof(Blackboard2.ActivationState));
+            SerializedProperty argumentsSerializedProperty = serializedProperty.FindAssignableProperty(typeof(Internal.IActivatable));
             // A null property or a managed reference of another type leaves this null, and the
             // marker display is then never changed here.
-            argumentsAttribute = argumentsSerializedProperty?.managedReferenceValue as Blackboard2.ActivationState;
+            argumentsAttribute = argumentsSerializedProperty?.managedReferenceValue as Internal.IActivatable;
 
             if (argumentsAttribute != null)
             {

@@ -20,7 +20,7 @@ namespace PropertyDrawers
         private readonly SerializedProperty property;
         private readonly ListView listView;
 
-        public EventInterfaceListDrawer(SerializedProperty property, ComponentTypes.GraphAsset graphAsset)
+        public EventInterfaceListDrawer(SerializedProperty property, Core.IControllerHost graphAsset)
         {
             StyleSheetLoader.ApplyStyleSheets(this);
             this.property = property;
@@ -230,7 +230,7 @@ namespace PropertyDrawers
             private readonly ObjectField objectField;
             private SerializedObjectScope serializedObjectScope;
 
-            public EventInterfaceField(ComponentTypes.GraphAsset graphAsset)
+            public EventInterfaceField(Core.IControllerHost graphAsset)
             {
                 this.graphAsset = graphAsset;
                 objectField = new ObjectField {
@@ -264,7 +264,7 @@ namespace PropertyDrawers
             {
                 // Same target as the current scope: the existing item list is kept rather than
                 // rebuilt.
-                if (serializedObjectScope != null && serializedObjectScope.SerializedObject().targetObject == eventInterface) return;
+                if (serializedObjectScope != null && serializedObjectScope.SerializedObject.targetObject == eventInterface) return;
                 // The old scope is disposed before acquiring a new one so each field holds at most
                 // one cache entry.
                 serializedObjectScope?.Dispose();
@@ -279,7 +279,7 @@ namespace PropertyDrawers
                     // The scope is held until the value changes or the field detaches, keeping the
                     // blackboard property valid for the item list.
                     serializedObjectScope = SerializedObjectCache.Acquire(eventInterface);
-                    SerializedProperty blackboard = serializedObjectScope.SerializedObject().FindProperty(EventInterfaceAsset.GetBlackboardPropertyName());
+                    SerializedProperty blackboard = serializedObjectScope.SerializedObject.FindProperty(EventInterfaceAsset.GetBlackboardPropertyName());
                     itemListView = new DataItemListView(blackboard, graphAsset, null);
                     Add(itemListView);
                 }

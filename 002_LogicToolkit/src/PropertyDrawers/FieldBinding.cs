@@ -28,7 +28,7 @@ namespace PropertyDrawers
                 // A fresh handler per binding, tied to this field's descriptor; null when no type
                 // is registered.
                 Handler = System.Activator.CreateInstance(handlerType) as FieldBindingBase;
-                Handler.SetOwner(Descriptor);
+                Handler.Owner = Descriptor;
             }
             else
             {

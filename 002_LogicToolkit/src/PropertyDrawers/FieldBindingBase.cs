@@ -30,7 +30,7 @@ namespace PropertyDrawers
         /// </summary>
         public bool IsEnabled { get; set; } = true;
 
-        internal FieldBinding Owner { get; set; }
+        internal global::Reflection.FieldBinding Owner { get; set; }
 
         protected virtual void OnChanged()
         {

@@ -22,7 +22,7 @@ namespace PropertyDrawers
             const BindingFlags flags =
                 BindingFlags.Default | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
-            group = ComponentTypes.AttributeLookup.GetAttribute<Blackboard2.GroupAttribute>(type);
+            group = Core.AttributeCache.GetAttribute<Internal.FieldGroupAttribute>(type);
             if (group == null || string.IsNullOrEmpty(group.FieldName))
             {
                 IsCollection = false;
@@ -39,24 +39,24 @@ namespace PropertyDrawers
                     return;
                 }
 
-                if (!ComponentTypes.ManagedReferenceRegistry.IsSupported(Field))
+                if (!Core.SerializableTypes.IsSupported(Field))
                 {
                     IsCollection = false;
                     Field = null;
                     return;
                 }
 
-                var setupIfNeededAttr = ComponentTypes.AttributeLookup.GetAttribute<Blackboard2.SetupIfNeededAttribute>(Field);
+                var setupIfNeededAttr = Core.AttributeCache.GetAttribute<Internal.GroupNamesAttribute>(Field);
                 // Read before the type checks, so a single bound component field still gets its
                 // group names.
                 m_GroupNames = setupIfNeededAttr?.GroupNames;
-                if (typeof(Blackboard2.BoundComponentData).IsAssignableFrom(Field.FieldType))
+                if (typeof(Internal.NodeComponentData).IsAssignableFrom(Field.FieldType))
                 {
                     IsCollection = false;
                     return;
                 }
 
-                if (Field.FieldType != typeof(List<Blackboard2.BoundComponentData>))
+                if (Field.FieldType != typeof(List<Internal.NodeComponentData>))
                 {
                     // the field type is neither supported
                     IsCollection = false;

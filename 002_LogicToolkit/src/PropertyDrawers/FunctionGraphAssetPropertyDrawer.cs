@@ -12,6 +12,7 @@ using UnityEditor.UIElements;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Object = UnityEngine.Object;
+using DropTargetManipulator = Metadata.DropTargetManipulator;
 
 namespace PropertyDrawers
 {
@@ -74,7 +75,7 @@ namespace Reflection
 
             // Value changes from drag and drop pass through DragAndDropFunction, which refreshes
             // the display and notifies listeners.
-            assetDragHandler = new ForwardingBinding<Blackboard2.FunctionUID, GraphReferenceProperty>(new GraphReferenceProperty(property), DragAndDropFunction);
+            assetDragHandler = new ForwardingBinding<Internal.FunctionGraphReference, GraphReferenceProperty>(new GraphReferenceProperty(property), DragAndDropFunction);
             this.AddManipulator(assetDragHandler);
 
             VisualElement createUI = new VisualElement();
@@ -142,7 +143,7 @@ namespace Reflection
             UpdateAssetContent();
         }
         
-        void DragAndDropFunction(Blackboard2.FunctionUID updatedValue)
+        void DragAndDropFunction(Internal.FunctionGraphReference updatedValue)
         {
             UpdateAssetContent();
             
@@ -152,7 +153,7 @@ namespace Reflection
 
         void InvokeUpdated()
         {
-            Blackboard2.FunctionUID value = assetDragHandler.Value;
+            Internal.FunctionGraphReference value = assetDragHandler.Value;
             // The bool argument tells listeners whether the change came from a drop.
             m_OnUpdated?.Invoke(value.GetFunctionGraph(), value.UID, m_IsDragPerforming);
         }
@@ -189,7 +190,7 @@ namespace Reflection
         /// </summary>
         void UpdateAssetContent()
         {
-            Blackboard2.FunctionUID value = assetDragHandler.Value;
+            Internal.FunctionGraphReference value = assetDragHandler.Value;
             FunctionGraphAssetBase graphAssetBase = value.GetFunctionGraph();
             
             if (graphAssetBase != null)
@@ -200,7 +201,7 @@ namespace Reflection
             else
             {
                 long uid = value.UID;
-                if (ComponentTypes.ManagedReferenceRegistry.IsReferenceId(uid))
+                if (Core.SerializableTypes.IsReferenceId(uid))
                 {
                     NameEditor selectedFieldDescription = GetFieldDescriptionFromUID(uid);
                     if (selectedFieldDescription != null)
@@ -305,7 +306,7 @@ namespace Reflection
             }
         }
 
-        void DragPerform(DragPerformEvent _, Blackboard2.FunctionUID updatedValue, Type _2)
+        void DragPerform(DragPerformEvent _, Internal.FunctionGraphReference updatedValue, Type _2)
         {
             // The previous flag is restored rather than cleared, so a nested drop does not reset
             // an outer one, and an exception in SetValue cannot leave the flag set.

@@ -11,7 +11,7 @@ namespace PropertyDrawers
 	/// <summary>
 	/// Reads and writes a graph reference through its asset and id child properties.
 	/// </summary>
-	struct GraphReferenceProperty : IValueProperty<Blackboard2.GraphReference>
+	struct GraphReferenceProperty : IValueProperty<Internal.FunctionGraphReference>
 	{
 		readonly SerializedProperty m_Property;
 		readonly SerializedProperty m_AssetProp;
@@ -26,13 +26,13 @@ namespace PropertyDrawers
 
 		public SerializedProperty Property2() => m_Property;
 
-		public Blackboard2.GraphReference Value3()
+		public Internal.FunctionGraphReference Value3()
 		{
 			// An asset that is not a FunctionGraphAssetBase is read as null.
-			return new Blackboard2.GraphReference(m_AssetProp.objectReferenceValue as FunctionGraphAssetBase, m_IdProp.longValue);
+			return new Internal.FunctionGraphReference(m_AssetProp.objectReferenceValue as FunctionGraphAssetBase, m_IdProp.longValue);
 		}
 
-		public void Value2(Blackboard2.GraphReference value)
+		public void Value2(Internal.FunctionGraphReference value)
 		{
 			m_AssetProp.objectReferenceValue = (UnityEngine.Object)value.GetAsset();
 			m_IdProp.longValue = value.GetId();

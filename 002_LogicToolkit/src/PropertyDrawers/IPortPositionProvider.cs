@@ -1,5 +1,6 @@
 using LogicToolkit.Editors;
 using UnityEngine;
+using Reflection;
 
 namespace PropertyDrawers
 {
@@ -10,5 +11,12 @@ namespace PropertyDrawers
     {
         Vector2 GetPortPosition(Vector2 position, PortType portType);
         Vector2 GetDefaultOffset();
+        bool CanDrop(PortWireDragger sender);
+        void OnDragEnter(PortWireDragger sender);
+        void OnDrop(Vector2 mousePosition, PortWireDragger sender);
+        void OnDragLeave(PortWireDragger sender);
+        System.Type GetDropValueType(PortWireDragger sender);
+        bool IsExclusive(PortWireDragger sender);
+        bool TryGetPortColor(PortWireDragger sender, out Color color);
     }
 }

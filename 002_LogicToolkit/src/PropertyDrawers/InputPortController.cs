@@ -12,14 +12,14 @@ namespace PropertyDrawers
     /// </summary>
     internal class InputPortController : ArgumentElement<InputPortItem, InputDataPortWithType>
     {
-        public InputPortController(int index, InputPortItem item, Blackboard2.VariableData data)
+        public InputPortController(int index, InputPortItem item, Internal.ArgumentBase data)
             : base(index, item, data)
         {
             style.flexGrow = 1;
             style.alignSelf = Align.FlexEnd;
         }
 
-        protected override Type GetValueType(InputPortItem item)
+        protected override Type GetTargetType(InputPortItem item)
         {
             var property = item.InputProperty;
             var valueType = property.managedReferenceValue.GetType();

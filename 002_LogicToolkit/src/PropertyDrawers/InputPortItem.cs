@@ -11,9 +11,9 @@ namespace PropertyDrawers
     {
         public SerializedProperty InputProperty { get; private set; }
 
-        protected override void Initialize10()
+        protected override void Initialize()
         {
-            base.Initialize8();
+            base.Initialize();
             InputProperty = Property.FindPropertyRelative(StringTable.GetString130());
         }
 
@@ -21,7 +21,7 @@ namespace PropertyDrawers
         /// For type T this stores a new OutputDataPort&lt;T&gt;, e.g. int gives
         /// OutputDataPort&lt;int&gt;.
         /// </summary>
-        public override void CreateManagedValue(Type type)
+        public override void SetTargetType(Type type)
         {
             var portType = typeof(OutputDataPort<>).MakeGenericType(type);
             InputProperty.managedReferenceValue = Activator.CreateInstance(portType);

@@ -10,11 +10,11 @@ namespace PropertyDrawers
     internal class InputPortList : SerializedListElement<InputPortItem, InputDataPortWithType>
     {
         public InputPortList(SerializedProperty property)
-            : base(property.FindPropertyRelative(Blackboard2.ReferenceMap<UniqueId, ComponentTypes.InputEntry>.GetItemsPath()))
+            : base(property.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.OutputArgument>.GetItemsPath()))
         {
         }
 
-        protected override ArgumentElement<InputPortItem, InputDataPortWithType> CreateController(int index, InputPortItem item, Blackboard2.VariableData data)
+        protected override ArgumentElement<InputPortItem, InputDataPortWithType> CreateController(int index, InputPortItem item, Internal.ArgumentBase data)
         {
             return new InputPortController(index, item, data);
         }

@@ -27,21 +27,21 @@ namespace PropertyDrawers
             set => Reference = value;
         }
 
-        protected override void Initialize12()
+        protected override void Initialize()
         {
-            base.Initialize3();
-            NameProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetNamePath());
-            BoundsProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetBoundsPath());
-            PinnedProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetPinnedPath());
-            HiddenProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetHiddenPath());
-            NoteProperty = Property.FindPropertyRelative(Blackboard2.NodeData.GetNotePath());
+            base.Initialize();
+            NameProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetNamePath());
+            BoundsProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetBoundsPath());
+            PinnedProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetPinnedPath());
+            HiddenProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetHiddenPath());
+            NoteProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetNotePath());
         }
 
         /// <summary>
         /// Copies every stored field from the data into the serialized properties, the reference
         /// first; nothing is applied to the serialized object here.
         /// </summary>
-        public void LoadFrom(Blackboard2.NodeData data)
+        public void LoadFrom(Internal.NodeRecord data)
         {
             Node = data.GetReference();
             NameProperty.stringValue = data.Name;

@@ -9,7 +9,7 @@ namespace PropertyDrawers
 {
     internal class OutputFieldController : ArgumentElement<OutputValueItem, OutputDataPortWithType>
     {
-        public OutputFieldController(int index, OutputValueItem item, Blackboard2.VariableData data)
+        public OutputFieldController(int index, OutputValueItem item, Internal.ArgumentBase data)
             : base(index, item, data)
         {
         }
@@ -18,7 +18,7 @@ namespace PropertyDrawers
         /// The value type is the generic argument of the InputFieldBase&lt;&gt; that the stored
         /// field instance derives from.
         /// </summary>
-        protected override Type GetValueType(OutputValueItem item)
+        protected override Type GetTargetType(OutputValueItem item)
         {
             var property = item.OutputProperty;
             var valueType = property.managedReferenceValue.GetType();

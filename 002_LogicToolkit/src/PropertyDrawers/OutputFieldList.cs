@@ -10,11 +10,11 @@ namespace PropertyDrawers
     internal class OutputFieldList : SerializedListElement<OutputValueItem, OutputDataPortWithType>
     {
         public OutputFieldList(SerializedProperty property)
-            : base(property.FindPropertyRelative(Blackboard2.ReferenceMap<UniqueId, ComponentTypes.OutputEntry>.GetItemsPath()))
+            : base(property.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.InputArgument>.GetItemsPath()))
         {
         }
 
-        protected override ArgumentElement<OutputValueItem, OutputDataPortWithType> CreateController(int index, OutputValueItem item, Blackboard2.VariableData data)
+        protected override ArgumentElement<OutputValueItem, OutputDataPortWithType> CreateController(int index, OutputValueItem item, Internal.ArgumentBase data)
         {
             return new OutputFieldController(index, item, data);
         }

@@ -11,9 +11,9 @@ namespace PropertyDrawers
     {
         public SerializedProperty OutputProperty { get; private set; }
 
-        protected override void Initialize9()
+        protected override void Initialize()
         {
-            base.Initialize8();
+            base.Initialize();
             OutputProperty = Property.FindPropertyRelative(StringTable.GetString128());
         }
 
@@ -21,7 +21,7 @@ namespace PropertyDrawers
         /// Stores a new input field instance made for the given value type, replacing the current
         /// value.
         /// </summary>
-        public override void CreateManagedValue(Type type)
+        public override void SetTargetType(Type type)
         {
             var fieldType = InputFieldUtility.GetInputFieldType(type);
             OutputProperty.managedReferenceValue = Activator.CreateInstance(fieldType);

@@ -5,7 +5,7 @@ namespace PropertyDrawers;
 using Connectors;
 using Localization;
 
-internal partial struct OwnerIdProperty : IValueProperty<Blackboard2.ObjectTarget>
+internal partial struct OwnerIdProperty : IValueProperty<Internal.OwnerIdKey>
 {
     public SerializedProperty Property2() => property;
 
@@ -13,9 +13,9 @@ internal partial struct OwnerIdProperty : IValueProperty<Blackboard2.ObjectTarge
     /// Pairs the referenced owner object with the stored id; the setter writes both halves back to
     /// their properties.
     /// </summary>
-    public Blackboard2.ObjectTarget Value3() => new(ownerProperty.objectReferenceValue, idProperty.Value3());
+    public Internal.OwnerIdKey Value3() => new(ownerProperty.objectReferenceValue, idProperty.Value3());
 
-    public void Value2(Blackboard2.ObjectTarget value)
+    public void Value2(Internal.OwnerIdKey value)
     {
         ownerProperty.objectReferenceValue = value.Owner;
         idProperty.Value2(value.Id);

@@ -19,7 +19,7 @@ namespace PropertyDrawers
         public int Slot = -1;
         public static void Queue(NodeComponentElement node, int slot)
         {
-            PendingJob job = SingletonBase<PendingJob>.Instance;
+            PendingJob job = SingletonBase<PendingJob>.Instance();
             job.Node = node;
             job.Slot = slot;
             DragDataHelper<PendingJob>.SetDragData(job);

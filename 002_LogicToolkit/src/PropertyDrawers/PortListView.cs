@@ -62,15 +62,15 @@ namespace PropertyDrawers
             property.SetStringValue(defaultName);
             // Ports are rebuilt before the type is set so the type change applies to the rebuilt
             // ports.
-            property.TypedConnector.RebuildAllPorts();
-            property.TypedConnector.SetType(typeof(int));
+            property.TypedConnector().RebuildAllPorts();
+            property.TypedConnector().SetType(typeof(int));
         }
 
         /// <summary>
         /// Before removal, connected wires are dropped and a Deleted event is raised for the port's
         /// property, then the row is unbound.
         /// </summary>
-        protected override void OnItemRemoving(int index)
+        protected override void OnItemChanged(int index)
         {
             var itemElement = listView.GetRootElementForIndex(index);
             // The root element may be a wrapper around the item rather than the item itself, so
@@ -84,13 +84,13 @@ namespace PropertyDrawers
             itemField.UnbindPort();
         }
 
-        protected override VisualElement MakeItem4()
+        protected override VisualElement MakeItem()
         {
             var item = new PortListItem(this);
             return item;
         }
 
-        protected override void BindItem4(VisualElement element, int index)
+        protected override void BindItem(VisualElement element, int index)
         {
             var port = GetItems()[index];
             var field = element as PortListItem;
@@ -101,7 +101,7 @@ namespace PropertyDrawers
         /// <summary>
         /// Deferred so the name label starts editing after the row has been laid out.
         /// </summary>
-        protected override void ScheduleItemFocus(VisualElement element, int index)
+        protected override void OnItemFocused(VisualElement element, int index)
         {
             var field = element as PortListItem;
             field.schedule.Execute(() => field.RefreshTypeField());
@@ -253,7 +253,7 @@ namespace PropertyDrawers
 
                 m_NameLabel = new EditableLabel
                 {
-                    bindingPath = Blackboard2.VariableData.GetNamePath(),
+                    bindingPath = Internal.ArgumentBase.GetNamePath(),
                     style =
                     {
                         flexGrow = 1,
@@ -270,7 +270,7 @@ namespace PropertyDrawers
                 var typeField = new SerializableTypeField(StringTable.GetString0())
                 {
                     bindingPath = string.Concat(
-                        ComponentTypes.PortEntry<DataPortWithType>.GetPortPath(),
+                        Core.PortArgument<DataPortWithType>.GetPortPath(),
                         StringTable.GetString298(),
                         DataPortWithType.GetTypePath()
                     ),
@@ -299,7 +299,7 @@ namespace PropertyDrawers
                 m_Port = port;
                 this.BindProperty(m_Port.Property);
 
-                var portProperty = m_Port.Property.FindPropertyRelative(ComponentTypes.PortEntry<DataPortWithType>.GetPortPath());
+                var portProperty = m_Port.Property.FindPropertyRelative(Core.PortArgument<DataPortWithType>.GetPortPath());
                 m_PortField = new PortField(portProperty)
                 {
                     style =

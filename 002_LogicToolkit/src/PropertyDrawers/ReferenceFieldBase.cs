@@ -56,20 +56,20 @@ namespace PropertyDrawers
         /// Both wrappers are resolved again from Property() each time the pooled editor is
         /// initialized, so they follow the current binding.
         /// </summary>
-        protected override void Initialize6()
+        protected override void Initialize()
         {
-            _mappingPropertyArray = CreateNodeReference(Property());
-            SetSerializedProperty(FindSerializedProperty(Property()));
+            _mappingPropertyArray = CreateNodeReference(Property);
+            SetSerializedProperty(FindSerializedProperty(Property));
         }
 
         public static SerializedUniqueId CreateNodeReference(SerializedProperty arrayProperty)
         {
-            return new(arrayProperty.FindPropertyRelative(Blackboard2.PropertyDrawerDependency.IdFieldName()));
+            return new(arrayProperty.FindPropertyRelative(Internal.ArgumentBase.IdFieldName()));
         }
 
         public static SerializedProperty FindSerializedProperty(SerializedProperty arrayProperty)
         {
-            return arrayProperty.FindPropertyRelative(Blackboard2.PropertyDrawerDependency.LocalIdFieldName());
+            return arrayProperty.FindPropertyRelative(Internal.ArgumentBase.LocalIdFieldName());
         }
     }
 }

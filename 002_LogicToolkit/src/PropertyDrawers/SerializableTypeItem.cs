@@ -14,11 +14,11 @@ namespace PropertyDrawers
 
         public Type Type { get => serializedType.Value; set => serializedType.Value = value; }
 
-        protected override void Initialize7()
+        protected override void Initialize()
         {
             // Base setup must run first so Property is available for the lookup below.
-            base.Initialize6();
-            serializedType = new SerializableTypeProperty(Property.FindPropertyRelative(ComponentTypes.TypeEntry.TypePath()));
+            base.Initialize();
+            serializedType = new SerializableTypeProperty(Property.FindPropertyRelative(Core.ParameterType.TypePath()));
         }
     }
 }

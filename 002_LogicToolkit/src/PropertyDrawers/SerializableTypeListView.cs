@@ -46,7 +46,7 @@ namespace PropertyDrawers
         /// <summary>
         /// Clears and unbinds the row before it is reused, so no stale property stays bound.
         /// </summary>
-        protected override void PrepareItemAt(int index)
+        protected override void OnItemChanged(int index)
         {
             VisualElement root = listView.GetRootElementForIndex(index);
             // The root may be a wrapper, so the item is searched inside it.
@@ -58,13 +58,13 @@ namespace PropertyDrawers
             ve.Unbind();
         }
 
-        protected override VisualElement MakeItem2()
+        protected override VisualElement MakeItem()
         {
             TypeListItem ve = new TypeListItem(this);
             return ve;
         }
 
-        protected override void BindItem2(VisualElement element, int index)
+        protected override void BindItem(VisualElement element, int index)
         {
             // The row keeps its index and binds to the item at that position.
             SerializableTypeItem item = GetItems()[index];
@@ -76,7 +76,7 @@ namespace PropertyDrawers
         /// <summary>
         /// Deferred so the name field is in the panel before editing begins.
         /// </summary>
-        protected override void ScheduleItemInit(VisualElement element, int index)
+        protected override void OnItemFocused(VisualElement element, int index)
         {
             TypeListItem ve = element as TypeListItem;
             ve.schedule.Execute(() => ve.RefreshNameField());
@@ -135,7 +135,7 @@ namespace PropertyDrawers
                 this.owner = owner;
                 nameModification = new EditableLabel()
                 {
-                    bindingPath = Blackboard2.ItemEntry.NamePath(),
+                    bindingPath = Core.ParameterType.NamePath(),
                     style =
                     {
                         flexGrow = 1,
@@ -150,7 +150,7 @@ namespace PropertyDrawers
 
                 SerializableTypeField typeField = new SerializableTypeField(StringTable.GetString0())
                 {
-                    bindingPath = ComponentTypes.TypeEntry.TypePath(),
+                    bindingPath = Core.ParameterType.TypePath(),
                     ShowNoneItem = false,
                     TypeFilters = ~(TypeFilters.Delegate | TypeFilters.Attribute | TypeFilters.Static),
                     style =

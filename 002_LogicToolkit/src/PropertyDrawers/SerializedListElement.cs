@@ -30,13 +30,13 @@ namespace PropertyDrawers
             hierarchy.Add(_container);
         }
 
-        private IEnumerable<Blackboard2.PropertyDrawerDependency> _propertyDrawerDependencies;
+        private IEnumerable<Internal.ArgumentBase> _propertyDrawerDependencies;
         /// <summary>
         /// With forceReload the serialized array is rebuilt from the dependencies, one entry per
         /// dependency in their order, and any existing values are discarded. Without it the stored
         /// entries are kept and only the view is rebuilt against the new dependency set.
         /// </summary>
-        public void SetItems(IReadOnlyCollection<Blackboard2.PropertyDrawerDependency> propertyDrawerDependencies, bool forceReload)
+        public void SetItems(IReadOnlyCollection<Internal.ArgumentBase> propertyDrawerDependencies, bool forceReload)
         {
             if (forceReload)
             {
@@ -45,7 +45,7 @@ namespace PropertyDrawers
                 for (int index = 0; index < _container.childCount; index++)
                 {
                     var keyValuePropertyDrawer = _container[index] as ArgumentElement<K, E>;
-                    var graphViewKey = keyValuePropertyDrawer.ValueElement() as IDisconnectable;
+                    var graphViewKey = keyValuePropertyDrawer.ValueElement as IDisconnectable;
                     if (graphViewKey is not null)
                     {
                         graphViewKey.Disconnect();
@@ -82,7 +82,7 @@ namespace PropertyDrawers
                 _manipulator.ClearTarget();
                 _manipulator = null;
             }
-            _manipulator = new PanelAttachManipulator(_serializedArrayProperty.Property(), HandleModifiedProperties);
+            _manipulator = new PanelAttachManipulator(_serializedArrayProperty.Property, HandleModifiedProperties);
             this.AddManipulator(_manipulator);
         }
 
@@ -152,12 +152,12 @@ namespace PropertyDrawers
             OnUnbind();
         }
 
-        (int, K) HandleAddItemButton(Blackboard2.PropertyDrawerDependency localPropertyDrawerDependency)
+        (int, K) HandleAddItemButton(Internal.ArgumentBase localPropertyDrawerDependency)
         {
             // The index is read from arraySize before AddItem, so it is the slot of the new entry:
             // an array of 3 gives index 3.
-            _serializedArrayProperty.Property().serializedObject.Update(); // The property may have changed
-            var nextIndex = _serializedArrayProperty.Property().arraySize;
+            _serializedArrayProperty.Property.serializedObject.Update(); // The property may have changed
+            var nextIndex = _serializedArrayProperty.Property.arraySize;
             var item = _serializedArrayProperty.AddItem();
             item.SetId(localPropertyDrawerDependency.Id);
             item.SetTargetType(localPropertyDrawerDependency.GetTargetType());
@@ -169,8 +169,8 @@ namespace PropertyDrawers
         {
             // Update runs first so the stored index refers to the current array, and the element
             // is only detached after the removal has been applied.
-            _serializedArrayProperty.Property().serializedObject.Update();
-            _serializedArrayProperty.RemoveAt(valueWrapperPropertyDrawer.Index());
+            _serializedArrayProperty.Property.serializedObject.Update();
+            _serializedArrayProperty.RemoveAt(valueWrapperPropertyDrawer.Index);
             _serializedArrayProperty.ApplyChanges();
             valueWrapperPropertyDrawer.RemoveFromHierarchy();
         }

@@ -15,7 +15,7 @@ namespace PropertyDrawers
 	/// <summary>
 	/// A single field that puts a bound toggle and an enum popup side by side in one row.
 	/// </summary>
-	class ToggleEnumField : BaseFieldExt<Blackboard2.ToggleEnum>
+	class ToggleEnumField : BaseFieldExt<Internal.LogicalCondition>
 	{
 		Toggle m_Toggle;
 		EnumField m_EnumField;

@@ -11,15 +11,15 @@ internal partial class TypedPortDrawer : ReferenceFieldBase<TypedPortDrawer>
 
     private void TypedConnector(TypedDataPortConnector value) => typedConnector = value;
 
-    protected override void BindConnector()
+    protected override void Initialize()
     {
-        base.Initialize6();
+        base.Initialize();
         // The connector is built from the nested port field of the holder; the result is null if
         // the factory returns another connector type.
-        TypedConnector(PortConnector.CreateFromProperty(Property().FindPropertyRelative(ComponentTypes.DataPortHolder<DataPortWithType>.PortFieldName())) as TypedDataPortConnector);
+        TypedConnector(PortConnector.CreateFromProperty(Property.FindPropertyRelative(Core.PortArgument<DataPortWithType>.PortFieldName())) as TypedDataPortConnector);
     }
 
-    protected override void UnbindConnector()
+    protected override void OnBind()
     {
         // The connector is released before the reference is cleared, so it is not left alive after
         // unbinding.

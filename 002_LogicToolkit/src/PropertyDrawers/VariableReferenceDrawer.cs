@@ -36,7 +36,7 @@ namespace PropertyDrawers
                 type = fieldInfo.FieldType;
                 // For arrays and lists the drawer runs per element, so the element type is used
                 // instead of the collection type.
-                if (ComponentTypes.ManagedReferenceRegistry.IsInputIterable(type))
+                if (Core.SerializableTypes.IsInputIterable(type))
                 {
                     type = TypeUtility.GetArrayOrListElementType(type);
                 }

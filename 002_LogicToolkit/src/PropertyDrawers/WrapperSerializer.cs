@@ -135,7 +135,7 @@ namespace PropertyDrawers
         public GraphData()
         {
             Obj = default;
-            Nodes = new List<Blackboard2.NodeComponent>();
+            Nodes = new List<Internal.NodeRecord>();
             Wires = new List<SerializedWire>();
         }
     }

@@ -9,10 +9,10 @@ namespace PropertyDrawers
 {
     internal class DragDropContext : DragDataHelper<DragDropContext>
     {
-        public GraphAsset Asset { get; private set; }
-        public ObjectTarget Target { get; private set; }
+        public Core.IControllerHost Asset { get; private set; }
+        public Internal.OwnerIdKey Target { get; private set; }
 
-        public static void SetData(GraphAsset asset, ObjectTarget target)
+        public static void SetData(Core.IControllerHost asset, Internal.OwnerIdKey target)
         {
             // Uses one shared instance, so a new drag overwrites the previous drag's asset and
             // target.

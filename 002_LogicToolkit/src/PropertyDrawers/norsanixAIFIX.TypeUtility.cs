@@ -72,7 +72,7 @@ namespace PropertyDrawers
                     continue;
 
                 // Ignore types flagged by their attribute.
-                var rerouteAttribute = AttributeLookup.GetAttribute<RerouteNodeAttribute>(type);
+                var rerouteAttribute = Core.AttributeCache.GetAttribute<Internal.NodeKindAttribute>(type);
                 if (rerouteAttribute != null && rerouteAttribute.Attributes != 0)
                     continue;
 

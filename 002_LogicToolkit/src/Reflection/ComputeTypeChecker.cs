@@ -25,7 +25,7 @@ namespace Reflection
             if (type == null)
                 return false;
             
-            if (ComponentTypes.ManagedReferenceRegistry.ContainsGenericParameters(type))
+            if (Core.SerializableTypes.ContainsGenericParameters(type))
                 return false;
         
             if (cache.TryGetValue(type, out var result))
@@ -39,7 +39,7 @@ namespace Reflection
             }
         
             // 如果是数组，则检查其元素类型
-            if (ComponentTypes.ManagedReferenceRegistry.IsArrayOrList(type))
+            if (Core.SerializableTypes.IsArrayOrList(type))
             {
                 var elementType = TypeUtility.GetArrayOrListElementType(type);
                 result = AssignableType(elementType);
@@ -47,7 +47,7 @@ namespace Reflection
             else
             {
                 // 遍历类的字段，查找匹配的字段
-                var meta = Blackboard2.ClassMetaCache.Get(type);
+                var meta = Internal.FieldCache.Get(type);
                 foreach (var field in meta.UnsafeFields)
                 {
                     if (cachedFields.Add(field))

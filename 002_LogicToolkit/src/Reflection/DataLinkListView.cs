@@ -74,7 +74,7 @@ namespace Reflection
             SourceProperty = property;
             var dataLinkProperty = property.FindPropertyRelative(BlackboardDataLink.GetReferenceMapPath());
             m_VariablesProperty = dataLinkProperty.FindPropertyRelative(
-                global::Blackboard2.ReferenceMap<UniqueId, BlackboardDataLinkReference>.GetEntriesPath());
+                Internal.IdentifiedList<UniqueId, BlackboardDataLinkReference>.GetEntriesPath());
 
             m_VariablesListSource = new SerializedList<DataLinkDrawer>(m_VariablesProperty);
             // Seeds the size guard so that the first binds are accepted.

@@ -127,9 +127,9 @@ namespace Reflection
             this.AddManipulator(variableDragger);
 
             var functionDragger = new Metadata.DropTargetManipulator(this.OnFunctionDrop);
-            functionDragger.AddEntered(OnFunctionDragEnter);
-            functionDragger.AddLeft(OnFunctionDragLeave);
-            functionDragger.AddExited(OnFunctionDragExited);
+            functionDragger.Entered += OnFunctionDragEnter;
+            functionDragger.Left += OnFunctionDragLeave;
+            functionDragger.Exited += OnFunctionDragExited;
             this.AddManipulator(functionDragger);
 
             // Event drops are wired up only when the list's filter allows at least one of the
@@ -264,7 +264,7 @@ namespace Reflection
                 // A component dragged from a graph may be dropped only if this list accepts its
                 // type. The action key shows Copy. Without it, a move is offered only when the
                 // drag carries a valid source slot (Slot >= 0); otherwise it is rejected.
-                if (componentList.CanAddType(dragPort.EditorProxy().ReferenceType()))
+                if (componentList.CanAddType(dragPort.EditorProxy.ReferenceType))
                 {
                     DragAndDrop.visualMode = a.actionKey ? DragAndDropVisualMode.Copy :
                         data.Slot >= 0 ? DragAndDropVisualMode.Move : DragAndDropVisualMode.Rejected;
@@ -375,10 +375,10 @@ namespace Reflection
                 else
                 {
                     so.Update();
-                    var result = dragPort.ComponentProxy();
-                    var needClear = result.IsActive();
-                    var needRemove = result.IsLinked();
-                    var evt = result.Component();
+                    var result = dragPort.ComponentProxy;
+                    var needClear = result.IsActive;
+                    var needRemove = result.IsLinked;
+                    var evt = result.Component;
                     // A move between lists inserts into the target first and then deletes from the
                     // source by its original index. The source index stays valid because the
                     // insert is made in a different list.
@@ -395,8 +395,8 @@ namespace Reflection
                         {
                             using (CollectionPool<List<SerializedWire>, SerializedWire>.Get(out var ports))
                             {
-                                graphEditor.GetGraphEditor().CollectWires(result.Property(), ports, snippetNodeIds);
-                                var owner = result.Property().serializedObject.targetObject;
+                                graphEditor.GetGraphEditor().CollectWires(result.Property, ports, snippetNodeIds);
+                                var owner = result.Property.serializedObject.targetObject;
                                 newPortRelativeField.InsertComponent(index, evt, needClear, needRemove, owner, ports);
                             }
                         }
@@ -465,27 +465,27 @@ namespace Reflection
             Hovered = false;
         }
 
-        bool IPortPositionProvider.CanAcceptWire(PortWireDragger a)
+        bool IPortPositionProvider.CanDrop(PortWireDragger a)
         {
             return true;
         }
 
-        void IPortPositionProvider.OnWireEnter(PortWireDragger a)
+        void IPortPositionProvider.OnDragEnter(PortWireDragger a)
         {
             Hovered = true;
         }
 
-        void IPortPositionProvider.OnWireDrop(Vector2 a, PortWireDragger b)
+        void IPortPositionProvider.OnDrop(Vector2 a, PortWireDragger b)
         {
             {
                 var field = b.Field;
-                var portType = b.PortType();
+                var portType = b.PortType;
                 var connector = b.TakeWire();
 
                 var graphEditor = componentList.OwnerEditor.GraphEditor;
                 var graphView = graphEditor.GetGraphView();
                 var endPoint = graphView.ResolvePortAnchor(field);
-                var connectRect = graphView.WorldToCanvasRect(worldBound);
+                var connectRect = graphView.WorldToContent(worldBound);
                 Vector2 convertStartPoint;
                 // The conversion node is placed halfway between the slot's side and the port
                 // anchor. An input port uses the slot's right edge, an output port its left edge,
@@ -523,12 +523,12 @@ namespace Reflection
             }
         }
 
-        void IPortPositionProvider.OnWireLeave(PortWireDragger a)
+        void IPortPositionProvider.OnDragLeave(PortWireDragger a)
         {
             Hovered = false;
         }
 
-        Type IPortPositionProvider.GetWireType(PortWireDragger a)
+        Type IPortPositionProvider.GetDropValueType(PortWireDragger a)
         {
             return null;
         }
@@ -545,12 +545,12 @@ namespace Reflection
             return PortConnector.RightDirection;
         }
 
-        bool IPortPositionProvider.IsWireHidden(PortWireDragger a)
+        bool IPortPositionProvider.IsExclusive(PortWireDragger a)
         {
             return false;
         }
         
-        bool IPortPositionProvider.TryGetWireColor(PortWireDragger a, out Color b)
+        bool IPortPositionProvider.TryGetPortColor(PortWireDragger a, out Color b)
         {
             b = Color.white;
             return false;
@@ -578,7 +578,7 @@ namespace Reflection
             Hovered = false;
         }
 
-        private void OnFunctionDrop(DragPerformEvent a, Blackboard2.Entry b,
+        private void OnFunctionDrop(DragPerformEvent a, Internal.FunctionGraphReference b,
             Type e)
         {
             var graphEditor = nodeElement.Canvas;

@@ -33,7 +33,7 @@ namespace Reflection
             }
             if (type == typeof(ReceiveEventComponent))
             {
-                ComponentTypes.GraphAsset currentGraph = graphEditor.GetGraphProperty().serializedObject.targetObject as ComponentTypes.GraphAsset;
+                Core.IControllerHost currentGraph = graphEditor.GetGraphProperty().serializedObject.targetObject as Core.IControllerHost;
                 if (ReferenceEquals(currentGraph, graphAsset))
                 {
                     return FieldAssignor.FoundType.Found;
@@ -56,7 +56,7 @@ namespace Reflection
             {
                 eventProperty = property.FindPropertyRelative(InvokeEventAction.GetEventPropertyName());
                 InvokeEventMenuContext.BindInvokeEvent(target.Owner, target.Id, property);
-                ComponentTypes.GraphAsset currentGraph = graphEditor.GetGraphProperty().serializedObject.targetObject as ComponentTypes.GraphAsset;
+                Core.IControllerHost currentGraph = graphEditor.GetGraphProperty().serializedObject.targetObject as Core.IControllerHost;
                 SerializedProperty targetProperty = property.FindPropertyRelative(InvokeEventAction.GetTargetPropertyName());
                 SerializedProperty container = InputFieldContainerProperty.GetContainerProperty(targetProperty);
                 SerializedProperty constantType = ComponentConstantContainerProperty.GetConstantTypeProperty(container);

@@ -26,18 +26,18 @@ namespace Reflection
 		private FieldBinding(FieldInfo fieldInfo)
 		{
 			_restriction = TypeRestriction.GetFor(fieldInfo);
-			var extendedTypes = fieldInfo?.GetCustomAttribute<ExtendedComponentAttribute>()?.ExtendedTypes;
+			var extendedTypes = fieldInfo?.GetCustomAttribute<Internal.ExtendedTypesAttribute>()?.ExtendedTypes;
 			if (extendedTypes != null)
 			{
 				foreach (var extendedType in extendedTypes)
 				{
 					// Listed types that are not ExtendedComponent, or that carry no
-					// ExtendedTypeAttribute target, are skipped silently.
+					// Internal.TargetTypeAttribute target, are skipped silently.
 					if(!typeof(ExtendedComponent).IsAssignableFrom(extendedType))
 					{
 						continue;
 					}
-					var targetType = extendedType.GetCustomAttribute<ExtendedTypeAttribute>()?.TargetType;
+					var targetType = extendedType.GetCustomAttribute<Internal.TargetTypeAttribute>()?.TargetType;
 					if(targetType == null)
 					{
 						continue;
@@ -50,7 +50,7 @@ namespace Reflection
 				}
 			}
 
-			var inspectorAttribute = fieldInfo?.GetCustomAttribute<NodeInspectorAttribute>();
+			var inspectorAttribute = fieldInfo?.GetCustomAttribute<Internal.FieldAttributeBase>();
 			if (inspectorAttribute != null)
 			{
 				// With no matcher type resolved, _typeMatcher stays null and only the restriction
@@ -142,7 +142,7 @@ namespace Reflection
 			}
 
 			NodeComponent component = Activator.CreateInstance(extendedType) as NodeComponent;
-			item.Initialize11(component);
+			item.Component = component;
 			return true;
 		}
 

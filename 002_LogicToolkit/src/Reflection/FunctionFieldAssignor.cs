@@ -28,10 +28,10 @@ namespace Reflection
         /// </summary>
         private protected override FieldAssignor.FoundType MatchField(Type type, FieldInfo fieldInfo)
         {
-            if (type == typeof(Blackboard2.FunctionReference) || type == typeof(Blackboard2.FunctionCall))
+            if (type == typeof(Internal.FunctionGraphReference) || type == typeof(Internal.SubGraphCaller))
             {
-                Blackboard2.FunctionTargetAttribute attribute =
-                    ComponentTypes.AttributeLookup.GetAttribute<Blackboard2.FunctionTargetAttribute>(fieldInfo);
+                Internal.TargetTypeAttribute attribute =
+                    Core.AttributeCache.GetAttribute<Internal.TargetTypeAttribute>(fieldInfo);
                 if (attribute != null)
                 {
                     Type targetType = attribute.TargetType;
@@ -55,9 +55,9 @@ namespace Reflection
             // graph containers, input fields or Unity objects for nested function fields.
             if (type.IsPrimitive ||
                 type == typeof(String) ||
-                typeof(ComponentTypes.ManagedReferenceFieldNames).IsAssignableFrom(type) ||
+                typeof(Core.ManagedReferenceHolder).IsAssignableFrom(type) ||
                 typeof(PortBase).IsAssignableFrom(type) ||
-                TypeUtility.IsImplementedTo(typeof(ComponentTypes.IGraphContainer<>), type) ||
+                TypeUtility.IsImplementedTo(typeof(Internal.IValueSource<>), type) ||
                 typeof(InputFieldBase).IsAssignableFrom(type) ||
                 typeof(UnityEngine.Object).IsAssignableFrom(type))
             {
@@ -73,18 +73,18 @@ namespace Reflection
         /// </summary>
         private protected override bool TryResolveSerializedType(ref Type type, ref SerializedProperty property)
         {
-            if (type == typeof(Blackboard2.FunctionReference))
+            if (type == typeof(Internal.FunctionGraphReference))
             {
                 return true;
             }
 
-            if (type == typeof(Blackboard2.FunctionCall))
+            if (type == typeof(Internal.SubGraphCaller))
             {
                 // Keep the outer FunctionCall property, because the parameter lists sit beside the
                 // reference, not inside it.
                 var secondProperty = property;
                 property = secondProperty.FindPropertyRelative(StringTable.GetString557());
-                type = typeof(Blackboard2.FunctionReference);
+                type = typeof(Internal.FunctionGraphReference);
                 NodeGraph graph = null;
 
                 // A function stored in its own asset reads its graph from that asset; otherwise
@@ -92,11 +92,11 @@ namespace Reflection
                 // window.
                 if (Function.GetAsset() != null)
                 {
-                    graph = ((ComponentTypes.IGraphContainer<NodeGraph>) Function.GetAsset().GetContainer())?.GetGraph();
+                    graph = ((Internal.IValueSource<NodeGraph>) Function.GetAsset().GetContainer())?.GetGraph();
                 }
                 else
                 {
-                    if (Editor.GetEditorWindow().GetAsset() is ComponentTypes.GraphAsset logicGraphAsset)
+                    if (Editor.GetEditorWindow().GetAsset() is Core.IControllerHost logicGraphAsset)
                     {
                         logicGraphAsset.LogicController.TryGetFunctionGraph(Function.GetPath(), out graph);
                     }
@@ -114,8 +114,8 @@ namespace Reflection
                     {
                         SerializedProperty sourceParams = secondProperty.FindPropertyRelative(StringTable.GetString544());
                         SerializedProperty arrayProperty = sourceParams.FindPropertyRelative(
-                            Blackboard2.ReferenceMap<UniqueId, ComponentTypes.OutputValueData>.GetItemsPropertyName());
-                        foreach (Blackboard2.IParameter item in startNode._Parameters)
+                            Internal.IdentifiedList<UniqueId, Core.InputArgument>.GetItemsPropertyName());
+                        foreach (Internal.ArgumentBase item in startNode._Parameters)
                         {
                             // Growing the array by one appends an element; entries already in the
                             // array are kept, so calling this again adds duplicates.
@@ -135,8 +135,8 @@ namespace Reflection
                     {
                         SerializedProperty destinationParams = secondProperty.FindPropertyRelative(StringTable.GetString545());
                         SerializedProperty arrayProperty = destinationParams.FindPropertyRelative(
-                            Blackboard2.ReferenceMap<UniqueId, ComponentTypes.InputPortData>.GetItemsPropertyName());
-                        foreach (Blackboard2.IParameter item in returnNode._Parameters)
+                            Internal.IdentifiedList<UniqueId, Core.OutputArgument>.GetItemsPropertyName());
+                        foreach (Internal.ArgumentBase item in returnNode._Parameters)
                         {
                             Int32 index = arrayProperty.arraySize++;
                             SerializedProperty listElementProperty = arrayProperty.GetArrayElementAtIndex(index);
@@ -158,7 +158,7 @@ namespace Reflection
 
         private protected override Boolean TryAssignProperty(Type type, SerializedProperty property, Boolean isApplyModifiedProperties)
         {
-            if (type == typeof(Blackboard2.FunctionReference))
+            if (type == typeof(Internal.FunctionGraphReference))
             {
                 // Update before writing so serialized values that are not yet synced are not
                 // overwritten by stale ones.

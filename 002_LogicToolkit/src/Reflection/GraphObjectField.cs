@@ -9,6 +9,7 @@ using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine;
 using UnityEngine.UIElements;
+using DropTargetManipulator = PropertyDrawers.DropTargetManipulator;
 
 namespace Reflection
 {
@@ -19,6 +20,7 @@ namespace Reflection
         private SerializedObjectScope serializedObjectScope;
         private PanelAttachManipulator refreshManipulator;
         private DropTargetManipulator dropManipulator;
+        private ForwardingBinding<Internal.OwnerIdKey, OwnerIdProperty> binding;
         private GraphView graphView;
 
         public event Action<DragDropContext> Dropped;
@@ -48,7 +50,7 @@ namespace Reflection
             GetInputElement().AddToClassList(ObjectField.inputUssClassName);
 
             // The binding forwards target changes in the owner/id property to OnTargetChanged.
-            binding = new ForwardingBinding<Blackboard2.ObjectTarget, OwnerIdProperty>(new OwnerIdProperty(property), OnTargetChanged);
+            binding = new ForwardingBinding<Internal.OwnerIdKey, OwnerIdProperty>(new OwnerIdProperty(property), OnTargetChanged);
             this.AddManipulator(binding);
 
             VisualElement inner = new();
@@ -71,7 +73,7 @@ namespace Reflection
 
             // Null when the inspected object is not a graph asset; RefreshDescription then tags
             // every graph-owned entry with its owner's name.
-            graphAsset = property.serializedObject.targetObject as ComponentTypes.GraphAsset;
+            graphAsset = property.serializedObject.targetObject as Core.IControllerHost;
             name = PropertyFieldUtility.BuildPropertyKey(property);
             GetLabelElement().tooltip = property.tooltip;
             InitializeAlignment();
@@ -95,7 +97,7 @@ namespace Reflection
             }
         }
 
-        private void OnTargetChanged(Blackboard2.ObjectTarget _)
+        private void OnTargetChanged(Internal.OwnerIdKey _)
         {
             RefreshDescription();
             NotifyTargetChanged();
@@ -107,7 +109,7 @@ namespace Reflection
         /// </summary>
         private void UpdateRefreshManipulator(UnityEngine.Object owner)
         {
-            if (serializedObjectScope != null && serializedObjectScope.SerializedObject().targetObject == owner) return;
+            if (serializedObjectScope != null && serializedObjectScope.SerializedObject.targetObject == owner) return;
             if (refreshManipulator != null)
             {
                 refreshManipulator.ClearTarget();
@@ -117,25 +119,25 @@ namespace Reflection
             if (owner == null) return;
             serializedObjectScope = SerializedObjectCache.Acquire(owner);
             SerializedProperty blackboard = null;
-            if (owner is ComponentTypes.GraphAsset)
+            if (owner is Core.IControllerHost)
             {
-                SerializedProperty targetField = LogicEditorWindow.FindTargetFieldProperty(serializedObjectScope.SerializedObject());
+                SerializedProperty targetField = LogicEditorWindow.FindTargetFieldProperty(serializedObjectScope.SerializedObject);
                 blackboard = targetField.FindPropertyRelative(LogicController.GetBlackboardPropertyName());
             }
             else if (owner is EventInterfaceAsset)
             {
-                blackboard = serializedObjectScope.SerializedObject().FindProperty(EventInterfaceAsset.GetBlackboardPropertyName());
+                blackboard = serializedObjectScope.SerializedObject.FindProperty(EventInterfaceAsset.GetBlackboardPropertyName());
             }
             // Owners that are neither graph assets nor event interfaces get no refresh watcher.
             if (blackboard == null) return;
-            SerializedProperty items = blackboard.FindPropertyRelative(Blackboard2.ReferenceMap<UniqueId, Blackboard2.ReferenceEntry>.GetItemsPropertyName());
+            SerializedProperty items = blackboard.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Internal.FunctionDefinition>.GetItemsPropertyName());
             refreshManipulator = new PanelAttachManipulator(items, OnReferencesChanged);
             this.AddManipulator(refreshManipulator);
         }
 
         private void NotifyTargetChanged()
         {
-            Blackboard2.ObjectTarget target = binding.Value();
+            Internal.OwnerIdKey target = binding.Value();
             // isConnecting is true only while a drop is writing the binding, so listeners can tell
             // a drop from other changes.
             TargetChanged?.Invoke(target.Owner, target.Id, isConnecting);
@@ -144,17 +146,17 @@ namespace Reflection
 
         private void RefreshDescription()
         {
-            Blackboard2.ObjectTarget target = binding.Value();
+            Internal.OwnerIdKey target = binding.Value();
             UnityEngine.Object owner = target.Owner;
-            Blackboard2.ReferenceTable table = null;
-            if (owner is Blackboard2.ReferenceTableProvider provider)
+            Internal.FunctionDefinitionMap table = null;
+            if (owner is Internal.INodeFactory provider)
             {
                 table = provider.GetReferenceTable();
             }
-            if (table != null && table.TryGetValue(target.Id, out Blackboard2.ReferenceEntry entry))
+            if (table != null && table.TryGetValue(target.Id, out Internal.FunctionDefinition entry))
             {
                 string text = entry.GetDisplayName();
-                ComponentTypes.GraphAsset ownerGraph = owner as ComponentTypes.GraphAsset;
+                Core.IControllerHost ownerGraph = owner as Core.IControllerHost;
                 // The owner's name is appended unless the entry belongs to this graph or a
                 // non-graph owner; event-interface and LogicAsset owners are always named.
                 if (!((ownerGraph is null || ReferenceEquals(ownerGraph, graphAsset)) && owner is not EventInterfaceAsset) || owner is LogicAsset)

@@ -36,7 +36,7 @@ namespace Reflection
             hierarchy.Insert(0, header);
 
             var addFunctionButton = new TextButton { tooltip = L10n.Tr(StringTable.GetString113()) };
-            addFunctionButton.RegisterCallback<ClickEvent>(evt => ShowContextMenu(addFunctionButton.worldBound));
+            addFunctionButton.RegisterCallback<ClickEvent>(evt => SetBounds(addFunctionButton.worldBound));
             addFunctionButton.AddToClassList(StringTable.GetString42());
             addFunctionButton.AddToClassList(StringTable.GetString43());
             header.Add(addFunctionButton);
@@ -86,7 +86,7 @@ namespace Reflection
             var view = listView;
             // During a drag the dragged row is styled as selected. On exit this restores the
             // styling to the real selection.
-            if (view.selectedIndex != draggedEntry.EntryId)
+            if (view.selectedIndex != draggedEntry.EntryId())
             {
                 var selectedElement = view.GetRootElementForIndex(view.selectedIndex);
                 selectedElement?.EnableInClassList(BaseVerticalCollectionView.itemSelectedVariantUssClassName, true);
@@ -108,13 +108,13 @@ namespace Reflection
 
             if (dragEvent is DragPerformEvent)
             {
-                SelectItem(draggedEntry.Entry.Target);
+                SelectItem(draggedEntry.Entry().Target);
                 // Reordering only happens without a search. With a filter active, the list shows a
                 // reordered subset, and visual positions would not match item indices. A drop
                 // still selects the dragged item.
                 if (string.IsNullOrEmpty(searchField.value))
                 {
-                    HighlightInsertOperation(evt, draggedEntry.Entry);
+                    HighlightInsertOperation(evt, draggedEntry.Entry());
                 }
             }
             else
@@ -125,7 +125,7 @@ namespace Reflection
                 var view = listView;
                 // While hovering, the dragged row takes the selected styling in place of the real
                 // selection. The actual selectedIndex is not changed.
-                if (view.selectedIndex != draggedEntry.EntryId)
+                if (view.selectedIndex != draggedEntry.EntryId())
                 {
                     var selectedElement = view.GetRootElementForIndex(view.selectedIndex);
                     selectedElement?.EnableInClassList(BaseVerticalCollectionView.itemSelectedVariantUssClassName, false);
@@ -135,7 +135,7 @@ namespace Reflection
                 }
                 if (string.IsNullOrEmpty(searchField.value))
                 {
-                    HighlightInsertOperation(evt, draggedEntry.Entry);
+                    HighlightInsertOperation(evt, draggedEntry.Entry());
                 }
                 // The drag cursor is set on every update, since it is reset between updates.
                 DragAndDrop.visualMode = DragAndDropVisualMode.Generic;
@@ -363,7 +363,7 @@ namespace Reflection
                 dragHoverBar.style.visibility = Visibility.Hidden;
         }
 
-        public void ShowContextMenu(Rect rect)
+        public void SetBounds(Rect rect)
         {
             var menu = new AdvancedMenu();
             menu.SetRootName(L10n.Tr(StringTable.GetString445()));
@@ -375,7 +375,7 @@ namespace Reflection
 
         public bool IsVisible() => true;
 
-        public void RemoveSelectedItem()
+        public void Rebuild2()
         {
             int index = listView.selectedIndex;
             if (index < 0)
@@ -540,7 +540,7 @@ namespace Reflection
             listView.Rebuild();
         }
 
-        protected override void BindItem5(VisualElement item, int index)
+        protected override void BindItem(VisualElement item, int index)
         {
             var nameEditor = GetItems()[index];
             var propertyItem = item as ItemRow;
@@ -548,7 +548,7 @@ namespace Reflection
             propertyItem.Bind(nameEditor);
         }
 
-        protected override void SetupItem(VisualElement item, int index)
+        protected override void OnItemFocused(VisualElement item, int index)
         {
             var propertyItem = item as ItemRow;
             // Editing starts on the scheduler rather than at once, so the label exists in the
@@ -569,12 +569,12 @@ namespace Reflection
             ManagedReferenceUtility2.ClearSerializedReferences(property.ReferenceProperty);
         }
 
-        protected override VisualElement MakeItem5()
+        protected override VisualElement MakeItem()
         {
             return new ItemRow(this);
         }
 
-        protected override void UnbindItemAt(int index)
+        protected override void OnItemChanged(int index)
         {
             var rootElement = listView.GetRootElementForIndex(index);
             // The root element may wrap the row, so the row is searched for below it.
@@ -666,7 +666,7 @@ namespace Reflection
                 icon.AddToClassList(iconUssClassName);
                 Add(icon);
 
-                nameField = new EditableLabel { bindingPath = Blackboard2.PropertyNames.Name() };
+                nameField = new EditableLabel { bindingPath = Internal.NodeGraphData.Name() };
                 // Renames pass through MakeUniqueName, which excludes this row's own name. Keeping
                 // the current name therefore is not treated as a clash.
                 nameField.ValueTransform = MakeUniqueName;
@@ -749,12 +749,12 @@ namespace Reflection
                         return;
                     if (evt.button != 0)
                         return;
-                    if (evt.pointerType != PointerType.mouse)
+                    if (evt.pointerType != UnityEngine.UIElements.PointerType.mouse)
                         return;
                     evt.StopPropagation();
                 }
 
-                protected override void OnMouseDown5(MouseDownEvent evt)
+                protected override void OnMouseDown(MouseDownEvent evt)
                 {
                     mouseDownPosition = evt.localMousePosition;
                     var row = target as ItemRow;
@@ -772,7 +772,7 @@ namespace Reflection
                     evt.StopPropagation();
                 }
 
-                protected override void OnMouseMove5(MouseMoveEvent evt)
+                protected override void OnMouseMove(MouseMoveEvent evt)
                 {
                     // Movement beyond 6px in local space starts a drag, and capture ends so the
                     // drag events reach the list. The entry is obtained before StartDrag so the
@@ -788,7 +788,7 @@ namespace Reflection
                     evt.StopPropagation();
                 }
 
-                protected override void OnMouseUp4(MouseUpEvent evt)
+                protected override void OnMouseUp(MouseUpEvent evt)
                 {
                     base.OnMouseUp(evt);
                     var row = target as ItemRow;

@@ -112,7 +112,7 @@ namespace Reflection
 
             // The origin is kept in editor space, so pan and zoom during edge scroll do not shift
             // where the rectangle began.
-            m_RectOrgin = m_RectCorner = m_GraphView.ConvertElementToEditor(evt.currentTarget as VisualElement, evt.localMousePosition);
+            m_RectOrgin = m_RectCorner = m_GraphView.LocalToContent(evt.currentTarget as VisualElement, evt.localMousePosition);
             Rect r = ToRect(m_RectOrgin, m_RectCorner);
             SetRectangle(r);//初始化Rect
 
@@ -128,13 +128,13 @@ namespace Reflection
         /// </summary>
         private void DragFinish()
         {
-            Vector2 cornerDragFinish = m_GraphView.ConvertScreenToEditor(m_MousePosition);
+            Vector2 cornerDragFinish = m_GraphView.WorldToContent(m_MousePosition);
             SetRect(cornerDragFinish, m_ActionKey, m_ShiftKey);
         }
 
         private void SetRectangle(Rect r)
         {
-            r = m_GraphView.ConvertEditorToElement(m_Rectangle.parent, r);
+            r = m_GraphView.ContentToLocal(m_Rectangle.parent, r);
 
             m_Rectangle.style.left = r.x;
             m_Rectangle.style.top = r.y;
@@ -163,7 +163,7 @@ namespace Reflection
             m_ActionKey = evt.actionKey;
             m_ShiftKey = evt.shiftKey;
 
-            Vector2 convertEvtDragPosition = m_GraphView.ConvertElementToEditor(target, evt.localMousePosition);
+            Vector2 convertEvtDragPosition = m_GraphView.LocalToContent(target, evt.localMousePosition);
 
             if (SetRect(convertEvtDragPosition, m_ActionKey, m_ShiftKey))
                 evt.StopPropagation();
@@ -220,7 +220,7 @@ namespace Reflection
             }
 
             // A modifier change reselects at once, without waiting for a mouse move.
-            Vector2 originalMousePosition = m_GraphView.ConvertScreenToEditor(evt.originalMousePosition);
+            Vector2 originalMousePosition = m_GraphView.WorldToContent(evt.originalMousePosition);
             SetRect(originalMousePosition, m_ActionKey, m_ShiftKey);
         }
 
@@ -234,7 +234,7 @@ namespace Reflection
 
             if (evt.keyCode != KeyCode.Escape)
             {
-                Vector2 originalMousePosition = m_GraphView.ConvertScreenToEditor(evt.originalMousePosition);
+                Vector2 originalMousePosition = m_GraphView.WorldToContent(evt.originalMousePosition);
                 SetRect(originalMousePosition, m_ActionKey, m_ShiftKey);
             }
         }

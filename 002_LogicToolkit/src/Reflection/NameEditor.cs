@@ -29,10 +29,10 @@ namespace Reflection
 
         public InstanceReference2 Target => m_Target;
 
-        protected override void Initialize13()
+        protected override void Initialize()
         {
-            base.Initialize3();
-            NameProperty = Property.FindPropertyRelative(Blackboard2.NameData.GetNamePath());
+            base.Initialize();
+            NameProperty = Property.FindPropertyRelative(Internal.NodeGraphData.GetNamePath());
             UpdateTarget();
         }
 

@@ -92,7 +92,7 @@ namespace Reflection
             if (sourcePortType == PortType.Output)
             {
                 SerializedProperty state = componentBlock.FindPropertyRelative(StringTable.GetString544());
-                SerializedProperty inputFieldPorts = state.FindPropertyRelative(Blackboard2.ReferenceMap<UniqueId, ComponentTypes.InputPortBlock>.GetPropertyName());
+                SerializedProperty inputFieldPorts = state.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.InputArgument>.GetPropertyName());
                 for (int i = 0; i < inputFieldPorts.arraySize; i++)
                 {
                     SerializedProperty inputFieldPort = inputFieldPorts.GetArrayElementAtIndex(i);
@@ -116,7 +116,7 @@ namespace Reflection
             else
             {
                 SerializedProperty state = componentBlock.FindPropertyRelative(StringTable.GetString545());
-                SerializedProperty outputFieldPorts = state.FindPropertyRelative(Blackboard2.ReferenceMap<UniqueId, ComponentTypes.OutputPortBlock>.GetPropertyName());
+                SerializedProperty outputFieldPorts = state.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.OutputArgument>.GetPropertyName());
                 for (int i = 0; i < outputFieldPorts.arraySize; i++)
                 {
                     SerializedProperty outputFieldPort = outputFieldPorts.GetArrayElementAtIndex(i);

@@ -158,7 +158,7 @@ namespace Reflection
             // are checked.
             if (!pc.IsEditorCompatible(gv.GetGraphEditor()))
                 return false;
-            if (!srcPort.PortConnector.IsConnectable(gv.GetGraphEditor(), srcPort.GetNodeView().GetNode(), viewer.GetNodeView().GetNode(), pc, srcType))
+            if (!srcPort.PortConnector.IsConnectable(gv.GetGraphEditor(), srcPort.GetNodeView().GetEditor(), viewer.GetNodeView().GetEditor(), pc, srcType))
                 return false;
             return true;
         }
@@ -246,7 +246,7 @@ namespace Reflection
             while (field != null)
             {
                 type = field.FieldType;
-                if (ComponentTypes.ManagedReferenceRegistry.IsArrayOrListType(type))
+                if (Core.SerializableTypes.IsArrayOrListType(type))
                     type = TypeUtility.GetArrayOrListElementType(type);
                 field = assignor.FindAssignableField(type, null);
             }

@@ -36,7 +36,7 @@ namespace Reflection
 
             // Graph assets resolve the blackboard according to the source. Any other target always
             // uses the graph's own blackboard, found through the alternate target property.
-            if (targetObject is GraphAsset)
+            if (targetObject is Core.IControllerHost)
             {
                 switch (blackboardSource)
                 {
@@ -44,7 +44,7 @@ namespace Reflection
                         SerializedProperty controllerProperty = LogicEditorWindow.FindTargetFieldProperty(serializedObject);
                         if (controllerProperty != null)
                         {
-                            blackboardProperty = controllerProperty.FindPropertyRelative(LogicController.BlackboardPropertyName());
+                            blackboardProperty = controllerProperty.FindPropertyRelative(LogicController.GetBlackboardPropertyName());
                         }
                         break;
                     case BlackboardSource.Blueprint:
@@ -65,7 +65,7 @@ namespace Reflection
                         {
                             SerializedProperty dataLinkProperty = referenceControllerProperty.FindPropertyRelative(LogicController.DataLinkPropertyName());
                             SerializedProperty referencesProperty = dataLinkProperty.FindPropertyRelative(BlackboardDataLink.ReferencesPropertyName());
-                            SerializedProperty itemsProperty = referencesProperty.FindPropertyRelative(ReferenceMap<UniqueId, BlackboardDataLinkReference>.ItemsPropertyName());
+                            SerializedProperty itemsProperty = referencesProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, BlackboardDataLinkReference>.ItemsPropertyName());
 
                             // Linear search for the link whose id equals uniqueId. If none
                             // matches, or the matched link has no asset, blackboardProperty stays
@@ -74,9 +74,9 @@ namespace Reflection
                             {
                                 using (PooledPropertyEditor<DataLinkDrawer>.Get(itemsProperty.GetArrayElementAtIndex(index), out DataLinkDrawer linkDrawer))
                                 {
-                                    if (linkDrawer.LinkId() == uniqueId)
+                                    if (linkDrawer.LinkId == uniqueId)
                                     {
-                                        BlackboardDataLinkReference reference = linkDrawer.Property().boxedValue as BlackboardDataLinkReference;
+                                        BlackboardDataLinkReference reference = linkDrawer.Property.boxedValue as BlackboardDataLinkReference;
                                         BlackboardAsset blackboardAsset = reference.BlackboardAsset;
                                         if (blackboardAsset != null)
                                         {
@@ -84,7 +84,7 @@ namespace Reflection
                                             // so it is edited through its own serialized object
                                             // scope, which is released at the end.
                                             scope = SerializedObjectCache.Acquire(blackboardAsset);
-                                            blackboardProperty = scope.SerializedObject().FindProperty(BlackboardAsset.BlackboardPropertyName());
+                                            blackboardProperty = scope.SerializedObject.FindProperty(BlackboardAsset.BlackboardPropertyName());
                                         }
                                         break;
                                     }
@@ -107,11 +107,11 @@ namespace Reflection
                 {
                     // Refresh first so the unique-name check below sees the asset's current
                     // variables.
-                    scope.SerializedObject().Update();
+                    scope.SerializedObject.Update();
                 }
 
-                SerializedProperty variablesProperty = blackboardProperty.FindPropertyRelative(Blackboard.VariablesPropertyName());
-                SerializedProperty entriesProperty = variablesProperty.FindPropertyRelative(ReferenceMap<long, VariableEntry>.ItemsPropertyName());
+                SerializedProperty variablesProperty = blackboardProperty.FindPropertyRelative(Blackboard.GetVariablesPropertyName());
+                SerializedProperty entriesProperty = variablesProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.BlackboardEntry>.ItemsPropertyName());
                 string[] variableNames = BlackboardVariableListView.GetVariableNames(entriesProperty, -1);
                 // The requested name is made unique against the existing names, so a port label
                 // that is already in use still yields a new, distinct variable.
@@ -124,18 +124,18 @@ namespace Reflection
 
                 using (PooledPropertyEditor<VariableDrawer>.Get(entriesProperty.GetArrayElementAtIndex(newIndex), out VariableDrawer variableDrawer))
                 {
-                    variableDrawer.Variable(variable);
-                    variableDrawer.Name(uniqueName);
+                    variableDrawer.Variable = variable;
+                    variableDrawer.Name = uniqueName;
                     // The id is read inside the using block, while the pooled drawer is still
                     // bound to the new element.
-                    variableId = variableDrawer.Id();
+                    variableId = variableDrawer.Id;
                 }
 
                 if (scope != null)
                 {
                     // Applied before the assignor runs, so the external asset already holds the
                     // variable that the reference points to.
-                    scope.SerializedObject().ApplyModifiedProperties();
+                    scope.SerializedObject.ApplyModifiedProperties();
                 }
 
                 VariableReferenceAssignor assignor = new VariableReferenceAssignor()

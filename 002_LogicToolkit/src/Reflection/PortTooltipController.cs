@@ -294,7 +294,7 @@ namespace Reflection
 			{
 				var graphEditor = EditorGraph.GetGraphView();
 				pos = (_connectItem.StartHandle + _connectItem.EndHandle) / 2;
-				pos = graphEditor.GraphToLocal(_connectItem, pos);
+				pos = graphEditor.ContentToLocal(_connectItem, pos);
 			}
 			else
 			{
@@ -389,7 +389,7 @@ namespace Reflection
 
 				var pos = _connectItem.ToConnectorSpace(scopedPos);
 				var graphEditor = _graphEditor.GetGraphView();
-				var posOnGraphEditor = graphEditor.LocalToGraph(_connectItem, pos);
+				var posOnGraphEditor = graphEditor.LocalToContent(_connectItem, pos);
 				CreateRerouteNodeAddRerouteHelper(posOnGraphEditor, false);
 			}
 		}
@@ -882,7 +882,7 @@ namespace Reflection
 				}
 				else
 				{
-					var nodeEditor = portFieldTop.GetNodeView()?.GetNodeEditor();
+					var nodeEditor = portFieldTop.GetNodeView()?.GetEditor();
 					if (nodeEditor != null)
 					{
 						nodeEditors.Add(nodeEditor);
@@ -974,7 +974,7 @@ namespace Reflection
 								_connectItem, evt.localMousePosition);
 
 			var scopedPos = _connectItem.ToConnectorSpace(currentTargetPos);
-			var mousePos = graph.LocalToGraph(_connectItem, scopedPos);
+			var mousePos = graph.LocalToContent(_connectItem, scopedPos);
 
 			if (_selectedTypeInfo != null)
 			{
@@ -1087,7 +1087,7 @@ namespace Reflection
 			var localPos = _connectItem.ToConnectorSpace(position);
 			if (_previewWire != null)
 			{
-				var graphPos = EditorGraph.GetGraphView().LocalToGraph(_connectItem, localPos);
+				var graphPos = EditorGraph.GetGraphView().LocalToContent(_connectItem, localPos);
 				var previewView = _previewWire.DragWire;
 				switch (_previewPortType)
 				{
@@ -1114,7 +1114,7 @@ namespace Reflection
 		/// this wire, when the ports cannot connect, or when the two nodes are already joined by
 		/// the shared wire type. Expects both port fields to be bound.
 		/// </summary>
-		bool IPortPositionProvider.CanAcceptDrag(PortWireDragger dragger)
+		bool IPortPositionProvider.CanDrop(PortWireDragger dragger)
 		{
 			if (_selectedTypeInfo == null)
 			{
@@ -1128,8 +1128,8 @@ namespace Reflection
 				return false;
 			}
 			var otherPortField = portType == PortType.Input ? _outputPortField : _inputPortField;
-			if (!portConnector.IsConnectable(_graphEditor, portField.GetNodeView().GetNodeEditor(),
-					otherPortField.GetNodeView().GetNodeEditor(), otherPortField.PortConnector, portType))
+			if (!portConnector.IsConnectable(_graphEditor, portField.GetNodeView().GetEditor(),
+					otherPortField.GetNodeView().GetEditor(), otherPortField.PortConnector, portType))
 			{
 				return false;
 			}
@@ -1183,7 +1183,7 @@ namespace Reflection
 		/// end opposite the dragged port, plus highlights on every other wire that can connect. The
 		/// preview is only created when CanConnect accepts the connector on that side.
 		/// </summary>
-		void IPortPositionProvider.BeginDragPreview(PortWireDragger dragger)
+		void IPortPositionProvider.OnDragEnter(PortWireDragger dragger)
 		{
 			var portField = dragger.PortField;
 			var portType = dragger.PortType;
@@ -1257,7 +1257,7 @@ namespace Reflection
 			var rerouteType = _selectedTypeInfo.NodeType;
 			position = _connectItem.ToConnectorSpace(position);
 			var graphView = _graphEditor.GetGraphView();
-			var nodePos = graphView.LocalToGraph(_connectItem, position) - RerouteNodeEditor.DefaultSize * 0.5f;
+			var nodePos = graphView.LocalToContent(_connectItem, position) - RerouteNodeEditor.DefaultSize * 0.5f;
 			_graphEditor.RemoveWireWithUndo(ManagedReferenceId);
 			var nodeEditor = _graphEditor.AddNodeAtPosition(nodePos, rerouteType, false, (rerouteSerializedProperty) =>
 			{
@@ -1311,7 +1311,7 @@ namespace Reflection
 			}.Assign(rerouteType, nodeProperty, true, null);
 		}
 
-		void IPortPositionProvider.EndDragPreview(PortWireDragger dragger)
+		void IPortPositionProvider.OnDragLeave(PortWireDragger dragger)
 		{
 			ClearCandidates(_candidates);
 			if (_previewWire != null)
@@ -1322,12 +1322,12 @@ namespace Reflection
 			}
 		}
 
-		Type IPortPositionProvider.GetDropNodeType(PortWireDragger dragger)
+		Type IPortPositionProvider.GetDropValueType(PortWireDragger dragger)
 		{
 			return _selectedTypeInfo?.RerouteBaseType;
 		}
 
-		bool IPortPositionProvider.IsDropTarget(PortWireDragger dragger)
+		bool IPortPositionProvider.IsExclusive(PortWireDragger dragger)
 		{
 			return true;
 		}
@@ -1335,7 +1335,7 @@ namespace Reflection
 		/// <summary>
 		/// Assumes the port field opposite the dragged port is bound.
 		/// </summary>
-		bool IPortPositionProvider.TryGetDragColor(PortWireDragger dragger, out Color color)
+		bool IPortPositionProvider.TryGetPortColor(PortWireDragger dragger, out Color color)
 		{
 			var portType = dragger.PortType;
 			var otherPortField = portType == PortType.Input ? _outputPortField : _inputPortField;

@@ -115,7 +115,7 @@ namespace Reflection
         /// </summary>
         private bool IsConvertible =>
             IsActive2 &&
-            (m_CachePortFieldInTarget == null || m_CachePortFieldInTarget.AllowsConvert(this)) &&
+            (m_CachePortFieldInTarget == null || m_CachePortFieldInTarget.IsExclusive(this)) &&
             m_ConvertWire.DeclaredValueType != null;
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace Reflection
             Color portColor = m_PortField.PortConnector.PortColor;
 
             if (m_CachePortFieldInTarget != null &&
-                m_CachePortFieldInTarget.CheckAssignColor(this, out Color c))
+                m_CachePortFieldInTarget.TryGetPortColor(this, out Color c))
                 portColor = c;
 
             if (IsConvertible)
@@ -310,7 +310,7 @@ namespace Reflection
             if (!(ve is IPortPositionProvider p))
                 return null;
 
-            if (!p.CheckHover(this))
+            if (!p.CanDrop(this))
                 return null;
 
             NodeElement nodeView = ve.GetFirstOfType<NodeElement>();
@@ -352,7 +352,7 @@ namespace Reflection
 
             if (m_CachePortFieldInTarget != null)
             {
-                Type type = m_CachePortFieldInTarget.AssignableType(this);
+                Type type = m_CachePortFieldInTarget.GetDropValueType(this);
 
                 if (type != null)
                 {
@@ -378,11 +378,11 @@ namespace Reflection
                     }
                 }
 
-                m_CachePortFieldInTarget.UpdatePortField(this);
+                m_CachePortFieldInTarget.OnDragEnter(this);
             }
 
             if (m_CachePortFieldInTarget != null &&
-                m_CachePortFieldInTarget.CheckAssignColor(this, out Color c))
+                m_CachePortFieldInTarget.TryGetPortColor(this, out Color c))
                 portColor = c;
 
             if (IsConvertible)
@@ -410,7 +410,7 @@ namespace Reflection
         {
             SetConvertWireType(screenMousePosition);
 
-            Vector2 pos = m_NodeView.ConvertScreenToEditor(screenMousePosition);
+            Vector2 pos = m_NodeView.WorldToContent(screenMousePosition);
 
             Vector2 c1;
             Vector2 c2;
@@ -420,9 +420,9 @@ namespace Reflection
             if (m_CachePortFieldInTarget != null)
             {
                 VisualElement targetCachePortFieldInTarget = m_CachePortFieldInTarget as VisualElement;
-                Vector2 cachePortFieldInTargetPos = m_NodeView.ConvertEditorToElement(targetCachePortFieldInTarget, pos);
+                Vector2 cachePortFieldInTargetPos = m_NodeView.ContentToLocal(targetCachePortFieldInTarget, pos);
 
-                c1 = m_NodeView.ConvertElementToEditor(targetCachePortFieldInTarget, 
+                c1 = m_NodeView.LocalToContent(targetCachePortFieldInTarget, 
                 m_CachePortFieldInTarget.GetPortPosition(cachePortFieldInTargetPos, PortType));
 
                 c2 = m_CachePortFieldInTarget.GetDefaultOffset();
@@ -457,7 +457,7 @@ namespace Reflection
             //更新轉換圖示的位置
             if (IsConvertible)
             {
-                Vector2 convertIconPos = m_NodeView.ConvertEditorToElement(m_ConvertPortIcon.parent, c1);
+                Vector2 convertIconPos = m_NodeView.ContentToLocal(m_ConvertPortIcon.parent, c1);
                 // Centers the icon on the loose end, using its width and height from the last
                 // layout.
                 m_ConvertPortIcon.style.left = convertIconPos.x - m_ConvertPortIcon.resolvedStyle.width / 2;
@@ -469,7 +469,7 @@ namespace Reflection
         {
             if (m_CachePortFieldInTarget != null)
             {
-                m_CachePortFieldInTarget.UnassignedColor(this);
+                m_CachePortFieldInTarget.OnDragLeave(this);
                 m_CachePortFieldInTarget = null;
             }
         }
@@ -530,7 +530,7 @@ namespace Reflection
             if (m_CachePortFieldInTarget != null)
             {
                 Vector2 localPos = (m_CachePortFieldInTarget as VisualElement).WorldToLocal(evt.mousePosition);
-                m_CachePortFieldInTarget.DropWire(localPos, this);
+                m_CachePortFieldInTarget.OnDrop(localPos, this);
                 SetConvertWireColorType();
             }
             else
@@ -546,7 +546,7 @@ namespace Reflection
                     {
                         // Offsets by half the default size so that the reroute node is centered on
                         // the cursor.
-                        Vector2 reroutePos = m_NodeView.ConvertScreenToEditor(screenMousePosition) - RerouteNodeEditor.DefaultSize * 0.5f;
+                        Vector2 reroutePos = m_NodeView.WorldToContent(screenMousePosition) - RerouteNodeEditor.DefaultSize * 0.5f;
 
                         NodeEditor nodeEditor = graphEditor.AddNodeAtPosition(reroutePos, valueType, true,
                             property => RerouteDataPortConnector.SetRerouteType(valueType, portConnector, property));
@@ -572,7 +572,7 @@ namespace Reflection
                 // the menu's close callback disposes it.
                 PortTooltipController convertWire = TakeWire();
 
-                Vector2 scenePos = m_NodeView.ConvertScreenToEditor(screenMousePosition);
+                Vector2 scenePos = m_NodeView.WorldToContent(screenMousePosition);
                 Vector2 menuPos = scenePos;
 
                 // For an input drag the menu point moves 150 to the right, so the midpoint leans

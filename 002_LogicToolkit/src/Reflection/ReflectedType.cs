@@ -9,6 +9,7 @@ using Object = System.Object;
 
 namespace Reflection {
     using Metadata;
+    using Connectors;
     using Localization;
     /// <summary>
     /// Abstract model of a reflected type; subclasses supply every query, while this base adds
@@ -33,6 +34,8 @@ namespace Reflection {
         public abstract TypeAttributes Attributes();
 
         public abstract bool IsByRef();
+
+        public abstract bool IsByReference();
 
         public abstract bool IsPointer();
 
@@ -62,9 +65,9 @@ namespace Reflection {
 
         public abstract bool IsGenericParameter();
 
-        public abstract bool IsSealed();
+        public abstract bool IsPublicType();
 
-        public abstract bool IsValueType();
+        public abstract bool IsConstructedGenericType();
 
         public abstract bool IsPublic();
 
@@ -72,7 +75,7 @@ namespace Reflection {
 
         public abstract bool IsEnum();
 
-        public abstract bool IsSerializable();
+        public abstract bool IsNestedFamilyOrAssembly();
 
         public abstract bool IsPrimitive();
 
@@ -111,6 +114,11 @@ namespace Reflection {
         public abstract IReadOnlyList<ReflectedType> Interfaces();
         public abstract IReadOnlyList<CustomAttribute2> Members();
         public abstract IReadOnlyList<ReflectedType> Constraints();
+        public abstract IReadOnlyList<FieldRecord> GetFields();
+        public abstract IReadOnlyList<PropertyDescriptor> GetProperties();
+        public abstract IReadOnlyList<MemberRecord> GetConstructors();
+        public abstract IReadOnlyList<PropertyAccessor> GetMethods();
+        public abstract IReadOnlyList<EventRecord> GetEvents();
 
         public abstract bool Equals(Type other);
 
@@ -160,21 +168,21 @@ namespace Reflection {
                 return true;
             }
 
-            var isCompleted = a.Properties().Where(d => d.GetName() == StringTable.GetString733()).FirstOrDefault();
+            var isCompleted = a.GetProperties().Where(d => d.GetName() == StringTable.GetString733()).FirstOrDefault();
 
             if (isCompleted == null || isCompleted.GetPropertyType().FullName() != typeof(bool).FullName) {
                 b = null;
                 return false;
             }
 
-            var isAwaiter = a.Methods().Any(d => { return d.GetName() == StringTable.GetString734() && d.GetParameters().Count == 1 && d.GetParameters()[0].ParameterType().SystemType() == typeof(Action); });
+            var isAwaiter = a.GetMethods().Any(d => { return d.GetName() == StringTable.GetString734() && d.GetParameters().Count == 1 && d.GetParameters()[0].ParameterType.SystemType() == typeof(Action); });
 
             if (!isAwaiter) {
                 b = null;
                 return false;
             }
 
-            var methodinfo = a.Methods()
+            var methodinfo = a.GetMethods()
                 .Where(d => d.GetName() == StringTable.GetString735() && d.GetParameters().Count == 0)
                 .FirstOrDefault();
 
@@ -184,7 +192,7 @@ namespace Reflection {
             }
 
             var genericParam = methodinfo.GetHandle();
-            b = genericParam.ParameterType();
+            b = genericParam.ParameterType;
             return true;
         }
 

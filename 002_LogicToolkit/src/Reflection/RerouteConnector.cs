@@ -121,7 +121,7 @@ namespace Reflection
         /// <summary>
         /// Only the list for the given side is emptied; the other side keeps its wires.
         /// </summary>
-        internal override void ClearWires(PortType portType)
+        internal override void RebuildPort(PortType portType)
         {
             switch (portType)
             {

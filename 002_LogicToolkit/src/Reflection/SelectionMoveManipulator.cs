@@ -70,7 +70,7 @@ namespace Reflection
 			snapState = SnapState.InitOn;
 			var view = node.Canvas;
 			var contentRect = node.GetContentRect();
-			contentRect = view.ContentRectToLocal(base.target, contentRect);
+			contentRect = view.ContentToLocal(base.target, contentRect);
 			// Presses outside the content rect, such as on resize borders, are left for other
 			// manipulators.
 			if(!contentRect.Contains(evt.localMousePosition))
@@ -83,8 +83,8 @@ namespace Reflection
 			{
 				// The grab point in content space is subtracted from later positions so nodes keep
 				// their offset under the cursor.
-				dragOffset = view.LocalPointToContent(base.target, evt.localMousePosition);
-				view.RebuildNodeCache(evt.altKey, evt.shiftKey, true);
+				dragOffset = view.LocalToContent(base.target, evt.localMousePosition);
+				view.CollectMovingNodes(evt.altKey, evt.shiftKey, true);
 				view.BeginEdgeScroll();
 				// Repositions nodes when edge scrolling moves the view while the mouse is still.
 				view.AddTransformChangedHandler(new Action(OnViewTransformChanged));
@@ -98,7 +98,7 @@ namespace Reflection
 			var view = node.Canvas;
 			// Uses the last screen position because no mouse event arrives while the view is
 			// scrolling.
-			var position = view.ScreenPointToContent(lastMousePosition);
+			var position = view.WorldToContent(lastMousePosition);
 			view.MoveSelectedNodes(position - dragOffset, snapState != SnapState.Off);
 		}
 
@@ -107,7 +107,7 @@ namespace Reflection
 			lastMousePosition = evt.mousePosition;
 			var node = (NodeElement)base.target;
 			var view = node.Canvas;
-			var position = view.LocalPointToContent(base.target, evt.localMousePosition);
+			var position = view.LocalToContent(base.target, evt.localMousePosition);
 			view.MoveSelectedNodes(position - dragOffset, snapState != SnapState.Off);
 			evt.StopPropagation();
 		}

@@ -87,9 +87,9 @@ namespace Reflection
 			// editor per element.
 			ReleaseElements();
 
-			for( int i = 0; i < Property().arraySize; i++ )
+			for( int i = 0; i < Property.arraySize; i++ )
 			{
-				SerializedProperty elementProperty = Property().GetArrayElementAtIndex( i );
+				SerializedProperty elementProperty = Property.GetArrayElementAtIndex( i );
 
 				T element = PooledPropertyEditor<T>.Get( elementProperty );
 				m_list.Add( element );
@@ -112,8 +112,8 @@ namespace Reflection
 		{
 			// Post-increment: index receives the old size, which is the slot of the new element;
 			// for size 3 the new element sits at 3.
-			int index = Property().arraySize++;
-			SerializedProperty elementProperty = Property().GetArrayElementAtIndex( index );
+			int index = Property.arraySize++;
+			SerializedProperty elementProperty = Property.GetArrayElementAtIndex( index );
 
 			T element = PooledPropertyEditor<T>.Get( elementProperty );
 
@@ -127,12 +127,12 @@ namespace Reflection
 
 		public void AddItems( int count )
 		{
-			int oldArraySize = Property().arraySize;
-			Property().arraySize += count;
+			int oldArraySize = Property.arraySize;
+			Property.arraySize += count;
 
-			for( int i = oldArraySize; i < Property().arraySize; i++ )
+			for( int i = oldArraySize; i < Property.arraySize; i++ )
 			{
-				SerializedProperty elementProperty = Property().GetArrayElementAtIndex( i );
+				SerializedProperty elementProperty = Property.GetArrayElementAtIndex( i );
 				T element = PooledPropertyEditor<T>.Get( elementProperty );
 				m_elementAdded?.Invoke( element );
 
@@ -149,7 +149,7 @@ namespace Reflection
 		{
 			// Mappings are left in place here.
 			ReleaseElements();
-			Property().arraySize = 0;
+			Property.arraySize = 0;
 		}
 
 		public bool Contains( T item )
@@ -201,17 +201,17 @@ namespace Reflection
 
 			if( a == b ) return;
 
-			Property().MoveArrayElement( a, b );
+			Property.MoveArrayElement( a, b );
 
 			// The expanded state is moved too so that foldouts follow their elements.
-			LogicToolkit.UnityEditorBridge.EditorGUIUtilityBridge.MoveArrayExpandedState( Property(), a, b );
+			LogicToolkit.UnityEditorBridge.EditorGUIUtilityBridge.MoveArrayExpandedState( Property, a, b );
 
 			Refresh();
 		}
 
 		public void ApplyChanges()
 		{
-			Property().serializedObject.ApplyModifiedProperties();
+			Property.serializedObject.ApplyModifiedProperties();
 		}
 
 		void IList<T>.Insert( int index, T item )
@@ -231,21 +231,21 @@ namespace Reflection
 			return true;
 		}
 
-		protected override void RemoveAt2( int index )
+		protected override void OnRemoveAt( int index )
 		{
 			index = MapIndex( index );
 
-			int propertyCount = Property().arraySize;
+			int propertyCount = Property.arraySize;
 
 			if( index >= 0 && index < propertyCount )
 			{
 				// Shifts each element's expanded flag down one slot so foldouts stay with the
 				// surviving elements after deletion.
-				SerializedProperty currentProperty = Property().GetArrayElementAtIndex( index );
+				SerializedProperty currentProperty = Property.GetArrayElementAtIndex( index );
 
 				for( int i = index + 1; i < propertyCount; i++ )
 				{
-					SerializedProperty srcProperty = Property().GetArrayElementAtIndex( i );
+					SerializedProperty srcProperty = Property.GetArrayElementAtIndex( i );
 
 					if( srcProperty is null )
 					{
@@ -265,11 +265,11 @@ namespace Reflection
 					m_list.RemoveAt( i );
 				}
 
-				Property().DeleteArrayElementAtIndex( index );
+				Property.DeleteArrayElementAtIndex( index );
 
-				for( int i = index; i < Property().arraySize; i++ )
+				for( int i = index; i < Property.arraySize; i++ )
 				{
-					SerializedProperty elementProperty = Property().GetArrayElementAtIndex( i );
+					SerializedProperty elementProperty = Property.GetArrayElementAtIndex( i );
 
 					T element = PooledPropertyEditor<T>.Get( elementProperty );
 					m_list.Add( element );
@@ -326,7 +326,7 @@ namespace Reflection
 
 		void IList.Remove( object o )
 		{
-			// A missing item gives -1, which RemoveAt2 ignores after mapping when no mappings are
+			// A missing item gives -1, which OnRemoveAt ignores after mapping when no mappings are
 			// set.
 			RemoveAt( IndexOf( o as T ) );
 		}

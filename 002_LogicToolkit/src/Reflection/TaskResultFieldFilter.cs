@@ -13,17 +13,17 @@ namespace Reflection
         /// Enabled only when the resolved node type, or a base type, has HideResultFieldAttribute;
         /// unresolved types fall back to TargetType.
         /// </summary>
-        protected override void Initialize()
+        protected override void OnChanged()
         {
             var type = Owner.ResolveType(TargetType) ?? TargetType;
-            SetEnabled(type.IsDefined(typeof(HideResultFieldAttribute), true));
+            IsEnabled = type.IsDefined(typeof(HideResultFieldAttribute), true);
         }
 
         /// <summary>
         /// Hides just the one field declared on TaskNode itself; fields of subclasses are always
         /// shown.
         /// </summary>
-        public override bool IsFieldVisible(FieldInfo field)
+        public override bool IsFieldSupported(FieldInfo field)
         {
             if (field.DeclaringType == typeof(TaskNode) && field.Name == StringTable.GetString567())
             {

@@ -25,7 +25,7 @@ namespace Reflection
 
 		protected override void ResetColor()
 		{
-			m_image.tintColor = CurrentColor();
+			m_image.tintColor = CurrentColor;
 		}
 
 		public override void ApplyColor(Color color)

@@ -309,11 +309,11 @@ namespace Reflection
                 }
             }
 
-            Path(displayName);
+            Path = displayName;
 
             Description = TypeDisplayUtility.GetTypeDeclaration(type);
 
-            Icon(MemberIcons.IconForTypeReference(type));
+            Icon = MemberIcons.IconForTypeReference(type);
         }
 
 

@@ -43,7 +43,7 @@ namespace Reflection
 
             if (TypeUtility.IsImplementedTo(typeof(VariableReference<>), sourceType))
             {
-                Type valueType = TypeUtility.__n5b09f1760f9afd982528ff0e(sourceType, typeof(VariableReference<>), true);
+                Type valueType = TypeUtility.FindFirstGenericTypeArgument(sourceType, typeof(VariableReference<>), true);
                 // The typed reference fits only when its value type can take TargetType, so an
                 // object variable may fill a GameObject field but not the reverse.
                 if (valueType.IsAssignableFrom(TargetType))
@@ -67,7 +67,7 @@ namespace Reflection
 
             if (TypeUtility.IsImplementedTo(typeof(VariableReference<>), sourceType))
             {
-                Type valueType = TypeUtility.__n5b09f1760f9afd982528ff0e(sourceType, typeof(VariableReference<>), true);
+                Type valueType = TypeUtility.FindFirstGenericTypeArgument(sourceType, typeof(VariableReference<>), true);
                 if (valueType.IsAssignableFrom(TargetType))
                 {
                     return true;
@@ -78,12 +78,12 @@ namespace Reflection
             // node's inner VariableReference.
             if (sourceType == typeof(GetVariableCompute))
             {
-                var property = sourceProperty.FindPropertyRelative(GetVariableCompute.__n21c067dc6baf8054608a6d16());
+                var property = sourceProperty.FindPropertyRelative(GetVariableCompute.DataPortPropertyName());
                 var actionType = typeof(OutputDataPort<>).MakeGenericType(new[] { TargetType });
                 // Replaces any existing port instance, so connections and values held by the old
                 // port are lost.
                 property.managedReferenceValue = Activator.CreateInstance(actionType);
-                sourceProperty = sourceProperty.FindPropertyRelative(GetVariableCompute.__n52971bcba71a75792dbd36ac());
+                sourceProperty = sourceProperty.FindPropertyRelative(GetVariableCompute.GetVariablePropertyName());
                 sourceType = typeof(VariableReference);
                 return true;
             }
@@ -98,12 +98,12 @@ namespace Reflection
             }
             else if (sourceType == typeof(SetVariableAction))
             {
-                var property = sourceProperty.FindPropertyRelative(SetVariableAction.__n21c067dc6baf8054608a6d16());
+                var property = sourceProperty.FindPropertyRelative(SetVariableAction.DataPropertyName());
                 // SetVariableAction takes an input field for the value it writes, not an output
                 // port.
                 var actionType = InputFieldUtility.GetInputFieldType(TargetType);
                 property.managedReferenceValue = Activator.CreateInstance(actionType);
-                sourceProperty = sourceProperty.FindPropertyRelative(SetVariableAction.__n52971bcba71a75792dbd36ac());
+                sourceProperty = sourceProperty.FindPropertyRelative(SetVariableAction.GetVariablePropertyName());
                 sourceType = typeof(VariableReference);
                 return true;
             }
@@ -119,9 +119,9 @@ namespace Reflection
         {
             if (sourceType.IsPrimitive
                     || sourceType == typeof(string)
-                    || typeof(ComponentTypes.ManagedReferenceFieldNames).IsAssignableFrom(sourceType)
+                    || typeof(Core.ManagedReferenceHolder).IsAssignableFrom(sourceType)
                     || typeof(PortBase).IsAssignableFrom(sourceType)
-                    || TypeUtility.IsImplementedTo(typeof(ComponentTypes.PortGroup<>), sourceType)
+                    || TypeUtility.IsImplementedTo(typeof(Internal.IValueSource<>), sourceType)
                     || typeof(InputFieldBase).IsAssignableFrom(sourceType)
                     || typeof(UnityEngine.Object).IsAssignableFrom(sourceType))
             {

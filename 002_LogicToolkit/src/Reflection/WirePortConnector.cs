@@ -18,7 +18,7 @@ namespace Reflection
     {
         protected SerializedProperty ItemsProperty { get; private set; }
 
-        private protected override void Initialize()
+        private protected override void OnInitialized()
         {
             base.OnInitialized();
             ItemsProperty = Property.FindPropertyRelative(LogicToolkit.Port.GetWiresPath());
@@ -32,7 +32,7 @@ namespace Reflection
         /// <summary>
         /// Matches the exact wire type only; subclasses of wireType do not count.
         /// </summary>
-        internal override bool HasConnectedWireType(PortType portType, Type wireType)
+        internal override bool IsTypeConnectable(PortType portType, Type wireType)
         {
             if (portType == PortType)
             {
@@ -50,7 +50,7 @@ namespace Reflection
             return false;
         }
 
-        internal override bool HasConnections(PortType portType)
+        internal override bool HasConnectableWires(PortType portType)
         {
             if (portType == PortType)
             {
@@ -80,7 +80,7 @@ namespace Reflection
             return Array.Empty<long>();
         }
 
-        internal override void ClearConnections(PortType portType)
+        internal override void RebuildPort(PortType portType)
         {
             if (portType == PortType)
             {
@@ -88,7 +88,7 @@ namespace Reflection
             }
         }
 
-        private protected override bool TryAddConnection(long wireId, PortType portType)
+        private protected override bool ApplyWireConnection(long wireId, PortType portType)
         {
             if (portType == PortType)
             {

@@ -144,12 +144,12 @@ namespace Reflection
 
             // Paired with the removal on detach so the surface never calls back into a detached
             // wire.
-            wireEditor.EditorGraph.DrawingSurface.AddLayoutChangedHandler(UpdateGeometry);
+            wireEditor.EditorGraph.GetGraphView().AddLayoutChangedHandler(UpdateGeometry);
         }
 
         private void OnDetachedFromPanel(DetachFromPanelEvent evt)
         {
-            wireEditor.EditorGraph.DrawingSurface.RemoveLayoutChangedHandler(UpdateGeometry);
+            wireEditor.EditorGraph.GetGraphView().RemoveLayoutChangedHandler(UpdateGeometry);
         }
 
         private void OnGeometryChangedEvent(GeometryChangedEvent evt)
@@ -164,7 +164,7 @@ namespace Reflection
         private void UpdateGeometry()
         {
             Rect sizeInSurfaceCoordinates = this.GetBoundingBox();
-            GraphView drawingSurface = wireEditor.EditorGraph.DrawingSurface;
+            GraphView drawingSurface = wireEditor.EditorGraph.GetGraphView();
 
             // Transform the view's bounds into this element's space
             Rect intersectionInChipCoordinates = drawingSurface.ChangeCoordinatesTo(this, drawingSurface.layout);
@@ -282,11 +282,11 @@ namespace Reflection
             bool hasStartHandle = startDirection != Vector2.zero;
             bool hasEndHandle = endDirection != Vector2.zero;
 
-            GraphView graphView = wireEditor.EditorGraph.DrawingSurface;
-            Vector2 start = graphView.LocalToView(parent, StartPoint);
-            Vector2 startHandle = graphView.LocalToView(parent, StartHandle);
-            Vector2 endHandle = graphView.LocalToView(parent, EndHandle);
-            Vector2 end = graphView.LocalToView(parent, EndPoint);
+            GraphView graphView = wireEditor.EditorGraph.GetGraphView();
+            Vector2 start = graphView.LocalToContent(parent, StartPoint);
+            Vector2 startHandle = graphView.LocalToContent(parent, StartHandle);
+            Vector2 endHandle = graphView.LocalToContent(parent, EndHandle);
+            Vector2 end = graphView.LocalToContent(parent, EndPoint);
 
             Vector2 origin = Vector2.Min(start, end);
             int pointCount = 2;
@@ -380,35 +380,35 @@ namespace Reflection
         /// <summary>
         /// An inactive dragger is refused even if a target would accept it.
         /// </summary>
-        bool IPortPositionProvider.CanAcceptPort(PortWireDragger aDragger)
+        bool IPortPositionProvider.CanDrop(PortWireDragger aDragger)
         {
             if (!aDragger.IsActive2)
                 return false;
 
-            return portTarget != null && portTarget.CanAcceptPort(aDragger);
+            return portTarget != null && portTarget.CanDrop(aDragger);
         }
 
-        void IPortPositionProvider.AcceptPort(PortWireDragger aDragger)
+        void IPortPositionProvider.OnDragEnter(PortWireDragger aDragger)
         {
-            portTarget.AcceptPort(aDragger);
+            portTarget.OnDragEnter(aDragger);
         }
 
-        void IPortPositionProvider.MovePort(Vector2 aPosition, PortWireDragger aDragger)
+        void IPortPositionProvider.OnDrop(Vector2 aPosition, PortWireDragger aDragger)
         {
-            portTarget.MovePort(aPosition, aDragger);
+            portTarget.OnDrop(aPosition, aDragger);
         }
 
-        void IPortPositionProvider.RemovePort(PortWireDragger aDragger)
+        void IPortPositionProvider.OnDragLeave(PortWireDragger aDragger)
         {
-            portTarget.RemovePort(aDragger);
+            portTarget.OnDragLeave(aDragger);
         }
 
-        Type IPortPositionProvider.GetPortType(PortWireDragger aDragger)
+        Type IPortPositionProvider.GetDropValueType(PortWireDragger aDragger)
         {
             if (portTarget == null)
                 return null;
 
-            return portTarget.GetPortType(aDragger);
+            return portTarget.GetDropValueType(aDragger);
         }
 
         bool IPortPositionProvider.TryGetPortColor(PortWireDragger aDragger, out Color color)
@@ -422,6 +422,6 @@ namespace Reflection
             return portTarget.TryGetPortColor(aDragger, out color);
         }
 
-        bool IPortPositionProvider.IsConnected(PortWireDragger aDragger) => portTarget?.IsConnected(aDragger) ?? false;
+        bool IPortPositionProvider.IsExclusive(PortWireDragger aDragger) => portTarget?.IsExclusive(aDragger) ?? false;
     }
 }

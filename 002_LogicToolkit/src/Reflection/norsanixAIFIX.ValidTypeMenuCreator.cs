@@ -87,9 +87,9 @@ namespace Reflection
 				  SerializableTypeProperty typeProp = new SerializableTypeProperty(property.FindPropertyRelative(SwitchNode.TypeFieldName()));
 				  typeProp.Value = dataType;
 
-				  // For an int port this builds SwitchNode<int, T, OutputExecutePort>, where T is
+				  // For an int port this builds Internal.SwitchTable<int, T, OutputExecutePort>, where T is
 				  // whatever InputFieldUtility returns for int.
-				  Type concreteType = typeof(SwitchNode<,,>).MakeGenericType(dataType, InputFieldUtility.GetInputFieldType(dataType), typeof(OutputExecutePort));
+				  Type concreteType = typeof(Internal.SwitchTable<,,>).MakeGenericType(dataType, InputFieldUtility.GetInputFieldType(dataType), typeof(OutputExecutePort));
 
 				  var cases = property.FindPropertyRelative(SwitchNode.CasesFieldName());
 				  // A fresh instance is assigned as the managed reference; any earlier cases value
@@ -107,7 +107,7 @@ namespace Reflection
 
 				  // The closed type is used only to get the field name; this assumes
 				  // InputFieldName does not depend on the type arguments.
-				  SerializedProperty inputPortProp = casesProp.FindPropertyRelative(SwitchNode<int, InputField<int>, OutputExecutePort>.InputFieldName());
+				  SerializedProperty inputPortProp = casesProp.FindPropertyRelative(Internal.SwitchTable<int, InputField<int>, OutputExecutePort>.InputFieldName());
 				  SerializedProperty portProp = InputFieldBaseProperty.GetInputPortProperty(inputPortProp);
 
 				  using PooledObject<PortConnector> _ = PortConnector.Get(portProp, out PortConnector toPortConnector);

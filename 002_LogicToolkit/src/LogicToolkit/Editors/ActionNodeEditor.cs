@@ -23,7 +23,7 @@ namespace LogicToolkit.Editors
             SerializedProperty propertyIn = NodeProperty.FindPropertyRelative(StringTable.GetString703());
             PortField actionNodePort = new PortField(propertyIn);
 
-            GetNodeView().AddTopElement(actionNodePort);
+            GetNodeView().SetHeader(actionNodePort);
         }
 
         /// <summary>

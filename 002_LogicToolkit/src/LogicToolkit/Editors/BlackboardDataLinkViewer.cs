@@ -28,8 +28,8 @@ namespace LogicToolkit.Editors
         private ListView m_LeftListView;
         private VisualElement m_RightPanel;
         private ListView m_RightListView;
-        private List<Blackboard2.BlackboardAssetRef> m_Items = new List<Blackboard2.BlackboardAssetRef>();
-        private Blackboard2.BlackboardAssetRef m_Selected;
+        private List<Internal.BlackboardLinkInstance> m_Items = new List<Internal.BlackboardLinkInstance>();
+        private Internal.BlackboardLinkInstance m_Selected;
         private List<BlackboardDataLinkReference> m_References = new List<BlackboardDataLinkReference>();
         private SerializedObjectScope m_SerializedObjectScope;
         private string m_SearchString;
@@ -51,12 +51,12 @@ namespace LogicToolkit.Editors
         private void OnEnable()
         {
             titleContent = new GUIContent(LocalizedTitle, MemberIcons.NumberIcon);
-            Blackboard2.DataLinkRegistry.AddListener(OnBlackboardLinkListUpdated);
+            Internal.BlackboardRegistry.AddListener(OnBlackboardLinkListUpdated);
         }
 
         private void OnDisable()
         {
-            Blackboard2.DataLinkRegistry.RemoveListener(OnBlackboardLinkListUpdated);
+            Internal.BlackboardRegistry.RemoveListener(OnBlackboardLinkListUpdated);
         }
 
         /// <summary>
@@ -179,31 +179,31 @@ namespace LogicToolkit.Editors
             m_SearchString = searchString;
             if (!string.IsNullOrEmpty(searchString))
             {
-                var unsortedItems = new List<Blackboard2.BlackboardAssetRef>();
-                Blackboard2.DataLinkRegistry.GetAll(unsortedItems);
+                var unsortedItems = new List<Internal.BlackboardLinkInstance>();
+                Internal.BlackboardRegistry.GetAll(unsortedItems);
 
                 m_Items.Clear();
-                SearchUtility.FilterAndSort<Blackboard2.BlackboardAssetRef>(unsortedItems, searchString, m_Items,
+                SearchUtility.FilterAndSort<Internal.BlackboardLinkInstance>(unsortedItems, searchString, m_Items,
                     AsMatchInfo, CompareByName, null, default, true, StringTable.GetString2());
             }
             else
             {
                 m_Items.Clear();
-                Blackboard2.DataLinkRegistry.GetAll(m_Items);
+                Internal.BlackboardRegistry.GetAll(m_Items);
             }
 
             m_LeftListView.Rebuild();
             RestoreSelectedItem();
             return;
 
-            static MatchInfo AsMatchInfo(Blackboard2.BlackboardAssetRef x)
+            static MatchInfo AsMatchInfo(Internal.BlackboardLinkInstance x)
             {
                 // Matching and sorting both call GetBlackboardAsset().name, which throws if a link
                 // has no asset.
                 return new MatchInfo(x.GetBlackboardAsset().name, null, null, null);
             }
 
-            static int CompareByName(Blackboard2.BlackboardAssetRef a, Blackboard2.BlackboardAssetRef b)
+            static int CompareByName(Internal.BlackboardLinkInstance a, Internal.BlackboardLinkInstance b)
             {
                 return a.GetBlackboardAsset().name.CompareTo(b.GetBlackboardAsset().name);
             }
@@ -280,7 +280,7 @@ namespace LogicToolkit.Editors
 
         private void OnItemSelected(IEnumerable<object> items)
         {
-            var item = items.LastOrDefault() as Blackboard2.BlackboardAssetRef;
+            var item = items.LastOrDefault() as Internal.BlackboardLinkInstance;
             ItemSelected(item);
         }
 
@@ -315,7 +315,7 @@ namespace LogicToolkit.Editors
         /// and link listener are released before the new item is bound, so exactly one of each is
         /// held at a time.
         /// </summary>
-        private void ItemSelected(Blackboard2.BlackboardAssetRef item)
+        private void ItemSelected(Internal.BlackboardLinkInstance item)
         {
             if (m_Selected == item) return;
 
@@ -357,7 +357,7 @@ namespace LogicToolkit.Editors
                 // The scope is held until the selection changes or the window is destroyed,
                 // keeping the serialized object alive for the variable list.
                 m_SerializedObjectScope = SerializedObjectCache.Acquire(m_Selected.GetBlackboardAsset());
-                var blackboardProp = m_SerializedObjectScope.SerializedObject().FindProperty(nameof(BlackboardAsset.blackboard));
+                var blackboardProp = m_SerializedObjectScope.SerializedObject.FindProperty(nameof(BlackboardAsset.blackboard));
                 var foldout = new BlackboardVariableListView
                 (
                     blackboardProp,
@@ -419,7 +419,7 @@ namespace LogicToolkit.Editors
             {
             }
 
-            public void BindDataItemLabel(Blackboard2.BlackboardAssetRef item)
+            public void BindDataItemLabel(Internal.BlackboardLinkInstance item)
             {
                 if (item.GetBlackboardAsset() != null)
                 {

@@ -89,8 +89,8 @@ namespace LogicToolkit.Editors
             oldVersion = computeNode.Version;
 
             // Apparently no API for updating everything, so we do this hack
-            GetNodeView().SetRefreshing(true);
-            GetNodeView().SetRefreshing(false);
+            GetNodeView().SetSelected(true);
+            GetNodeView().SetSelected(false);
         }
     }
 }

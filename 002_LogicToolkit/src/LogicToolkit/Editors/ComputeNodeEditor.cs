@@ -38,7 +38,7 @@ namespace LogicToolkit.Editors
             FixedRecomputeModeAttribute fixedMode = null;
             if (type != null)
             {
-                fixedMode = ComponentTypes.AttributeLookup.GetAttribute<FixedRecomputeModeAttribute>(type);
+                fixedMode = Core.AttributeCache.GetAttribute<FixedRecomputeModeAttribute>(type);
             }
             // A mode fixed by attribute cannot be edited, so only an icon with a tooltip is shown.
             if (fixedMode != null)
@@ -54,7 +54,7 @@ namespace LogicToolkit.Editors
                 var mode = fixedMode.RecomputeMode;
                 image.Image = EnumIconCache<RecomputeMode>.GetIcon(mode);
                 image.tooltip = $"{ObjectNames.NicifyVariableName(mode.ToString())}{StringTable.GetString700()}";
-                GetNodeView().AddTitleRight(image);
+                GetNodeView().GetControlRow().Add(image);
             }
             else
             {
@@ -68,7 +68,7 @@ namespace LogicToolkit.Editors
                 };
                 // This binds the node's own recompute mode, not a property of the component.
                 field.BindProperty(NodeProperty.FindPropertyRelative(ComputeNode.RecomputeModePropertyName()));
-                GetNodeView().AddTitleRight(field);
+                GetNodeView().GetControlRow().Add(field);
             }
         }
 

@@ -19,14 +19,14 @@ namespace LogicToolkit.Editors
             GetNodeView().ShowSettingsButton(false);
             var inputProperty = NodeProperty.FindPropertyRelative(ConvertNode.InputPropertyName());
             var inputField = new PortField(inputProperty);
-            GetNodeView().AddTitleLeft(inputField);
+            GetNodeView().GetControlRow().Insert(0, inputField);
             // Drawn in the title, so it is left out of the default property list to avoid showing
             // it twice.
             AddIgnoreProperty(inputProperty.propertyPath);
 
             var outputProperty = NodeProperty.FindPropertyRelative(ConvertNode.OutputPropertyName());
             var outputField = new PortField(outputProperty);
-            GetNodeView().AddTitleRight(outputField);
+            GetNodeView().GetControlRow().Add(outputField);
             AddIgnoreProperty(outputProperty.propertyPath);
         }
 

@@ -20,7 +20,7 @@ namespace LogicToolkit.Editors
 
             SerializedProperty assetPortProperty = NodeProperty.FindPropertyRelative(EventNodeBase.EventReceiverPortPropertyName);
             PortField portField = new PortField(assetPortProperty);
-            GetNodeView().AddTopElement(portField);
+            GetNodeView().SetHeader(portField);
 
             // The port is drawn at the top, so it is left out of the generic property fields.
             AddIgnoreProperty(assetPortProperty.propertyPath);

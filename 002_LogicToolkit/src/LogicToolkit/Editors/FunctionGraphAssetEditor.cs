@@ -15,7 +15,7 @@ namespace LogicToolkit.Editors
         protected virtual void DrawTargetFields(VisualElement rootView)
         {
             var type = this.target.GetType();
-            var attribute = ComponentTypes.AttributeLookup.GetAttribute<TargetFieldNameAttribute>(type);
+            var attribute = Core.AttributeCache.GetAttribute<TargetFieldNameAttribute>(type);
             var fieldName = attribute?.FieldName ?? StringTable.GetString117();
             PropertyFieldUtility.AddPropertyFields(rootView, base.serializedObject, false,
                 new String[] {fieldName, StringTable.GetString118()});

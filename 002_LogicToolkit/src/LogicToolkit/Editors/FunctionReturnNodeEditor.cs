@@ -31,7 +31,7 @@ namespace LogicToolkit.Editors {
 
             SerializedProperty dataPortsProperty = NodeProperty.FindPropertyRelative(nameof(FunctionReturnNode.dataPorts));
             // The list inside the dictionary is bound directly, so each entry gets its own row.
-            SerializedProperty dataPortsListProperty = dataPortsProperty.FindPropertyRelative(nameof(UniqueIdDictionary<UniqueId, InputDataPortWithType>.list));
+            SerializedProperty dataPortsListProperty = dataPortsProperty.FindPropertyRelative(nameof(Internal.IdentifiedList<UniqueId, Core.PortArgument<InputDataPortWithType>>.list));
 
             PropertyDrawers.PortListView listView = new PropertyDrawers.PortListView(dataPortsListProperty);
             container.Add(listView);

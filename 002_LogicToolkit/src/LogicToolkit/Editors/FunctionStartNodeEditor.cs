@@ -26,7 +26,7 @@ namespace LogicToolkit.Editors {
         public override VisualElement CreateElement() {
 
             SerializedProperty dataPortsProperty = NodeProperty.FindPropertyRelative(nameof(FunctionStartNode.dataPorts));
-            SerializedProperty dataPortsListProperty = dataPortsProperty.FindPropertyRelative(nameof(UniqueIdDictionary<UniqueId, OutputDataPortWithType>.list));
+            SerializedProperty dataPortsListProperty = dataPortsProperty.FindPropertyRelative(nameof(Internal.IdentifiedList<UniqueId, Core.OutputDataVariable>.list));
 
             portList = new PropertyDrawers.PortListView(dataPortsListProperty);
             ListView listView = portList.listView;
@@ -40,7 +40,7 @@ namespace LogicToolkit.Editors {
                 StartDragArgs dragArgs = args.startDragArgs;
                 UnityEngine.Object target = drawer.Property.serializedObject.targetObject;
                 UniqueId id = drawer.GetUniqueId();
-                Type dataType = drawer.TypedConnector.DataType;
+                Type dataType = drawer.TypedConnector().DataType;
                 App.Blackboard.Data.DragPayload.Create(ref dragArgs, target, VariableSource.FunctionArgument, BlackboardSource.Graph, id, -2L, dataType);
                 return dragArgs;
             };
@@ -59,13 +59,13 @@ namespace LogicToolkit.Editors {
         }
 
         /// <summary>
-        /// Restores the label of the row for id. A data extract is cancelled only when that row
+        /// Pings the label of the row for id and frames it in the graph view, only when that row
         /// exists.
         /// </summary>
         internal void RemoveElementFor(UniqueId id) {
             VisualElement field = portList.ShowLabelForItem(id);
             if (field != null) {
-                GraphEditor.functionPrototypesView.CancelDataExtract(field);
+                GraphEditor.GetGraphView().FrameElement(field);
             }
         }
 

@@ -30,7 +30,7 @@ namespace LogicToolkit.Editors
             field.AddManipulator(new SerializedPropertyBinding<bool>(resolveToBaseTypeProperty));
             // A zero min width stops the label from stretching the title.
             field.labelElement.style.minWidth = 0;
-            GetNodeView().GetTitleContainer().Add(field);
+            GetNodeView().GetControlRow().Add(field);
             // Shown in the title, so it is left out of the default property list.
             AddIgnoreProperty(resolveToBaseTypeProperty.propertyPath);
         }

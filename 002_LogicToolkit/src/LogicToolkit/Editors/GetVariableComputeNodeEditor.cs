@@ -24,7 +24,7 @@ namespace LogicToolkit.Editors
         {
             base.OnInitializeView();
 
-            GetNodeView().AddHighlight(new BackgroundColorBinding(GetNodeView().contentContainer));
+            GetNodeView().AddConnection(new BackgroundColorBinding(GetNodeView().contentContainer));
         }
 
         /// <summary>

@@ -21,6 +21,8 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using Object = UnityEngine.Object;
 using Node = LogicToolkit.Node;
+using FieldBinding = PropertyDrawers.FieldBinding;
+using AssemblyInfo = Controls.AssemblyInfo;
 
 namespace LogicToolkit.Editors
 {
@@ -78,7 +80,7 @@ namespace LogicToolkit.Editors
             m_sharedObject = sharedObject;
 
             SerializedProperty graph = sharedObject.FindPropertyRelative(NodeGraph.GetNodesPropertyName());
-            m_nodeCollection = graph.FindPropertyRelative(ReferenceMap<long, NodeData>.GetValuesPropertyName());
+            m_nodeCollection = graph.FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeRecord>.GetValuesPropertyName());
             m_nodeWatchProperty = m_nodeCollection.FindPropertyRelative(StringTable.GetString131());
             NodeGraph nodeGraph = m_sharedObject.managedReferenceValue as NodeGraph;
             Type nodeGraphType = nodeGraph?.GetType();
@@ -92,7 +94,7 @@ namespace LogicToolkit.Editors
                 m_wireCollection = null;
             }
 
-            m_wireProperty = sharedObject.FindPropertyRelative(NodeGraph.GetWiresPropertyName()).FindPropertyRelative(ReferenceMap<long, WireData>.GetValuesPropertyName());
+            m_wireProperty = sharedObject.FindPropertyRelative(NodeGraph.GetWiresPropertyName()).FindPropertyRelative(Internal.IdentifiedList<long, Internal.SerializedWireHolder>.GetValuesPropertyName());
             m_wireCollection = new SerializedList<DefaultSettings>(m_wireProperty);
 
             m_view = new GraphView(this);
@@ -172,7 +174,7 @@ namespace LogicToolkit.Editors
                 await CreateComponentMenu(menu, nodeComponentType, bindings, fieldAssignor, menuNameType);
             }
 
-            return new MenuSearcher(menu.RootItem());
+            return new MenuSearcher(menu.RootItem);
         }
 
         async Task<MenuSearcher> CreateMenu(FieldAssignor fieldAssignor, MenuNameType menuNameType)
@@ -226,7 +228,7 @@ namespace LogicToolkit.Editors
                 }
             }
 
-            return new MenuSearcher(menu.RootItem());
+            return new MenuSearcher(menu.RootItem);
         }
 
         List<FieldBinding> CollectNodeBindings(FieldAssignor fieldAssignor)
@@ -273,8 +275,8 @@ namespace LogicToolkit.Editors
                 FieldBindingBase handler = binding.Handler;
                 if (handler != null && fieldAssignor != null)
                 {
-                    handler.ApplyTargetType(componentType);
-                    if (handler.IsEnabled())
+                    handler.TargetType = componentType;
+                    if (handler.IsEnabled)
                     {
                         isAssignable = fieldAssignor.HasAssignableField(binding.FieldType, handler.IsFieldSupported);
                     }
@@ -338,7 +340,7 @@ namespace LogicToolkit.Editors
 
         internal bool ValidateNodeTypeForCreation(Type type, bool showDialog)
         {
-            RerouteNodeAttribute attribute = AttributeLookup.Get<RerouteNodeAttribute>(type);
+            Internal.NodeKindAttribute attribute = Core.AttributeCache.Get<Internal.NodeKindAttribute>(type);
             // Bit 1 of the reroute attribute means only one node of this type may exist in the
             // graph; creation is refused when an editor for that type is already present.
             if (attribute != null && ((int)attribute.Attributes & 1) == 1 && GetHasBehaviourNodeEditor(type) != null)
@@ -425,7 +427,7 @@ namespace LogicToolkit.Editors
 
                 if (script != null)
                 {
-                    Type nodeType = TypeNameConverter.ResolveType(assemblyInfo.Name, ScriptGenerator.Core.ScriptBase.DefaultNamespace, script.ScriptName, out bool _);
+                    Type nodeType = Core.TypeNameResolver.ResolveType(assemblyInfo.Name, ScriptGenerator.Core.ScriptBase.DefaultNamespace, script.ScriptName, out bool _);
                     AdvancedMenuWindow.Show(
                         windowRect,
                         token => CreateMenu(nodeType, fieldAssignor, MenuNameType.NodeDisplayName),
@@ -481,7 +483,7 @@ namespace LogicToolkit.Editors
                                 cache.cachedName = m_sharedObject.propertyPath;
                                 cache.scrollPosition = graphPosition;
                                 cache.isValid = useTypeFilter;
-                                cache.sourceType = new SerializableType(scriptFile.AssemblyName(), ScriptGenerator.Core.ScriptBase.DefaultNamespace, newScript.ScriptName);
+                                cache.sourceType = new SerializableType(scriptFile.AssemblyName, ScriptGenerator.Core.ScriptBase.DefaultNamespace, newScript.ScriptName);
                                 cache.targetType = new SerializableType(typedItem.ItemType);
                                 cache.FieldAssignor = fieldAssignor;
                                 scriptFile.AddScript(newScript);
@@ -595,7 +597,7 @@ namespace LogicToolkit.Editors
                     bool isExtension = false;
                     if (target is PropertyAccessor accessor && accessor.IsVisible() && accessor.HasCustomAttribute(typeof(System.Runtime.CompilerServices.ExtensionAttribute), false) && accessor.GetParameters().Count >= 1)
                     {
-                        declaringType = accessor.GetParameters()[0].ParameterType();
+                        declaringType = accessor.GetParameters()[0].ParameterType;
                         isExtension = true;
                     }
 
@@ -632,7 +634,7 @@ namespace LogicToolkit.Editors
                         }
 
                         ScriptTypeItem scriptItem = new ScriptTypeItem(scriptKey.Key, scriptKey.ScriptKind) { sourceNode = declaringType, targetType = target };
-                        scriptItem.Path(GeneratorHelper.GetDisplayTypeName(declaringType));
+                        scriptItem.Path = GeneratorHelper.GetDisplayTypeName(declaringType);
                         TreeViewItemData<TreeItemModel> scriptData = new TreeViewItemData<TreeItemModel>(nextId++, scriptItem, scriptItem.children);
                         typeItem.AddChild(scriptData);
                     }
@@ -684,7 +686,7 @@ namespace LogicToolkit.Editors
                 foreach (ScriptKey scriptKey in keys)
                 {
                     ScriptTypeItem scriptItem = new ScriptTypeItem(scriptKey.Key, scriptKey.ScriptKind) { sourceNode = type, targetType = scriptKey.Target };
-                    scriptItem.Path(displayTypeName);
+                    scriptItem.Path = displayTypeName;
                     TreeViewItemData<TreeItemModel> scriptData = new TreeViewItemData<TreeItemModel>(nextId++, scriptItem, scriptItem.children);
                     typeItem.AddChild(scriptData);
                 }
@@ -708,7 +710,7 @@ namespace LogicToolkit.Editors
                     long id = m_view.GetSelectedNodeIdAt(i);
                     if (m_view.TryGetNodeView(id, out NodeElement nodeView))
                     {
-                        Rect rect = m_view.GetContentRect(nodeView, nodeView.GetBoundingBox());
+                        Rect rect = m_view.LocalToContent(nodeView, nodeView.GetBoundingBox());
                         minPos = Vector2.Min(rect.min, minPos);
                         maxPos = Vector2.Max(rect.max, maxPos);
                     }
@@ -756,12 +758,12 @@ namespace LogicToolkit.Editors
             TypeMenuEntry menuEntry = TypeMenuEntry.GetMenuInfo(nodeType);
             string title = menuEntry.Name ?? StringTable.GetString0();
 
-            NodeData nodeData = NodeData.Create(nodeType);
+            Internal.NodeRecord nodeData = Internal.NodeRecord.Create(nodeType);
             nodeData.SetTitle(title);
             nodeData.SetRect(rectInt);
             nodeItem.LoadFrom(nodeData);
 
-            SerializedProperty nodeProperty = nodeItem.ReferenceProperty();
+            SerializedProperty nodeProperty = nodeItem.ReferenceProperty;
             // The initializer runs after LoadFrom so it edits the node's stored fields, and before
             // the editor is built so the view reflects its changes.
             initializer?.Invoke(nodeProperty);
@@ -969,8 +971,8 @@ namespace LogicToolkit.Editors
             for (int i = 0; i < m_nodeCollection.arraySize; i++)
             {
                 NodeItem nodeItem = PooledPropertyEditor<NodeItem>.Get(m_nodeCollection.GetArrayElementAtIndex(i));
-                m_nodeIdToIndex.Add(nodeItem.Id(), i);
-                if (TryGetNodeEditor(nodeItem.Id(), out NodeEditor nodeEditor))
+                m_nodeIdToIndex.Add(nodeItem.Id, i);
+                if (TryGetNodeEditor(nodeItem.Id, out NodeEditor nodeEditor))
                 {
                     nodeEditor.BindNode(nodeItem);
                 }
@@ -996,7 +998,7 @@ namespace LogicToolkit.Editors
                 DefaultSettings wireItem = m_wireCollection[count];
                 // A wire joins these two ports only if its id is on both the output list of one
                 // and the input list of the other.
-                if (outputPorts.Contains(wireItem.Id()) && inputPorts.Contains(wireItem.Id())) return true;
+                if (outputPorts.Contains(wireItem.Id) && inputPorts.Contains(wireItem.Id)) return true;
             }
 
             return false;
@@ -1070,7 +1072,7 @@ namespace LogicToolkit.Editors
             for (int i = m_wireCollection.Count - 1; i >= 0; i--)
             {
                 DefaultSettings wireItem = m_wireCollection[i];
-                SerializedProperty wireProperty = property.FindByManagedReferenceId(wireItem.Id(), SerializedPropertyExtensions.ManagedReferenceTypes.WeakReference);
+                SerializedProperty wireProperty = property.FindByManagedReferenceId(wireItem.Id, SerializedPropertyExtensions.ManagedReferenceTypes.WeakReference);
                 if (wireProperty != null)
                 {
                     RemoveWireAt(i);
@@ -1081,7 +1083,7 @@ namespace LogicToolkit.Editors
         internal void RemoveWireAt(int wireIndex)
         {
             DefaultSettings wireItem = m_wireCollection[wireIndex];
-            long id = wireItem.Id();
+            long id = wireItem.Id;
             // Wires whose editor reports they cannot be edited in play mode are left untouched, so
             // all removal paths skip them silently.
             if (m_wireEditors.TryGetValue(id, out PortTooltipController wireEditor) && !wireEditor.CanEditInPlayMode())
@@ -1120,7 +1122,7 @@ namespace LogicToolkit.Editors
         {
             foreach (long id in m_view.GetSelectedNodeIds())
             {
-                if (m_view.TryGetNodeView(id, out NodeElement nodeView) && nodeView.GetBoundProperty().ReferenceProperty().managedReferenceValue != null)
+                if (m_view.TryGetNodeView(id, out NodeElement nodeView) && nodeView.GetBoundProperty().ReferenceProperty.managedReferenceValue != null)
                 {
                     return true;
                 }
@@ -1251,12 +1253,12 @@ namespace LogicToolkit.Editors
         {
             if (!Clipboard.instance.TryGetContext(out GraphData graph)) return false;
 
-            List<NodeData> nodes = graph?.Nodes;
+            List<Internal.NodeRecord> nodes = graph?.Nodes;
             if (nodes == null) return false;
 
-            foreach (NodeData nodeData in nodes)
+            foreach (Internal.NodeRecord nodeData in nodes)
             {
-                Node loadedNode = ((IValueSource<Node>)nodeData).GetValue();
+                Node loadedNode = ((Internal.IValueSource<Node>)nodeData).GetValue();
                 if (loadedNode == null) continue;
 
                 Type nodeType = loadedNode.GetType();
@@ -1272,17 +1274,17 @@ namespace LogicToolkit.Editors
         {
             if (!Clipboard.instance.TryGetContext(out GraphData graph)) return;
 
-            List<NodeData> nodes = graph?.Nodes;
+            List<Internal.NodeRecord> nodes = graph?.Nodes;
             if (nodes == null) return;
 
-            List<NodeData> targetNodes = new List<NodeData>();
+            List<Internal.NodeRecord> targetNodes = new List<Internal.NodeRecord>();
             // Starts at int.MaxValue so the first supported node sets the minimum; if nothing is
             // supported the early return below runs before this value is used.
             Vector2Int minPos = new Vector2Int(int.MaxValue, int.MaxValue);
 
-            foreach (NodeData nodeData in nodes)
+            foreach (Internal.NodeRecord nodeData in nodes)
             {
-                Node loadedNode = ((IValueSource<Node>)nodeData).GetValue();
+                Node loadedNode = ((Internal.IValueSource<Node>)nodeData).GetValue();
                 if (loadedNode == null) continue;
 
                 Type nodeType = loadedNode.GetType();
@@ -1299,11 +1301,11 @@ namespace LogicToolkit.Editors
             GetGraphProperty().serializedObject.Update();
             m_view.ClearSelectionAndNotify();
             List<NodeEditor> pastedNodeEditors = new List<NodeEditor>();
-            foreach (NodeData nodeData in targetNodes)
+            foreach (Internal.NodeRecord nodeData in targetNodes)
             {
-                Node loadedNode = ((IValueSource<Node>)nodeData).GetValue();
+                Node loadedNode = ((Internal.IValueSource<Node>)nodeData).GetValue();
                 Type nodeType = loadedNode.GetType();
-                RerouteNodeAttribute attribute = AttributeLookup.Get<RerouteNodeAttribute>(nodeType);
+                Internal.NodeKindAttribute attribute = Core.AttributeCache.Get<Internal.NodeKindAttribute>(nodeType);
                 NodeEditor associatedNodeEditor = null;
                 // Bit 1 of the reroute attribute marks a type that may exist only once per graph;
                 // pasting such a type overwrites the existing node's title, visibility, note,
@@ -1316,11 +1318,11 @@ namespace LogicToolkit.Editors
                 if (associatedNodeEditor != null)
                 {
                     NodeItem nodeItem = associatedNodeEditor.GetSerializedNode();
-                    nodeItem.NameProperty().stringValue = nodeData.GetTitle();
-                    nodeItem.HiddenProperty().boolValue = nodeData.IsHidden();
-                    nodeItem.NoteProperty().stringValue = nodeData.GetNote();
+                    nodeItem.NameProperty.stringValue = nodeData.GetTitle();
+                    nodeItem.HiddenProperty.boolValue = nodeData.IsHidden();
+                    nodeItem.NoteProperty.stringValue = nodeData.GetNote();
 
-                    SerializedProperty boundsProperty = nodeItem.BoundsProperty();
+                    SerializedProperty boundsProperty = nodeItem.BoundsProperty;
                     RectInt offsetRect = boundsProperty.rectIntValue;
                     // Pasted nodes keep their layout relative to each other: each is shifted by
                     // the snapped paste point minus the top-left of the copied set. With minPos
@@ -1328,8 +1330,8 @@ namespace LogicToolkit.Editors
                     offsetRect.position = nodeData.GetRect().position + screenPos - minPos;
                     boundsProperty.rectIntValue = offsetRect;
 
-                    SerializedProperty nodeProperty = nodeItem.ReferenceProperty();
-                    nodeProperty.CopyChildFields(((IValueSource<Node>)nodeData).GetValue());
+                    SerializedProperty nodeProperty = nodeItem.ReferenceProperty;
+                    nodeProperty.CopyChildFields(((Internal.IValueSource<Node>)nodeData).GetValue());
                     // Copied fields can carry managed reference ids from the source; clearing them
                     // gives the pasted data its own references rather than sharing those of the
                     // copied node.
@@ -1343,7 +1345,7 @@ namespace LogicToolkit.Editors
                 {
                     int nextIndex = m_nodeCollection.arraySize++;
                     NodeItem nodeItem = PooledPropertyEditor<NodeItem>.Get(m_nodeCollection.GetArrayElementAtIndex(nextIndex));
-                    NodeData newNodeData = new NodeData();
+                    Internal.NodeRecord newNodeData = new Internal.NodeRecord();
                     EditorUtility.CopySerializedManagedFieldsOnly(nodeData, newNodeData);
 
                     RectInt offsetRect = newNodeData.GetRect();
@@ -1353,7 +1355,7 @@ namespace LogicToolkit.Editors
                     nodeItem.LoadFrom(newNodeData);
                     // Same as above for newly appended nodes: references are cleared so the pasted
                     // node does not alias objects owned by the source node.
-                    ManagedReferenceUtility2.ClearSerializedReferences(nodeItem.ReferenceProperty());
+                    ManagedReferenceUtility2.ClearSerializedReferences(nodeItem.ReferenceProperty);
 
                     NodeEditor createNodeEditor = CreateNodeEditor(nextIndex, nodeItem);
                     NodeElement view = createNodeEditor.GetNodeView();
@@ -1494,7 +1496,7 @@ namespace LogicToolkit.Editors
 
                     // On failure ReconnectWire returns -2, which is not recorded as visited.
                     long newWireId = ReconnectWire(pastedNodeEditor, pastedPortConnector, pastedPortType, objectWire, wireId);
-                    if (ManagedReferenceRegistry.IsValidId(newWireId))
+                    if (Core.SerializableTypes.IsValidId(newWireId))
                     {
                         visitedWireIds.Add(newWireId);
                     }
@@ -1502,7 +1504,7 @@ namespace LogicToolkit.Editors
                 else
                 {
                     long newWireId = ReconnectWireFromSource(pastedPortConnector, pastedPortType, wire, wireId);
-                    if (ManagedReferenceRegistry.IsValidId(newWireId))
+                    if (Core.SerializableTypes.IsValidId(newWireId))
                     {
                         visitedWireIds.Add(newWireId);
                     }
@@ -1533,7 +1535,7 @@ namespace LogicToolkit.Editors
         {
             // A type with no filter attribute never connects. An attribute with no listed types
             // accepts every target; otherwise the target must derive from one listed type.
-            ConnectionFilterAttribute port = AttributeLookup.Get<ConnectionFilterAttribute>(fromType);
+            Internal.DisallowTypesAttribute port = Core.AttributeCache.Get<Internal.DisallowTypesAttribute>(fromType);
             if (port == null) return false;
 
             if (port.DisallowTypes == null || port.DisallowTypes.Length == 0) return true;
@@ -1555,13 +1557,13 @@ namespace LogicToolkit.Editors
         internal bool CanReachNodeThroughReroutes(NodeEditor fromNode, NodeEditor toNode, PortType portType, Type toConnectionType)
         {
             NodeItem nodeItem = toNode.GetSerializedNode();
-            Type toType = nodeItem.ReferenceType();
+            Type toType = nodeItem.ReferenceType;
             // The target itself must pass the filter, or nothing connects through it.
             if (!CanTypeConnect(toType, toConnectionType)) return false;
 
             if (toNode == fromNode) return true;
 
-            using (StackPool<NodeEditor>.Get(out Stack<NodeEditor> openNodes))
+            using (Internal.StackPool<NodeEditor>.Get(out Stack<NodeEditor> openNodes))
             using (UnityEngine.Pool.CollectionPool<HashSet<long>, long>.Get(out HashSet<long> closedIds))
             {
                 openNodes.Push(toNode);
@@ -1584,7 +1586,7 @@ namespace LogicToolkit.Editors
                             if (otherNodeEditor == null) continue;
                             if (closedIds.Contains(otherNodeEditor.Id)) continue;
 
-                            Type otherNodeDataType = otherNodeEditor.GetSerializedNode().ReferenceType();
+                            Type otherNodeDataType = otherNodeEditor.GetSerializedNode().ReferenceType;
                             if (!CanTypeConnect(otherNodeDataType, toConnectionType)) continue;
 
                             if (otherNodeEditor == fromNode)
@@ -1620,7 +1622,7 @@ namespace LogicToolkit.Editors
             {
                 otherWireOwnerProperty = pastedPortConnector.Property.GetManagedReferenceAncestor();
             }
-            else if (ManagedReferenceRegistry.IsValidId(objectWire.OwnerId))
+            else if (Core.SerializableTypes.IsValidId(objectWire.OwnerId))
             {
                 otherWireOwnerProperty = SerializedObjectExtensions.GetManagedReferenceProperty(pastedPortConnector.Property.serializedObject, objectWire.OwnerId);
             }
@@ -1640,7 +1642,7 @@ namespace LogicToolkit.Editors
 
             ScriptAttributeUtilityBridge.GetFieldInfoFromProperty(wireConnectionProperty, out Type wirePortType);
             // A port field declared as an array or list is checked by its element type.
-            if (ManagedReferenceRegistry.IsArrayOrList(wirePortType))
+            if (Core.SerializableTypes.IsArrayOrList(wirePortType))
             {
                 wirePortType = TypeUtility.GetArrayOrListElementType(wirePortType);
             }
@@ -1720,7 +1722,7 @@ namespace LogicToolkit.Editors
                 return false;
             }
 
-            SerializedProperty propertyHasNodeItem = property.FindAssignableProperty(typeof(NodeData));
+            SerializedProperty propertyHasNodeItem = property.FindAssignableProperty(typeof(Internal.NodeRecord));
             if (propertyHasNodeItem == null)
             {
                 nodeEditor = null;
@@ -1817,10 +1819,10 @@ namespace LogicToolkit.Editors
             for (int i = 0; i < m_nodeCollection.arraySize; i++)
             {
                 NodeItem nodeItem = PooledPropertyEditor<NodeItem>.Get(m_nodeCollection.GetArrayElementAtIndex(i));
-                if (TryGetNodeEditor(nodeItem.Id(), out NodeEditor nodeEditor))
+                if (TryGetNodeEditor(nodeItem.Id, out NodeEditor nodeEditor))
                 {
                     nodeEditor.BindNode(nodeItem);
-                    m_nodeIdToIndex.Add(nodeItem.Id(), i);
+                    m_nodeIdToIndex.Add(nodeItem.Id, i);
                 }
                 else
                 {
@@ -1934,7 +1936,7 @@ namespace LogicToolkit.Editors
                     for (int i = 0; i < m_wireCollection.Count; i++)
                     {
                         DefaultSettings wireItem = m_wireCollection[i];
-                        if (id == wireItem.Id())
+                        if (id == wireItem.Id)
                         {
                             index = i;
                             break;
@@ -1960,8 +1962,8 @@ namespace LogicToolkit.Editors
             for (int i = 0; i < m_wireCollection.Count; i++)
             {
                 DefaultSettings wireItem = m_wireCollection[i];
-                SerializedProperty wireProperty = wireItem.ReferenceProperty();
-                if (m_wireEditors.TryGetValue(wireItem.Id(), out PortTooltipController wireEditor))
+                SerializedProperty wireProperty = wireItem.ReferenceProperty;
+                if (m_wireEditors.TryGetValue(wireItem.Id, out PortTooltipController wireEditor))
                 {
                     wireEditor.BindNode(wireProperty);
                 }
@@ -2061,10 +2063,10 @@ namespace LogicToolkit.Editors
             wireEditor.BindNode(wireProperty);
             m_wireEditors.Add(id, wireEditor);
 
-            WireView wireView = wireEditor.DragWire();
+            WireView wireView = wireEditor.DragWire;
             m_view.GetNormalLayer().Add(wireView);
-            OverlayLayer overlayLayer = wireEditor.NodeOverlay();
-            m_overlay.EdgeLayer().Add(overlayLayer);
+            OverlayLayer overlayLayer = wireEditor.NodeOverlay;
+            m_overlay.EdgeLayer.Add(overlayLayer);
 
             return wireEditor;
         }
@@ -2076,13 +2078,13 @@ namespace LogicToolkit.Editors
             for (int i = m_wireCollection.Count - 1; i >= 0; i--)
             {
                 DefaultSettings wireItem = m_wireCollection[i];
-                if (!wireIds.Contains(wireItem.Id())) continue;
+                if (!wireIds.Contains(wireItem.Id)) continue;
 
                 // A wire with no editor yet gets one here, since the conflict rule lives on the
                 // wire editor.
-                if (!TryGetWireEditor(wireItem.Id(), out PortTooltipController wireEditor))
+                if (!TryGetWireEditor(wireItem.Id, out PortTooltipController wireEditor))
                 {
-                    wireEditor = CreateWireEditor(wireItem.ReferenceProperty());
+                    wireEditor = CreateWireEditor(wireItem.ReferenceProperty);
                 }
 
                 if (wireEditor.CanConnect(portConnector, portType, otherPortConnector, wireType))
@@ -2106,13 +2108,13 @@ namespace LogicToolkit.Editors
             using (PooledPropertyEditor<DefaultSettings>.Get(m_wireProperty.GetArrayElementAtIndex(nextIndex), out DefaultSettings wireItem))
             {
                 Wire wire = Activator.CreateInstance(wireType) as Wire;
-                wireItem.Reference(wire);
-                long id = wireItem.Id();
+                wireItem.Reference = wire;
+                long id = wireItem.Id;
 
                 portEdgeA.ConnectWire(id, PortType.Output);
                 portEdgeB.ConnectWire(id, PortType.Input);
 
-                CreateWireEditor(wireItem.ReferenceProperty());
+                CreateWireEditor(wireItem.ReferenceProperty);
 
                 // Both ports are refreshed after the editor exists so their views can show the new
                 // wire.
@@ -2125,14 +2127,14 @@ namespace LogicToolkit.Editors
 
         internal bool RemoveWireById(long id)
         {
-            if (!ManagedReferenceRegistry.IsValidId(id)) return false;
+            if (!Core.SerializableTypes.IsValidId(id)) return false;
 
             bool removed = false;
             // Ids are unique, so the loop stops at the first match.
             for (int i = 0; i < m_wireCollection.Count; i++)
             {
                 DefaultSettings wireItem = m_wireCollection[i];
-                if (wireItem.Id() != id) continue;
+                if (wireItem.Id != id) continue;
 
                 RemoveWireAt(i);
                 removed = true;
@@ -2151,7 +2153,7 @@ namespace LogicToolkit.Editors
             for (int i = m_wireCollection.Count - 1; i >= 0; i--)
             {
                 DefaultSettings wireItem = m_wireCollection[i];
-                if (ids.Contains(wireItem.Id()))
+                if (ids.Contains(wireItem.Id))
                 {
                     RemoveWireAt(i);
                 }
@@ -2169,9 +2171,14 @@ namespace LogicToolkit.Editors
             GetGraphProperty().serializedObject.ApplyModifiedProperties();
         }
 
+        internal void Disconnect(PortConnector portConnector)
+        {
+            RemoveWiresWithUndo(portConnector.EnumerateWireIds().ToList());
+        }
+
         internal bool RemoveWireWithUndo(long id)
         {
-            if (!ManagedReferenceRegistry.IsValidId(id)) return false;
+            if (!Core.SerializableTypes.IsValidId(id)) return false;
 
             GetGraphProperty().serializedObject.Update();
 
@@ -2184,7 +2191,7 @@ namespace LogicToolkit.Editors
 
         NodeEditor CreateNodeEditor(int index, NodeItem nodeItem)
         {
-            Node node = nodeItem.ReferenceProperty().managedReferenceValue as Node;
+            Node node = nodeItem.ReferenceProperty.managedReferenceValue as Node;
             Type nodeType = node?.GetType();
             // Nodes whose type cannot load get MissingNodeEditor; others use the editor bound
             // through the custom attribute, falling back to NodeEditor.
@@ -2194,7 +2201,7 @@ namespace LogicToolkit.Editors
             nodeEditor.Initialize(this);
             nodeEditor.BindNode(nodeItem);
 
-            long id = nodeItem.Id();
+            long id = nodeItem.Id;
             NodeElement nodeView = nodeEditor.GetNodeView();
             m_view.RegisterNodeView(id, nodeView);
             m_nodeIdToNodeEditor.Add(id, nodeEditor);
@@ -2203,13 +2210,13 @@ namespace LogicToolkit.Editors
 
             // Types marked as having no ports get no background state icon, and hidden types stay
             // out of the node list.
-            if (nodeType != null && !nodeType.IsDefined(typeof(NoPortsAttribute), true))
+            if (nodeType != null && !nodeType.IsDefined(typeof(Internal.ClassOnlyAttribute), true))
             {
                 NodeStateIcon backgroundView = nodeEditor.GetNodeBackgroundView();
                 m_overlay.GetLayer(nodeEditor.GetLayer())?.Add(backgroundView);
             }
 
-            if (nodeType != null && !nodeType.IsDefined(typeof(HideInNodeListAttribute), true))
+            if (nodeType != null && !nodeType.IsDefined(typeof(Internal.NodeTagAttribute), true))
             {
                 NodeListView.AddNode(nodeEditor);
             }

@@ -26,7 +26,7 @@ namespace LogicToolkit.Editors {
             colorManipulator = new Connectors.SerializedPropertyBinding<Color>(NodeProperty.FindPropertyRelative(nameof(GroupNode.backgroundColor)), OnBackgroundColorChanged);
             GetNodeView().AddManipulator(colorManipulator);
 
-            GetNodeView().canMove = true;
+            GetNodeView().UseBodyRect = true;
             // The content ignores picking, so clicks inside the frame reach the nodes it covers.
             GetNodeView().contentContainer.pickingMode = PickingMode.Ignore;
         }

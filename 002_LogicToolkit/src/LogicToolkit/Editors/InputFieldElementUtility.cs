@@ -257,7 +257,7 @@ namespace PropertyDrawers
             else
             {
                 valueType = fieldInfo.FieldType;
-                if (ComponentTypes.ManagedReferenceRegistry.IsArrayOrList(valueType))
+                if (Core.SerializableTypes.IsArrayOrList(valueType))
                     valueType = TypeUtility.GetArrayOrListElementType(valueType);
             }
             return InputFieldElementUtility.CreateElement(property, valueType, preferredLabel);
@@ -401,7 +401,7 @@ namespace LogicToolkit.Editors
             
             // A TargetFieldNameAttribute on the input type redirects which serialized member holds
             // the constant; without it "value" is used.
-            var targetFieldNameAttribute = ComponentTypes.AttributeLookup.GetAttribute<TargetFieldNameAttribute>(inputType);
+            var targetFieldNameAttribute = Core.AttributeCache.GetAttribute<TargetFieldNameAttribute>(inputType);
             var fieldName = targetFieldNameAttribute?.FieldName ?? nameof(InputField<int>.value);
             
             return new InputFieldValueElement(property, valueType, label, fieldName);

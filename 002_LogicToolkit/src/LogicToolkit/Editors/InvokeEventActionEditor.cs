@@ -40,8 +40,8 @@ namespace LogicToolkit.Editors
             _EventSelector = new GraphObjectField(StringTable.GetString0(), eventIndexProperty);
             _EventSelector.RegisterCallback<AttachToPanelEvent>(OnAttachToPanel);
             _EventSelector.RegisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);
-            _EventSelector.AddValueChanged(OnEventSelected);
-            _EventSelector.AddDropped(HandleConnection);
+            _EventSelector.TargetChanged += OnEventSelected;
+            _EventSelector.Dropped += HandleConnection;
 
             GetContentView().HeaderElement.TitleContainer.Add(_EventSelector);
 
@@ -74,7 +74,7 @@ namespace LogicToolkit.Editors
                     element.Disconnect();
                     SerializedProperty containerProperty = InputFieldContainerProperty.GetContainerProperty(assetInstanceIdProperty);
                     SerializedProperty constantTypeProperty = ComponentConstantContainerProperty.GetConstantTypeProperty(containerProperty);
-                    ComponentTypes.GraphAsset graphAsset = property.serializedObject.targetObject as ComponentTypes.GraphAsset;
+                    Core.IControllerHost graphAsset = property.serializedObject.targetObject as Core.IControllerHost;
                     // Dropping the graph asset being edited stores constant kind 0 with no object
                     // value; any other player is stored as kind 1 along with the reference.
                     if (ReferenceEquals(graphAsset, context.DraggedObject))
@@ -124,7 +124,7 @@ namespace LogicToolkit.Editors
                 SerializedProperty mapProperty = null;
                 // Graph assets keep their event map under the controller globals, while interface
                 // assets keep it in a field at the top level.
-                bool isCustomEvent = asset is ComponentTypes.GraphAsset;
+                bool isCustomEvent = asset is Core.IControllerHost;
                 if (isCustomEvent)
                 {
                     SerializedProperty globalsProperty = LogicEditorWindow.FindTargetFieldProperty(_EventInterfaceFile.SerializedObject);
@@ -160,14 +160,14 @@ namespace LogicToolkit.Editors
         /// </summary>
         private void OnEventAssigned(Object asset, UniqueId instanceId, bool stackCallback)
         {
-            Blackboard2.ReferenceTable extData = null;
-            if (asset is Blackboard2.IReferenceTableOwner tableOwner)
+            Internal.FunctionDefinitionMap extData = null;
+            if (asset is Internal.INodeFactory tableOwner)
             {
                 extData = tableOwner.GetReferenceTable();
             }
 
-            IReadOnlyCollection<ComponentTypes.EventParameter> parameters = null;
-            if (extData != null && extData.TryGetValue(instanceId, out Blackboard2.ReferenceEntry interfaceData))
+            IReadOnlyCollection<Core.ParameterType> parameters = null;
+            if (extData != null && extData.TryGetValue(instanceId, out Internal.FunctionDefinition interfaceData))
             {
                 parameters = interfaceData.GetParameters();
             }

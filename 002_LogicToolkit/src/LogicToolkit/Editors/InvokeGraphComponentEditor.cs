@@ -62,7 +62,7 @@ namespace LogicToolkit.Editors
                 }
                 else
                 {
-                    ComponentTypes.GraphAsset graphAsset = NodeEditor.GraphEditor.Window.GetSelectedTarget() as ComponentTypes.GraphAsset;
+                    Core.IControllerHost graphAsset = NodeEditor.GraphEditor.GetEditorWindow().GetSelectedTarget() as Core.IControllerHost;
                     graphAsset?.LogicController.TryGetFunctionGraph(instanceId, out nodeGraph);
                 }
 

@@ -90,12 +90,12 @@ namespace LogicToolkit.Editors
             if (node.NodeGraph.Owner is SubGraphObject subGraph)
             {
                 instanceId = subGraph.GetOwnerSlot().Node.NodeGraph.Owner.GetInstanceID();
-                graphId = ((ComponentTypes.IdentifiedReference<NodeComponent>)subGraph.GetOwnerSlot().Component).Id;
+                graphId = ((Core.ManagedReference<NodeComponent>)subGraph.GetOwnerSlot().Component).Id;
             }
             else
             {
                 instanceId = player.GetInstanceID();
-                graphId = ((ComponentTypes.IdentifiedReference<NodeGraph>)node.NodeGraph.Component).Id;
+                graphId = ((Core.ManagedReference<NodeGraph>)node.NodeGraph.Component).Id;
             }
             // Example: a root graph node on a player with instance id 1234 in a graph with
             // component id 7 gives the key (1234, 7).
@@ -124,7 +124,7 @@ namespace LogicToolkit.Editors
                 if (graphView != null && graphView.TryGetNodeView(node.Id, out NodeElement nodeElement))
                 {
                     s_PendingNode = null;
-                    Rect bounds = graphView.ChangeCoordinatesToCanvas(nodeElement, nodeElement.GetBoundingBox());
+                    Rect bounds = graphView.LocalToContent(nodeElement, nodeElement.GetBoundingBox());
                     graphView.AnimateViewTo(bounds.center, Vector3.one);
                 }
             }
@@ -234,7 +234,7 @@ namespace LogicToolkit.Editors
             // panels are rebuilt.
             if (m_PlayerScope != null)
             {
-                LogicPlayer player = m_PlayerScope.SerializedObject().targetObject as LogicPlayer;
+                LogicPlayer player = m_PlayerScope.SerializedObject.targetObject as LogicPlayer;
                 if (!ReferenceEquals(m_Player, player))
                 {
                     if (!(m_Player is null))
@@ -390,8 +390,8 @@ namespace LogicToolkit.Editors
             InstanceReference2 key;
             while (source != null)
             {
-                if (m_GraphTree.ViewModel().TryGetItem(source.Target(), out NodeTreeController.NodeTreeItem item)
-                    && TryRevealGraphItem(item.Target()))
+                if (m_GraphTree.ViewModel.TryGetItem(source.Target, out NodeTreeController.NodeTreeItem item)
+                    && TryRevealGraphItem(item.Target))
                 {
                     return;
                 }
@@ -410,7 +410,7 @@ namespace LogicToolkit.Editors
 
         internal Object GetSelectedTarget()
         {
-            return m_TargetScope?.SerializedObject().targetObject;
+            return m_TargetScope?.SerializedObject.targetObject;
         }
 
         /// <summary>
@@ -422,20 +422,20 @@ namespace LogicToolkit.Editors
         {
             if (m_PlayerScope != null)
             {
-                if (m_PlayerScope.SerializedObject().targetObject == null)
+                if (m_PlayerScope.SerializedObject.targetObject == null)
                 {
                     m_TargetField.value = null;
                     SetTarget(null);
                     return true;
                 }
-                else if (m_TargetScope != null && m_TargetScope.SerializedObject().targetObject == null)
+                else if (m_TargetScope != null && m_TargetScope.SerializedObject.targetObject == null)
                 {
                     SetTarget(null);
                     return true;
                 }
                 return false;
             }
-            else if (m_TargetScope != null && m_TargetScope.SerializedObject().targetObject == null)
+            else if (m_TargetScope != null && m_TargetScope.SerializedObject.targetObject == null)
             {
                 m_TargetField.value = null;
                 SetTarget(null);
@@ -563,7 +563,7 @@ namespace LogicToolkit.Editors
             }
         }
 
-        internal NodeTreeController GetGraphTree() => m_GraphTree.ViewModel();
+        internal NodeTreeController GetGraphTree() => m_GraphTree.ViewModel;
 
         internal SerializedList<NameEditor> GetGraphListItems() => m_GraphList?.GetItems();
 
@@ -573,8 +573,8 @@ namespace LogicToolkit.Editors
             {
                 if (m_ActiveSource is NodeTreeController.GraphEntry entry)
                 {
-                    entry.RemoveScopeDisposed(OnScopeDisposed);
-                    entry.RemoveSubGraphChanged(OnSubGraphChanged);
+                    entry.ScopeDisposed -= OnScopeDisposed;
+                    entry.SubGraphChanged -= OnSubGraphChanged;
                 }
                 m_ActiveSource = null;
             }
@@ -587,7 +587,7 @@ namespace LogicToolkit.Editors
         public static SerializedProperty FindTargetFieldProperty(SerializedObject serializedObject)
         {
             Object target = serializedObject.targetObject;
-            TargetFieldNameAttribute attribute = ComponentTypes.AttributeLookup.GetAttribute<TargetFieldNameAttribute>(target.GetType());
+            TargetFieldNameAttribute attribute = Core.AttributeCache.GetAttribute<TargetFieldNameAttribute>(target.GetType());
             string fieldName = attribute?.FieldName ?? StringTable.GetString151();
             return serializedObject.FindProperty(fieldName);
         }
@@ -595,7 +595,7 @@ namespace LogicToolkit.Editors
         public static SerializedProperty FindTargetAltProperty(SerializedObject serializedObject)
         {
             Object target = serializedObject.targetObject;
-            TargetFieldNameAttribute attribute = ComponentTypes.AttributeLookup.GetAttribute<TargetFieldNameAttribute>(target.GetType());
+            TargetFieldNameAttribute attribute = Core.AttributeCache.GetAttribute<TargetFieldNameAttribute>(target.GetType());
             string fieldName = attribute?.FieldName ?? StringTable.GetString117();
             return serializedObject.FindProperty(fieldName);
         }
@@ -624,7 +624,7 @@ namespace LogicToolkit.Editors
         /// </summary>
         void SetTarget(Object target)
         {
-            if (m_TargetScope != null && m_TargetScope.SerializedObject().targetObject != null && m_TargetScope.SerializedObject().targetObject == target)
+            if (m_TargetScope != null && m_TargetScope.SerializedObject.targetObject != null && m_TargetScope.SerializedObject.targetObject == target)
             {
                 return;
             }
@@ -644,9 +644,9 @@ namespace LogicToolkit.Editors
             }
 
             m_TargetScope = SerializedObjectCache.Acquire(target);
-            if (target is ComponentTypes.GraphAsset)
+            if (target is Core.IControllerHost)
             {
-                SerializedProperty controllerProperty = FindTargetFieldProperty(m_TargetScope.SerializedObject());
+                SerializedProperty controllerProperty = FindTargetFieldProperty(m_TargetScope.SerializedObject);
                 if (controllerProperty != null)
                 {
                     // The stored height is kept at MinGraphTreeHeight or more, so a saved height
@@ -657,13 +657,13 @@ namespace LogicToolkit.Editors
                     TitledPane graphListPane = new TitledPane(L10n.Tr(StringTable.GetString445()));
                     graphListContainer.Add(graphListPane);
                     SerializedProperty graphsProperty = controllerProperty.FindPropertyRelative(LogicController.GetGraphsPropertyPath());
-                    SerializedProperty graphValuesProperty = graphsProperty.FindPropertyRelative(Blackboard2.ReferenceMap<long, Blackboard2.GraphRecord>.GetValuesPropertyPath());
+                    SerializedProperty graphValuesProperty = graphsProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeGraphData>.GetValuesPropertyPath());
                     m_GraphList = new ItemListView(this, graphValuesProperty);
                     m_GraphList.AddChangedListener(SetActiveSource);
                     graphListPane.Add(m_GraphList);
                     SerializedProperty rootGraphProperty = controllerProperty.FindPropertyRelative(LogicController.GetRootGraphPropertyPath());
                     m_GraphTree = new PropertyTreePanel(rootGraphProperty, m_GraphList.GetItems(), SetActiveSource) { style = { minHeight = 100f } };
-                    m_GraphTree.ViewModel().AddChanged(OnTreeChanged);
+                    m_GraphTree.ViewModel.Changed += OnTreeChanged;
                     m_GraphTree.RegisterCallback<GeometryChangedEvent>(evt => ScriptableSingleton<UserSettings>.instance.SetGraphTreePanelHeight(evt.newRect.height));
                     graphsSplitView.Add(m_GraphTree);
                     graphsSplitView.Add(graphListContainer);
@@ -706,15 +706,15 @@ namespace LogicToolkit.Editors
                     SetSelectedGraphItemKey(default);
                 }
             }
-            else if (target is ComponentTypes.FunctionAsset)
+            else if (target is LogicToolkit.FunctionGraphAssetBase)
             {
-                SerializedProperty graphProperty = FindTargetAltProperty(m_TargetScope.SerializedObject());
+                SerializedProperty graphProperty = FindTargetAltProperty(m_TargetScope.SerializedObject);
                 if (graphProperty != null)
                 {
                     VisualElement graphsContainer = new VisualElement();
                     m_SidePanelTabs.SetOptionContent(SidePanelTabType.Graphs, graphsContainer);
                     m_GraphTree = new PropertyTreePanel(graphProperty, null, SetActiveSource);
-                    m_GraphTree.ViewModel().AddChanged(OnTreeChanged);
+                    m_GraphTree.ViewModel.Changed += OnTreeChanged;
                     graphsContainer.Add(m_GraphTree);
                     InstanceReference2 selectedKey = _SelectGraphItemKey;
                     if (!ContainsGraphItem(selectedKey))
@@ -753,7 +753,7 @@ namespace LogicToolkit.Editors
                 m_Player = player;
                 m_Player.AddGraphChangedHandler(RefreshFromPlayer);
                 m_PlayerScope = SerializedObjectCache.Acquire(player);
-                SerializedProperty graphProperty = m_PlayerScope.SerializedObject().FindProperty(StringTable.GetString153());
+                SerializedProperty graphProperty = m_PlayerScope.SerializedObject.FindProperty(StringTable.GetString153());
                 m_PlayerBinding = new SerializedPropertyBinding<Object>(graphProperty, OnPlayerGraphChanged);
                 rootVisualElement.AddManipulator(m_PlayerBinding);
                 target = player.GetGraphObject();
@@ -783,7 +783,7 @@ namespace LogicToolkit.Editors
             DetachActiveSource();
             if (source == null)
             {
-                source = m_GraphTree.ViewModel().RootItem();
+                source = m_GraphTree.ViewModel.RootItem();
             }
             if (source is NodeTreeController.NodeTreeItem)
             {
@@ -799,12 +799,12 @@ namespace LogicToolkit.Editors
             m_ActiveSource = source;
             if (m_ActiveSource is NodeTreeController.GraphEntry entry)
             {
-                entry.AddScopeDisposed(OnScopeDisposed);
-                entry.AddSubGraphChanged(OnSubGraphChanged);
+                entry.ScopeDisposed += OnScopeDisposed;
+                entry.SubGraphChanged += OnSubGraphChanged;
             }
             // The key is stored before the editor is rebuilt, so it reflects the source even if
             // building the view fails.
-            SetSelectedGraphItemKey(source.Target());
+            SetSelectedGraphItemKey(source.Target);
             DisposeGraphEditor();
             ShowGraphEditor(m_ActiveSource);
             RefreshBreadcrumb();
@@ -886,9 +886,9 @@ namespace LogicToolkit.Editors
             }
             foreach (NameEditor item in items)
             {
-                if (item.Id() == id)
+                if (item.Id == id)
                 {
-                    return TryShowGraph(item.Target());
+                    return TryShowGraph(item.Target);
                 }
             }
             return false;
@@ -992,7 +992,7 @@ namespace LogicToolkit.Editors
                         s_PendingNode = null;
                         nodeElement.RegisterCallbackOnce<GeometryChangedEvent>(evt =>
                         {
-                            Rect bounds = graphView.ChangeCoordinatesToCanvas(nodeElement, nodeElement.GetBoundingBox());
+                            Rect bounds = graphView.LocalToContent(nodeElement, nodeElement.GetBoundingBox());
                             graphView.AnimateViewTo(bounds.center, Vector3.one);
                         });
                     }
@@ -1091,7 +1091,7 @@ namespace LogicToolkit.Editors
             m_TargetField.style.flexShrink = 1f;
             m_TargetField.RegisterValueChangedCallback(OnTargetChanged);
             targetContainer.Add(m_TargetField);
-            SerializedProperty e = m_WindowScope.SerializedObject().FindProperty(StringTable.GetString450());
+            SerializedProperty e = m_WindowScope.SerializedObject.FindProperty(StringTable.GetString450());
             // Links the serialized selected-item key to OnSelectedGraphItemKeyChanged; it is
             // created before Bind below so the binding sees the window's serialized object.
             m_GraphItemKeyBinding = new ForwardingBinding<InstanceReference2, InstanceReferenceProperty>(new InstanceReferenceProperty(e), OnSelectedGraphItemKeyChanged);
@@ -1124,13 +1124,13 @@ namespace LogicToolkit.Editors
             rightVersticalContainer.Add(mainContent);
             m_Breadcrumb = new ToggleItemList { style = { display = DisplayStyle.None } };
 
-            m_Breadcrumb.AddSelectionChanged(SetActiveSource);
+            m_Breadcrumb.SelectionChanged += SetActiveSource;
 
             mainContent.Add(m_Breadcrumb);
 
             // Binding resolves the target field's bindingPath against the window's own serialized
             // data, so the chosen target persists across domain reloads.
-            targetContainer.Bind(m_WindowScope.SerializedObject());
+            targetContainer.Bind(m_WindowScope.SerializedObject);
             SetSidePanelVisible(ScriptableSingleton<UserSettings>.instance.GetOpenedSidePanel());
             CheckForUpdateAsync();
         }

@@ -45,14 +45,14 @@ namespace LogicToolkit.Editors
 		public static DataItemListView CreateDisplayNameField(SerializedProperty property)
 		{
 			var instanceProperty = property.FindPropertyRelative(LogicController.Instance);
-			var listView = new DataItemListView(instanceProperty, property.serializedObject.targetObject as ComponentTypes.GraphAsset, LogicToolkit.UnityEditorBridge.Extensions.SerializedPropertyExtensions.GetLocalizedDisplayName(instanceProperty));
+			var listView = new DataItemListView(instanceProperty, property.serializedObject.targetObject as Core.IControllerHost, LogicToolkit.UnityEditorBridge.Extensions.SerializedPropertyExtensions.GetLocalizedDisplayName(instanceProperty));
 			return listView;
 		}
 
 		public static EventInterfaceListDrawer CreateFieldSection(SerializedProperty property)
 		{
 			var eventsProperty = property.FindPropertyRelative(LogicController.Events);
-			var drawer = new EventInterfaceListDrawer(eventsProperty, property.serializedObject.targetObject as ComponentTypes.GraphAsset);
+			var drawer = new EventInterfaceListDrawer(eventsProperty, property.serializedObject.targetObject as Core.IControllerHost);
 			return drawer;
 		}
 
@@ -85,7 +85,7 @@ namespace LogicToolkit.Editors
 		protected virtual void AddFieldsInspector(VisualElement root)
 		{
 			var targetType = target.GetType();
-			var attribute = ComponentTypes.AttributeLookup.GetSingleAttribute<TargetFieldNameAttribute>(targetType);
+			var attribute = Core.AttributeCache.GetSingleAttribute<TargetFieldNameAttribute>(targetType);
 			var targetFieldName = attribute?.FieldName ?? SerializedNames.Target;
 			PropertyFieldUtility.AddPropertyFields(root, serializedObject, false, new[] { targetFieldName, nameof(LogicObject.Graph) });
 			var foldout = CreateFoldout(serializedObject);
@@ -153,7 +153,7 @@ namespace LogicToolkit.Editors
 			root = new VisualElement();
 
 			var gateProperty = serializedObject.FindProperty(nameof(LogicPlayer.Gate));
-			var virtualsProperty = gateProperty.FindPropertyRelative(nameof(Gate.Virtuals));
+			var virtualsProperty = gateProperty.FindPropertyRelative(nameof(Internal.VariableOverrideStore.Virtuals));
 			variablesProperty = serializedObject.FindProperty(nameof(LogicPlayer.Variables));
 			var assetProperty = serializedObject.FindProperty(nameof(LogicPlayer.Asset));
 
@@ -550,7 +550,7 @@ namespace LogicToolkit.Editors
 				{
 					overrideScope = SerializedObjectCache.Acquire(asset);
 					var gateProperty = overrideScope.SerializedObject.FindProperty(nameof(LogicPlayer.Gate));
-					var virtualsProperty = gateProperty.FindPropertyRelative(nameof(Gate.Virtuals));
+					var virtualsProperty = gateProperty.FindPropertyRelative(nameof(Internal.VariableOverrideStore.Virtuals));
 					virtualsList = new VariableOverrideList(virtualsProperty);
 					virtualsList.AddToClassList(StyleSheets.data_override_section);
 					bindingRoot.Add(virtualsList);

@@ -49,9 +49,9 @@ namespace LogicToolkit.Editors
             }
             if (GetNodeBackgroundView().panel is object)
             {
-                // Nodes whose type carries NoPortsAttribute, or that have no resolved type, never
+                // Nodes whose type carries Internal.ClassOnlyAttribute, or that have no resolved type, never
                 // have their background view placed on an overlay layer.
-                if (NodeType is object && !NodeType.IsDefined(typeof(NoPortsAttribute), true))
+                if (NodeType is object && !NodeType.IsDefined(typeof(Internal.ClassOnlyAttribute), true))
                 {
                     GraphEditor.GetOverlay().GetLayerElement(value)?.Add(GetNodeBackgroundView());
                 }
@@ -60,7 +60,7 @@ namespace LogicToolkit.Editors
         internal NodeItem GetSerializedNode() => serializedNode;
         private void SetSerializedNode(NodeItem node) => serializedNode = node;
 
-        public SerializedProperty NodeProperty => GetSerializedNode().ReferenceProperty();
+        public SerializedProperty NodeProperty => GetSerializedNode().ReferenceProperty;
         public GraphEditor GraphEditor => graphEditor;
 
         internal virtual bool IsBypassAllowed()
@@ -77,10 +77,10 @@ namespace LogicToolkit.Editors
                 if (v is object)
                 {
                     Type type = v.GetType();
-                    RerouteNodeAttribute rerouteAttr = AttributeLookup.GetAttribute<RerouteNodeAttribute>(type);
+                    Internal.NodeKindAttribute rerouteAttr = Core.AttributeCache.GetAttribute<Internal.NodeKindAttribute>(type);
                     // Bypass is refused only when the reroute attribute has the UI flag set; any
                     // other flag combination, or no attribute, allows it.
-                    if (rerouteAttr is object && (rerouteAttr.Attributes & NodeEditorAttributes.UI) == NodeEditorAttributes.UI)
+                    if (rerouteAttr is object && (rerouteAttr.Attributes & LogicToolkit.NodeAttributes.UI) == LogicToolkit.NodeAttributes.UI)
                     {
                         return false;
                     }
@@ -132,7 +132,7 @@ namespace LogicToolkit.Editors
             if (nodeType is object)
             {
                 ussList.Add(SearchUtility.GetNonGenericName(nodeType));
-                foreach (UssClassAttribute attr in AttributeLookup.GetAttributes<UssClassAttribute>(nodeType))
+                foreach (Internal.UssClassAttribute attr in Core.AttributeCache.GetAttributes<Internal.UssClassAttribute>(nodeType))
                 {
                     if (!string.IsNullOrEmpty(attr.UssClassName))
                     {
@@ -158,7 +158,7 @@ namespace LogicToolkit.Editors
         /// <summary>
         /// This property value uses FixedTitle if it's assigned, otherwise uses Title.
         /// </summary>
-        public virtual string DisplayName => fixedTitle ?? GetSerializedNode().NameProperty().stringValue;
+        public virtual string DisplayName => fixedTitle ?? GetSerializedNode().NameProperty.stringValue;
 
         string contentName = null;
         Texture2D contentIcon = null;
@@ -314,8 +314,8 @@ namespace LogicToolkit.Editors
             view.ResetState();
             EditorOnlyDispose();
             SetSerializedNode(node);
-            Id = node.Id();
-            nodeType = (node.ReferenceProperty().managedReferenceValue as Node)?.GetType();
+            Id = node.Id;
+            nodeType = (node.ReferenceProperty.managedReferenceValue as Node)?.GetType();
             view.AssignProperty(node);
             SetClassNames(BuildClassList(nodeType).AsReadOnly());
             foreach (var item in GetClassNames())
@@ -330,7 +330,7 @@ namespace LogicToolkit.Editors
             view.SetLabelFormatter(null);
             if (nodeType is object)
             {
-                FixedTitleNameAttribute fixedTitleAttr = AttributeLookup.GetAttribute<FixedTitleNameAttribute>(nodeType);
+                FixedTitleNameAttribute fixedTitleAttr = Core.AttributeCache.GetAttribute<FixedTitleNameAttribute>(nodeType);
                 if (fixedTitleAttr is object)
                 {
                     renamable = false;
@@ -340,7 +340,7 @@ namespace LogicToolkit.Editors
                 }
             }
             // This lookup runs even when nodeType is null, unlike the fixed-title lookup above.
-            NodeSizeAttribute sizeAttr = AttributeLookup.GetAttribute<NodeSizeAttribute>(nodeType);
+            Internal.ResizeAttribute sizeAttr = Core.AttributeCache.GetAttribute<Internal.ResizeAttribute>(nodeType);
             if (sizeAttr is object)
             {
                 view.SetFixedWidth(sizeAttr.Horizontal);
@@ -489,7 +489,7 @@ namespace LogicToolkit.Editors
         {
             // Wires are removed while the serialized reference is still bound, because the delete
             // call needs it to find them.
-            graphEditor.DeleteWireFromConnectionProperty(GetSerializedNode().ReferenceProperty());
+            graphEditor.DeleteWireFromConnectionProperty(GetSerializedNode().ReferenceProperty);
             view.ResetState();
             OnDeleteNode();
         }

@@ -69,9 +69,9 @@ namespace LogicToolkit.Editors
         {
             if (sourceType.IsPrimitive
                     || sourceType == typeof(string)
-                    || typeof(ComponentTypes.ManagedReferenceFieldNames).IsAssignableFrom(sourceType)
+                    || typeof(Core.ManagedReferenceHolder).IsAssignableFrom(sourceType)
                     || typeof(PortBase).IsAssignableFrom(sourceType)
-                    || TypeUtility.IsImplementedTo(typeof(ComponentTypes.PortGroup<>), sourceType))
+                    || TypeUtility.IsImplementedTo(typeof(Internal.IValueSource<>), sourceType))
             {
                 return true;
             }
@@ -92,7 +92,7 @@ namespace LogicToolkit.Editors
             {
                 // Takes the generic argument of InputFieldBase<> so the object is checked against
                 // the value type, not the wrapper.
-                Type subClassType = TypeUtility.__n5b09f1760f9afd982528ff0e(sourceType, typeof(InputFieldBase<>), true);
+                Type subClassType = TypeUtility.FindFirstGenericTypeArgument(sourceType, typeof(InputFieldBase<>), true);
                 if (GetSupportedType(subClassType) != null)
                 {
                     return FoundType.Found;
@@ -137,20 +137,20 @@ namespace LogicToolkit.Editors
             else if (TypeUtility.IsImplementedTo(typeof(InputField<>), sourceType))
             {
                 sourceProperty = InputFieldProperty.GetValueProperty(sourceProperty);
-                sourceType = TypeUtility.__n5b09f1760f9afd982528ff0e(sourceType, typeof(InputField<>), true);
+                sourceType = TypeUtility.FindFirstGenericTypeArgument(sourceType, typeof(InputField<>), true);
                 return true;
             }
             else if (TypeUtility.IsImplementedTo(typeof(InputField<,>), sourceType))
             {
                 // For InputField<,>, element 0 is the value type and element 1 is the container
                 // type.
-                Type[] iController1Types = TypeUtility.__n21c067dc6baf8054608a6d16(sourceType, typeof(InputField<,>), true);
+                Type[] iController1Types = TypeUtility.FindGenericTypeArguments(sourceType, typeof(InputField<,>), true);
                 sourceType = iController1Types[0];
                 Type iController2Type = iController1Types[1];
                 SerializedProperty containerProperty = InputFieldContainerProperty.GetContainerProperty(sourceProperty);
                 if (TypeUtility.IsImplementedTo(typeof(GameObjectConstantContainer), iController2Type))
                 {
-                    SerializedProperty constantTypeProperty = containerProperty.FindPropertyRelative(GameObjectConstantContainer.__nabfbd10daf8965c8860b3582());
+                    SerializedProperty constantTypeProperty = containerProperty.FindPropertyRelative(GameObjectConstantContainer.GetTypePropertyName());
                     // Switches the container to its constant mode, index 1, so the written object
                     // is used instead of another source.
                     constantTypeProperty.enumValueIndex = 1;

@@ -142,14 +142,14 @@ namespace LogicToolkit.Editors
         /// </summary>
         internal bool SupportsMultipleWires(Type wireType, PortType newPortType)
         {
-            if (FieldInfo.IsDefined(typeof(Blackboard2.ReadOnlyInInspectorAttribute), false))
+            if (FieldInfo.IsDefined(typeof(Internal.InterfaceMarkerAttribute), false))
                 return false;
 
             if (wireType != null)
             {
                 // check the editor attribute
                 // if the attribute is not available, assume its true anyway
-                Blackboard2.WireEditorAttribute wireEditorAttribute = ComponentTypes.AttributeLookup.GetAttribute<Blackboard2.WireEditorAttribute>(wireType);
+                Internal.PortArityAttribute wireEditorAttribute = Core.AttributeCache.GetAttribute<Internal.PortArityAttribute>(wireType);
                 if (wireEditorAttribute != null)
                 {
                     // Reroute follows the output rule. Any other port type falls through to the
@@ -239,7 +239,7 @@ namespace LogicToolkit.Editors
             // Reroute is checked first, so a type implementing both IReroutePort and a direction
             // interface is treated as Reroute. A type implementing none of them defaults to Input.
             PortType portType = PortType.Input;
-            if (typeof(ComponentTypes.IReroutePort).IsAssignableFrom(fieldType))
+            if (typeof(LogicToolkit.IReroutePort).IsAssignableFrom(fieldType))
                 portType = PortType.Reroute;
             else if (typeof(IInputPort).IsAssignableFrom(fieldType))
                 portType = PortType.Input;
@@ -280,7 +280,7 @@ namespace LogicToolkit.Editors
         /// </summary>
         internal static Type[] GetWireTypes(Type wireType)
         {
-            return ComponentTypes.AttributeLookup.GetAttribute<Blackboard2.WireTypesAttribute>(wireType)?.WireTypes;
+            return Core.AttributeCache.GetAttribute<Internal.AllowedWireTypesAttribute>(wireType)?.WireTypes;
         }
 
         /// <summary>
@@ -336,7 +336,7 @@ namespace LogicToolkit.Editors
             Type requiredType = portType == PortType.Output ? FieldType : type;
 
             // if the targetType is a reroute port we still allow any connections
-            if (targetType == requiredType && !typeof(ComponentTypes.IReroutePort).IsAssignableFrom(targetType))
+            if (targetType == requiredType && !typeof(LogicToolkit.IReroutePort).IsAssignableFrom(targetType))
                 return false;
 
             Type[] targetWireTypes   = GetWireTypes(targetType);   // get types the target type can connect with

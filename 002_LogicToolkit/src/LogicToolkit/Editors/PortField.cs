@@ -446,7 +446,7 @@ namespace LogicToolkit.Editors
                 }
                 var color = _portConnector.PortColor;
                 
-                _visualInputBody.Highlight().style.unityBackgroundImageTintColor = color;
+                _visualInputBody.Highlight.style.unityBackgroundImageTintColor = color;
                 _visualInputBody.tooltip = _portConnector.Tooltip;
                 var portType = _portConnector.PortType;
                 EnableInClassList(StringTable.GetString597(), portType == PortType.Input);
@@ -468,7 +468,7 @@ namespace LogicToolkit.Editors
                     _visualInputBody.AddToClassList(typeClassName);
                 }
 
-                foreach (Blackboard2.UssClassAttribute classNameAttribute in ComponentTypes.AttributeLookup.GetAttributes<Blackboard2.UssClassAttribute>(type))
+                foreach (Internal.UssClassAttribute classNameAttribute in Core.AttributeCache.GetAttributes<Internal.UssClassAttribute>(type))
                 {
                     if (string.IsNullOrEmpty(classNameAttribute.UssClassName) == false)
                     {
@@ -528,7 +528,7 @@ namespace LogicToolkit.Editors
         internal void RefreshAppearance()
         {
             var color = _portConnector.PortColor;
-            _visualInputBody.Highlight().style.unityBackgroundImageTintColor = color;
+            _visualInputBody.Highlight.style.unityBackgroundImageTintColor = color;
             _visualInputBody.tooltip = _portConnector.Tooltip;
             SyncEnabledClass();
         }

@@ -131,7 +131,7 @@ namespace LogicToolkit.Editors
             // finish before it ends.
             using (PooledObject<PortConnector> field = this.GraphEditor.GetPortConnector(property, out PortConnector connector))
             {
-                if (this.PortConnector.IsConnectable(this.GraphEditor, this.PortField.GetNodeView().GetNodeId(), nodeEditor,
+                if (this.PortConnector.IsConnectable(this.GraphEditor, this.PortField.GetNodeView().GetEditor(), nodeEditor,
                     connector, this.PortType) == false)
                 {
                     return false;

@@ -46,9 +46,9 @@ namespace LogicToolkit.Editors
             _EventSelector = new GraphObjectField(StringTable.GetString0(), interfaceIndex);
             _EventSelector.RegisterCallback<AttachToPanelEvent>(OnAttachToPanel);
             _EventSelector.RegisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);
-            _EventSelector.AddValueChanged(OnEventSelected);
+            _EventSelector.TargetChanged += OnEventSelected;
             // Drops are accepted only when the dragged object is the graph asset being edited.
-            _EventSelector.SetDropFilter(IsSelfSource);
+            _EventSelector.DropFilter = IsSelfSource;
 
 
             GetContentView().HeaderElement.TitleContainer.Add(_EventSelector);
@@ -74,7 +74,7 @@ namespace LogicToolkit.Editors
 
             bool IsSelfSource(DragDropContext context)
             {
-                ComponentTypes.GraphAsset graphAsset = componentSerializedObject.serializedObject.targetObject as ComponentTypes.GraphAsset;
+                Core.IControllerHost graphAsset = componentSerializedObject.serializedObject.targetObject as Core.IControllerHost;
                 return ReferenceEquals(graphAsset, context.DraggedObject);
             }
         }
@@ -110,7 +110,7 @@ namespace LogicToolkit.Editors
                 SerializedProperty mapProperty = null;
                 // Graph assets keep their event map under the controller globals, while interface
                 // assets keep it in a field at the top level.
-                bool isCustomEvent = asset is ComponentTypes.GraphAsset;
+                bool isCustomEvent = asset is Core.IControllerHost;
                 if (isCustomEvent)
                 {
                     SerializedProperty globalsProperty = LogicEditorWindow.FindTargetFieldProperty(_EventInterfaceFile.SerializedObject);
@@ -145,14 +145,14 @@ namespace LogicToolkit.Editors
         /// </summary>
         private void OnEventAssets(Object asset, UniqueId instanceId, bool stackCallback)
         {
-            Blackboard2.ReferenceTable data = null;
-            if (asset is Blackboard2.IReferenceTableOwner tableOwner)
+            Internal.FunctionDefinitionMap data = null;
+            if (asset is Internal.INodeFactory tableOwner)
             {
                 data = tableOwner.GetReferenceTable();
             }
 
-            IReadOnlyCollection<ComponentTypes.EventParameter> eventInterfaceMap = null;
-            if (data != null && data.TryGetValue(instanceId, out Blackboard2.ReferenceEntry eventMap))
+            IReadOnlyCollection<Core.ParameterType> eventInterfaceMap = null;
+            if (data != null && data.TryGetValue(instanceId, out Internal.FunctionDefinition eventMap))
             {
                 eventInterfaceMap = eventMap.GetParameters();
             }

@@ -38,7 +38,7 @@ namespace LogicToolkit.Editors
         {
             // The generic argument only serves to reach the static field name; the same name is
             // used for every reroute variant.
-            SerializedProperty outputSource = NodeProperty.FindPropertyRelative(RerouteNode<ObjectSource>.OutputSourceFieldName());
+            SerializedProperty outputSource = NodeProperty.FindPropertyRelative(RerouteNode<ReroutePort>.OutputSourceFieldName());
             portField = new PortField(outputSource);
             portField.ConfigureField(StringTable.GetString0(), outputSource);
             portField.StretchToParentSize();
@@ -77,7 +77,7 @@ namespace LogicToolkit.Editors
                 }
             }
             // このNodeは不要なので削除する。
-            graphView.GetGraphEditor().DeleteElements(new long[] { Id });
+            graphView.GetGraphEditor().DeleteNodes(new long[] { Id });
         }
         private DropdownMenuAction.Status GetValidInTerm(DropdownMenuAction menuAction)
         {

@@ -6,6 +6,7 @@ using Connectors;
 using Controls;
 using Localization;
 using LogicToolkit.Editors;
+using LogicToolkit.Editors.Generator;
 using Metadata;
 using UnityEditor;
 using UnityEditor.UIElements;

@@ -387,7 +387,7 @@ namespace LogicToolkit.Editors
 
                 // Child entries come from type.Interfaces, filtered by the same availability and
                 // kind rules as top-level types.
-                foreach (var nestType in type.Interfaces)
+                foreach (var nestType in type.Interfaces())
                 {
                     if (!IsTypeAvailable(nestType, baseType))
                     {
@@ -514,7 +514,7 @@ namespace LogicToolkit.Editors
                 return attribute;
             }
 
-            foreach (var nestType in type.NestedTypes)
+            foreach (var nestType in type.NestedTypes())
             {
                 attribute = FindTypeWithAttribute<T>(nestType);
                 if (attribute != null)
@@ -529,12 +529,12 @@ namespace LogicToolkit.Editors
         {
             // Only classes and value types are listed. Interfaces are excluded, and so are nested
             // types, which only appear through their parent.
-            if (!type.IsClass && !type.IsValueType)
+            if (!type.IsClass() && !type.IsByRef())
             {
                 return false;
             }
 
-            if (type.IsNestedType)
+            if (type.IsNestedType())
             {
                 return false;
             }
@@ -554,12 +554,12 @@ namespace LogicToolkit.Editors
             if (baseType == typeof(Enum))
             {
                 // With an Enum base, only types that report IsAbstract are accepted.
-                if (type.IsAbstract)
+                if (type.IsAbstract())
                 {
                     // 64ビットはドロップダウンで設定できないため除外する
                     if (type.ContainsMember(typeof(FlagsAttribute), false))
                     {
-                        ReflectedType t = type.ReturnType;
+                        ReflectedType t = type.ReturnType();
                         return !t.Equals(typeof(long)) && !t.Equals(typeof(ulong));
                     }
                     else
@@ -577,11 +577,11 @@ namespace LogicToolkit.Editors
             }
             else
             {
-                if (type.HasGenericArguments)
+                if (type.HasGenericArguments())
                 {
                     // For generic types, a constraint attribute on the type or a nested type
                     // decides the match by its first argument.
-                    var cg = FindTypeWithAttribute<Blackboard2.ConstraintTypeAttribute>(type);
+                    var cg = FindTypeWithAttribute<LogicToolkit.ValueTypeAttribute>(type);
                     if (cg != null)
                     {
                         return TypeExtensions.MatchesModel(baseType, cg.GetArguments()[0].GetValue() as ReflectedType);

@@ -30,13 +30,13 @@ namespace LogicToolkit.Editors
                 string assemblyName = assemblyNameProp.stringValue;
                 string @namespace = namespaceProp.stringValue;
                 string className = typeNameProp.stringValue;
-                return ComponentTypes.TypeNameConverter.Convert(assemblyName, @namespace, className, out _);
+                return Core.TypeNameResolver.Convert(assemblyName, @namespace, className, out _);
             }
             // Splits the type into assembly, namespace and class names and writes all three
             // strings.
             set
             {
-                ComponentTypes.TypeNameConverter.Convert(
+                Core.TypeNameResolver.Convert(
                     value,
                     out string assemblyName,
                     out string @namespace,

@@ -50,7 +50,7 @@ namespace LogicToolkit.Editors
                 dataContainer.Add(inputField);
             }));
 
-            GetContentView().HeaderElement().GetPortResizables().Add(typeField);
+            GetContentView().HeaderElement.GetPortResizables().Add(typeField);
             contentContainer.Add(typeContainer, FieldPlacement.Left);
             contentContainer.Add(dataContainer, FieldPlacement.Left);
         }

@@ -47,7 +47,7 @@ namespace LogicToolkit.Editors
             m_TypeField.AddManipulator(panelAttachManipulator);
             m_TypeField.RegisterValueChangedCallback(OnTypeChanged);
             m_TypeField.SetValueWithoutNotify(m_TypeProperty.RawValue);
-            GetNodeView().AddHeaderControl(m_TypeField);
+            GetNodeView().GetControlRow().Add(m_TypeField);
 
             // The type and the cases are drawn by this editor, so the default property drawing
             // must skip them.
@@ -137,14 +137,14 @@ namespace LogicToolkit.Editors
         {
             // Pulls current values first so the ids read below are not stale.
             m_CasePropertiesProperty.serializedObject.Update();
-            var portProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Blackboard2.SwitchNode<int, InputField<int>,
+            var portProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int, InputField<int>,
                 OutputExecutePort>.port));
             // The input port's value type changes with the switch type, so its existing wire is
             // removed.
-            GetNodeView().controllerSelection.GraphEditor.DeleteWireFromConnectionProperty(portProp);
+            GetNodeView().GetEditor().GraphEditor.DeleteWireFromConnectionProperty(portProp);
             // Restore switch case ids.
             var caseIds = new List<long>();
-            var casesProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Blackboard2.SwitchNode<int, InputField<int>, OutputExecutePort>.outputs));
+            var casesProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int, InputField<int>, OutputExecutePort>.outputs));
             for (var i = 0; i < casesProp.arraySize; i++)
             {
                 var casePropertyProp = casesProp.GetArrayElementAtIndex(i);
@@ -157,10 +157,10 @@ namespace LogicToolkit.Editors
                 var portProp1 = casePropertyProp.FindPropertyRelative(nameof(OutputExecutePort.input));
                 // Each case's input field takes the old value type, so its wire is dropped as
                 // well.
-                GetNodeView().controllerSelection.GraphEditor.DeleteWireFromConnectionProperty(portProp1);
+                GetNodeView().GetEditor().GraphEditor.DeleteWireFromConnectionProperty(portProp1);
             }
 
-            var defaultPortProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Blackboard2.SwitchNode<int,
+            var defaultPortProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int,
                 InputField<int>,
                 OutputExecutePort>.@default));
             var defaultId = GetEventId(defaultPortProp);
@@ -170,12 +170,12 @@ namespace LogicToolkit.Editors
             var targetType = type.Type;
             var valueFieldType = InputFieldUtility.GetInputFieldType(targetType);
             var casePropertiesType =
-                typeof(Blackboard2.SwitchNode<,,>).MakeGenericType(new[] { targetType, valueFieldType, typeof(OutputExecutePort) });
+                typeof(Internal.SwitchTable<,,>).MakeGenericType(new[] { targetType, valueFieldType, typeof(OutputExecutePort) });
             // Replacing the managed reference discards all old case data; ids saved above are the
             // only thing carried over.
             m_CasePropertiesProperty.managedReferenceValue = Activator.CreateInstance(casePropertiesType);
             // Apply ids.
-            casesProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Blackboard2.SwitchNode<int, InputField<int>, OutputExecutePort>.outputs));
+            casesProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int, InputField<int>, OutputExecutePort>.outputs));
             // Recreates as many cases as before, e.g. three old cases give three new cases holding
             // the same three ids.
             casesProp.arraySize = caseIds.Count;
@@ -185,7 +185,7 @@ namespace LogicToolkit.Editors
                 var casePortProp = casePropertyProp.FindPropertyRelative(nameof(OutputExecutePort.port));
                 SetEventId(casePortProp, caseIds[i]);
             }
-            defaultPortProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Blackboard2.SwitchNode<int,
+            defaultPortProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int,
                 InputField<int>,
                 OutputExecutePort>.@default));
             SetEventId(defaultPortProp, defaultId);

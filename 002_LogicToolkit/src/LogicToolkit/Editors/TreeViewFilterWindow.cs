@@ -25,7 +25,7 @@ namespace LogicToolkit.Editors
             rootVisualElement.Add(scrollView);
             // builder must be assigned by ShowDropDownFor before the GUI is created, or this
             // dereferences null.
-            var navBar = builder.Filter.__nabfbd10daf8965c8860b3582(builder);
+            var navBar = builder.Filter.CreateView(builder);
             scrollView.Add(navBar);
 
             scrollView.contentContainer.RegisterCallback<GeometryChangedEvent>(HandleGeometryChangedEvent);

@@ -28,7 +28,7 @@ namespace LogicToolkit.Editors
         TypeMenuInfo(Type type)
         {
             var menuName = type.GetAttribute<MenuNameAttribute>();
-            var typeMenu = type.GetAttribute<Blackboard2.TypeMenuAttribute>();
+            var typeMenu = type.GetAttribute<Internal.GroupNameAttribute>();
             var displayName = type.GetAttribute<System.ComponentModel.DisplayNameAttribute>();
             var helpURL = type.GetAttribute<HelpURLAttribute>();
             var description = type.GetAttribute<System.ComponentModel.DescriptionAttribute>();

@@ -1,6 +1,7 @@
 using LogicToolkit;
 using UnityEditor;
 using UnityEngine;
+using LogicToolkit.Editors.Generator;
 
 namespace LogicToolkit.Editors
 {

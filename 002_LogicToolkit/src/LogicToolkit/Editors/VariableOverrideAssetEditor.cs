@@ -94,7 +94,7 @@ namespace LogicToolkit.Editors
         {
             // No work when the asset already observed is passed again, so repeated attach and
             // tracking calls are cheap.
-            if (_ClonedAsset?.SerializedObject().targetObject == logicAsset)
+            if (_ClonedAsset?.SerializedObject.targetObject == logicAsset)
                 return;
 
             // The list's target is cleared before the old scope is disposed, so it never holds a
@@ -110,7 +110,7 @@ namespace LogicToolkit.Editors
             if (logicAsset != null)
             {
                 _ClonedAsset = SerializedObjectCache.Acquire(logicAsset);
-                _VariablesWrapper.SerializedTarget = _ClonedAsset.SerializedObject();
+                _VariablesWrapper.SerializedTarget = _ClonedAsset.SerializedObject;
                 _VariablesWrapper.style.display = DisplayStyle.Flex;
             }
             else

@@ -202,7 +202,7 @@ namespace App.Blackboard.Data
             (wire, handler) => wire.RemoveListener(handler),
             IdentityComparer<ExecuteWire>.Instance());
 
-        static KeyedBatchRegistry<ExecuteWire, Blackboard2.ExecuteState> ExecuteStateChangedDispatcher = new(
+        static KeyedBatchRegistry<ExecuteWire, Internal.IBindable> ExecuteStateChangedDispatcher = new(
             (wire, handler) => wire.AddListener(handler),
             (wire, handler) => wire.RemoveListener(handler),
             IdentityComparer<ExecuteWire>.Instance());
@@ -221,12 +221,12 @@ namespace App.Blackboard.Data
         /// Same name as the play-state overload; the handler's list element type picks the
         /// dispatcher.
         /// </summary>
-        public static void SubscribeToPlayStates(ExecuteWire wire, System.Action<List<Blackboard2.ExecuteState>> handler)
+        public static void SubscribeToPlayStates(ExecuteWire wire, System.Action<List<Internal.IBindable>> handler)
         {
             ExecuteStateChangedDispatcher.Subscribe(wire, handler);
         }
 
-        public static void UnsubscribeFromPlayStates(ExecuteWire wire, System.Action<List<Blackboard2.ExecuteState>> handler)
+        public static void UnsubscribeFromPlayStates(ExecuteWire wire, System.Action<List<Internal.IBindable>> handler)
         {
             ExecuteStateChangedDispatcher.Unsubscribe(wire, handler);
         }
@@ -234,17 +234,17 @@ namespace App.Blackboard.Data
 
     internal static class BoolListenerRegistry
     {
-        static KeyedBatchRegistry<Blackboard2.InputFieldMultiBase, bool> HandshakingStateChangeDispatcher = new(
+        static KeyedBatchRegistry<Internal.IActivatable, bool> HandshakingStateChangeDispatcher = new(
             (input, handler) => input.AddListener(handler),
             (input, handler) => input.RemoveListener(handler),
-            IdentityComparer<Blackboard2.InputFieldMultiBase>.Instance());
+            IdentityComparer<Internal.IActivatable>.Instance());
 
-        public static void SubscribeToBools(Blackboard2.InputFieldMultiBase input, System.Action<List<bool>> handler)
+        public static void SubscribeToBools(Internal.IActivatable input, System.Action<List<bool>> handler)
         {
             HandshakingStateChangeDispatcher.Subscribe(input, handler);
         }
 
-        public static void UnsubscribeFromBools(Blackboard2.InputFieldMultiBase input, System.Action<List<bool>> handler)
+        public static void UnsubscribeFromBools(Internal.IActivatable input, System.Action<List<bool>> handler)
         { 
             HandshakingStateChangeDispatcher.Unsubscribe(input, handler);
         }
@@ -253,8 +253,8 @@ namespace App.Blackboard.Data
     internal static class NodeListRegistry
     {
         static BatchedListRegistry<LogicToolkit.Node> NodeTexturesChangedEvenDispatcher = new(
-            handler => Blackboard2.NodeTextureEvents.AddListener(handler),
-            handler => Blackboard2.NodeTextureEvents.RemoveListener(handler));
+            handler => Internal.NodeEvents.AddListener(handler),
+            handler => Internal.NodeEvents.RemoveListener(handler));
 
         public static void SubscribeToNodes(System.Action<List<LogicToolkit.Node>> handler)
         {

@@ -1,5 +1,5 @@
 using App.Blackboard.Data;
-using Editors.Extensions;
+using LogicToolkit.Editors.Extensions;
 using Localization;
 using LogicToolkit.ElementsBridge;
 using LogicToolkit.ExtensionsBridge;
@@ -97,7 +97,7 @@ namespace Connectors
         {
             // The list view is focused before the type menu opens, so key commands that follow go
             // to this list. The menu is anchored as a zero-size rect at the click position.
-            m_Control.ListView().Focus();
+            m_Control.ListView.Focus();
             m_Control.ShowTypeMenu(new Rect(position, Vector2.zero));
         }
 

@@ -11,7 +11,7 @@ namespace App.Blackboard.Data
     /// <summary>
     /// Visual list of blackboard variables.
     /// </summary>
-    internal class BlackboardVariableListView : VisualElement
+    internal partial class BlackboardVariableListView : VisualElement
     {
         /// <summary>
         /// Badge that shows a variable's value-type icon and name and runs the callback when
@@ -21,6 +21,7 @@ namespace App.Blackboard.Data
         {
             private Image icon;
             private Label nameLabel;
+            public int ItemIndex { get; set; }
 
             public TypeBadge(VariableDrawer drawer, Action callback) :
                 base(callback)

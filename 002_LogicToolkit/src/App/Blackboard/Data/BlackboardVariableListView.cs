@@ -74,7 +74,7 @@ namespace App.Blackboard.Data
             // Add serialized variable changed callbacks.
             var variablesContainer = SourceProperty.FindPropertyRelative(LogicToolkit.Blackboard.GetVariablesPropertyName());
             variablesProperty = variablesContainer.FindPropertyRelative(
-                Blackboard2.ReferenceMap<long, Blackboard2.Entry>.GetValuesPropertyName());
+                Internal.IdentifiedList<long, Internal.BlackboardEntry>.GetValuesPropertyName());
             itemsView = new SerializedList<VariableDrawer>(variablesProperty);
             // Remembers the array size the rows were last bound against. BindItem and
             // BindHeaderItem skip binding while the serialized size differs from this, which
@@ -264,7 +264,7 @@ namespace App.Blackboard.Data
                 var itemsIndex = itemsView.MapIndex(selectedIndex);
                 var entry = blackboard.GetVariableAt(itemsIndex);
                 // Entries with no variable value are skipped, so they never reach the clipboard.
-                if (((ComponentTypes.ValueHolder<Variable>)entry).GetValue() == null)
+                if (((Internal.IValueSource<Variable>)entry).GetValue() == null)
                     continue;
 
                 variableList.VariableList.Add(entry);
@@ -295,14 +295,14 @@ namespace App.Blackboard.Data
 
             foreach (var entry in variableList)
             {
-                if (((ComponentTypes.ValueHolder<Variable>)entry).GetValue() == null)
+                if (((Internal.IValueSource<Variable>)entry).GetValue() == null)
                     continue;
 
                 // The names are read again for each entry so names added earlier in this loop
                 // count. For example, pasting "Speed" twice gives two distinct unique names.
                 var variableNames = GetVariableNames();
                 var variableNameCopy = ObjectNames.GetUniqueName(variableNames, entry.GetName());
-                var sourceVariable = ((ComponentTypes.ValueHolder<Variable>)entry).GetValue();
+                var sourceVariable = ((Internal.IValueSource<Variable>)entry).GetValue();
                 var variableType = sourceVariable.GetType();
                 // A new instance of the same runtime type is made, and only serialized managed
                 // fields are copied. The paste therefore never shares a reference with the

@@ -20,14 +20,14 @@ namespace App.Blackboard.Data
         /// <summary>
         /// Reads and writes go through the wrapped id property, not a cached copy.
         /// </summary>
-        public UniqueId LinkId { get => linkReference.Value3; set => linkReference.Value2 = value; }
+        public UniqueId LinkId { get => linkReference.Value3(); set => linkReference.Value2(value); }
         public string Name { get => NameProperty.stringValue; set => NameProperty.stringValue = value; }
 
         /// <summary>
         /// Runs when the pooled editor is bound to a property, so the sub-properties follow the
         /// current target.
         /// </summary>
-        protected override void Initialize2()
+        protected override void Initialize()
         {
             linkReference = new SerializedUniqueId(Property.FindPropertyRelative(BlackboardDataLinkReference.LinkPath()));
             NameProperty = Property.FindPropertyRelative(BlackboardDataLinkReference.NamePath());

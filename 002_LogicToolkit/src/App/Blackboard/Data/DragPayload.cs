@@ -25,7 +25,7 @@ namespace App.Blackboard.Data
         /// </summary>
         public static void Create(ref StartDragArgs args, UnityEngine.Object obj, VariableSource variableSource, BlackboardSource blackboardSource, UniqueId id, long timestamp, Type valueType)
         {
-            DragPayload payload = SingletonBase<DragPayload>.Instance;
+            DragPayload payload = SingletonBase<DragPayload>.Instance();
             payload.m_Object = obj;
             payload.m_VariableSource = variableSource;
             payload.m_BlackboardSource = blackboardSource;

@@ -157,7 +157,7 @@ namespace App.Blackboard.Data
         {
             if(!item.IsEnabled)
                 return;
-            if (!item.HasChildren())
+            if (!item.HasChildren)
             {
                 // IsSelecting is true only while the ItemSelected callback runs, so the callback
                 // can tell it was called from a selection.
@@ -571,7 +571,7 @@ namespace App.Blackboard.Data
                         m_TypeText.style.display = DisplayStyle.None;
                     }
 
-                    if (menuItem.HasChildren())
+                    if (menuItem.HasChildren)
                     {
                         foldout.style.display = DisplayStyle.Flex;
                     }

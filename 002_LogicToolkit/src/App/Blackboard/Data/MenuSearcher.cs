@@ -75,7 +75,7 @@ namespace App.Blackboard.Data
         /// </summary>
         void UpdateMenuSnapshot(AdvancedMenuItem menuItem)
         {
-            if (!menuItem.HasChildren())
+            if (!menuItem.HasChildren)
             {
                 m_RootSnapshot.Add(menuItem);
                 return;

@@ -118,17 +118,17 @@ namespace PropertyDrawers
         /// No comparer is given, so keys use the value's own equality, unlike the identity-keyed
         /// registries.
         /// </summary>
-        static KeyedUpdateDispatcher<Blackboard2.ObservableValue> ValueChangedDispatcher = new(
+        static KeyedUpdateDispatcher<Internal.SubGraphCaller> ValueChangedDispatcher = new(
             (value, handler) => value.AddListener(handler),
             (value, handler) => value.RemoveListener(handler),
             null);
 
-        public static void Subscribe(Blackboard2.ObservableValue value, System.Action handler)
+        public static void Subscribe(Internal.SubGraphCaller value, System.Action handler)
         {
             ValueChangedDispatcher.Subscribe(value, handler);
         }
 
-        public static void Unsubscribe(Blackboard2.ObservableValue value, System.Action handler)
+        public static void Unsubscribe(Internal.SubGraphCaller value, System.Action handler)
         {
             ValueChangedDispatcher.Unsubscribe(value, handler);
         }
@@ -136,17 +136,17 @@ namespace PropertyDrawers
 
     internal static class AssignorEventRegistry
     {
-        static KeyedUpdateDispatcher<ComponentTypes.ActivatableComponent> ActivationChangedDispatcher = new(
+        static KeyedUpdateDispatcher<Core.IOperationEvaluator> ActivationChangedDispatcher = new(
             (component, handler) => component.AddActivationListener(handler),
             (component, handler) => component.RemoveActivationListener(handler),
-            IdentityComparer<ComponentTypes.ActivatableComponent>.Instance());
+            IdentityComparer<Core.IOperationEvaluator>.Instance());
 
-        public static void Subscribe(ComponentTypes.ActivatableComponent component, System.Action handler)
+        public static void Subscribe(Core.IOperationEvaluator component, System.Action handler)
         {
             ActivationChangedDispatcher.Subscribe(component, handler);
         }
 
-        public static void Unsubscribe(ComponentTypes.ActivatableComponent component, System.Action handler)
+        public static void Unsubscribe(Core.IOperationEvaluator component, System.Action handler)
         {
             ActivationChangedDispatcher.Unsubscribe(component, handler);
         }

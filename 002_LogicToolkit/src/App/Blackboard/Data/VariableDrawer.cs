@@ -18,9 +18,9 @@ namespace App.Blackboard.Data
 
         public string Name { get => NameProperty.stringValue; set => NameProperty.stringValue = value; }
 
-        protected override void Initialize4()
+        protected override void Initialize()
         {
-            base.Initialize3();
+            base.Initialize();
             NameProperty = FindNameProperty(Property);
         }
 
@@ -29,7 +29,7 @@ namespace App.Blackboard.Data
         /// </summary>
         public static SerializedProperty FindNameProperty(SerializedProperty property)
         {
-            return property.FindPropertyRelative(Blackboard2.VariableEntry.NamePath());
+            return property.FindPropertyRelative(Internal.BlackboardEntry.NamePath());
         }
 
         public static string GetName(SerializedProperty property)

@@ -6,11 +6,11 @@ namespace App.Blackboard.Data
     [System.Serializable]
     internal class VariableListData
     {
-        public System.Collections.Generic.List<Blackboard2.VariableReference> VariableList;
+        public System.Collections.Generic.List<Internal.BlackboardEntry> VariableList;
 
         public VariableListData ()
         {
-            VariableList = new System.Collections.Generic.List<Blackboard2.VariableReference>();
+            VariableList = new System.Collections.Generic.List<Internal.BlackboardEntry>();
         }
     }
 }

@@ -40,7 +40,7 @@ namespace App.Blackboard.Data
 
             _DisplayName = new EditableLabel
             {
-                bindingPath = Blackboard2.VariableReference.GetDisplayNamePath()
+                bindingPath = Internal.BlackboardEntry.GetDisplayNamePath()
             };
             _DisplayName.AddToClassList(NameFieldClass);
             // Every edited name passes through this transform before it is stored, so two
@@ -104,8 +104,8 @@ namespace App.Blackboard.Data
         public void Bind(VariableDrawer element)
         {
             this.Unbind();
-            this.BindProperty(element.Property());
-            ScriptAttributeUtilityBridge.GetTypeFromManagedReferenceFullTypeName(element.ReferenceProperty().managedReferenceFullTypename, out var managedType);
+            this.BindProperty(element.Property);
+            ScriptAttributeUtilityBridge.GetTypeFromManagedReferenceFullTypeName(element.ReferenceProperty.managedReferenceFullTypename, out var managedType);
             // A type name that does not resolve leaves managedType null; the icon, tint and
             // tooltip helpers then receive a null type.
             var type = managedType != null ? TypeDisplayUtility.GetValueType(managedType) : null;

@@ -8,6 +8,7 @@ using LogicToolkit;
 using LogicToolkit.Editors;
 using LogicToolkit.UnityEditorBridge;
 using Controls;
+using AssemblyInfo = Reflection.AssemblyInfo;
 
 namespace App.Blackboard.Data
 {
@@ -222,7 +223,7 @@ namespace App.Blackboard.Data
                         typeModel.HasGenericArguments() ||
                         typeModel.IsMarshalByRef() ||
                         typeModel.ContainsMember(typeof(HideInVariableMenuAttribute), true) ||
-                        !(typeModel.IsSerializable() || typeModel.IsSerializableVariable()) ||
+                        !(typeModel.IsVisible() || typeModel.IsSerializableVariable()) ||
                         Metadata.TypeExtensions.MatchesModel(typeof(Delegate), typeModel) ||
                         Metadata.TypeExtensions.MatchesModel(typeof(System.Exception), typeModel) ||
                         Metadata.TypeExtensions.MatchesModel(typeof(Attribute), typeModel))

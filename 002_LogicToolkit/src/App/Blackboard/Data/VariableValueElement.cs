@@ -80,7 +80,7 @@ namespace App.Blackboard.Data
                 _PropertyField = null;
             }
             
-            var serializedProperty = drawer.ReferenceProperty();
+            var serializedProperty = drawer.ReferenceProperty;
             
             _Property = serializedProperty;
             
@@ -89,7 +89,7 @@ namespace App.Blackboard.Data
             
             if (variableType != null)
             {
-                var fieldNameAttribute = AttributeLookup.GetAttribute<TargetFieldNameAttribute>(variableType);
+                var fieldNameAttribute = Core.AttributeCache.GetAttribute<TargetFieldNameAttribute>(variableType);
                 // A variable type may name its value field with TargetFieldNameAttribute; without
                 // it the field is "_Value".
                 var fieldName = fieldNameAttribute?.FieldName ?? "_Value";
@@ -119,7 +119,7 @@ namespace App.Blackboard.Data
 
             if (_PropertyField == null)
             {
-                var nativeId = drawer.Id();
+                var nativeId = drawer.Id;
                 var type = variableType != null ? TypeDisplayUtility.GetValueType(variableType) : null;
                 
                 // There was no proper inline editor available.
@@ -133,7 +133,7 @@ namespace App.Blackboard.Data
                     warningMessage.SetMessageType(HelpBoxMessageType.Warning);
                     _PropertyField = warningMessage;
                 }
-                else if (variable == null && ManagedReferenceRegistry.IsManagedReference(nativeId))
+                else if (variable == null && Core.SerializableTypes.IsManagedReference(nativeId))
                 {
                     // It's not null, it's missing.
                     // Let's show that its type is missing

@@ -48,7 +48,7 @@ namespace LogicToolkit.Editors.BehaviorTrees
             foreach (long portHashCode in inputEdgePort.PortConnector.GetConnectedWireIds(PortType.Input))
             {
                 // Wires without an editor element yet are skipped rather than treated as errors.
-                if (!GraphEditor.TryGetWireElement(portHashCode, out PortTooltipController connectedWireEditor))
+                if (!GraphEditor.TryGetWireEditor(portHashCode, out PortTooltipController connectedWireEditor))
                 {
                     continue;
                 }
@@ -56,7 +56,7 @@ namespace LogicToolkit.Editors.BehaviorTrees
                 // Changes are applied only when the parent's output rule is a behavior tree rule
                 // and SortPortsByPosition reports that the order changed, so unchanged parents
                 // write nothing.
-                if (!(connectedWireEditor.OutputPortConnector() is OutputBehaviorTreePortRule behaviorTreeWirePort && behaviorTreeWirePort.SortPortsByPosition(GraphEditor)))
+                if (!(connectedWireEditor.OutputPortConnector is OutputBehaviorTreePortRule behaviorTreeWirePort && behaviorTreeWirePort.SortPortsByPosition(GraphEditor)))
                 {
                     continue;
                 }

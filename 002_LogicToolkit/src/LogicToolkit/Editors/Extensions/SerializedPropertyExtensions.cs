@@ -52,7 +52,7 @@ namespace LogicToolkit.Editors.Extensions
 
                     if (iterateProperty.propertyType == SerializedPropertyType.ManagedReference)
                     {
-                        if (ComponentTypes.ManagedReferenceRegistry.IsValid(iterateProperty.managedReferenceId))
+                        if (Core.SerializableTypes.IsValid(iterateProperty.managedReferenceId))
                         {
                             if (!managedReferenceIds.Add(iterateProperty.managedReferenceId))
                                 nestRecursive = false;
@@ -102,7 +102,7 @@ namespace LogicToolkit.Editors.Extensions
                     var fieldInfo = ScriptAttributeUtilityBridge.GetFieldInfoFromProperty(childProperty, out _);
                     // Reads the value through reflection on the target object. Failures come back
                     // as null, so fields of other types are simply skipped.
-                    var weakManagedRef = childProperty.GetFieldValue<ComponentTypes.ManagedReferenceFieldNames>(fieldInfo);
+                    var weakManagedRef = childProperty.GetFieldValue<Core.ManagedReferenceHolder>(fieldInfo);
                     if (weakManagedRef != null && weakManagedRef.GetManagedRefID() == managedReferenceId)
                     {
                         return childProperty.Copy();
@@ -196,7 +196,7 @@ namespace LogicToolkit.Editors.Extensions
                         }
                         case SerializedPropertyType.ManagedReference:
                         {
-                            if (ComponentTypes.ManagedReferenceRegistry.IsValid(iterateProperty.managedReferenceId))
+                            if (Core.SerializableTypes.IsValid(iterateProperty.managedReferenceId))
                             {
                                 if (managedReferenceIds.Add(iterateProperty.managedReferenceId))
                                 {
@@ -447,7 +447,7 @@ namespace LogicToolkit.Editors.Extensions
                         }
                     case SerializedPropertyType.ManagedReference:
                         {
-                            if (ComponentTypes.ManagedReferenceRegistry.IsValid(curProperty.managedReferenceId))
+                            if (Core.SerializableTypes.IsValid(curProperty.managedReferenceId))
                             {
                                 var realType = curProperty.managedReferenceValue?.GetType();
                                 if (valueType.IsAssignableFrom(realType))

@@ -91,7 +91,7 @@ namespace LogicToolkit.Editors.Generator
                     },
                 };
 
-                treeView.SearchActive(true);
+                treeView.SearchActive = true;
                 rootVisualElement.Add(treeView);
             }
             catch (OperationCanceledException)
@@ -172,7 +172,7 @@ namespace LogicToolkit.Editors.Generator
             /// The view counts as filtered when a type or source filter narrows it, or when any
             /// offered script kind has been deselected.
             /// </summary>
-            public override bool IsFiltered => base.IsNarrowed || (SelectedScriptFilters & allowedScriptFilters) != allowedScriptFilters;
+            public override bool IsNarrowed => base.IsNarrowed || (SelectedScriptFilters & allowedScriptFilters) != allowedScriptFilters;
 
             public readonly ScriptTypeFilters allowedScriptFilters = (ScriptTypeFilters)(-1);
 
@@ -183,11 +183,11 @@ namespace LogicToolkit.Editors.Generator
             }
 
             /// <inheritdoc />
-            protected override void BuildFilterUI(VisualElement root, TreeViewDataSource handler)
+            protected override void AddExtraControls(VisualElement root, TreeViewDataSource handler)
             {
                 // With one script kind or none there is nothing to choose, so no script-kind field
                 // is shown.
-                if (ComponentTypes.EnumFlags.BitCount<ScriptTypeFilters>(allowedScriptFilters) <= 1)
+                if (Core.EnumHelper.BitCount<ScriptTypeFilters>(allowedScriptFilters) <= 1)
                 {
                     return;
                 }
@@ -203,7 +203,7 @@ namespace LogicToolkit.Editors.Generator
             }
 
             /// <inheritdoc />
-            public override bool Matches2(TreeItemModel element)
+            public override bool Matches(TreeItemModel element)
             {
                 if (element is MemberDropdownItem memberElement)
                 {
@@ -211,7 +211,7 @@ namespace LogicToolkit.Editors.Generator
                     // A row passes only if its owner's assembly source, its type kind and its
                     // script-kind bit are all still selected. For example, scriptType 2 tests bit
                     // 1 << 2 = 4. Non-member rows always pass.
-                    return (ownerType.Module.GetAssemblySource() & Sources) != 0 && (TypeEntry.GetFilterKind(ownerType) & Filters) != 0 && ((1 << (int)memberElement.scriptType) & (int)SelectedScriptFilters) != 0;
+                    return (ownerType.Module().GetAssemblySource() & Sources) != 0 && (TypeEntry.GetFilterKind(ownerType) & Filters) != 0 && ((1 << (int)memberElement.scriptType) & (int)SelectedScriptFilters) != 0;
                 }
 
                 return true;
@@ -222,8 +222,10 @@ namespace LogicToolkit.Editors.Generator
         {
             public readonly ScriptType scriptType;
 
-            public override Texture2D? Icon3()
+            public override Texture2D? Icon
             {
+                get
+                {
                 // The icon is resolved once and then cached in base.Icon. Obsolete members get the
                 // error icon.
                 if (base.Icon == null)
@@ -239,9 +241,9 @@ namespace LogicToolkit.Editors.Generator
                 }
 
                 return base.Icon;
+                }
+                set => base.Icon = value;
             }
-
-            public override void Icon2(Texture2D? value) => base.Icon = value;
 
             public MemberDropdownItem(string name, ScriptType scriptType)
                 : base(name)
@@ -284,7 +286,7 @@ namespace LogicToolkit.Editors.Generator
                 var me = handle.Target.GetDeclaringType();
                 // Visible extension members with a first parameter are grouped under that
                 // parameter's type rather than the static class that declares them.
-                if (handle.Target is PropertyAccessor mh && mh.IsVisible && mh.HasCustomAttribute(typeof(ExtensionAttribute), false) && mh.GetParameters().Count >= 1)
+                if (handle.Target is PropertyAccessor mh && mh.IsVisible() && mh.HasCustomAttribute(typeof(ExtensionAttribute), false) && mh.GetParameters().Count >= 1)
                 {
                     me = mh.GetParameters()[0].ParameterType;
                 }
@@ -322,7 +324,7 @@ namespace LogicToolkit.Editors.Generator
                 // These accumulate only the kinds, sources and script kinds that actually occur.
                 // The filter UI then offers just those.
                 typeFilter |= TypeEntry.GetFilterKind(me);
-                assemblySource |= me.Module.GetAssemblySource();
+                assemblySource |= me.Module().GetAssemblySource();
                 filter |= (ScriptTypeFilters)(1 << (int)handle.ScriptKind);
             }
 

@@ -20,6 +20,7 @@ using UnityEditor.UIElements;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UIElements;
+using AssemblyInfo = Controls.AssemblyInfo;
 
 namespace LogicToolkit.Editors.Generator
 {
@@ -394,7 +395,7 @@ namespace LogicToolkit.Editors.Generator
                 var cache = member.GetMetadataCache();
                 var declaringType = member.GetDeclaringType();
                 if (member is PropertyAccessor method &&
-                    method.IsVisible &&
+                    method.IsVisible() &&
                     method.HasCustomAttribute(typeof(ExtensionAttribute), false) &&
                     method.GetParameters().Count >= 1)
                 {
@@ -653,7 +654,7 @@ namespace LogicToolkit.Editors.Generator
                     // instead of the static class that declares them. The parameter count check
                     // guards the index below.
                     if (cachedMember is PropertyAccessor cachedExtensionMethod &&
-                        cachedExtensionMethod.IsVisible &&
+                        cachedExtensionMethod.IsVisible() &&
                         cachedExtensionMethod.HasCustomAttribute(typeof(ExtensionAttribute), false) &&
                         cachedExtensionMethod.GetParameters().Count >= 1)
                     {
@@ -804,7 +805,7 @@ namespace LogicToolkit.Editors.Generator
 
         private static bool MatchesType(ReflectedType type, TypeIdentifier typeIdentifier)
         {
-            return type.FullName == typeIdentifier.FullName;
+            return type.FullName() == typeIdentifier.FullName;
         }
 
         /// <summary>
@@ -814,7 +815,7 @@ namespace LogicToolkit.Editors.Generator
         private static bool MatchesMethod(MethodModelBase method, MethodIdentifierBase methodIdentifier)
         {
             if (method.GetName() != methodIdentifier.Name ||
-                method.IsVisible != methodIdentifier.IsStatic)
+                method.IsVisible() != methodIdentifier.IsStatic)
             {
                 return false;
             }
@@ -841,7 +842,7 @@ namespace LogicToolkit.Editors.Generator
                 // identifier does not need to record the modifier.
                 if (cachedParameterType.IsModified)
                 {
-                    cachedParameterType = cachedParameterType.ModifierType;
+                    cachedParameterType = cachedParameterType.ModifierType();
                 }
 
                 if (!MatchesType(cachedParameterType, parameter.ParameterType))

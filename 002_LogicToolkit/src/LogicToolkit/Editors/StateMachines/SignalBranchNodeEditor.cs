@@ -18,7 +18,7 @@ namespace LogicToolkit.Editors.StateMachines
             // wired instead of edited inline.
             var portProperty = NodeProperty.FindPropertyRelative(SignalBranchNode.Property_Condition);
             var condition = new PortField(portProperty);
-            GetNodeView().AddInputPort(condition);
+            GetNodeView().SetHeader(condition);
         }
 
         public override VisualElement CreateElement()

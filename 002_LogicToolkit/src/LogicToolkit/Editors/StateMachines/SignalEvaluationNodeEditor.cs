@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine.UIElements;
+using PortListView = Metadata.PortListView;
 
 namespace LogicToolkit.Editors.StateMachines
 {
@@ -32,7 +33,7 @@ namespace LogicToolkit.Editors.StateMachines
             base.OnSetupElement();
             propEvaluators = NodeProperty.FindPropertyRelative(SignalEvaluationNode.Property_Evaluators);
             var output = new PortField(NodeProperty.FindPropertyRelative(SignalEvaluationNode.Property_Output));
-            GetNodeView().AddOutputPort(output);
+            GetNodeView().SetFooter(output);
         }
 
         /// <summary>
@@ -62,8 +63,8 @@ namespace LogicToolkit.Editors.StateMachines
             }
 
             evaluatorList = new PortListView();
-            evaluatorList.SetPickerText(propEvaluators.GetLocalizedDisplayName());
-            evaluatorList.SetPickerTooltip(propEvaluators.tooltip);
+            evaluatorList.PickerText = propEvaluators.GetLocalizedDisplayName();
+            evaluatorList.PickerTooltip = propEvaluators.tooltip;
             evaluatorList.reorderable = true;
             evaluatorList.reorderMode = ListViewReorderMode.Animated;
             evaluatorList.Bind(propEvaluators);

@@ -16,11 +16,11 @@ namespace LogicToolkit.Editors.StateMachines
             base.OnSetupElement();
             var propInput = NodeProperty.FindPropertyRelative(SignalInvertNode.Property_Input);
             var input = new PortField(propInput);
-            GetNodeView().AddInputPort(input);
+            GetNodeView().SetHeader(input);
 
             var propOutput = NodeProperty.FindPropertyRelative(SignalInvertNode.Property_Output);
             var output = new PortField(propOutput);
-            GetNodeView().AddOutputPort(output);
+            GetNodeView().SetFooter(output);
         }
 
         public override VisualElement CreateElement()

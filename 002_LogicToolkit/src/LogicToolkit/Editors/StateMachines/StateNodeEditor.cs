@@ -19,7 +19,7 @@ namespace LogicToolkit.Editors.StateMachines
         {
             base.OnSetupElement();
             var output = new PortField(NodeProperty.FindPropertyRelative(StateNode.Property_Output));
-            GetNodeView().AddOutputPort(output);
+            GetNodeView().SetFooter(output);
         }
 
         public override void OnContextualMenu(ContextualMenuPopulateEvent e)
