@@ -22,8 +22,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>True between OnEnable and OnDisable: enabled, on an active GameObject.</summary>
-        public bool isActiveAndEnabled => m_EnabledState && !m_Destroyed;
+        /// <summary>Enabled, on an active GameObject (already so in Awake, before OnEnable runs).</summary>
+        public bool isActiveAndEnabled => m_Enabled && !m_Destroyed && (object)gameObject != null && gameObject.activeInHierarchy;
 
         internal override void Activate()
         {
