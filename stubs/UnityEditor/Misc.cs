@@ -197,6 +197,15 @@ namespace UnityEditor
     }
 
     /// <summary>Editor localization: with no localized tables here, a text is its own translation.</summary>
+    /// <summary>Names the localization group of an assembly.</summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class LocalizationAttribute : Attribute
+    {
+        public string locGroupName { get; }
+
+        public LocalizationAttribute(string locGroupName = null) => this.locGroupName = locGroupName;
+    }
+
     public static class L10n
     {
         public static string Tr(string str) => str;

@@ -202,7 +202,7 @@ namespace UnityEditor.UIElements
         }
 
         /// <summary>The name under which a bound field keeps a copy of its property (Unity: BaseField's serializedPropertyCopyName).</summary>
-        internal static readonly PropertyName k_SerializedPropertyCopyName = new PropertyName("SerializedPropertyCopyName");
+        internal static readonly PropertyName k_SerializedPropertyCopyName = BaseField<object>.serializedPropertyCopyName;
 
         static Type ValueTypeOf(IBindable field)
         {

@@ -110,6 +110,8 @@ namespace UnityEngine.UIElements
         public string tooltip { get; set; }
         public string viewDataKey { get; set; }
         public PickingMode pickingMode { get; set; }
+        /// <summary>The element's pseudo-states (checked, hovered …), as set; Unity keeps this internal.</summary>
+        public PseudoStates pseudoStates { get; set; }
         public UsageHints usageHints { get; set; }
         public LanguageDirection languageDirection { get; set; }
         public object dataSource { get; set; }
@@ -741,5 +743,16 @@ namespace UnityEngine.UIElements
 
         public void ClearBinding(BindingId bindingId) => m_Bindings?.Remove(bindingId);
         public void ClearBindings() => m_Bindings?.Clear();
+    }
+
+    [Flags]
+    public enum PseudoStates
+    {
+        Active = 1 << 0,
+        Hover = 1 << 1,
+        Checked = 1 << 3,
+        Disabled = 1 << 5,
+        Focus = 1 << 6,
+        Root = 1 << 7,
     }
 }

@@ -16,6 +16,11 @@ namespace UnityEngine.UIElements
         public static readonly string mixedValueLabelUssClassName = labelUssClassName + "--mixed-value";
         public static readonly string alignedFieldUssClassName = ussClassName + "__aligned";
         public static readonly string mixedValueString = "\u2014";
+        /// <summary>The key under which a bound field keeps a copy of its SerializedProperty.</summary>
+        public static readonly PropertyName serializedPropertyCopyName = new PropertyName("SerializedPropertyCopyName");
+
+        /// <summary>Runs on each value given to the field before it is taken.</summary>
+        public event Func<TValueType, TValueType> onValidateValue;
 
         VisualElement m_VisualInput;
         TValueType m_Value;
@@ -68,6 +73,7 @@ namespace UnityEngine.UIElements
             get => m_Value;
             set
             {
+                if (onValidateValue != null) value = onValidateValue(value);
                 if (!EqualsCurrentValue(value) || showMixedValue)
                 {
                     var previousValue = m_Value;
