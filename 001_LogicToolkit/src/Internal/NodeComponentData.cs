@@ -20,8 +20,10 @@ namespace Internal
 
         [SerializeField]
         private bool _Expanded = false;
+        internal static string GetDefaultBindingPath() => nameof(_Expanded);
         [SerializeField]
         private bool _Enabled = true;
+        internal static string GetEnabledBindingPath() => nameof(_Enabled);
 
         public NodeComponentData()
         {

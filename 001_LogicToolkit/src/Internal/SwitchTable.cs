@@ -11,6 +11,7 @@ namespace Internal
     {
         [SerializeField]
         private T1 _Value = new T1();
+        internal static string InputFieldName() => nameof(_Value);
         [SerializeField][InlineField]
         private List<ValuePair<T1, T2>> _Cases = new List<ValuePair<T1, T2>>();
         [SerializeField]

@@ -68,5 +68,6 @@ namespace LogicToolkit
       }
 
       [SerializeField] private Blackboard _Blackboard = new Blackboard();
+      internal static string BlackboardPropertyName() => nameof(_Blackboard);
    }
 }

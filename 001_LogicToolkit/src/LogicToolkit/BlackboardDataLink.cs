@@ -19,6 +19,7 @@ namespace LogicToolkit
       /// </summary>
       [SerializeField] private IdentifiedList<UniqueId, BlackboardDataLinkReference> _References =
          new IdentifiedList<UniqueId, BlackboardDataLinkReference>();
+      internal static string ReferencesPropertyName() => nameof(_References);
 
       /// <summary>
       /// The number of blackboards in use.

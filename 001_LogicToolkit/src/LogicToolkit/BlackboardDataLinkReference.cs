@@ -23,14 +23,19 @@ namespace LogicToolkit
       /// with the stored id.
       /// </summary>
       [SerializeField] private UniqueId _Id = UniqueId.NewId();
+      internal static string LinkPath() => nameof(_Id);
 
       [SerializeField] private string _Name = StringTable.GetString12();
+      internal static string NamePath() => nameof(_Name);
 
       [SerializeField] private BlackboardDataLinkShareType _ShareType = BlackboardDataLinkShareType.Global;
+      internal static string IdPath() => nameof(_ShareType);
 
       [SerializeField] private string _Tag = StringTable.GetString11();
+      internal static string ValuePath() => nameof(_Tag);
 
       [SerializeField] private BlackboardAsset _BlackboardAsset;
+      internal static string SourcePath() => nameof(_BlackboardAsset);
 
       internal Action changeCallback;
 

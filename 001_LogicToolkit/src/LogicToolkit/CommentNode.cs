@@ -9,6 +9,7 @@ namespace LogicToolkit
     {
         [SerializeField]
         private string _Comment;
+        internal static string CommentPropertyName => nameof(_Comment);
 
         internal static string CommentTextKey()
         {

@@ -16,6 +16,7 @@ namespace LogicToolkit
 
         [SerializeField]
         private RecomputeMode _RecomputeMode = RecomputeMode.Node;
+        internal static string RecomputeModeFieldName() => nameof(_RecomputeMode);
 
         [SerializeField]
         [AllowedTypes(typeof(ActionComponent), typeof(EvaluateComponent))]
@@ -24,6 +25,7 @@ namespace LogicToolkit
         [GroupNames(new string[] { "Actions", "Evaluators" })]
         [ComponentField]
         private NodeComponentData _Component = new();
+        internal static string ComponentPropertyName() => nameof(_Component);
 
         internal static string Category => StringTable.GetString100();
 

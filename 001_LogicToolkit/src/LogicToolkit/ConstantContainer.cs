@@ -97,6 +97,7 @@ namespace LogicToolkit
     {
         [SerializeField]
         private ComponentConstantType _ConstantType = ComponentConstantType.Self;
+        internal static string GetTypePropertyName() => nameof(_ConstantType);
         [SerializeField]
         private GameObject _GameObject;
         [SerializeField]

@@ -11,9 +11,11 @@ namespace LogicToolkit
     {
         [SerializeReference]
         private IInputDataPort _Input;
+        internal static string GetInputFieldName() => nameof(_Input);
 
         [SerializeReference]
         private IOutputDataPort _Output;
+        internal static string GetOutputFieldName() => nameof(_Output);
 
         protected abstract void Convert(IInputDataPort input, IOutputDataPort output);
 

@@ -14,6 +14,7 @@ namespace LogicToolkit
         private InputField<bool> _Repeat = new InputField<bool>(true);
         [SerializeField]
         private OutputDataPort<bool> _Result = new OutputDataPort<bool>();
+        internal static string ResultFieldPropertyName => nameof(_Result);
 
         private event Action Event;
 

@@ -15,10 +15,12 @@ namespace LogicToolkit
 
         [SerializeField]
         InputField<bool> _Cancelable = new InputField<bool>();
+        internal static string EventInterfaceIndexPropertyName => nameof(_Cancelable);
         [SerializeField]
         [AllowedTypes(typeof(EventComponent), typeof(TaskComponent), typeof(EvaluateComponent))]
         [ExtendedTypes(typeof(EventExtendedTaskComponent), typeof(EventExtendedEvaluateComponent))]
         NodeComponentData _Component = new NodeComponentData();
+        internal static string OverrideIdPropertyName => nameof(_Component);
 
         internal static string GetDisplayName() => StringTable.GetString100();
         internal static string GetDisplayTooltip() => StringTable.GetString142();

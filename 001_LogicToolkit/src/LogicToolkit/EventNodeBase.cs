@@ -10,6 +10,7 @@ namespace LogicToolkit
 
         [UnityEngine.SerializeField]
         OutputExecutePort _Execute = new OutputExecutePort();
+        internal static string EventReceiverPortPropertyName => nameof(_Execute);
 
         internal static string GetNodeCategory() => StringTable.GetString129();
 

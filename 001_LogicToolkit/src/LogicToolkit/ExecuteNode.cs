@@ -12,9 +12,11 @@ namespace LogicToolkit
 
         [SerializeField]
         InputExecutePort _InputPort = new InputExecutePort();
+        internal static string GetInputPortFieldName() => nameof(_InputPort);
 
         [SerializeField]
         bool _BreakPoint = false;
+        internal static string GetBreakPointFieldName() => nameof(_BreakPoint);
         bool _BreakPointEnabled = false;
 
         internal GraphRunner Runner;

@@ -8,6 +8,7 @@ namespace LogicToolkit
     {
         [SerializeField]
         private NodeComponentData _ComponentData;
+        internal static string ComponentFieldName() => nameof(_ComponentData);
 
         public NodeComponent GetComponent() => _ComponentData.GetManagedReference();
 

@@ -10,6 +10,7 @@ namespace LogicToolkit
     {
         [SerializeField]
         private OutputExecutePort _Execute = new();
+        internal static string GetExecuteFieldName() => nameof(_Execute);
         private Func<OutputExecutePort, FlowExitNode, bool> exitCallback;
 
         internal static string TitleKey()

@@ -10,8 +10,10 @@ namespace LogicToolkit
     {
         [SerializeField]
         private InputExecutePort _InputPort = new();
+        internal static string GetInputPortFieldName() => nameof(_InputPort);
         [SerializeField]
         private InputField<bool> _Result=new(true);
+        internal static string GetResultFieldName() => nameof(_Result);
         [SerializeField]
         internal IdentifiedList<UniqueId, PortArgument<InputDataPortWithType>> _Parameters = new IdentifiedList<UniqueId, PortArgument<InputDataPortWithType>>();
         private GraphRunner target;

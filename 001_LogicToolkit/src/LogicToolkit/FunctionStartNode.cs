@@ -11,6 +11,7 @@ namespace LogicToolkit
     {
         [SerializeField]
         private OutputExecutePort _Execute = new();
+        internal static string GetExecuteFieldName() => nameof(_Execute);
         [SerializeField]
         internal IdentifiedList<UniqueId, OutputDataVariable> _Parameters = new IdentifiedList<UniqueId, OutputDataVariable>();
         private Func<OutputExecutePort, FlowExitNode, bool> exitCallback;

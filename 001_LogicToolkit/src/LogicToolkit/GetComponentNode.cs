@@ -9,6 +9,7 @@ namespace LogicToolkit
     {
         [SerializeField]
         private bool _Require;
+        internal static string ResolveToBaseTypePropertyName() => nameof(_Require);
 
         internal static string Category => StringTable.GetString17();
 

@@ -16,6 +16,7 @@ namespace LogicToolkit
         [SerializeField]
         [AllowedTypes(typeof(GetVariableCompute))]
         private NodeComponentData _Component = new (new GetVariableCompute());
+        internal static string ComputeModelPropertyName() => nameof(_Component);
 
         internal static string Category => StringTable.GetString100();
 

@@ -13,5 +13,6 @@ namespace LogicToolkit
 
         [SerializeField]
         private Color _Color = Color.white;
+        internal static string GetColorFieldName() => nameof(_Color);
     }
 }

@@ -11,10 +11,13 @@ namespace LogicToolkit
     {
         [SerializeField]
         private InputComponent<LogicPlayerBase> _Target = new InputComponent<LogicPlayerBase>();
+        internal static string GetTargetFieldName() => nameof(_Target);
         [SerializeField]
         private OwnerIdKey _Reference;
+        internal static string GetEventFieldName() => nameof(_Reference);
         [SerializeField]
         private InputArgumentList _Arguments = new InputArgumentList();
+        internal static string GetArgumentsFieldName() => nameof(_Arguments);
 
         protected override void OnAction()
         {

@@ -13,6 +13,7 @@ namespace LogicToolkit
     {
         [SerializeField]
         private NodeGraphData _MainGraph;
+        internal static string GetRootGraphPropertyPath() => nameof(_MainGraph);
         internal LogicPlayerBase _Player;
         public NodeGraph MainGraph
         {
@@ -29,17 +30,22 @@ namespace LogicToolkit
         }
         [SerializeField]
         private IdentifiedList<long, NodeGraphData> _Functions = new IdentifiedList<long, NodeGraphData>();
+        internal static string GetGraphsPropertyPath() => nameof(_Functions);
         [SerializeField]
         private Blackboard _Blackboard = new Blackboard();
         internal static string GetBlackboardPropertyName() => nameof(_Blackboard);
         [SerializeField]
         private Blackboard _PrivateBlackboard = new Blackboard();
+        internal static string BackupBlackboardPropertyName() => nameof(_PrivateBlackboard);
         [SerializeField]
         private BlackboardDataLink _BlackboardDataLink = new BlackboardDataLink();
+        internal static string DataLinkPropertyName() => nameof(_BlackboardDataLink);
         [SerializeField]
         private FunctionDefinitionMap _EventDefinitions = new FunctionDefinitionMap();
+        internal static string EventInterfaceMapPropertyName => nameof(_EventDefinitions);
         [SerializeField]
         private List<EventInterfaceAsset> _EventInterfaces = new List<EventInterfaceAsset>();
+        internal static string Events => nameof(_EventInterfaces);
         internal LogicController()
         {
             LogicGraph graph = new LogicGraph();

@@ -312,9 +312,11 @@ namespace LogicToolkit
 
         [SerializeField]
         private VariableOverrideStore _VariableOverrides;
+        internal const string VariableOverridesFieldName = nameof(_VariableOverrides);
 
         [SerializeField]
         private List<VariableOverrideAsset> _VariableOverrideAssets;
+        internal const string VariableOverrideAssetsFieldName = nameof(_VariableOverrideAssets);
 
 
         /// <summary>

@@ -23,10 +23,13 @@ namespace LogicToolkit
 
         [SerializeField]
         private IdentifiedList<long, NodeRecord> _Nodes = new IdentifiedList<long, NodeRecord>();
+        internal static string GetNodesPropertyName() => nameof(_Nodes);
         [SerializeField]
         private IdentifiedList<long, SerializedWireHolder> _Wires = new IdentifiedList<long, SerializedWireHolder>();
+        internal static string GetWiresPropertyName() => nameof(_Wires);
         [SerializeField]
         private Blackboard _Blackboard = new Blackboard();
+        internal static string BlackboardPropertyName() => nameof(_Blackboard);
 
         private PlayState _PlayState = PlayState.Stopped;
 

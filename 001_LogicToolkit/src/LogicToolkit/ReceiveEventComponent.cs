@@ -12,10 +12,13 @@ namespace LogicToolkit
     {
         [SerializeField]
         private OutputDataPort<LogicPlayerBase> _Sender = new OutputDataPort<LogicPlayerBase>();
+        internal static string GetSenderFieldName() => nameof(_Sender);
         [SerializeField]
         private OwnerIdKey _Reference;
+        internal static string GetEventFieldName() => nameof(_Reference);
         [SerializeField, FieldPlacement(FieldPlacement.Right)]
         private OutputArgumentList _Arguments = new OutputArgumentList();
+        internal static string GetArgumentsFieldName() => nameof(_Arguments);
 
         internal OwnerIdKey GetReference() => _Reference;
 

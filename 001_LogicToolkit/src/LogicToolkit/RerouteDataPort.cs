@@ -15,6 +15,7 @@ namespace LogicToolkit
         internal static string DisplayName => EncodedStrings.StringTable.GetString124();
 
         [SerializeField] private SerializableType _ConnectableType;
+        internal static string TypeFieldName() => nameof(_ConnectableType);
         void IInputDataPortBase.ValueChanged()
         {
             for (int i = 0, count = AsOutputPort().ConnectedWiresCount; i < count; i++)

@@ -12,6 +12,7 @@ namespace LogicToolkit
     {
         [SerializeField]
         internal TReroutePort _ReroutePort;
+        internal static string PortFieldName() => nameof(_ReroutePort);
 
         internal static string RerouteKey()
         {

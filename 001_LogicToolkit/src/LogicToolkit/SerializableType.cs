@@ -50,6 +50,9 @@ namespace LogicToolkit
 		internal readonly string TypeNameValue() => _TypeName;
 		internal readonly string NamespaceValue() => _Namespace;
 		internal readonly string AssemblyNameValue() => _AssemblyName;
+		internal static string GetTypeNameFieldName() => nameof(_TypeName);
+		internal static string GetNamespaceFieldName() => nameof(_Namespace);
+		internal static string GetAssemblyNameFieldName() => nameof(_AssemblyName);
 
 		public SerializableType(Type type)
 		{

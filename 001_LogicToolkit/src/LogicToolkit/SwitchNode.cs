@@ -77,9 +77,11 @@ namespace LogicToolkit
         [SerializeField]
         [FieldPlacement(FieldPlacement.Top)]
         private SerializableType _Type = new SerializableType(typeof(int));
+        internal static string TypeFieldName() => nameof(_Type);
         [SerializeReference]
         [FieldPlacement(FieldPlacement.Top)]
         private IValueSource<OutputExecutePort> _SwitchData=new SwitchTable<int,InputField<int>,OutputExecutePort>();
+        internal static string CasesFieldName() => nameof(_SwitchData);
         [SerializeField]
         private OutputTransitionPort _Completed = new OutputTransitionPort();
     }

@@ -27,7 +27,7 @@ namespace Connectors
 				if (!editor.TryGetWireEditor(wireId, out PortTooltipController wireEditor))
 					continue;
 				// Any non-zero wire status counts as active and blocks editing.
-				if (wireEditor.CurrentWire is BehaviorTreeWire wire && wire.Status != 0)
+				if (wireEditor.CurrentWire is BehaviorTreeWire wire && wire.State != 0)
 					return false;
 				// The input side also requires the wire's own input connector to allow editing.
 				if (!wireEditor.InputPortConnector.IsEditorCompatible(editor))
@@ -66,8 +66,8 @@ namespace Connectors
 				// the sort.
 				if (!editor.TryGetWireEditor(first, out PortTooltipController firstEditor) || !editor.TryGetWireEditor(second, out PortTooltipController secondEditor))
 					return 0;
-				int firstY = firstEditor.InputPortField.Node.Rect.position.y;
-				int secondY = secondEditor.InputPortField.Node.Rect.position.y;
+				int firstY = firstEditor.InputPortField.GetNodeView().GetLayoutBounds().position.y;
+				int secondY = secondEditor.InputPortField.GetNodeView().GetLayoutBounds().position.y;
 				return firstY.CompareTo(secondY);
 			});
 			bool moved = false;
@@ -102,7 +102,7 @@ namespace Connectors
 			{
 				if (!editor.TryGetWireEditor(wireId, out PortTooltipController wireEditor))
 					continue;
-				if (wireEditor.CurrentWire is BehaviorTreeWire wire && wire.Status != 0)
+				if (wireEditor.CurrentWire is BehaviorTreeWire wire && wire.State != 0)
 					return false;
 			}
 			return true;

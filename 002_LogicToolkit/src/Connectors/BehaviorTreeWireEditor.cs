@@ -26,7 +26,7 @@ namespace Connectors
             var behaviorTreeWire = wire as BehaviorTreeWire;
             if (behaviorTreeWire != null)
             {
-                currentState = behaviorTreeWire.GetState();
+                currentState = behaviorTreeWire.State;
                 BehaviorTreeWireEvents.SubscribeBehaviorTree(behaviorTreeWire, UpdateComputedState);
             }
         }
@@ -43,7 +43,7 @@ namespace Connectors
         public override bool CanEditInPlayMode()
         {
             // Editing in play mode is allowed only while the wire's state is still Invalid.
-            return base.CanEditInPlayMode() && currentState == BehaviorTreeState.Invalid;
+            return base.CanEditInPlayMode() && currentState == BehaviorTreeState.Stopped;
         }
 
         private void UpdateComputedState(List<BehaviorTreeState> computedStates)
@@ -67,10 +67,10 @@ namespace Connectors
                     switch (currentState)
                     {
                         // Show the flow indicator in different colors based on each state.
-                        case BehaviorTreeState.Invalid:
+                        case BehaviorTreeState.Stopped:
                             flowIndicatorColor = Color.gray;
                             break;
-                        case BehaviorTreeState.Initialized:
+                        case BehaviorTreeState.Paused:
                             flowIndicatorColor = Color.yellow;
                             break;
                         case BehaviorTreeState.Running:
@@ -114,10 +114,10 @@ namespace Connectors
                 switch (currentState)
                 {
                     // Show the flow indicator in different colors based on each state.
-                    case BehaviorTreeState.Invalid:
+                    case BehaviorTreeState.Stopped:
                         flowIndicatorColor = Color.gray;
                         break;
-                    case BehaviorTreeState.Initialized:
+                    case BehaviorTreeState.Paused:
                         flowIndicatorColor = Color.yellow;
                         break;
                     case BehaviorTreeState.Running:
@@ -142,7 +142,7 @@ namespace Connectors
             // the stopped state fade from the previous colour.
             if (isRunning)
             {
-                DragWire.SetFlowProgressColor(flowIndicatorColor);
+                DragWire.AccentColor = flowIndicatorColor;
             }
             else
             {

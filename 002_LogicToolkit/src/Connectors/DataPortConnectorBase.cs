@@ -10,6 +10,8 @@ namespace Connectors;
 
 internal abstract partial class DataPortConnectorBase : WirePortConnector, IDataPortConnector
 {
+    private Type dataType;
+
     public Type DataType => dataType;
 
     protected virtual void InitializeDataType()
@@ -57,7 +59,7 @@ internal abstract partial class DataPortConnectorBase : WirePortConnector, IData
         {
             return true;
         }
-        else if (Core.NumericConversions.CanConvert(sourceType, targetType))
+        else if (Core.NumericConversions.IsImplicitConversion(sourceType, targetType))
         {
             return true;
         }
@@ -133,7 +135,7 @@ internal abstract partial class DataPortConnectorBase : WirePortConnector, IData
         {
             return true;
         }
-        if (!LogicToolkit.TypeUtility.IsGenericSubclassOf(fieldType, typeof(DataPort<>), true))
+        if (!LogicToolkit.TypeUtility.HasGenericType(fieldType, typeof(DataPort<>), true))
         {
             return false;
         }

@@ -64,7 +64,7 @@ namespace Connectors
                 return;
 
             isDataWirePortGetterPositionChanged = false;
-            if (CurrentWire is DataWire dataWire && dataWire.Value is IOutputDataPort portGetter && portGetter.HasValue)
+            if (CurrentWire is DataWire dataWire && dataWire.GetSourceOutputPort() is IOutputDataPort portGetter && portGetter.HasValue)
             {
                 OnDataWireInputFieldValueChanged(portGetter);
             }
@@ -79,17 +79,17 @@ namespace Connectors
             
             // Stopping play removes the value label and resets the color, so nothing from the last
             // run stays on screen.
-            if (CurrentGraph.PlayState == PlayState.Stop)
+            if (CurrentGraph.PlayState == PlayState.Stopped)
             {
                 StopColorFade();
-                DragWire.SetColor(Color.white);
+                DragWire.AccentColor = Color.white;
                 portGetter?.RemoveFromHierarchy();
                 portGetter = null;
                 isDataWirePortGetterPositionChanged = false;
             }
             else if (CurrentWire is DataWire dataWire)
             {
-                if (dataWire.Value is IOutputDataPort outputPort && outputPort.HasValue)
+                if (dataWire.GetSourceOutputPort() is IOutputDataPort outputPort && outputPort.HasValue)
                 {
                     StartColorFade(Color.gray, Color.white);
                     if (DragWire.visible)
@@ -100,7 +100,7 @@ namespace Connectors
                 else
                 {
                     StopColorFade();
-                    DragWire.SetColor(Color.gray);
+                    DragWire.AccentColor = Color.gray;
                     portGetter?.RemoveFromHierarchy();
                     portGetter = null;
                     isDataWirePortGetterPositionChanged = false;
@@ -116,13 +116,13 @@ namespace Connectors
         /// </summary>
         void OnPortGetterAttachToPanel(AttachToPanelEvent evt)
         {
-            DragWire.AddChangedCallback(UpdatePortGetterPosition);
+            DragWire.LayoutCompleted += UpdatePortGetterPosition;
             DragWire.RegisterCallback<GeometryChangedEvent>(OnVisualWireGeometryChanged);
         }
 
         void OnPortGetterDetachFromPanel(DetachFromPanelEvent evt)
         {
-            DragWire.RemoveChangedCallback(UpdatePortGetterPosition);
+            DragWire.LayoutCompleted -= UpdatePortGetterPosition;
             DragWire.UnregisterCallback<GeometryChangedEvent>(OnVisualWireGeometryChanged);
         }
 
@@ -140,7 +140,7 @@ namespace Connectors
             // Midpoint of the wire ends, converted from graph view space into the label parent's
             // space and offset by half the label size to center it. For ends at (0,0) and (100,40)
             // with a 20x10 label, left is 40 and top is 15.
-            var center = (DragWire.GetInputPosition() + DragWire.GetOutputPosition()) / 2;
+            var center = (DragWire.EndPoint + DragWire.StartPoint) / 2;
             var graphView = EditorGraph.GetGraphView();
             center = graphView.ChangeCoordinatesTo(portGetter.parent, center);
             portGetter.style.left = center.x - portGetter.resolvedStyle.width / 2;

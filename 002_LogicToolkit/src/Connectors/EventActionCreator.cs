@@ -127,7 +127,7 @@ namespace Connectors
             // later selects the self constant on the created action.
             bool isMyself = targetObject == owner;
             AddMenuItems(
-                controller.GetEvents(),
+                controller.GetEventDefinitions(),
                 isMyself,
                 true,
                 logicPlayer,
@@ -142,7 +142,7 @@ namespace Connectors
                     continue;
 
                 AddMenuItems(
-                    eventInterface.GetEvents(),
+                    eventInterface.EventDefinitions(),
                     isMyself,
                     false,
                     logicPlayer,
@@ -185,7 +185,7 @@ namespace Connectors
                         else if (obj is EventInterfaceAsset @interface)
                         {
                             AddMenuItems(
-                                @interface.GetEvents(),
+                                @interface.EventDefinitions(),
                                 false,
                                 false,
                                 null,
@@ -199,7 +199,7 @@ namespace Connectors
                 case EventInterfaceFieldAssignor eventInterfaceAssignor:
                     {
                         AddMenuItems(
-                            eventInterfaceAssignor.eventInterface.GetEvents(),
+                            eventInterfaceAssignor.eventInterface.EventDefinitions(),
                             false,
                             false,
                             null,
@@ -229,7 +229,7 @@ namespace Connectors
                         foreach (var asset in AssetUtility.FindAssets<EventInterfaceAsset>(false))
                         {
                             AddMenuItems(
-                                asset.GetEvents(),
+                                asset.EventDefinitions(),
                                 false,
                                 false,
                                 null,
@@ -240,7 +240,7 @@ namespace Connectors
                         foreach (var asset in AssetUtility.FindAssets<LogicAsset>(false))
                         {
                             AddMenuItems(
-                                asset.LogicController.GetEvents(),
+                                asset.LogicController.GetEventDefinitions(),
                                 false,
                                 false,
                                 null,
@@ -383,18 +383,18 @@ namespace Reflection
             var eventInterface = owner as Internal.INodeFactory;
             if (eventInterface != null)
             {
-                map = eventInterface.GetEvents();
+                map = eventInterface.CreateNode();
             }
 
             if (map != null &&
-                map.TryGetValue(eventGUID, out Internal.FunctionDefinition evt))
+                map.TryGetById(eventGUID, out Internal.FunctionDefinition evt))
             {
                 SerializedProperty propertyListProp =
                     property.FindPropertyRelative(
                         InvokeEventAction.GetArgumentsFieldName());
                 SerializedProperty keyValuesProp = propertyListProp.FindPropertyRelative(
-                    Internal.IdentifiedList<UniqueId, Core.InputArgument>.GetKeyValuesFieldName());
-                foreach (Internal.ArgumentBase portDataDefinition in evt.GetPortDefinitions())
+                    Internal.IdentifiedList<UniqueId, Core.InputArgument>.Label());
+                foreach (Internal.ArgumentBase portDataDefinition in evt.GetParameters())
                 {
                     // Grows the array by one and uses the old size as the index of the new
                     // element.
@@ -403,7 +403,7 @@ namespace Reflection
                     using (var item = PooledPropertyEditor<OutputValueItem>.Get(element))
                     {
                         item.SetId(portDataDefinition.Id);
-                        item.SetTargetType(portDataDefinition.GetValueType());
+                        item.SetTargetType(portDataDefinition.ValueType);
                     }
                 }
             }

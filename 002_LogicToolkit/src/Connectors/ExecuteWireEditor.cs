@@ -33,7 +33,7 @@ namespace Connectors
             // Other wire types are ignored and nothing is subscribed.
             if (aWire is not ExecuteWire executeWire) return;
 
-            playState = executeWire.PlayState;
+            playState = executeWire.GetPlayState();
 
             OnPlayStateChanged();
 
@@ -46,7 +46,7 @@ namespace Connectors
         /// </summary>
         private void OnPlayStateChanged()
         {
-            if (playState == PlayState.None)
+            if (playState == PlayState.Stopped)
             {
                 if (wireChip != null)
                 {
@@ -60,7 +60,7 @@ namespace Connectors
 
                 switch (playState)
                 {
-                    case PlayState.Running:
+                    case PlayState.Playing:
                         color = Color.green;
                         break;
 
@@ -86,9 +86,9 @@ namespace Connectors
                     wireChip.StartDirection = DragWire.StartDirection;
 
                     ExecuteWire executeWire = CurrentWire as ExecuteWire;
-                    if (executeWire?.CurrentStep != null)
+                    if (executeWire?.flowNode != null)
                     {
-                        OnStepChanged(executeWire.CurrentStep);
+                        OnStepChanged(executeWire.flowNode);
                     }
                     else
                     {
@@ -111,7 +111,7 @@ namespace Connectors
         public override bool CanEditInPlayMode()
         {
             // Editing is blocked while this wire has a play state.
-            return base.CanEditInPlayMode() && this.playState == PlayState.None;
+            return base.CanEditInPlayMode() && this.playState == PlayState.Stopped;
         }
 
         protected override void OnOutputPortBound()
@@ -164,20 +164,20 @@ namespace Connectors
 
                 if (i != playStates.Count - 1)
                 {
-                    if (CurrentGraph.PlayState == PlayState.None)
+                    if (CurrentGraph.PlayState == PlayState.Stopped)
                     {
                         inputPortColor = Color.white;
                     }
                     else
                         switch (this.playState)
                         {
-                            case PlayState.None:
+                            case PlayState.Stopped:
                                 inputPortColor = Color.gray;
                                 break;
                             case PlayState.Failed:
                                 inputPortColor = Color.red;
                                 break;
-                            case PlayState.Running:
+                            case PlayState.Playing:
                                 inputPortColor = Color.green;
                                 break;
                         }
@@ -286,7 +286,7 @@ namespace Connectors
             var previousColor = inputPortColor;
             bool switchWireColor = false;
 
-            if (CurrentGraph.PlayState == PlayState.None)
+            if (CurrentGraph.PlayState == PlayState.Stopped)
             {
                 inputPortColor = Color.white;
             }
@@ -294,13 +294,13 @@ namespace Connectors
             {
                 switch (playState)
                 {
-                    case PlayState.None:
+                    case PlayState.Stopped:
                         inputPortColor = Color.gray;
                         break;
                     case PlayState.Failed:
                         inputPortColor = Color.red;
                         break;
-                    case PlayState.Running:
+                    case PlayState.Playing:
                         inputPortColor = Color.green;
                         switchWireColor=true;
                         break;

@@ -84,7 +84,7 @@ namespace Connectors
                         var assignor = new FunctionFieldAssignor
                         {
                             Editor = GraphEditor,
-                            GraphReference = graphReference,
+                            Function = graphReference,
                             TargetType = funcType,
                         };
 
@@ -99,7 +99,7 @@ namespace Connectors
 
                 foreach (var asset in AssetUtility.FindAssets<FunctionGraphAssetBase>(false))
                 {
-                    if (asset.GetGraphHandle().GetGraph() is not FunctionGraphBase functionGraph)
+                    if (asset.GetGraph().GetManagedReference() is not FunctionGraphBase functionGraph)
                         continue;
 
                     var funcType = functionGraph.GetType();
@@ -126,7 +126,7 @@ namespace Connectors
                     var assignor = new FunctionFieldAssignor
                     {
                         Editor = GraphEditor,
-                        GraphReference = graphReference,
+                        Function = graphReference,
                         TargetType = funcType,
                     };
 
@@ -155,9 +155,9 @@ namespace Connectors
             Type dataType = dataPortConnector.DataType;
             if (portType == PortType.Output)
             {
-                foreach (Internal.ArgumentBase parameter in functionGraph.GetInputParameters()._Parameters)
+                foreach (Internal.ArgumentBase parameter in functionGraph.GetStartNode()._Parameters)
                 {
-                    if (DataPortConnectorBase.CanConnectTypes(dataType, parameter.GetValueType()))
+                    if (DataPortConnectorBase.CanConnectTypes(dataType, parameter.ValueType))
                     {
                         return true;
                     }
@@ -165,9 +165,9 @@ namespace Connectors
             }
             else
             {
-                foreach (Internal.ArgumentBase parameter in functionGraph.GetOutputParameters()._Parameters)
+                foreach (Internal.ArgumentBase parameter in functionGraph.GetReturnNode()._Parameters)
                 {
-                    if (DataPortConnectorBase.CanConnectTypes(parameter.GetValueType(), dataType))
+                    if (DataPortConnectorBase.CanConnectTypes(parameter.ValueType, dataType))
                     {
                         return true;
                     }

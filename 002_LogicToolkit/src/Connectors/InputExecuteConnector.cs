@@ -26,7 +26,7 @@ namespace Connectors
 			foreach (long wireInstanceId in GetConnectedWireIds(PortType.Input))
 			{
 				// Wires with no editor, or that are not execute wires, do not block editing.
-				if (graphEditor.TryGetWireEditor(wireInstanceId, out PortTooltipController? wireEditor) && wireEditor.CurrentWire is ExecuteWire executeWire && executeWire.GetTransferState() != ExecuteWire.TransferState.None)
+				if (graphEditor.TryGetWireEditor(wireInstanceId, out PortTooltipController? wireEditor) && wireEditor.CurrentWire is ExecuteWire executeWire && executeWire.GetPlayState() != PlayState.Stopped)
 					return false;
 			}
 			return true;

@@ -19,7 +19,7 @@ namespace Connectors
         FieldBindingBase fieldHandler;
         internal global::Reflection.FieldBinding Resolver;
 
-        public string TargetFieldName => fieldGroup.Script.FieldName;
+        public string TargetFieldName => fieldGroup.Group.FieldName;
         public bool IsArray => fieldGroup.IsCollection;
 
         public void Initialize(Type type, PropertyDrawers.FieldBinding binding)
@@ -50,8 +50,8 @@ namespace Connectors
             var linkObj = link;
             if (Resolver.TryAddNodeComponent(ComponentType, link))
             {
-                link.SetManagedReferenceIdWithoutNotify(true);
-                link.GoToManagedReferenceFieldValue(true);
+                link.IsActive = true;
+                link.IsLinked = true;
 
                 var extProp = link.ReferenceProperty;
                 linkObj = PooledPropertyEditor<ComponentItem>.Get(extProp.FindPropertyRelative(ExtendedComponent.ComponentFieldName()));
@@ -59,16 +59,16 @@ namespace Connectors
 
             var componentScript = Activator.CreateInstance(ComponentType) as NodeComponent;
 
-            linkObj.SetManagedReferenceIdWithoutNotify(true);
-            linkObj.GoToManagedReferenceFieldValue(true);
-            linkObj.SetManagedReference(componentScript);
+            linkObj.IsActive = true;
+            linkObj.IsLinked = true;
+            linkObj.Component = componentScript;
 
             // Compute nodes take their recompute mode from the component type's
             // DefaultRecomputeMode attribute; enumValueIndex is an index, so enum order must match
             // the declared values.
             if (ItemType == typeof(ComputeNode))
             {
-                var attr = Core.AttributeCache.GetCustomAttribute<DefaultRecomputeModeAttribute>(ComponentType);
+                var attr = Core.AttributeCache.GetAttribute<DefaultRecomputeModeAttribute>(ComponentType);
                 if (attr != null)
                 {
                     var recomputeProp = editComponentsProperty.FindPropertyRelative(ComputeNode.RecomputeModeFieldName());

@@ -84,7 +84,7 @@ namespace Connectors
             }
             // The script-kind selector is only shown when more than one kind is allowed, since a
             // single choice leaves nothing to pick.
-            if (Core.EnumHelper.Cardinality(allowedFilters) > 1)
+            if (Core.EnumHelper.CountFlags(allowedFilters) > 1)
             {
                 var enumField = new EnumFlagsField2<ScriptTypeFilters>(L10n.Tr(Localization.StringTable.GetString701()), allowedFilters);
                 enumField.RegisterValueChangedCallback(HandleScriptChanged);
@@ -105,7 +105,7 @@ namespace Connectors
                 // An item passes only if its assembly source, type filter kind and script kind all
                 // overlap the current selection. The script kind is an enum ordinal turned into a
                 // bit, so kind 2 is tested against mask 4.
-                return (valuePort.Module().GetAssemblySources() & Sources) != 0 &&
+                return (valuePort.Module().GetSources() & Sources) != 0 &&
                         (TypeEntry.GetFilterKind(valuePort) & Filters) != 0 &&
                         ((1 << ((int)scriptType.scriptKind)) & (int)GetFilters()) != 0;
             }

@@ -100,7 +100,7 @@ namespace Connectors
             if (graph is LogicGraph)
             {
                 var controller = graph.LogicController;
-                AddMenuItems(controller.GetEvents(), GraphEditor.GetGraphProperty().serializedObject.targetObject);
+                AddMenuItems(controller.GetEventDefinitions(), GraphEditor.GetGraphProperty().serializedObject.targetObject);
 
                 var list = controller.GetEventInterfaces();
                 for (int j = 0; j < list.Count; j++)
@@ -108,7 +108,7 @@ namespace Connectors
                     var eventInterface = list[j];
                     if (eventInterface == null)
                         continue;
-                    AddMenuItems(eventInterface.GetEvents(), eventInterface);
+                    AddMenuItems(eventInterface.EventDefinitions(), eventInterface);
                 }
             }
 
@@ -128,18 +128,18 @@ namespace Connectors
             var eventInterface = owner as Internal.INodeFactory;
             if (eventInterface != null)
             {
-                map = eventInterface.GetEvents();
+                map = eventInterface.CreateNode();
             }
 
             if (map != null &&
-                map.TryGetValue(eventGUID, out Internal.FunctionDefinition evt))
+                map.TryGetById(eventGUID, out Internal.FunctionDefinition evt))
             {
                 SerializedProperty propertyListProp =
                     property.FindPropertyRelative(
                         ReceiveEventComponent.GetArgumentsFieldName());
                 SerializedProperty keyValuesProp = propertyListProp.FindPropertyRelative(
-                    Internal.IdentifiedList<UniqueId, Core.OutputArgument>.GetKeyValuesFieldName());
-                foreach (Internal.ArgumentBase portDataDefinition in evt.GetPortDefinitions())
+                    Internal.IdentifiedList<UniqueId, Core.OutputArgument>.Label());
+                foreach (Internal.ArgumentBase portDataDefinition in evt.GetParameters())
                 {
                     // Grows the array by one and uses the old size as the index of the new
                     // element.
@@ -148,7 +148,7 @@ namespace Connectors
                     using (var item = PooledPropertyEditor<InputPortItem>.Get(element))
                     {
                         item.SetId(portDataDefinition.Id);
-                        item.SetTargetType(portDataDefinition.GetValueType());
+                        item.SetTargetType(portDataDefinition.ValueType);
                     }
                 }
             }

@@ -10,6 +10,9 @@ using LogicToolkit;
 [RepeatableNodeEditor(typeof(RerouteDataPort))]
 internal partial class RerouteDataPortConnector : RerouteConnector, IDataPortConnector
 {
+    private Type dataType;
+    private SerializableTypeProperty typeProperty;
+
     public Type DataType => dataType;
 
     /// <summary>
@@ -20,8 +23,8 @@ internal partial class RerouteDataPortConnector : RerouteConnector, IDataPortCon
     {
         if (nodeType == typeof(RerouteDataNode) && connector is IDataPortConnector dataPortConnector)
         {
-            SerializedProperty portProperty = nodeProperty.FindPropertyRelative(LogicToolkit.RerouteNode<LogicToolkit.RerouteDataPort>.PortFieldName());
-            SerializableTypeProperty portTypeProperty = new(portProperty.FindPropertyRelative(RerouteDataPort.TypeFieldName()));
+            SerializedProperty portProperty = nodeProperty.FindPropertyRelative(LogicToolkit.RerouteNode<LogicToolkit.RerouteDataPort>.RerouteKey());
+            SerializableTypeProperty portTypeProperty = new(portProperty.FindPropertyRelative(RerouteDataPort.DisplayName));
             portTypeProperty.Value = dataPortConnector.DataType;
         }
     }
@@ -31,7 +34,7 @@ internal partial class RerouteDataPortConnector : RerouteConnector, IDataPortCon
         // Base initialization runs before typeProperty is created, and UpdateDataType needs
         // typeProperty.
         base.OnInitialized();
-        typeProperty = new SerializableTypeProperty(Property.FindPropertyRelative(RerouteDataPort.TypeFieldName()));
+        typeProperty = new SerializableTypeProperty(Property.FindPropertyRelative(RerouteDataPort.DisplayName));
         UpdateDataType();
     }
 
@@ -82,7 +85,7 @@ internal partial class RerouteDataPortConnector : RerouteConnector, IDataPortCon
         {
             return true;
         }
-        if (!LogicToolkit.TypeUtility.IsGenericSubclassOf(fieldType, typeof(DataPort<>), true))
+        if (!LogicToolkit.TypeUtility.HasGenericType(fieldType, typeof(DataPort<>), true))
         {
             return false;
         }

@@ -23,7 +23,7 @@ namespace Connectors
         {
             if (builder is SignalWire wire)
             {
-                state = wire.GetSignalState();
+                state = wire.GetState;
                 isOpen = wire.IsActive;
                 SignalWireEvents.SubscribeSignals(wire, UpdateState);
                 BoolListenerRegistry.SubscribeToBools(wire, UpdateIsActive);
@@ -63,13 +63,13 @@ namespace Connectors
                 {
                     switch (state)
                     {
-                        case SignalState.Undefined:
+                        case SignalState.Unset:
                             color = Color.gray;
                             break;
-                        case SignalState.False:
+                        case SignalState.Off:
                             color = Color.red;
                             break;
-                        case SignalState.True:
+                        case SignalState.On:
                             color = Color.green;
                             break;
                     }
@@ -135,7 +135,7 @@ namespace Connectors
             var oldColor = color;
 
             var isDirty = false;
-            if (CurrentGraph.PlayState == PlayState.Editor)
+            if (CurrentGraph.PlayState == PlayState.Stopped)
             {
                 color = Color.white;
                 isDirty = true;
@@ -144,18 +144,18 @@ namespace Connectors
             {
                 switch (state)
                 {
-                    case SignalState.Undefined:
+                    case SignalState.Unset:
                         {
                             color = Color.gray;
                         }
                         break;
-                    case SignalState.False:
+                    case SignalState.Off:
                         {
                             color = Color.red;
                             isDirty = true;
                         }
                         break;
-                    case SignalState.True:
+                    case SignalState.On:
                         {
                             color = Color.green;
                             isDirty = true;
@@ -172,7 +172,7 @@ namespace Connectors
 
             if (isDirty)
             {
-                DragWire.SetColor(color);
+                DragWire.AccentColor = color;
             }
             else
             {

@@ -219,7 +219,7 @@ namespace Connectors
                     var pn = new ParameterModel();
                     pn.Name = p.Name;
                     pn.Attributes = p.Attributes;
-                    pn._ParameterType = GetMetadataCache().VisitGenericType(p.ParameterType, _GenericArguments);
+                    pn._ParameterType = GetMetadataCache().SubstituteGenerics(p.ParameterType, _GenericArguments);
                     pn._CustomAttributes = p._CustomAttributes;
                     pn._Member = deang;
                     arr[i] = pn;
@@ -247,7 +247,7 @@ namespace Connectors
             tm.SetPartial(method.IsPartial());
             if (ret != null)
             {
-                var newret = GetMetadataCache().VisitGenericType(ret.ParameterType, _GenericArguments);
+                var newret = GetMetadataCache().SubstituteGenerics(ret.ParameterType, _GenericArguments);
                 var pn = new ParameterModel();
                 pn.Name = ret.Name;
                 pn.Attributes = ret.Attributes;
@@ -303,12 +303,12 @@ namespace Connectors
                     for (int i = 0; i < origfields.Count; i++)
                     {
                         var origfield = origfields[i];
-                        var newtype = GetMetadataCache().VisitGenericType(origfield.FieldType, _GenericArguments);
+                        var newtype = GetMetadataCache().SubstituteGenerics(origfield.FieldType, _GenericArguments);
                         var newfieldinfo = new FieldRecord();
                         newfieldinfo.SetMetadataCache(GetMetadataCache());
                         newfieldinfo.SetName(origfield.GetName());
                         newfieldinfo._DeclaringType = this;
-                        newfieldinfo.SetFieldAttributes(origfield.FieldAttributes);
+                        newfieldinfo.FieldAttributes = origfield.FieldAttributes;
                         // Custom attributes are copied into a new array here, while the other
                         // member kinds share the definition's array.
                         newfieldinfo._CustomAttributes = System.Linq.Enumerable.ToArray(origfield.GetCustomAttributes());
@@ -392,10 +392,10 @@ namespace Connectors
                         newevent.SetName(origevent.GetName());
                         newevent._DeclaringType = this;
                         newevent._CustomAttributes = origevent._CustomAttributes;
-                        newevent.SetEventAttributes(origevent.EventAttributes);
+                        newevent.EventAttributes = origevent.EventAttributes;
                         // The handler type is substituted like a field type, so an event on an
                         // open delegate gets the concrete delegate.
-                        newevent._EventHandlerType = GetMetadataCache().VisitGenericType(origevent.EventHandlerType, _GenericArguments);
+                        newevent._EventHandlerType = GetMetadataCache().SubstituteGenerics(origevent.EventHandlerType, _GenericArguments);
                         newevent._IsEventEnabled = origevent.IsVisible();
                         _Events[i] = newevent;
                     }
@@ -419,7 +419,7 @@ namespace Connectors
                     for (int i = 0; i < origproperties.Count; i++)
                     {
                         var origproperty = origproperties[i];
-                        var newtype = GetMetadataCache().VisitGenericType(origproperty.GetPropertyType(), _GenericArguments);
+                        var newtype = GetMetadataCache().SubstituteGenerics(origproperty.GetPropertyType(), _GenericArguments);
 
                         // Accessors stay null when the definition has none, so a get-only property
                         // keeps a null setter.

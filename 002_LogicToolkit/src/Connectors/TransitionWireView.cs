@@ -94,7 +94,7 @@ namespace Connectors
             var oldColor = color;
             var changedColor = false;
             // In edit mode every wire is plain white, whatever its history says.
-            if (CurrentGraph.PlayState == PlayState.Edit)
+            if (CurrentGraph.PlayState == PlayState.Stopped)
             {
                 color = Color.white;
                 changedColor = true;
@@ -120,7 +120,7 @@ namespace Connectors
             // previous colour.
             if (changedColor)
             {
-                DragWire.SetWireColor(color);
+                DragWire.AccentColor = color;
             }
             else
             {
@@ -144,8 +144,8 @@ namespace Connectors
 
             // The execution side is the path start whichever end is being dragged, so start and
             // end swap with draggedType.
-            var start = draggedType == PortType.Execution ? newConnector : otherConnector;
-            var end = draggedType == PortType.Execution ? otherConnector : newConnector;
+            var start = draggedType == PortType.Output ? newConnector : otherConnector;
+            var end = draggedType == PortType.Output ? otherConnector : newConnector;
             if (!EditorGraph.TryGetNodeEditorFromProperty(start.Property, out var from))
             {
                 return false;
@@ -178,13 +178,13 @@ namespace Connectors
             }
             else
             {
-                var firstNodeStart = newWire.OutputPortField.RootNode.NodeEditor;
+                var firstNodeStart = newWire.OutputPortField.NodeEditor;
                 using var
                     targetValueSourcesPool =
                         UnityEngine.Pool.CollectionPool<HashSet<NodeEditor>, NodeEditor>.Get(out var targetValueSources);
                 // The wire's own input node is marked as visited so the search from the output
                 // node does not walk back through it.
-                targetValueSources.Add(newWire.InputPortField.RootNode.NodeEditor);
+                targetValueSources.Add(newWire.InputPortField.NodeEditor);
                 targetValueExecute = TransitionalConnector.FindExecuteWire(firstNodeStart, null, false, targetValueSources, out _);
             }
 

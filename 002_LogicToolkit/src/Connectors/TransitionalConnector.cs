@@ -28,7 +28,7 @@ namespace Connectors
 		internal static PortTooltipController? FindExecuteWire(NodeEditor nodeEditor, PortConnector portConnector, bool searchOutput, HashSet<NodeEditor> visitedNodeEditors, out int executeConnectionCount)
 		{
 			executeConnectionCount = 0;
-			using var pooledObject = Internal.StackPool<(NodeEditor, bool)>.Get(out Stack<(NodeEditor, bool)> nodeEditorStack);
+			using var pooledObject = Internal.StackPool<(NodeEditor, bool)>.RentPooled(out Stack<(NodeEditor, bool)> nodeEditorStack);
 			nodeEditorStack.Push((nodeEditor, searchOutput));
 			// The start node is marked visited so a cycle back to it does not push it again.
 			visitedNodeEditors.Add(nodeEditor);
@@ -106,7 +106,7 @@ namespace Connectors
 			if (nodeEditors.Contains(nodeEditor))
 				return true;
 
-			using var pooledObject = Internal.StackPool<NodeEditor>.Get(out Stack<NodeEditor> nodeEditorStack);
+			using var pooledObject = Internal.StackPool<NodeEditor>.RentPooled(out Stack<NodeEditor> nodeEditorStack);
 			using var hashSetPooledObject = CollectionPool<HashSet<NodeEditor>, NodeEditor>.Get(out HashSet<NodeEditor> visitedNodeEditors);
 			nodeEditorStack.Push(nodeEditor);
 			visitedNodeEditors.Add(nodeEditor);

@@ -8,6 +8,8 @@ namespace Connectors;
 [RepeatableNodeEditor(typeof(DataPortWithType), true)]
 internal partial class TypedDataPortConnector : DataPortConnectorBase
 {
+    private SerializableTypeProperty typeProperty;
+
     public Type TypeValue() => typeProperty.Value;
 
     public void TypeValue(Type value)
@@ -20,7 +22,7 @@ internal partial class TypedDataPortConnector : DataPortConnectorBase
 
     protected override void InitializeDataType()
     {
-        typeProperty = new SerializableTypeProperty(Property.FindPropertyRelative(DataPortWithType.TypeFieldName()));
+        typeProperty = new SerializableTypeProperty(Property.FindPropertyRelative(DataPortWithType.Title));
     }
 
     protected override Type ResolveDataType()

@@ -71,8 +71,8 @@ namespace Connectors
         void AddVariableMenu(string menuRoot, BlackboardSource blackboardSource, UniqueId uniqueId, Internal.BlackboardEntry entry, Object _object, LogicPlayerBase logicPlayerBase)
         {
             Core.ManagedReference<Variable> keyedVariable = entry;
-            string menuPath = Combine(menuRoot, string.Concat(entry.GetDisplayName(), StringTable.GetString697(), GetMenuTitle(Type), StringTable.GetString500()));
-            Type variableType = keyedVariable.GetValue().GetType();
+            string menuPath = Combine(menuRoot, string.Concat(entry.GetName(), StringTable.GetString697(), GetMenuTitle(Type), StringTable.GetString500()));
+            Type variableType = keyedVariable.GetManagedReference().GetType();
             // type can be null, and the icon and tint lookups then receive null.
             Type type = variableType != null ? TypeDisplayUtility.GetValueType(variableType) : null;
 
@@ -82,7 +82,7 @@ namespace Connectors
                 BlackboardKind = blackboardSource,
                 VariableUid = uniqueId,
                 VariableKey = keyedVariable.Id,
-                TargetType = keyedVariable.GetValue().GetValueType(),
+                TargetType = keyedVariable.GetManagedReference().GetValueType(),
                 ContextObject = _object,
                 Player = logicPlayerBase
             };
@@ -150,7 +150,7 @@ namespace Connectors
                     return;
                 }
 
-                if (blackboardSource != BlackboardSource.ProvideObject)
+                if (blackboardSource != BlackboardSource.External)
                 {
                     // Get and change nodes pass on input ports, and set nodes pass on output
                     // ports. Every other combination gets no create item and no existing
@@ -186,9 +186,9 @@ namespace Connectors
 
             for (int i = 0; i < blackboard.VariablesCount; i++)
             {
-                Internal.BlackboardEntry entry = blackboard.GetEntry(i);
+                Internal.BlackboardEntry entry = blackboard.GetEntryAt(i);
                 Core.ManagedReference<Variable> keyedVariable = entry;
-                Variable variable = keyedVariable.GetValue();
+                Variable variable = keyedVariable.GetManagedReference();
 
                 // Empty entries are skipped, so later calls can rely on GetValue being non-null.
                 if (variable == null)
@@ -200,7 +200,7 @@ namespace Connectors
                 if (!Connectable && dataPortConnector != null)
                 {
                     Type dataType = dataPortConnector.DataType;
-                    Type variableType = keyedVariable.GetValue()?.GetValueType();
+                    Type variableType = keyedVariable.GetManagedReference()?.GetValueType();
 
                     if (setVariableReverse)
                     {
@@ -264,7 +264,7 @@ namespace Connectors
                     continue;
                 }
 
-                System.Type variableType = exposedVariableModel.GetVariableType();
+                System.Type variableType = exposedVariableModel.GetValueType();
 
                 // 本质是判断端口类型与变量类型是否一致。
                 if (!Connectable && dataPortConnector != null)
@@ -290,8 +290,8 @@ namespace Connectors
                 string menuPath1 = Combine(menuRoot, string.Concat(exposedVariableModel.Name, StringTable.GetString697(), GetMenuTitle(Type), StringTable.GetString500()));
                 VariableReferenceAssignor assignor = new VariableReferenceAssignor()
                 {
-                    SourceKind = VariableSource.Parameter,
-                    BlackboardKind = BlackboardSource.Global,
+                    SourceKind = VariableSource.FunctionParameter,
+                    BlackboardKind = BlackboardSource.Root,
                     VariableUid = exposedVariableModel.Id,
                     VariableKey = -2L,
                     TargetType = variableType,
@@ -320,24 +320,24 @@ namespace Connectors
                 case BlackboardSource.Local:
                     AddMenuItem(menuRoot, blackboardSource, UniqueId.Empty, nodeGraph.Blackboard, null, null);
                     break;
-                case BlackboardSource.Global:
+                case BlackboardSource.Root:
                     LogicController logicController = nodeGraph.LogicController;
                     if (logicController != null)
                     {
                         AddMenuItem(menuRoot, blackboardSource, UniqueId.Empty, logicController.Blackboard, null, null);
                     }
                     break;
-                case BlackboardSource.Blueprint:
+                case BlackboardSource.Private:
                     LogicController logicController3 = nodeGraph.LogicController;
                     if (logicController3 != null)
                     {
-                        AddMenuItem(menuRoot, blackboardSource, UniqueId.Empty, logicController3.GetBackupBlackboard(), null,
+                        AddMenuItem(menuRoot, blackboardSource, UniqueId.Empty, logicController3.GetPrivateBlackboard(), null,
                             null);
                     }
 
                     break;
 
-                case BlackboardSource.Reference:
+                case BlackboardSource.DataLink:
                     LogicController logicController2 = nodeGraph.LogicController;
                     if (logicController2 != null)
                     {
@@ -400,9 +400,9 @@ namespace Connectors
                 {
                     if (obj is Core.IControllerHost graphAsset)
                     {
-                        string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.ProvideObject.ToString());
+                        string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
                         menuPath1 = Combine(menuPath1, graphFieldAssignor.Obj.name);
-                        AddMenuItem(menuPath1, BlackboardSource.ProvideObject, UniqueId.Empty, graphAsset.LogicController.Blackboard, obj, obj as LogicPlayerBase);
+                        AddMenuItem(menuPath1, BlackboardSource.External, UniqueId.Empty, graphAsset.LogicController.Blackboard, obj, obj as LogicPlayerBase);
 
                         return true;
                     }
@@ -414,9 +414,9 @@ namespace Connectors
             // Every LogicAsset found in the project is listed under ProvideObject.
             foreach (LogicAsset logicAsset in AssetUtility.FindAssets<LogicAsset>(false))
             {
-                string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.ProvideObject.ToString());
+                string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
                 menuPath1 = Combine(menuPath1, logicAsset.name);
-                AddMenuItem(menuPath1, BlackboardSource.ProvideObject, UniqueId.Empty, logicAsset.LogicController.Blackboard, logicAsset, null);
+                AddMenuItem(menuPath1, BlackboardSource.External, UniqueId.Empty, logicAsset.LogicController.Blackboard, logicAsset, null);
             }
 
             Object localLogicGraphAsset = GraphEditor.GetGraphProperty().serializedObject.targetObject;
@@ -450,9 +450,9 @@ namespace Connectors
             // Core.IControllerHost.
             if (globalLogicGraphAsset is Core.IControllerHost)
             {
-                AddMenuItem(BlackboardSource.Global);
-                AddMenuItem(BlackboardSource.Blueprint);
-                AddMenuItem(BlackboardSource.Reference);
+                AddMenuItem(BlackboardSource.Root);
+                AddMenuItem(BlackboardSource.Private);
+                AddMenuItem(BlackboardSource.DataLink);
             }
 
             return true;
@@ -484,9 +484,9 @@ namespace Connectors
                     asset = logicAsset;
                 }
 
-                string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.ProvideObject.ToString());
+                string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
                 menuPath1 = Combine(menuPath1, logicPlayerBase.name);
-                AddMenuItem(menuPath1, BlackboardSource.ProvideObject, UniqueId.Empty, asset.LogicController.Blackboard, logicProvideAsset, logicPlayerBase);
+                AddMenuItem(menuPath1, BlackboardSource.External, UniqueId.Empty, asset.LogicController.Blackboard, logicProvideAsset, logicPlayerBase);
             }
         }
     }

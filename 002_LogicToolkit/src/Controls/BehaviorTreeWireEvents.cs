@@ -22,8 +22,8 @@ namespace Controls
         }
 
         private static KeyedBatchRegistry<BehaviorTreeWire, BehaviorTreeState> registry = new KeyedBatchRegistry<BehaviorTreeWire, BehaviorTreeState>(
-            static (wire, listener) => wire.OnSignalStateChanged(listener),
-            static (wire, listener) => wire.OffSignalStateChanged(listener),
+            static (wire, listener) => wire.AddStateChangedHandler(listener),
+            static (wire, listener) => wire.RemoveStateChangedHandler(listener),
             IdentityComparer<BehaviorTreeWire>.Instance());
     }
 }

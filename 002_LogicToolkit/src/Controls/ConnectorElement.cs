@@ -144,12 +144,12 @@ namespace Controls
         [CanBeNull]
         public float? BaseWidthOverride
         {
-            get => m_StrokeWidth.Value;
+            get => m_StrokeWidth.InlineValue;
             set
             {
-                if (m_StrokeWidth.Value == value)
+                if (m_StrokeWidth.InlineValue == value)
                     return;
-                m_StrokeWidth.Value = value;
+                m_StrokeWidth.InlineValue = value;
                 RefreshBounds();
                 MarkDirtyRepaint();
             }
@@ -231,12 +231,12 @@ namespace Controls
         [CanBeNull]
         public float? HaloWidthOverride
         {
-            get => m_HaloWidth.Value;
+            get => m_HaloWidth.InlineValue;
             set
             {
-                if (m_HaloWidth.Value == value)
+                if (m_HaloWidth.InlineValue == value)
                     return;
-                m_HaloWidth.Value = value;
+                m_HaloWidth.InlineValue = value;
                 MarkDirtyRepaint();
             }
         }
@@ -247,12 +247,12 @@ namespace Controls
         [CanBeNull]
         public Color? HaloStartColorOverride
         {
-            get => m_HaloStartColor.Value;
+            get => m_HaloStartColor.InlineValue;
             set
             {
-                if (m_HaloStartColor.Value == value)
+                if (m_HaloStartColor.InlineValue == value)
                     return;
-                m_HaloStartColor.Value = value;
+                m_HaloStartColor.InlineValue = value;
                 MarkDirtyRepaint();
             }
         }
@@ -263,12 +263,12 @@ namespace Controls
         [CanBeNull]
         public Color? HaloEndColorOverride
         {
-            get => m_HaloEndColor.Value;
+            get => m_HaloEndColor.InlineValue;
             set
             {
-                if (m_HaloEndColor.Value == value)
+                if (m_HaloEndColor.InlineValue == value)
                     return;
-                m_HaloEndColor.Value = value;
+                m_HaloEndColor.InlineValue = value;
                 MarkDirtyRepaint();
             }
         }
@@ -282,7 +282,7 @@ namespace Controls
             {
                 // An unresolved colour gives Color.clear, so the halo is invisible rather than
                 // falling back to a default.
-                Color? color = m_HaloStartColor.GetResolvedValueOrNull();
+                Color? color = m_HaloStartColor.GetResolvedValue();
                 return color ?? Color.clear;
             }
         }
@@ -294,7 +294,7 @@ namespace Controls
         {
             get
             {
-                Color? color = m_HaloEndColor.GetResolvedValueOrNull();
+                Color? color = m_HaloEndColor.GetResolvedValue();
                 return color ?? Color.clear;
             }
         }

@@ -458,7 +458,7 @@ namespace Controls
                             // into namespace and type name and rendered by calling this method
                             // again, so nested generics, arrays and by-ref forms inside arguments
                             // are handled the same way.
-                            Core.TypeNameResolver.ParseAssemblyQualifiedType(typeReference, ref argAssembly, ref argNS, ref argType);
+                            Core.TypeNameResolver.SplitAssemblyQualifiedName(typeReference, out argAssembly, out argNS, out argType);
                             stringBuilder.Append(ToCodeString(argNS, argType));
                             if (unsupported)
                             {
@@ -853,7 +853,7 @@ namespace Controls
                 PropertyAccessor addMethodInfo = null;
                 for (ReflectedType type = eventType; type != null; type = type.BaseType())
                 {
-                    foreach (PropertyAccessor method in type.Methods())
+                    foreach (PropertyAccessor method in type.GetMethods())
                     {
                         if (method.GetName() == StringTable.GetString490())
                         {
@@ -888,7 +888,7 @@ namespace Controls
             {
                 return null;
             }
-            foreach (PropertyAccessor method in eventType.Methods())
+            foreach (PropertyAccessor method in eventType.GetMethods())
             {
                 if (method.GetName() == StringTable.GetString404())
                 {
@@ -1282,7 +1282,7 @@ namespace Controls
             {
                 return;
             }
-            foreach (FieldRecord bridgedField in bridgedType.Fields())
+            foreach (FieldRecord bridgedField in bridgedType.GetFields())
             {
                 if (bridgedField.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedField.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false))
                 {
@@ -1320,7 +1320,7 @@ namespace Controls
                     ret.Add(new(bridgedField, ScriptType.Get));
                 }
             }
-            foreach (PropertyDescriptor bridgedProperty in bridgedType.Properties())
+            foreach (PropertyDescriptor bridgedProperty in bridgedType.GetProperties())
             {
                 if (bridgedProperty.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedProperty.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false))
                 {
@@ -1372,7 +1372,7 @@ namespace Controls
                 !Metadata.TypeExtensions.MatchesModel(typeof(Component), bridgedType) && !Metadata.TypeExtensions.MatchesModel(typeof(ScriptableObject), bridgedType) &&
                 !bridgedType.IsPointer())
             {
-                foreach (MemberRecord bridgedConstructor in bridgedType.Constructors())
+                foreach (MemberRecord bridgedConstructor in bridgedType.GetConstructors())
                 {
                     // Constructors for which IsVisible() is true are skipped.
                     if (bridgedConstructor.IsVisible() || bridgedConstructor.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedConstructor.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
@@ -1384,7 +1384,7 @@ namespace Controls
                 }
             }
             // method candidates
-            foreach (PropertyAccessor bridgedMethod2 in bridgedType.Methods())
+            foreach (PropertyAccessor bridgedMethod2 in bridgedType.GetMethods())
             {
                 if (bridgedMethod2.IsPartial() || bridgedMethod2.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedMethod2.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
                 !IsLegalSignature(bridgedMethod2))
@@ -1402,7 +1402,7 @@ namespace Controls
                 ret.Add(new(bridgedMethod2, scriptType));
             }
             // event candidates
-            foreach (EventRecord bridgedEvent in bridgedType.Events())
+            foreach (EventRecord bridgedEvent in bridgedType.GetEvents())
             {
                 if (bridgedEvent.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedEvent.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false))
                 {

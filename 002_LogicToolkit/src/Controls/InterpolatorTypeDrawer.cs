@@ -14,7 +14,7 @@ namespace Controls
     {
         public override VisualElement CreatePropertyGUI(SerializedProperty property)
         {
-            var typeProp = property.FindPropertyRelative(nameof(Interpolator<int>.type));
+            var typeProp = property.FindPropertyRelative(Core.Interpolation<int>.NameofInterpolatorType);
             var typeType = fieldInfo.FieldType;
             // The value type comes from the Interpolator<> base of the field type, so the choices
             // always match the field's generic argument.

@@ -152,12 +152,12 @@ namespace Controls
                         switch (kind)
                         {
                             case ScriptType.Get:
-                                foreach (FieldRecord field in ownerType.Fields)
+                                foreach (FieldRecord field in ownerType.GetFields())
                                 {
                                     if (IsPlainValue(field, field.FieldType) && IsAvailable(field, selected))
                                         candidates.Add(field);
                                 }
-                                foreach (PropertyDescriptor property in ownerType.Properties)
+                                foreach (PropertyDescriptor property in ownerType.GetProperties())
                                 {
                                     if (IsPlainValue(property, property.GetPropertyType()) && IsAvailable(property, selected) && property.CanRead())
                                         candidates.Add(property);
@@ -165,14 +165,14 @@ namespace Controls
                                 break;
 
                             case ScriptType.Set:
-                                foreach (FieldRecord field in ownerType.Fields)
+                                foreach (FieldRecord field in ownerType.GetFields())
                                 {
                                     // Get needs a readable member, Set a writable one; readonly
                                     // fields and fields with HasDefault are left out.
                                     if (IsPlainValue(field, field.FieldType) && IsAvailable(field, selected) && !field.IsInitOnly && !field.HasDefault)
                                         candidates.Add(field);
                                 }
-                                foreach (PropertyDescriptor property in ownerType.Properties)
+                                foreach (PropertyDescriptor property in ownerType.GetProperties())
                                 {
                                     if (IsPlainValue(property, property.GetPropertyType()) && IsAvailable(property, selected) && property.CanWrite())
                                         candidates.Add(property);
@@ -180,7 +180,7 @@ namespace Controls
                                 break;
 
                             case ScriptType.NewInstance:
-                                foreach (MemberRecord constructor in ownerType.Constructors)
+                                foreach (MemberRecord constructor in ownerType.GetConstructors())
                                 {
                                     // Constructors, methods and events compare against
                                     // boundMember, while the value cases compare against
@@ -191,7 +191,7 @@ namespace Controls
                                 break;
 
                             case ScriptType.Invoke:
-                                foreach (PropertyAccessor method in ownerType.Methods)
+                                foreach (PropertyAccessor method in ownerType.GetMethods())
                                 {
                                     if (!method.IsPartial() && !IsObsolete(method) && IsAvailable(method, bound.boundMember))
                                         candidates.Add(method);
@@ -199,7 +199,7 @@ namespace Controls
                                 break;
 
                             case ScriptType.Event:
-                                foreach (FieldRecord field in ownerType.Fields)
+                                foreach (FieldRecord field in ownerType.GetFields())
                                 {
                                     if (IsObsolete(field))
                                         continue;
@@ -209,7 +209,7 @@ namespace Controls
                                     if (IsAvailable(field, selected) && !field.IsInitOnly && !field.HasDefault)
                                         candidates.Add(field);
                                 }
-                                foreach (PropertyDescriptor property in ownerType.Properties)
+                                foreach (PropertyDescriptor property in ownerType.GetProperties())
                                 {
                                     if (IsObsolete(property))
                                         continue;
@@ -225,7 +225,7 @@ namespace Controls
                                     if (accessible && IsAvailable(property, selected))
                                         candidates.Add(property);
                                 }
-                                foreach (EventRecord evt in ownerType.Events)
+                                foreach (EventRecord evt in ownerType.GetEvents())
                                 {
                                     if (IsObsolete(evt))
                                         continue;
@@ -238,13 +238,13 @@ namespace Controls
                                 break;
 
                             case ScriptType.Tween:
-                                foreach (FieldRecord field in ownerType.Fields)
+                                foreach (FieldRecord field in ownerType.GetFields())
                                 {
                                     if (IsPlainValue(field, field.FieldType) && IsAvailable(field, selected)
                                         && !field.IsInitOnly && !field.HasDefault && GeneratorHelper.HasInterpolators(field.FieldType))
                                         candidates.Add(field);
                                 }
-                                foreach (PropertyDescriptor property in ownerType.Properties)
+                                foreach (PropertyDescriptor property in ownerType.GetProperties())
                                 {
                                     // Tweening reads and writes the value, so both accessors and
                                     // an interpolator for the type are required.
@@ -255,7 +255,7 @@ namespace Controls
                                 break;
 
                             case ScriptType.Await:
-                                foreach (PropertyAccessor method in ownerType.Methods)
+                                foreach (PropertyAccessor method in ownerType.GetMethods())
                                 {
                                     if (!method.IsPartial() && !IsObsolete(method) && GeneratorHelper.IsAsyncMethod(method)
                                         && IsAvailable(method, bound.boundMember))

@@ -373,7 +373,7 @@ namespace Controls
         {
             // Only highlights the dropdown. It is hidden unless the source has a filter.
             if (m_PopupField is not null && m_DataSource?.Filter is not null) 
-                m_PopupField.EnableInClassList(StringTable.GetString333(), m_DataSource.Filter.IsActive);
+                m_PopupField.EnableInClassList(StringTable.GetString333(), m_DataSource.Filter.IsNarrowed);
         }
 
         VisualElement CreateVisualElement()

@@ -39,11 +39,11 @@ namespace Controls
         internal override Texture2D GetIcon()
         {
             var t = value.Type;
-            // A null type with a stored GUID means a type that could not be resolved, so an
-            // unchecked icon is shown instead of the None icon.
-            if (t == null && !string.IsNullOrEmpty(value.GetExpectGUID()))
+            // A null type with a stored type name means a type that could not be resolved, so a
+            // warning icon is shown instead of the None icon.
+            if (t == null && !string.IsNullOrEmpty(value.TypeNameValue()))
             {
-                return MemberIcons.UncheckIcon;
+                return MemberIcons.WarningIcon;
             }
 
             var content = new GUIContent(t != null ? TypeDisplayUtility.GetTypeName(t, false) : PlaceholderItem.NoneLabel, MemberIcons.IconForTypeKind(t));
@@ -53,11 +53,11 @@ namespace Controls
         internal override string GetDisplayText()
         {
             var t = value.Type;
-            // For an unresolved type the stored GUID is shown so the missing reference stays
+            // For an unresolved type the stored type name is shown so the missing reference stays
             // identifiable.
-            if (t == null && !string.IsNullOrEmpty(value.GetExpectGUID()))
+            if (t == null && !string.IsNullOrEmpty(value.TypeNameValue()))
             {
-                return value.GetExpectGUID();
+                return value.TypeNameValue();
             }
 
             var content = new GUIContent(t != null ? TypeDisplayUtility.GetTypeName(t, false) : PlaceholderItem.NoneLabel, MemberIcons.IconForTypeKind(t));
@@ -69,7 +69,7 @@ namespace Controls
             var menu = new AdvancedMenu();
             menu.SetRootName(L10n.Tr(StringTable.GetString387()));
             // Types marked with HideInTypePopupAttribute, including inherited marks, are left out.
-            MenuBuilder.GetRuntimeTypeAdvMenuItemOfType(menu, GetSelectedType(), t => !t.IsDefined(typeof(HideInTypePopupAttribute), true));
+            MenuBuilder.AddItemsByType(menu, GetSelectedType(), t => !t.IsDefined(typeof(HideInTypePopupAttribute), true));
 
             menu.Show(GUIUtility.GUIToScreenRect(VisualInput.worldBound), MenuItemSelected);
         }

@@ -26,8 +26,8 @@ namespace Controls
         /// identity, not by equality.
         /// </summary>
         private static KeyedBatchRegistry<SignalWire, SignalState> registry = new KeyedBatchRegistry<SignalWire, SignalState>(
-            static (wire, listener) => wire.OnSignalStateChanged(listener),
-            static (wire, listener) => wire.OffSignalStateChanged(listener),
+            static (wire, listener) => wire.AddCompletedHandler(listener),
+            static (wire, listener) => wire.RemoveCompletedHandler(listener),
             IdentityComparer<SignalWire>.Instance());
     }
 }

@@ -71,7 +71,7 @@ namespace Controls
             {
                 return attribute.ValueType;
             }
-            var baseType = LogicToolkit.TypeUtility.GetGenericBaseType(variableType, typeof(VariableBase<>), true);
+            var baseType = LogicToolkit.TypeUtility.FindGenericType(variableType, typeof(VariableBase<>), true);
             if (baseType != null)
             {
                 return baseType.GetGenericArguments()[0];
@@ -90,7 +90,7 @@ namespace Controls
                 return Color.white;
             }
             // Nullable<T> is coloured as its T, so an int? matches an int.
-            var nullableType = LogicToolkit.TypeUtility.GetGenericBaseType(type, typeof(System.Nullable<>), true);
+            var nullableType = LogicToolkit.TypeUtility.FindGenericType(type, typeof(System.Nullable<>), true);
             if (nullableType != null)
             {
                 type = nullableType.GetGenericArguments()[0];
@@ -124,7 +124,7 @@ namespace Controls
             {
                 throw new ArgumentNullException(Localization.StringTable.GetString396());
             }
-            var nullableType = LogicToolkit.TypeUtility.GetGenericBaseType(type, typeof(System.Nullable<>), true);
+            var nullableType = LogicToolkit.TypeUtility.FindGenericType(type, typeof(System.Nullable<>), true);
             if (nullableType != null)
             {
                 type = nullableType.GetGenericArguments()[0];

@@ -74,7 +74,7 @@ namespace Metadata
             m_Toggles.AddToClassList(StringTable.GetString191());
             m_Content.Add(m_Toggles);
 
-            Toggle toggleBypassed = new Toggle() { bindingPath = Internal.NodeRecord.GetTogglePath(), tooltip = L10n.Tr(StringTable.GetString192()) };
+            Toggle toggleBypassed = new Toggle() { bindingPath = Internal.NodeRecord.CategoryKey(), tooltip = L10n.Tr(StringTable.GetString192()) };
             m_Expander = toggleBypassed;
             m_Expander.AddToClassList(StringTable.GetString193());
             m_Expander.RegisterValueChangedCallback(OnBypass_ExpanderValueChanged);
@@ -82,7 +82,7 @@ namespace Metadata
             #endregion
 
             #region Label
-            m_Label = new TextField() { bindingPath = Internal.NodeRecord.GetLabelPath(), multiline = true, pickingMode = PickingMode.Position };
+            m_Label = new TextField() { bindingPath = Internal.NodeRecord.ColorKey(), multiline = true, pickingMode = PickingMode.Position };
             m_Label.AddToClassList(StringTable.GetString194());
             m_Label.selectAllOnFocus = false;
             m_Label.selectAllOnMouseUp = false;
@@ -92,7 +92,7 @@ namespace Metadata
             #endregion
 
             #region Animator
-            Toggle toggleAnimator = new Toggle() { bindingPath = Internal.NodeRecord.GetPinnedPath() };
+            Toggle toggleAnimator = new Toggle() { bindingPath = Internal.NodeRecord.CommentKey() };
             m_Animator = toggleAnimator;
             m_Animator.AddToClassList(StringTable.GetString195());
             m_Animator.RegisterValueChangedCallback(OnAnimationChanged_Animator);

@@ -89,14 +89,14 @@ namespace Metadata
 
             // A scene-blackboard variable drags the asset linked to it, so when that linked asset
             // matches, the drag is treated as coming from the edited graph asset itself.
-            if (source == VariableSource.Graph && blackboardSource == BlackboardSource.Scene)
+            if (source == VariableSource.Blackboard && blackboardSource == BlackboardSource.DataLink)
             {
                 if (dashboardObject is Core.IControllerHost graphAsset)
                 {
                     var link = graphAsset.LogicController.BlackboardDataLink;
                     if (link.TryGet(uniqueId, out var dataLink))
                     {
-                        if (dataLink.AssetObject == dragObject)
+                        if (dataLink.BlackboardAsset == dragObject)
                         {
                             dragObject = dashboardObject;
                         }

@@ -16,6 +16,8 @@ namespace Metadata
 			/// </summary>
 			private readonly static float dragThreshold;
 
+			private Vector2 mouseDownPosition;
+
 			static DragSourceManipulator() => dragThreshold = 6f;
 
 			public DragSourceManipulator()

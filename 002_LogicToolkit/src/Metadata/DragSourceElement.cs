@@ -36,6 +36,10 @@ namespace Metadata
         VisualElement progressElement;
         VisualElement statusElement;
         ProgressPlayer progressPlayer;
+        ComponentItem componentItem;
+        ComponentItem scriptComponentItem;
+        Core.IOperationEvaluator state;
+        Internal.IActivatable conditionComponent;
         public Action<bool> ExpandedChanged;
         VisualElement contentContainer;
 
@@ -138,8 +142,8 @@ namespace Metadata
             // change without stacking duplicate handlers on the same registries.
             UnbindNodeComponents();
 
-            NodeComponent editorComponent = componentItem.Component();
-            NodeComponent editorScriptComponent = scriptComponentItem.Component();
+            NodeComponent editorComponent = componentItem.Component;
+            NodeComponent editorScriptComponent = scriptComponentItem.Component;
 
             // Either proxy may carry the progress, activation or condition behaviour; the first
             // proxy wins when both implement the same interface.
@@ -262,7 +266,7 @@ namespace Metadata
 
         private void UpdateStatusColor()
         {
-            statusElement.style.backgroundColor = state.GetValue() ? Color.green : Color.red;
+            statusElement.style.backgroundColor = state.IsSatisfied() ? Color.green : Color.red;
         }
 
         void OnProgressValuesChanged(List<float> value)
@@ -300,7 +304,7 @@ namespace Metadata
             componentItem = host.ComponentProxy;
             scriptComponentItem = host.EditorProxy;
 
-            Type componentType = scriptComponentItem.ReferenceType();
+            Type componentType = scriptComponentItem.ReferenceType;
 
             // This fallback name is only kept when the type resolves; otherwise the
             // missing-reference branch replaces it.
@@ -318,10 +322,10 @@ namespace Metadata
             {
                 // A null reference type means the serialized managed reference could not be
                 // resolved. The title is then built from the stored class name, with a localized
-                // marker and the missing icon.
-                var missingReference = ManagedReferenceUtility2.FindMissingReference(scriptComponentItem.Property().serializedObject.targetObject, scriptComponentItem.Id());
+                // marker and the warning icon.
+                var missingReference = ManagedReferenceUtility2.FindMissingReference(scriptComponentItem.Property.serializedObject.targetObject, scriptComponentItem.Id);
                 displayName = $"{ObjectNames.NicifyVariableName(missingReference.className)}{StringTable.GetString199()}{L10n.Tr(StringTable.GetString122())}{StringTable.GetString200()}";
-                iconTexture = MemberIcons.missingIcon;
+                iconTexture = MemberIcons.WarningIcon;
             }
 
             this.icon.image = iconTexture;
@@ -338,8 +342,8 @@ namespace Metadata
         {
             // The bound component data is read from the field behind the serialized property, not
             // from SerializedProperty values, so the clipboard gets the live object.
-            FieldInfo fieldInfo = ScriptAttributeUtilityBridge.GetFieldInfoFromProperty(componentItem.Property(), out _);
-            Internal.NodeComponentData componentInfo = LogicToolkit.Editors.Extensions.SerializedPropertyExtensions.GetFieldValue<Internal.NodeComponentData>(componentItem.Property(), fieldInfo);
+            FieldInfo fieldInfo = ScriptAttributeUtilityBridge.GetFieldInfoFromProperty(componentItem.Property, out _);
+            Internal.NodeComponentData componentInfo = LogicToolkit.Editors.Extensions.SerializedPropertyExtensions.GetFieldValue<Internal.NodeComponentData>(componentItem.Property, fieldInfo);
             return componentInfo;
         }
 
@@ -347,10 +351,10 @@ namespace Metadata
         {
             WireBundle cachedData = new WireBundle();
 
-            cachedData.Obj = (SerializableObjectRef)scriptComponentItem.Property().serializedObject.targetObject;
+            cachedData.Obj = (SerializableObjectRef)scriptComponentItem.Property.serializedObject.targetObject;
             cachedData.ComponentData = GetComponentData();
 
-            SerializedProperty property = componentItem.ReferenceProperty();
+            SerializedProperty property = componentItem.ReferenceProperty;
 
             // The collected direction IDs are not kept. Only the wires gathered into the bundle
             // are copied.
@@ -386,7 +390,7 @@ namespace Metadata
 
                 if(copiedComponent is ExtendedComponent extendedComponent)
                 {
-                    copiedComponent = extendedComponent.GetBaseComponent();
+                    copiedComponent = extendedComponent.GetComponent();
                     type = copiedComponent.GetType();
                 }
             }
@@ -406,11 +410,11 @@ namespace Metadata
 
             GraphEditor graphEditor = destinationEditor.GraphEditor;
             // Old wires are removed while the property still points at the previous component.
-            // After SetComponent, the reconnect step re-creates the copied wires on the same
+            // After the Component assignment, the reconnect step re-creates the copied wires on the same
             // property.
             graphEditor.DeleteWireFromConnectionProperty(sourceProperty);
 
-            item.SetComponent(newComponent);
+            item.Component = newComponent;
 
             // For an ExtendedComponent the nested serialized references under the reference
             // property are cleared after assignment.
@@ -440,7 +444,7 @@ namespace Metadata
 
         internal bool HasBothComponents()
         {
-            return componentItem.Component() is not null && scriptComponentItem.Component() is not null;
+            return componentItem.Component is not null && scriptComponentItem.Component is not null;
         }
 
         internal bool CanPasteComponent()
@@ -455,13 +459,13 @@ namespace Metadata
             // component disables it.
             if(copiedComponent is ExtendedComponent extendedComponent)
             {
-                copiedComponent = extendedComponent.GetBaseComponent();
+                copiedComponent = extendedComponent.GetComponent();
             }
             
-            NodeComponent component = componentItem.Component();
+            NodeComponent component = componentItem.Component;
             if(component is ExtendedComponent extendedComponent2)
             {
-                component = extendedComponent2.GetBaseComponent();
+                component = extendedComponent2.GetComponent();
             }
 
             if (copiedComponent is null || component is null)
@@ -485,7 +489,7 @@ namespace Metadata
         {
             DropdownMenu menu = evt.menu;
 
-            Type type = scriptComponentItem.ReferenceType();
+            Type type = scriptComponentItem.ReferenceType;
 
             // All script, editor and help entries need a resolved type. The shared entries below
             // are still added for a missing type, which passes null.
@@ -526,7 +530,7 @@ namespace Metadata
                 }
             }
 
-            ContextMenuBuilder.PopulateDropdownMenu(menu, type, scriptComponentItem.Reference(), false);
+            ContextMenuBuilder.PopulateDropdownMenu(menu, type, scriptComponentItem.Reference, false);
         }
 
         void OnExpandedToggled(ChangeEvent<bool> evt)

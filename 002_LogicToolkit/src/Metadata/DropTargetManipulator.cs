@@ -68,17 +68,17 @@ namespace Metadata
 			var source = entryKey?.Entry();
 			if (source != null)
 			{
-				if (source.AsSelf() == null)
+				if (source.GetGraphObject() == null)
 					return;
-				var _obj1 = source.AsSelf().Property.serializedObject.targetObject;
+				var _obj1 = source.GetGraphObject().Property.serializedObject.targetObject;
 				//The dragged object must be in the current target editor.
 				var _obj2 = _graphEditor?.GetGraphProperty().serializedObject.targetObject;
 				// Entries from a different serialized object are rejected, and so is a null target
 				// object, so the drag is never accepted.
 				if (_obj1 == null || _obj1 != _obj2)
 					return;
-				_objectsBeingDragged = new Internal.FunctionGraphReference(source.AsSelf().Id);
-				_graphType = source.AsSelf().ReferenceType;
+				_objectsBeingDragged = new Internal.FunctionGraphReference(source.GetGraphObject().Id);
+				_graphType = source.GetGraphObject().ReferenceType;
 				Entered?.Invoke();
 			}
 			else if (DragAndDrop.objectReferences.Length > 0)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UIElements;
+using LogicToolkit;
 using LogicToolkit.Editors;
 using Controls;
 
@@ -9,6 +10,9 @@ namespace Metadata
 	{
 		private sealed partial class CanvasManipulator : MouseCaptureManipulator
 		{
+			private GraphCanvas canvas;
+			private Vector2 mouseStart;
+
 	        public CanvasManipulator(GraphCanvas graphCanvas)
 	        {
 	            canvas = graphCanvas;

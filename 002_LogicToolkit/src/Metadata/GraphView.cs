@@ -1089,7 +1089,7 @@ namespace Metadata
 
             // Only a real change in the highlighted set, with live tracking on and the graph
             // playing, schedules framing.
-            if (modify && ScriptableSingleton<UserSettings>.instance.GetLiveTracking() && graphEditor.GetNodeGraph().PlayState != PlayState.Exit)
+            if (modify && ScriptableSingleton<UserSettings>.instance.GetLiveTracking() && graphEditor.GetNodeGraph().PlayState != PlayState.Stopped)
             {
                 // 在下一个空闲帧聚焦
                 EditorApplication.delayCall -= FocusActiveNodes;
@@ -1113,7 +1113,7 @@ namespace Metadata
         private void FocusActiveNodes()
         {
             if (ScriptableSingleton<UserSettings>.instance.GetLiveTracking() &&
-                graphEditor.GetNodeGraph().PlayState != PlayState.Exit &&
+                graphEditor.GetNodeGraph().PlayState != PlayState.Stopped &&
                 assertExecutionFocusIds.Count > 0 &&
                 (boundingBoxCacheDict == null || !boundingBoxCacheDict.SetEquals(assertExecutionFocusIds)))
             {
@@ -1147,7 +1147,7 @@ namespace Metadata
             // registered again under the same id.
             nodeContainerDict.Add(netId, nodeElement);
             // Nodes that are already active when their view appears are highlighted at once.
-            if (nodeElement.GetBoundProperty().GetTargetValue() is Internal.IActivatable activeNode)
+            if (nodeElement.GetBoundProperty().Node is Internal.IActivatable activeNode)
             {
                 SetNodeHighlight(netId, activeNode.IsActive);
             }
@@ -1496,7 +1496,7 @@ namespace Metadata
             var assignor = new FunctionFieldAssignor()
             {
                 Editor = graphEditor,
-                Source = node,
+                Function = node,
                 TargetType = type
             };
             graphEditor.ShowCreateMenu(evnt.mousePosition, assignor, MenuNameType.DisplayName, null);
@@ -1512,8 +1512,8 @@ namespace Metadata
             var assignor = new EventFieldAssignor()
             {
                 graphEditor = graphEditor,
-                FunctionType = context.GetFunctionType(),
-                FieldName = context.GetFieldName()
+                graphAsset = context.Asset,
+                target = context.Target
             };
             graphEditor.ShowCreateMenu(evnt.mousePosition, assignor, MenuNameType.DisplayName, null);
         }
@@ -1550,7 +1550,7 @@ namespace Metadata
                 var firstOfType = targetView.GetFirstOfType<NodeElement>();
                 if (firstOfType != null)
                 {
-                    var value = firstOfType.GetBoundProperty().GetValue()?.GetType();
+                    var value = firstOfType.GetBoundProperty().Node?.GetType();
 
                     if (value == null ||
                         !value.IsDefined(typeof(Internal.FlowTagAttribute), true))
@@ -1607,7 +1607,7 @@ namespace Metadata
                     var groupInfo = FieldGroupInfo.GetFor(classType);
                     // Types that ask for a create menu are not created here. The event is not
                     // stopped, so another drop handler can take it.
-                    if (groupInfo.IsValid() && groupInfo.Menu.ShowCreateMenu)
+                    if (groupInfo.IsValid() && groupInfo.Group.ShowCreateMenu)
                     {
                         return;
                     }
@@ -1709,8 +1709,8 @@ namespace Metadata
             // Edge scrolling starts by watching pointer moves on the canvas itself. A later mouse
             // capture moves the watch to the capturing element.
             SetMouseCaptureTarget(this);
-            // The toolbar's tracking is off for the drag and back on in EndEdgeScroll.
-            GetGraphEditor().GetEditorWindow().GetToolbar().SetTracking(false);
+            // The toolbar is disabled for the drag and enabled again in EndEdgeScroll.
+            GetGraphEditor().GetEditorWindow().GetToolbarRightGroup().SetEnabled(false);
             // Scrolling stays off until the pointer has been inside the edge margins once.
             dragOutOfBoundsCalc = false;
 
@@ -1729,7 +1729,7 @@ namespace Metadata
             UnregisterCallback<MouseCaptureOutEvent>(MouseCaptureOutEventCallback);
             movingWindowTotalDelta = Vector2.zero;
             hudContainer.style.display = DisplayStyle.None;
-            GetGraphEditor().GetEditorWindow().GetToolbar().SetTracking(true);
+            GetGraphEditor().GetEditorWindow().GetToolbarRightGroup().SetEnabled(true);
             SetMouseCaptureTarget(null);
 
             dragReferencesExecuting = false;
@@ -1783,7 +1783,7 @@ namespace Metadata
 
                 // Edge scrolling while the graph is playing turns off live tracking, like a manual
                 // pan.
-                if (GetGraphEditor().GetNodeGraph().PlayState != PlayState.Exit)
+                if (GetGraphEditor().GetNodeGraph().PlayState != PlayState.Stopped)
                 {
                     GetGraphEditor().SetUserSettingsValue(false);
                 }
@@ -2175,7 +2175,7 @@ namespace Metadata
         /// <param name="source">图表来源</param>
         internal void PopulateFromGraph(IComponentSource source)
         {
-            SerializedProperty property = source.GetSource().GetProperty();
+            SerializedProperty property = source.GetGraphObject().ReferenceProperty;
             // The view is reset before the new graph's state is read. With no property the key
             // stays Empty and the tips stay cleared.
             ResetView();
@@ -2504,7 +2504,7 @@ namespace Metadata
             SetViewOffset(GetViewOffset() + delta);
             // Any manual pan while the graph is playing turns off live tracking, so the view stops
             // jumping to running nodes.
-            if (GetGraphEditor().GetNodeGraph().PlayState != PlayState.Exit)
+            if (GetGraphEditor().GetNodeGraph().PlayState != PlayState.Stopped)
             {
                 GetGraphEditor().SetUserSettingsValue(false);
             }
@@ -2604,7 +2604,7 @@ namespace Metadata
             {
                 // All highlights switch to capture mode before the bounds are measured, and they
                 // are switched back at the end whether or not the capture ran.
-                node.GetHighlight().SetCaptureMode(true);
+                node.GetHighlight().IsActive = true;
             }
             UpdateBoundingBox();
 
@@ -2660,7 +2660,7 @@ namespace Metadata
 
             foreach (var node in nodeContainerDict.Values)
             {
-                node.GetHighlight().SetCaptureMode(false);
+                node.GetHighlight().IsActive = false;
             }
             // Bounds are measured again after capture mode is switched off.
             UpdateBoundingBox();
@@ -2676,7 +2676,7 @@ namespace Metadata
         private void MouseDownEventCallback(MouseDownEvent evnt)
         {
             // Any mouse press on the canvas while the graph is playing turns off live tracking.
-            if (graphEditor.GetNodeGraph().PlayState != PlayState.Exit)
+            if (graphEditor.GetNodeGraph().PlayState != PlayState.Stopped)
             {
                 graphEditor.SetUserSettingsValue(false);
             }

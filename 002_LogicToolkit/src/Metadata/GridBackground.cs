@@ -16,6 +16,9 @@ namespace Metadata
         static readonly Color solidLineColor = new Color(0.5f, 0.5f, 0.5f, 0.5f);
         static readonly Color gridLineColor = new Color(0.5f, 0.5f, 0.5f, 0.18f);
 
+        readonly ColorStyleBinding gridLineColorStyle;
+        readonly ColorStyleBinding solidLineColorStyle;
+
         Rect m_BackgroundRect;
 
         // Current zoom scaling of the grid.

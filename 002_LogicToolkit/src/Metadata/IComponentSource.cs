@@ -6,5 +6,7 @@ namespace Metadata
     internal interface IComponentSource
     {
         InstanceReference2 Target { get; }
+
+        Reflection.NameEditor GetGraphObject();
     }
 }

@@ -50,6 +50,8 @@ namespace Metadata
         public static readonly Texture2D AttributeIcon;
         public static readonly Texture2D ReferenceIcon;
         public static readonly Texture2D ExtraIcon;
+        public static readonly Texture2D WarningIcon;
+        public static readonly Texture2D ObsoleteIcon;
 
         /// <summary>
         /// Per-type cache for IconForMember, filled on first request and never cleared, so icons
@@ -103,6 +105,8 @@ namespace Metadata
             AttributeIcon = EditorResourceLoader.LoadEditorTexture(StringTable.GetString295());
             ReferenceIcon = EditorResourceLoader.LoadEditorTexture(StringTable.GetString296());
             ExtraIcon = EditorResourceLoader.LoadEditorTexture(StringTable.GetString297());
+            WarningIcon = IconForName("console.warnicon.sml");
+            ObsoleteIcon = IconForName("console.erroricon.sml");
         }
 
         /// <summary>
@@ -167,28 +171,28 @@ namespace Metadata
             if (type == null)
                 return NullMemberIcon;
 
-            LogicToolkit.MemberIconAttribute memberIcon = Core.AttributeCache.GetCustomAttribute<LogicToolkit.MemberIconAttribute>(type);
+            LogicToolkit.MemberIconAttribute memberIcon = Core.AttributeCache.GetAttribute<LogicToolkit.MemberIconAttribute>(type);
             if (memberIcon is not null)
             {
                 switch (memberIcon.Kind)
                 {
-                    case LogicToolkit.MemberIconKind.StaticClass:
+                    case LogicToolkit.MemberIconKind.Field:
                         return MemberKindZeroIcon;
-                    case LogicToolkit.MemberIconKind.Class:
+                    case LogicToolkit.MemberIconKind.StaticField:
                         return MemberKindOneIcon;
-                    case LogicToolkit.MemberIconKind.Interface:
+                    case LogicToolkit.MemberIconKind.Property:
                         return MemberKindTwoIcon;
-                    case LogicToolkit.MemberIconKind.Struct:
+                    case LogicToolkit.MemberIconKind.StaticProperty:
                         return MemberKindThreeIcon;
-                    case LogicToolkit.MemberIconKind.Delegate:
+                    case LogicToolkit.MemberIconKind.Method:
                         return MemberKindFourIcon;
-                    case LogicToolkit.MemberIconKind.Enum:
+                    case LogicToolkit.MemberIconKind.StaticMethod:
                         return MemberKindFiveIcon;
-                    case LogicToolkit.MemberIconKind.Exception:
+                    case LogicToolkit.MemberIconKind.ExtensionMethod:
                         return MemberKindSixIcon;
-                    case LogicToolkit.MemberIconKind.Attribute:
+                    case LogicToolkit.MemberIconKind.Event:
                         return MemberKindSevenIcon;
-                    case LogicToolkit.MemberIconKind.Module:
+                    case LogicToolkit.MemberIconKind.StaticEvent:
                         return MemberKindEightIcon;
                 }
             }
@@ -198,7 +202,7 @@ namespace Metadata
             // when FallbackIcon itself failed to load.
             if (!types.TryGetValue(type, out Texture2D texture))
             {
-                Internal.AssetGuidAttribute metadata = Core.AttributeCache.GetCustomAttribute<Internal.AssetGuidAttribute>(type);
+                Internal.AssetGuidAttribute metadata = Core.AttributeCache.GetAttribute<Internal.AssetGuidAttribute>(type);
                 if (metadata is not null)
                     texture = GetTextureByGuid(metadata.GUID);
 

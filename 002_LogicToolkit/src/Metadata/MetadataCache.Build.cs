@@ -104,7 +104,7 @@ namespace Metadata
                 // An assembly counts as a package only if its assembly definition file belongs to
                 // a package. Anything without one is treated as user code.
                 var package = !string.IsNullOrEmpty(asmDefJsonPath) ? UnityEditor.PackageManager.PackageInfo.FindForAssetPath(asmDefJsonPath) : null;
-                var assemblySource = package != null ? AssemblySources.Package : AssemblySources.UserAssembly;
+                var assemblySource = package != null ? AssemblySources.Package : AssemblySources.Player;
                 var fileName = Path.GetFullPath(outputPath);
                 list.Add((fileName, assemblySource));
             }
@@ -275,7 +275,7 @@ namespace Metadata
                     {
                         // Types are sorted by sort key so the browser order is stable no matter
                         // what order the metadata lists them in.
-                        types.Sort((x, y) => x.GetSortKey().CompareTo(y.GetSortKey()));
+                        types.Sort((x, y) => x.FullName().CompareTo(y.FullName()));
                         assembly._Types = types.ToArray();
                     }
                     else
@@ -369,7 +369,7 @@ namespace Metadata
                     }
                     if (exportedTypes != null)
                     {
-                        exportedTypes.Sort((x, y) => x.GetSortKey().CompareTo(y.GetSortKey()));
+                        exportedTypes.Sort((x, y) => x.FullName().CompareTo(y.FullName()));
                         assembly._ExportedTypes = exportedTypes.ToArray();
                     }
                     else
@@ -1189,7 +1189,7 @@ namespace Metadata
                         fieldRecord.SetMetadataCache(metadataCache);
                         fieldRecord.SetName(field.Name);
                         fieldRecord._DeclaringType = typeModel;
-                        fieldRecord.SetFieldAttributes(field.Attributes);
+                        fieldRecord.FieldAttributes = (System.Reflection.FieldAttributes)field.Attributes;
                         fieldRecord._CustomAttributes = CreateCustomAttributes(field.CustomAttributes);
                         fieldRecord._FieldType = GetSymbol(fieldType);
                         fields ??= new List<FieldRecord>();
@@ -1318,7 +1318,7 @@ namespace Metadata
                         eventRecord.SetName(eventDefinition.Name);
                         eventRecord._DeclaringType = typeModel;
                         eventRecord._CustomAttributes = CreateCustomAttributes(eventDefinition.CustomAttributes);
-                        eventRecord.SetEventAttributes(eventDefinition.Attributes);
+                        eventRecord.EventAttributes = (System.Reflection.EventAttributes)eventDefinition.Attributes;
                         eventRecord._EventHandlerType = GetSymbol(eventType);
                         eventRecord._IsEventEnabled = isStatic;
                         events ??= new List<EventRecord>();

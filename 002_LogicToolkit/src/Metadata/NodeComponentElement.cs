@@ -107,6 +107,11 @@ namespace Metadata
         NodeContentContainer contentContainerClazz;
 
         /// <summary>
+        ///   Component item bound to this element.
+        /// </summary>
+        ComponentItem fieldInfoPair;
+
+        /// <summary>
         ///   Create a new node component element.
         /// </summary>
         internal NodeComponentElement(NodeEditor editor, FieldBinding fieldBinding = null)
@@ -368,7 +373,7 @@ namespace Metadata
                 // AddNewScriptCallback, once the new type can be loaded.
                 if (script != null)
                 {
-                    Type assetType = Core.TypeNameResolver.ResolveType(assembly.Name, ScriptBase.DefaultNamespace, script.ScriptName, out bool _);
+                    Type assetType = Core.TypeNameResolver.GetType(assembly.Name, ScriptBase.DefaultNamespace, script.ScriptName, out bool _);
                     NewComponentCallback(assetType, null);
                 }
                 else
@@ -421,19 +426,19 @@ namespace Metadata
                 if (existingNodeType != oldInfo.Component.GetType())
                 {
                     NodeComponent existComponent = Activator.CreateInstance(existingNodeType) as NodeComponent;
-                    oldInfo.SetObject(existComponent);
+                    oldInfo.Component = existComponent;
                 }
-                // The wrapper's reference property is read after SetObject, so it points to the
+                // The wrapper's reference property is read after the Component assignment, so it points to the
                 // wrapper that is now stored.
                 SerializedProperty newComponentProperty = oldInfo.ReferenceProperty;
                 // Set Exist value
-                info = PooledPropertyEditor<ComponentItem>.Get(newComponentProperty.FindPropertyRelative(ExtendedComponent.ExistFieldName));
-                info.SetObject(true);
-                info.SetValue(true);
+                info = PooledPropertyEditor<ComponentItem>.Get(newComponentProperty.FindPropertyRelative(ExtendedComponent.ComponentFieldName()));
+                info.IsActive = true;
+                info.IsLinked = true;
             }
             // Set new component
             NodeComponent newComponent = Activator.CreateInstance(type) as NodeComponent;
-            info.SetObject(newComponent);
+            info.Component = newComponent;
 
             // The menu context gets the property that holds the new component, which is the inner
             // one when a wrapper is used.

@@ -218,7 +218,7 @@ namespace Metadata
                 // insert is deferred to TryUpdateScriptCache through the cache.
                 if (existingScript != null)
                 {
-                    var type = Core.TypeNameResolver.ResolveType(assemblyInfo.Name, ScriptBase.DefaultNamespace, existingScript.ScriptName, out _);
+                    var type = Core.TypeNameResolver.GetType(assemblyInfo.Name, ScriptBase.DefaultNamespace, existingScript.ScriptName, out _);
                     AddNodeComponent(type, index, null, fieldAssignor);
                 }
                 else

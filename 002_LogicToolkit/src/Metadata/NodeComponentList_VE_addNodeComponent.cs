@@ -32,7 +32,7 @@ namespace Metadata
                     if (typeof(ExtendedComponent).IsAssignableFrom(item.ReferenceType))
                     {
                         createdProp = ManagedReferenceEditor<ComponentItem>.FindReferenceProperty(
-                            item.ReferenceProperty.FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
+                            item.ReferenceProperty.FindPropertyRelative(ExtendedComponent.ComponentFieldName()));
                     }
                     context.OnCreated(createdProp);
                 }
@@ -62,7 +62,7 @@ namespace Metadata
             if (typeof(ExtendedComponent).IsAssignableFrom(type))
             {
                 contentProp = ManagedReferenceEditor<ComponentItem>.FindReferenceProperty(
-                    prop.FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
+                    prop.FindPropertyRelative(ExtendedComponent.ComponentFieldName()));
             }
 
             // A port connection made by the context takes priority; when Connect succeeds no field
@@ -108,16 +108,16 @@ namespace Metadata
             // into its content.
             if (ComponentFilter.TryAddNodeComponent(type, item))
             {
-                item.SetIsNode(true);
-                item.SetIsExtended(true);
+                item.IsActive = true;
+                item.IsLinked = true;
                 var extendedProp = item.ReferenceProperty;
-                target = PooledPropertyEditor<ComponentItem>.Get(extendedProp.FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
+                target = PooledPropertyEditor<ComponentItem>.Get(extendedProp.FindPropertyRelative(ExtendedComponent.ComponentFieldName()));
             }
 
             var component = Activator.CreateInstance(type) as NodeComponent;
-            target.SetIsNode(true);
-            target.SetIsExtended(true);
-            target.SetComponent(component);
+            target.IsActive = true;
+            target.IsLinked = true;
+            target.Component = component;
 
             // Only the inner editor is disposed here; the returned item is the caller's to
             // dispose.
@@ -141,8 +141,8 @@ namespace Metadata
             var so = ComponentsProperty.serializedObject;
             so.Update();
 
-            InsertComponent(index, ((Internal.IValueSource<NodeComponent>)payload.ComponentData).GetComponent(),
-                payload.ComponentData.IsNode(), payload.ComponentData.IsExtended(), payload.Obj, payload.Wires);
+            InsertComponent(index, ((Internal.IValueSource<NodeComponent>)payload.ComponentData).GetValue(),
+                payload.ComponentData.IsEnabled(), payload.ComponentData.IsExpanded, payload.Obj, payload.Wires);
             
             so.ApplyModifiedProperties();
         }
@@ -153,11 +153,11 @@ namespace Metadata
                 return false;
 
             // extracts component from extended component
-            var component = ((Internal.IValueSource<NodeComponent>)payload.ComponentData).GetComponent();
+            var component = ((Internal.IValueSource<NodeComponent>)payload.ComponentData).GetValue();
             // Wrapped components are checked by the component they apply.
             if (component is ExtendedComponent extendedComponent)
             {
-                component = extendedComponent.GetAppliedComponent();
+                component = extendedComponent.GetComponent();
             }
 
             return component != null && CanAddType(component.GetType());
@@ -193,17 +193,17 @@ namespace Metadata
             {
                 if (component is ExtendedComponent extendedComponent1)
                 {
-                    component = extendedComponent1.GetAppliedComponent();
+                    component = extendedComponent1.GetComponent();
                     type = component.GetType();
                 }
 
                 if (ComponentFilter.TryAddNodeComponent(type, item))
                 {
-                    item.SetIsNode(isNode);
-                    item.SetIsExtended(isExtended);
+                    item.IsActive = isNode;
+                    item.IsLinked = isExtended;
                     var extendedProp = item.ReferenceProperty;
                     item.Dispose();
-                    item = PooledPropertyEditor<ComponentItem>.Get(extendedProp.FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
+                    item = PooledPropertyEditor<ComponentItem>.Get(extendedProp.FindPropertyRelative(ExtendedComponent.ComponentFieldName()));
                     isNode = true;
                     isExtended = true;
                 }
@@ -213,9 +213,9 @@ namespace Metadata
             // clipboard's object.
             var tempObj = Activator.CreateInstance(type) as NodeComponent;
             EditorUtility.CopySerializedManagedFieldsOnly(component, tempObj);
-            item.SetIsNode(isNode);
-            item.SetIsExtended(isExtended);
-            item.SetComponent(tempObj);
+            item.IsActive = isNode;
+            item.IsLinked = isExtended;
+            item.Component = tempObj;
             
             switch (tempObj)
             {
@@ -257,27 +257,27 @@ namespace Metadata
             {
                 if (component is ExtendedComponent extendedComponent)
                 {
-                    component = extendedComponent.GetAppliedComponent();
+                    component = extendedComponent.GetComponent();
                     type = component.GetType();
                 }
 
                 if (ComponentFilter.TryAddNodeComponent(type, item))
                 {
-                    item.SetIsNode(isNode);
-                    item.SetIsExtended(isExtended);
+                    item.IsActive = isNode;
+                    item.IsLinked = isExtended;
                     var extendedProp = item.ReferenceProperty;
                     item.Dispose();
-                    item = PooledPropertyEditor<ComponentItem>.Get(extendedProp.FindPropertyRelative(ExtendedComponent.GetContentPropertyName()));
+                    item = PooledPropertyEditor<ComponentItem>.Get(extendedProp.FindPropertyRelative(ExtendedComponent.ComponentFieldName()));
                     isNode = true;
                     isExtended = true;
                 }
             }
 
-            item.SetIsNode(isNode);
-            item.SetIsExtended(isExtended);
+            item.IsActive = isNode;
+            item.IsLinked = isExtended;
             // Unlike InsertComponent, the given instance is stored as is, without a copy, and no
             // wires are pasted.
-            item.SetComponent(component);
+            item.Component = component;
 
             RefreshList();
 

@@ -42,8 +42,8 @@ namespace Metadata
         VisualElement _footer;
         readonly VisualElement _frame;
         readonly VisualElement _outline;
-        ResizeMode _widthMode = ResizeMode.AutoSize;
-        ResizeMode _heightMode = ResizeMode.AutoSize;
+        ResizeMode _widthMode = ResizeMode.Auto;
+        ResizeMode _heightMode = ResizeMode.Auto;
         ResizeDirection _resizeDirection;
         readonly Dictionary<ResizeDirection, VisualElement> _resizeHandleElements = new Dictionary<ResizeDirection, VisualElement>();
         Color _tint = Color.white;
@@ -130,7 +130,7 @@ namespace Metadata
                 SetLayoutBounds(_boundsBinding.Value());
             }
 
-            if (_widthMode == ResizeMode.Fixed)
+            if (_widthMode == ResizeMode.Manual)
             {
                 // Only a Fixed axis gets resize handles; AutoSize and Configurable axes have none.
                 _resizeDirection |= ResizeDirection.Left | ResizeDirection.Right;
@@ -154,7 +154,7 @@ namespace Metadata
                 SetLayoutBounds(_boundsBinding.Value());
             }
 
-            if (_heightMode == ResizeMode.Fixed)
+            if (_heightMode == ResizeMode.Manual)
             {
                 _resizeDirection |= ResizeDirection.Top | ResizeDirection.Bottom;
             }
@@ -223,7 +223,7 @@ namespace Metadata
 
             EditableLabel nameLabel = new EditableLabel();
             nameLabel.SetFocusSource(this);
-            nameLabel.bindingPath = Internal.NodeRecord.GetNamePath();
+            nameLabel.bindingPath = Internal.NodeRecord.TitleKey();
             nameLabel.DoubleClickEdit = true;
             _nameLabel = nameLabel;
             _nameLabel.RegisterValueChangedCallback(evt =>
@@ -336,7 +336,7 @@ namespace Metadata
 
         public bool GetHighlighted() => _highlight.Pinned;
 
-        public void SetHighlighted(bool highlighted) => _highlight.SetPinned(highlighted);
+        public void SetHighlighted(bool highlighted) => _highlight.Pinned = highlighted;
 
         internal CommentPanel GetHighlight() => _highlight;
 
@@ -547,12 +547,12 @@ namespace Metadata
             style.top = value.y;
             switch (_widthMode)
             {
-                case ResizeMode.AutoSize:
+                case ResizeMode.Auto:
                     // AutoSize lets layout size the axis; Configurable uses the value set through
                     // SetFixedWidth or SetFixedHeight.
                     style.width = StyleKeyword.Auto;
                     break;
-                case ResizeMode.Fixed:
+                case ResizeMode.Manual:
                     style.width = value.width;
                     break;
                 case ResizeMode.Configurable:
@@ -562,10 +562,10 @@ namespace Metadata
 
             switch (_heightMode)
             {
-                case ResizeMode.AutoSize:
+                case ResizeMode.Auto:
                     style.height = StyleKeyword.Auto;
                     break;
-                case ResizeMode.Fixed:
+                case ResizeMode.Manual:
                     style.height = value.height;
                     break;
                 case ResizeMode.Configurable:
@@ -614,7 +614,7 @@ namespace Metadata
             if (!_resizeSubmitted) return;
             RectInt r = _boundsBinding.Value();
             r.position = Vector2Int.RoundToInt(layout.position);
-            if (_widthMode == ResizeMode.Fixed)
+            if (_widthMode == ResizeMode.Manual)
             {
                 r.width = Mathf.RoundToInt(layout.width);
             }
@@ -625,7 +625,7 @@ namespace Metadata
                 r.width = 0;
             }
 
-            if (_heightMode == ResizeMode.Fixed)
+            if (_heightMode == ResizeMode.Manual)
             {
                 r.height = Mathf.RoundToInt(layout.height);
             }
@@ -722,12 +722,12 @@ namespace Metadata
             SetLayoutBounds(r);
             // Clamped again here because SetLayoutBounds clamped only its own copy of the struct.
             r = GraphView.ClampRect(r);
-            if (_widthMode != ResizeMode.Fixed)
+            if (_widthMode != ResizeMode.Manual)
             {
                 r.width = 0;
             }
 
-            if (_heightMode != ResizeMode.Fixed)
+            if (_heightMode != ResizeMode.Manual)
             {
                 r.height = 0;
             }

@@ -112,7 +112,7 @@ namespace Metadata
       foreach (Int32 index in _nodeList.selectedIndices) {
         NodeEditor nodeEditor = _filteredNodes[index];
 
-        if (nodeEditor.GetSerializedNode().GetManagedProperty().managedReferenceValue != null)
+        if (nodeEditor.GetSerializedNode().ReferenceProperty.managedReferenceValue != null)
         {
           return true;
         }
@@ -316,6 +316,7 @@ namespace Metadata
       private Image _typeIcon;
       private Label _type;
       private NodeEditor _nodeEditor;
+      private Internal.IActivatable _graphNode;
 
       public Image Icon => _icon;
 
@@ -367,7 +368,7 @@ namespace Metadata
         Add(_input);
 
         m_ToggleElement = new EditableLabel {
-          bindingPath = Internal.NodeRecord.GetTitlePath(),
+          bindingPath = Internal.NodeRecord.TitleKey(),
         };
         m_ToggleElement.AddToClassList(LabelClass);
         m_ToggleElement.SetFocusSource(this);
@@ -455,7 +456,7 @@ namespace Metadata
       {
         UnregisterToggle();
 
-        _graphNode = _nodeEditor?.GetSerializedNode().GetManagedProperty().managedReferenceValue as Internal.IActivatable;
+        _graphNode = _nodeEditor?.GetSerializedNode().ReferenceProperty.managedReferenceValue as Internal.IActivatable;
 
         if (_graphNode != null) {
           BoolListenerRegistry.SubscribeToBools(_graphNode, new Action<List<bool>>(UpdateIcons));
@@ -497,7 +498,7 @@ namespace Metadata
         _nodeEditor = nodeEditor;
         // Binds to the node's serialized property so the editable title label resolves its
         // bindingPath against it.
-        this.BindProperty(nodeEditor.GetSerializedNode().GetBindingProperty());
+        this.BindProperty(nodeEditor.GetSerializedNode().Property);
 
         userData = nodeEditor;
 

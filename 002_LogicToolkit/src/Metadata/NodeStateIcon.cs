@@ -18,6 +18,7 @@ namespace Metadata
 
         GraphCanvas m_Canvas;
         NodeEditor m_NodeEditor;
+        Internal.IActivatable cacheAssetReference;
         Image previmage;
         ColorAnimator m_ColorAnimator;
 
@@ -85,7 +86,7 @@ namespace Metadata
             ClearCache();
             // Only nodes whose managed reference is an ActiveState get a subscription; for any
             // other node the icon stays unhighlighted.
-            cacheAssetReference = m_NodeEditor?.GetSerializedNode().GetNodeProperty().managedReferenceValue as Internal.IActivatable;
+            cacheAssetReference = m_NodeEditor?.GetSerializedNode().ReferenceProperty.managedReferenceValue as Internal.IActivatable;
             if (cacheAssetReference != null)
             {
                 BoolListenerRegistry.SubscribeToBools(cacheAssetReference, Change);

@@ -1,5 +1,10 @@
+using System.Collections.Generic;
 using UnityEditor;
 using UnityEngine;
+using UnityEngine.UIElements;
+using LogicToolkit;
+using Localization;
+using Controls;
 using PropertyDrawers;
 using Reflection;
 namespace Metadata
@@ -8,6 +13,24 @@ namespace Metadata
 	{
 		public partial class SerializedListBinder : NodeTreeItem
 		{
+			private readonly NameEditor nameEditor;
+			private readonly SerializedProperty listProperty;
+			private readonly List<NodeBinder> binders = new List<NodeBinder>();
+			private PanelAttachManipulator subscription;
+
+			/// <summary>
+			/// Binds the node list of the graph that nameEditor holds and watches its size, so the
+			/// node binders follow every insert and delete.
+			/// </summary>
+			public SerializedListBinder(NodeTreeController owner, NameEditor nameEditor, NodeTreeItem parent) : base(nameEditor.Target, owner, parent)
+			{
+				this.nameEditor = nameEditor;
+				listProperty = nameEditor.ReferenceProperty.FindPropertyRelative(NodeGraph.DefaultNodesName).FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeRecord>.Label());
+				subscription = new PanelAttachManipulator(listProperty.FindPropertyRelative(StringTable.GetString131()), RebuildFromProperty);
+				owner.rootElement.AddManipulator(subscription);
+				RebuildFromProperty(listProperty);
+			}
+
 			public override NameEditor GetGraphObject() => nameEditor;
 
 			public override NameEditor GetActiveGraphObject() => nameEditor;
@@ -83,7 +106,7 @@ namespace Metadata
 	        }
 
 			/// <summary>
-			/// The name editor goes back to its pool, the subscription is disposed once and nulled
+			/// The name editor goes back to its pool, the subscription is cleared once and nulled
 			/// so a second release skips it, and then every binder is unbound.
 			/// </summary>
 			protected override void OnRelease()
@@ -91,7 +114,7 @@ namespace Metadata
 				PooledPropertyEditor<NameEditor>.Release(nameEditor);
 				if (subscription != null)
 				{
-					subscription.Dispose();
+					subscription.ClearTarget();
 					subscription = null;
 				}
 

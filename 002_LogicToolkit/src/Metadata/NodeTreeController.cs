@@ -452,7 +452,7 @@ namespace Metadata
                 }
                 if (property.managedReferenceValue is ExtendedComponent)
                 {
-                    SerializedProperty serializedProperty = property.FindPropertyRelative(ExtendedComponent.BaseFieldName());
+                    SerializedProperty serializedProperty = property.FindPropertyRelative(ExtendedComponent.ComponentFieldName());
                     property = ManagedReferenceEditor<ComponentItem>.FindReferenceProperty(serializedProperty);
                     this.extendedWatcher = new PanelAttachManipulator(property, new Action<SerializedProperty>(this.OnNodeBindingChanged));
                     this.listBinder.owner.rootElement.AddManipulator(this.extendedWatcher);
@@ -760,7 +760,7 @@ namespace Metadata
                 // ApplyFileId both compare against the current value. The graph is applied before
                 // the file id.
                 this.BindNode(this.property.managedReferenceValue as Internal.IValueProvider);
-                this.SetSubGraph(this.node?.Source().SubGraph());
+                this.SetSubGraph(this.node?.GetProvidedValue().SubGraph);
                 this.ApplyGraph(serializedProperty.objectReferenceValue as FunctionGraphAssetBase);
                 this.ApplyFileId(serializedProperty2.longValue);
                 EditorApplication.playModeStateChanged += new Action<PlayModeStateChange>(this.OnPlayModeChanged);
@@ -810,7 +810,7 @@ namespace Metadata
             {
                 if (this.graphEditor != null)
                 {
-                    return MemberIcons.FunctionGraphIcon;
+                    return MemberIcons.IconForTypeOrMember(this.Graph()?.GetType());
                 }
                 return base.GetIcon();
             }
@@ -1023,7 +1023,7 @@ namespace Metadata
                 if (this.subGraph != null)
                 {
                     this.subGraphScope = SerializedObjectCache.Acquire(newSubGraph);
-                    SerializedProperty serializedProperty = this.subGraphScope.SerializedObject.FindProperty(SubGraphObject.RootFieldName());
+                    SerializedProperty serializedProperty = this.subGraphScope.SerializedObject.FindProperty(SubGraphObject.GetStringKey());
                     this.subGraphEditor = PooledPropertyEditor<NameEditor>.Get(serializedProperty);
                     foreach (SerializedProperty serializedProperty2 in SerializedPropertyExtensions.EnumerateAssignableProperties(this.subGraphEditor.ReferenceProperty, typeof(Internal.IValueProvider), false))
                     {
@@ -1099,7 +1099,7 @@ namespace Metadata
                 EditorApplication.playModeStateChanged -= new Action<PlayModeStateChange>(this.OnPlayModeChanged);
                 if (this.node != null)
                 {
-                    ValueChangeRegistry.Unsubscribe(this.node.Source(), new Action(this.OnNodeChanged));
+                    ValueChangeRegistry.Unsubscribe(this.node.GetProvidedValue(), new Action(this.OnNodeChanged));
                     this.node = null;
                 }
             }
@@ -1145,18 +1145,18 @@ namespace Metadata
                 }
                 if (this.node != null)
                 {
-                    ValueChangeRegistry.Unsubscribe(this.node.Source(), new Action(this.OnNodeChanged));
+                    ValueChangeRegistry.Unsubscribe(this.node.GetProvidedValue(), new Action(this.OnNodeChanged));
                 }
                 this.node = newNode;
                 if (this.node != null)
                 {
-                    ValueChangeRegistry.Subscribe(this.node.Source(), new Action(this.OnNodeChanged));
+                    ValueChangeRegistry.Subscribe(this.node.GetProvidedValue(), new Action(this.OnNodeChanged));
                 }
             }
 
             private void OnNodeChanged()
             {
-                if (this.SetSubGraph(this.node?.Source().SubGraph()))
+                if (this.SetSubGraph(this.node?.GetProvidedValue().SubGraph))
                 {
                     this.owner.NotifyChanged();
                 }

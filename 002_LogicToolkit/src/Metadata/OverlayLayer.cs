@@ -85,26 +85,26 @@ namespace Metadata
             // Assumes the wire's hit area is a ConnectorElement; any other type makes source null
             // and the next line throws.
             ConnectorElement source = m_TooltipController.DragWire.HitArea as ConnectorElement;
-            int count = source.GetPointCount();
-            m_Marker.SetPointCount(count);
+            int count = source.PointCount;
+            m_Marker.PointCount = count;
             for (int i = 0; i < count; i++)
             {
-                // Each point goes from the wire parent's space to graph screen space, then through
+                // Each point goes from the wire parent's space to graph content space, then through
                 // the minimap transform.
-                Vector2 point = graphView.LocalToContent(source.parent, source.GetPoint(i));
-                m_Marker.SetPoint(i, canvas.ContentPointToScreen(point));
+                Vector2 point = graphView.LocalToContent(source.parent, source.GetControlPoint(i));
+                m_Marker.SetControlPoint(i, canvas.ContentPointToScreen(point));
             }
 
             // Called after all points are set so the marker is laid out once per update.
-            m_Marker.LayoutConnectors();
+            m_Marker.RefreshBounds();
         }
 
         void UpdateColors()
         {
             WireView wire = m_TooltipController.DragWire;
-            m_Marker.SetPrimaryColor(wire.PrimaryColor);
-            m_Marker.SetSecondaryColor(wire.SecondaryColor);
-            m_Marker.SetAccentColor(wire.AccentColor);
+            m_Marker.PrimaryColor = wire.PrimaryColor;
+            m_Marker.SecondaryColor = wire.SecondaryColor;
+            m_Marker.TintColor = wire.AccentColor;
         }
     }
 }

@@ -120,7 +120,7 @@ namespace Metadata {
                 icon.AddToClassList(IconClass);
 
                 Add(icon);
-                nameLabel = new EditableLabel {bindingPath = Internal.NodeRecord.GetNamePath()};
+                nameLabel = new EditableLabel {bindingPath = Internal.NodeRecord.TitleKey()};
 
                 nameLabel.AddToClassList(StringTable.GetString361());
                 nameLabel.AddToClassList(FieldClass);

@@ -40,7 +40,7 @@ namespace Metadata
                     continue;
                 }
 
-                var rerouteBaseType = TypeUtility.GetGenericBaseType(type, typeof(RerouteNode<>), true);
+                var rerouteBaseType = TypeUtility.FindGenericType(type, typeof(RerouteNode<>), true);
                 var wireTypes = Core.AttributeCache.GetAttribute<Internal.AllowedWireTypesAttribute>(rerouteBaseType)?.WireTypes;
                 if (wireTypes == null)
                 {

@@ -103,7 +103,7 @@ namespace Metadata
     {
         public override VisualElement CreatePropertyGUI(SerializedProperty property)
         {
-            SerializedProperty prop = property.FindPropertyRelative(LogicToolkit.ConstantContainer<int>.GetValueName());
+            SerializedProperty prop = property.FindPropertyRelative(LogicToolkit.ConstantContainer<int>.GetValueKey());
             return PropertyFieldUtility.CreatePropertyField(prop, false, preferredLabel);
         }
     }

@@ -101,7 +101,7 @@ namespace Metadata
 
         public static SerializedProperty FindIdProperty(SerializedProperty property)
         {
-            return property.FindPropertyRelative(Core.ManagedReference<object>.GetIdName());
+            return property.FindPropertyRelative(Core.ManagedReference<object>.Title());
         }
 
         public static long GetId(SerializedProperty property)
@@ -111,7 +111,7 @@ namespace Metadata
 
         public static SerializedProperty FindReferenceProperty(SerializedProperty property)
         {
-            return property.FindPropertyRelative(Core.ManagedReference<object>.GetValueName());
+            return property.FindPropertyRelative(Core.ManagedReference<object>.Hint());
         }
 
         public static object GetReference(SerializedProperty property)

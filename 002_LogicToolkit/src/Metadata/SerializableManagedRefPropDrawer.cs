@@ -40,7 +40,7 @@ namespace Metadata
             {
                 type = new SerializableType(value.GetType());
             }
-            else if (Core.SerializableTypes.IsValid(refId))
+            else if (Core.SerializableTypes.IsValidReferenceId(refId))
             {
                 // A valid id with a null value means the serialized type could not be loaded. The
                 // assembly, namespace and class name are taken from the missing-reference record.

@@ -24,7 +24,7 @@ namespace Metadata
 		public LogicToolkit.UniqueId Value3()
 		{
 			var id = default(LogicToolkit.UniqueId);
-			id.Set(
+			id.SetParts(
 				fieldId1.ulongValue, fieldId2.ulongValue);
 			return id;
 		}
@@ -35,7 +35,7 @@ namespace Metadata
 		/// </summary>
 		public void Value2(LogicToolkit.UniqueId value)
 		{
-			value.Get(out ulong fieldId1Value, out ulong fieldId2Value);
+			value.GetParts(out ulong fieldId1Value, out ulong fieldId2Value);
 			fieldId1.ulongValue = fieldId1Value;
 			fieldId2.ulongValue = fieldId2Value;
 		}
@@ -47,8 +47,8 @@ namespace Metadata
 		public SerializedUniqueId(SerializedProperty obj)
 	  {
 		  Property = obj;
-		  fieldId1 = obj.FindPropertyRelative(LogicToolkit.UniqueId.GetFirstFieldName());
-			fieldId2 = obj.FindPropertyRelative(LogicToolkit.UniqueId.GetSecondFieldName());
+		  fieldId1 = obj.FindPropertyRelative(LogicToolkit.UniqueId.LowFieldName());
+			fieldId2 = obj.FindPropertyRelative(LogicToolkit.UniqueId.HighFieldName());
 	  }
   }
 
@@ -96,8 +96,8 @@ namespace Metadata
 	  public SerializedManagedReference (SerializedProperty obj)
 	  {
 		  Property = obj;
-		  _PropReferenceType = obj.FindPropertyRelative (Core.ManagedReferenceHolder.GetReferenceIdFieldName());
-		  _PropReferenceObject = obj.FindPropertyRelative (Core.ManagedReferenceHolder.GetObjectReferenceFieldName());
+		  _PropReferenceType = obj.FindPropertyRelative (Core.ManagedReferenceHolder.GetRidFieldName());
+		  _PropReferenceObject = obj.FindPropertyRelative (Core.ManagedReferenceHolder.GetOwnerFieldName());
 	  }
 	}
 }

@@ -119,7 +119,7 @@ namespace Metadata
 			{
 				BoundItem = source;
 
-				var editor = source.AsSelf();
+				var editor = source.GetGraphObject();
 				var reference = editor.Reference;
 				if (reference != null)
 					_icon.style.backgroundImage = new(MemberIcons.IconForMember(reference.GetType()));

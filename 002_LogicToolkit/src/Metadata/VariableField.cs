@@ -313,7 +313,7 @@ namespace Metadata
 
                                 var asset = LogicEditorWindow.FindTargetFieldProperty(_findReference.SerializedObject);
                                 blackboardProperty =
-                                    asset.FindPropertyRelative(LogicController.sharedBlackboardPropertyName);
+                                    asset.FindPropertyRelative(LogicController.BackupBlackboardPropertyName());
                             }
 
                             break;
@@ -332,7 +332,7 @@ namespace Metadata
                                 var editor = GetLogicController(_findReference.SerializedObject, flowGraph);
                                 if (editor != null)
                                 {
-                                    blackboardProperty = editor.FindPropertyRelative(NodeGraph.blackboardPropertyName);
+                                    blackboardProperty = editor.FindPropertyRelative(NodeGraph.BlackboardPropertyName());
                                 }
                             }
 
@@ -345,7 +345,7 @@ namespace Metadata
                                 graphAsset.BlackboardDataLink.TryGet(_state.UniqueId,
                                     out var blackboardAssetReference))
                             {
-                                var asset = blackboardAssetReference.Asset;
+                                var asset = blackboardAssetReference.BlackboardAsset;
                                 if (asset != null)
                                 {
                                     _findReference = SerializedObjectCache.Acquire(asset);
@@ -355,7 +355,7 @@ namespace Metadata
                                     }
 
                                     blackboardProperty = _findReference.SerializedObject.FindProperty(
-                                        BlackboardAsset.blackboardPropertyName);
+                                        BlackboardAsset.BlackboardPropertyName());
                                 }
                             }
 
@@ -402,7 +402,7 @@ namespace Metadata
 
                     break;
                 }
-                case VariableSource.Local:
+                case VariableSource.FunctionParameter:
                 {
                     compareObject = flowGraph.Owner;
 
@@ -417,7 +417,7 @@ namespace Metadata
                         var editor = GetLogicController(_findReference.SerializedObject, flowGraph);
                         if (editor != null)
                         {
-                            var nodes = editor.FindPropertyRelative(NodeGraph.nodesPropertyName);
+                            var nodes = editor.FindPropertyRelative(NodeGraph.GetNodesPropertyName());
                             var serializeReferences = nodes.FindPropertyRelative(Internal.IdentifiedList<long,
                                 Internal.NodeRecord>.serializeReferencesPropertyName);
                             for (int i = 0; i < serializeReferences.arraySize; i++)
@@ -428,7 +428,7 @@ namespace Metadata
                                 if (node is FunctionStartNode)
                                 {
                                     var parameters =
-                                        nodeProperty.FindPropertyRelative(FunctionStartNode.parametersPropertyName);
+                                        nodeProperty.FindPropertyRelative(nameof(FunctionStartNode._Parameters));
                                     var serializeReferences2 =
                                         parameters.FindPropertyRelative(Internal.IdentifiedList<UniqueId,
                                             Core.OutputDataVariable>.serializeReferencesPropertyName);
@@ -518,7 +518,7 @@ namespace Metadata
             // type.
             try
             {
-                if (_state.VariableSource == VariableSource.Local)
+                if (_state.VariableSource == VariableSource.FunctionParameter)
                 {
                     _controllerProperty = value;
                 }
@@ -552,11 +552,11 @@ namespace Metadata
                 var serializedProperty = LogicEditorWindow.FindTargetFieldProperty(serializedObject);
                 if (fg is LogicGraph)
                 {
-                    result = serializedProperty.FindPropertyRelative(LogicController.graphPropertyName);
+                    result = serializedProperty.FindPropertyRelative(LogicController.GetRootGraphPropertyPath());
                 }
                 else
                 {
-                    var subgraphsProperty = serializedProperty.FindPropertyRelative(LogicController.subgraphsPropertyName);
+                    var subgraphsProperty = serializedProperty.FindPropertyRelative(LogicController.GetGraphsPropertyPath());
                     var serializeReferencesProperty =
                         subgraphsProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeGraphData>
                             .serializeReferencesPropertyName);
@@ -564,7 +564,7 @@ namespace Metadata
                     {
                         var itemProperty = serializeReferencesProperty.GetArrayElementAtIndex(i);
                         var graphId = ManagedReferenceEditor<NameEditor>.GetId(itemProperty);
-                        if (((Core.ManagedReference<NodeGraph>)fg.Identity).Id == graphId)
+                        if (((Core.ManagedReference<NodeGraph>)fg.graphData).Id == graphId)
                         {
                             result = itemProperty;
                             break;
@@ -712,12 +712,12 @@ namespace Metadata
                             SetLabel(variableName);
                             break;
                         }
-                        case VariableSource.Local:
+                        case VariableSource.FunctionParameter:
                         {
                             var on = PooledPropertyEditor<TypedPortDrawer>.Get(_variable);
                             var variable = on.GetStringValue();
                             _icon.style.display = DisplayStyle.Flex;
-                            _icon.image = MemberIcons.DataBindingIcon;
+                            _icon.image = MemberIcons.ParameterIcon;
                             _icon.tooltip = L10n.Tr(ObjectNames.NicifyVariableName(variableSource.ToString()));
                             _isShowIcon = true;
 
@@ -738,7 +738,7 @@ namespace Metadata
                     case VariableSource.Blackboard:
                         error = _state.Id == -2L;
                         break;
-                    case VariableSource.Local:
+                    case VariableSource.FunctionParameter:
                         error = _state.UniqueId == UniqueId.Empty;
                         break;
                 }
@@ -788,7 +788,7 @@ namespace Metadata
                             window.SelectBlackboardItem(_state);
                         }
                     }
-                    else if (_state.VariableSource is VariableSource.Local)
+                    else if (_state.VariableSource is VariableSource.FunctionParameter)
                     {
                         if (_window.GetGraphEditor().TryGetNodeEditorFromProperty(_controllerProperty, out NodeEditor fieldEditor))
                         {
@@ -858,7 +858,7 @@ namespace Metadata
                         case VariableSource.Blackboard:
                             observer = VariableDrawer.FindNameProperty(property);
                             break;
-                        case VariableSource.Local:
+                        case VariableSource.FunctionParameter:
                             observer = ReferenceFieldBase<TypedPortDrawer>.FindSerializedProperty(property);
                             break;
                     }
@@ -947,7 +947,7 @@ namespace Metadata
                     }
 
                     break;
-                case VariableSource.Local:
+                case VariableSource.FunctionParameter:
                     if (_controllerProperty != null)
                     {
                         using var @ref = PooledPropertyEditor<TypedPortDrawer>.Get(_controllerProperty);

@@ -96,7 +96,7 @@ namespace Metadata
                     var linkIdProperty = serializedProperty.FindPropertyRelative(StringTable.GetString247());
                     long id = linkIdProperty.longValue;
 
-                    blackboard.GetVariableById(id, ref variableData);
+                    blackboard.TryGetEntry(id, out variableData);
                 }
 
                 // Rows are reused by the virtualized list, so the help box from an earlier binding
@@ -106,9 +106,9 @@ namespace Metadata
 
                 if (variableData != null)
                 {
-                    itemLabel.text = variableData.Name;
+                    itemLabel.text = variableData.GetName();
 
-                    var variable = variableData.GetVariable();
+                    var variable = variableData.GetManagedReference();
                     
                     if (variable != null)
                     {

@@ -41,7 +41,7 @@ namespace Metadata
 
                     var blackboardProperty = rootProperty.FindPropertyRelative(LogicController.GetBlackboardPropertyName());
                     var variablesProperty = blackboardProperty.FindPropertyRelative(Blackboard.GetVariablesPropertyName());
-                    var storageProperty = variablesProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.BlackboardEntry>.StorageFieldName);
+                    var storageProperty = variablesProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.BlackboardEntry>.Label());
 
                     m_DataBinding = new PanelAttachManipulator(storageProperty, p => OnSharedBlackboardValuesChanged(p));
 
@@ -179,19 +179,19 @@ namespace Metadata
 
                 for (int i = 0; i < blackboard.VariablesCount; i++)
                 {
-                    var item = blackboard.GetVariableByIndex(i);
+                    var item = blackboard.GetEntryAt(i);
                     // Variables with no value object are left out, because their value type, icon
                     // and container cannot be known.
-                    if (used.Contains(item.Id) || item.GetVariable() == null)
+                    if (used.Contains(item.Id) || item.GetManagedReference() == null)
                     {
                         continue;
                     }
 
-                    var menuItem = menu.AddItem<VariableMenuItem>(item.Name);
+                    var menuItem = menu.AddItem<VariableMenuItem>(item.GetName());
 
                     menuItem.Data = item;
 
-                    var type = item.GetVariable().GetValueType();
+                    var type = item.GetManagedReference().GetValueType();
                     menuItem.Icon = MemberIcons.IconForType(type);
                     menuItem.Tint = TypeDisplayUtility.GetTypeColor(type);
                     menuItem.Subtitle = TypeDisplayUtility.GetTypeName(type, false);
@@ -209,7 +209,7 @@ namespace Metadata
             if (item is VariableMenuItem newMenu)
             {
                 var variableData = newMenu.Data;
-                var valueType = variableData.GetVariable().GetValueType();
+                var valueType = variableData.GetManagedReference().GetValueType();
                 var containerType = Internal.VariableOverrideEntry.GetContainerType(valueType);
 
                 // The new array element gets its id and an empty container only inside the

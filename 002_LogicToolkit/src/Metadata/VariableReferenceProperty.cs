@@ -56,15 +56,15 @@ namespace Metadata
         {
             property = serializedProperty;
 
-            sourceProperty = serializedProperty.FindPropertyRelative(VariableReference.SourceFieldName);
-            blackboardSourceProperty = serializedProperty.FindPropertyRelative(VariableReference.SourceBlackboardFieldName);
+            sourceProperty = serializedProperty.FindPropertyRelative(VariableReference.GetVariableSourceKey());
+            blackboardSourceProperty = serializedProperty.FindPropertyRelative(VariableReference.GetSourceKey());
 
-            uniqueIdProperty = new SerializedUniqueId(serializedProperty.FindPropertyRelative(VariableReference.UniqueIdFieldName));
+            uniqueIdProperty = new SerializedUniqueId(serializedProperty.FindPropertyRelative(VariableReference.GetUniqueIdKey()));
 
-            storedValueProperty = serializedProperty.FindPropertyRelative(VariableReference.GenericValueFieldName);
+            storedValueProperty = serializedProperty.FindPropertyRelative(VariableReference.GetVariableIdKey());
 
-            assetProperty = serializedProperty.FindPropertyRelative(VariableReference.AssetObjectFieldName);
-            targetProperty = serializedProperty.FindPropertyRelative(VariableReference.SceneObjectFieldName);
+            assetProperty = serializedProperty.FindPropertyRelative(VariableReference.GetOwnerKey());
+            targetProperty = serializedProperty.FindPropertyRelative(VariableReference.GetTargetKey());
         }
         
         /// <summary>

@@ -17,6 +17,8 @@ namespace PropertyDrawers
         public const String BaseClassName = "base-argument-element";
         public const String ErrorClassName = "base-argument-element__error";
         private Action<ArgumentElement<T0, T1>> _cancelMenuRequested;
+        private Func<Internal.ArgumentBase, (Int32, T0)> _createElementRequest;
+        private Internal.ArgumentBase _parameter;
         private VisualElement _valueElement;
 
         protected abstract Type GetTargetType(T0 entryData);
@@ -96,7 +98,7 @@ namespace PropertyDrawers
 
         private void InitializeReferencedUnityObjectView(T0 entryData)
         {
-            Type originalType = _parameter?.GetDataType();
+            Type originalType = _parameter?.ValueType;
             String displayName = _parameter != null ? _parameter.Name : L10n.Tr(StringTable.GetString122());
             Type valueType = this.GetTargetType(entryData);
             _valueElement = CreateValueElement(entryData, displayName);

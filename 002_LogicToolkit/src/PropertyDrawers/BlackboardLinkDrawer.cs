@@ -22,9 +22,9 @@ namespace PropertyDrawers
 
         protected override void Initialize()
         {
-            NameProperty = Property.FindPropertyRelative(Internal.FunctionDefinition.NamePath());
-            linkReference = new SerializedUniqueId(Property.FindPropertyRelative(Internal.FunctionDefinition.IdPath()));
-            SourceProperty = Property.FindPropertyRelative(Internal.FunctionDefinition.SourcePath());
+            NameProperty = Property.FindPropertyRelative(Internal.FunctionDefinition.GetNameKey());
+            linkReference = new SerializedUniqueId(Property.FindPropertyRelative(Internal.FunctionDefinition.GetIdKey()));
+            SourceProperty = Property.FindPropertyRelative(Internal.FunctionDefinition.GetParametersKey());
         }
     }
 }

@@ -13,7 +13,7 @@ namespace PropertyDrawers
         /// </summary>
         public override VisualElement CreatePropertyGUI(SerializedProperty property)
         {
-            if (Core.SerializableTypes.IsInputIterable(fieldInfo.FieldType) == false)
+            if (Core.SerializableTypes.IsSupportedCollection(fieldInfo.FieldType) == false)
             {
                 return PropertyFieldUtility.CreatePropertyField(property, true, null);
             }

@@ -18,14 +18,14 @@ namespace PropertyDrawers
             var type = fieldInfo.FieldType;
             // For array or list fields Unity calls the drawer per element, so the element type is
             // what carries the generic argument.
-            if (Core.SerializableTypes.IsArrayOrList(type))
+            if (Core.SerializableTypes.IsSupportedCollection(type))
             {
                 type = TypeUtility.GetArrayOrListElementType(type);
             }
 
             // The result is passed on as the component type for the element, so it must not be
             // null when the element is built.
-            var componentType = TypeUtility.FindTypeUpHierarchy(type, typeof(ComponentConstantContainer<>), true);
+            var componentType = TypeUtility.FindFirstGenericTypeArgument(type, typeof(ComponentConstantContainer<>), true);
             return new ComponentConstantElement(property, componentType, preferredLabel);
         }
     }

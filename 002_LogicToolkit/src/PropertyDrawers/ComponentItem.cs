@@ -41,8 +41,8 @@ namespace PropertyDrawers
         protected override void Initialize()
         {
             base.Initialize();
-            ActiveProperty = Property.FindPropertyRelative(Internal.NodeComponentData.GetActivePath());
-            LinkedProperty = Property.FindPropertyRelative(Internal.NodeComponentData.GetLinkedPath());
+            ActiveProperty = Property.FindPropertyRelative(Internal.NodeComponentData.GetEnabledBindingPath());
+            LinkedProperty = Property.FindPropertyRelative(Internal.NodeComponentData.GetDefaultBindingPath());
         }
     }
 }

@@ -12,8 +12,8 @@ namespace PropertyDrawers
     internal static class ComputeNodeEventBinder
     {
         static KeyedUpdateDispatcher<ComputeNodeBase> dispatcher = new KeyedUpdateDispatcher<ComputeNodeBase>(
-            delegate(ComputeNodeBase obj, System.Action val) { obj.OnFunctionableChanged += val; },
-            delegate(ComputeNodeBase obj, System.Action val) { obj.OnFunctionableChanged -= val; },
+            delegate(ComputeNodeBase obj, System.Action val) { obj.Recomputed += val; },
+            delegate(ComputeNodeBase obj, System.Action val) { obj.Recomputed -= val; },
             IdentityComparer<ComputeNodeBase>.Instance());
 
         public static void Subscribe(ComputeNodeBase instance, System.Action callback)
@@ -27,14 +27,14 @@ namespace PropertyDrawers
     }
 
     /// <summary>
-    /// Same pattern for data wires, but the wire exposes OnTypeChanged/OffTypeChanged methods
+    /// Same pattern for data wires, but the wire exposes AddChangedHandler/RemoveChangedHandler methods
     /// rather than an event, so the add and remove delegates call those methods.
     /// </summary>
     internal static class DataWireEventBinder
     {
         static KeyedUpdateDispatcher<DataWire> dispatcher = new KeyedUpdateDispatcher<DataWire>(
-            delegate(DataWire obj, System.Action val) { obj.OnTypeChanged(val); },
-            delegate(DataWire obj, System.Action val) { obj.OffTypeChanged(val); },
+            delegate(DataWire obj, System.Action val) { obj.AddChangedHandler(val); },
+            delegate(DataWire obj, System.Action val) { obj.RemoveChangedHandler(val); },
             IdentityComparer<DataWire>.Instance());
 
         public static void Subscribe(DataWire instance, System.Action callback)

@@ -14,11 +14,14 @@ using Object = UnityEngine.Object;
 
 internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawer>
 {
+    private Core.IControllerHost graphAsset;
+    private ItemPreviewPopup previewPopup;
+
     /// <summary>
     /// Lists the entries of the blackboard reference map found under the given property, so each
     /// row is one shared graph item.
     /// </summary>
-    public DataItemListView(SerializedProperty property, Core.IControllerHost asset, string title) : base(property.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Internal.FunctionDefinition>.EntriesFieldName()))
+    public DataItemListView(SerializedProperty property, Core.IControllerHost asset, string title) : base(property.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Internal.FunctionDefinition>.Label()))
     {
         StyleSheetLoader.ApplyStyleSheets(this);
         graphAsset = asset;
@@ -53,7 +56,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
         // serialized data and would otherwise share that element's id.
         property.LinkId = UniqueId.NewId();
         property.Name = name;
-        SerializedProperty typesProperty = property.SourceProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.ParameterType>.EntriesFieldName());
+        SerializedProperty typesProperty = property.SourceProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.ParameterType>.Label());
         // Clearing the copied type list gives the new item an empty type list rather than one
         // inherited from the element it was copied from.
         typesProperty.ClearArray();
@@ -215,6 +218,12 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
 
     internal partial class ItemRow : BindableElement
     {
+        private DataItemListView owner;
+        private EditableLabel nameLabel;
+        private BlackboardLinkDrawer boundItem;
+        private SerializableTypeListView typeList;
+        internal int rowIndex;
+
         public BlackboardLinkDrawer BoundItem()
         {
             return boundItem;
@@ -224,7 +233,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
             owner = listOwner;
             nameLabel = new EditableLabel()
             {
-                bindingPath = Internal.FunctionDefinition.NameFieldName(),
+                bindingPath = Internal.FunctionDefinition.GetNameKey(),
                 style =
                 {
                     flexGrow = 1
@@ -249,7 +258,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
                 typeList.RemoveFromHierarchy();
                 typeList = null;
             }
-            SerializedProperty typesProperty = item.SourceProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.ParameterType>.EntriesFieldName());
+            SerializedProperty typesProperty = item.SourceProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.ParameterType>.Label());
             typeList = new SerializableTypeListView(typesProperty);
             typeList.AddChangedListener(new Action(OnTypeListChanged));
             typeList.AddToClassList(StringTable.GetString546());
@@ -292,6 +301,10 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
 
         internal partial class ItemDragManipulator : MouseCaptureManipulator
         {
+            private static readonly float dragThreshold;
+            private readonly ItemRow row;
+            private Vector2 mouseDownPosition;
+
             public ItemDragManipulator(ItemRow itemRow)
             {
                 row = itemRow;
@@ -385,6 +398,9 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
 
     private partial class ItemPreviewPopup : PingOverlay
     {
+        private Label label;
+        internal int itemIndex;
+
         public ItemPreviewPopup(BlackboardLinkDrawer item, Action onClose) : base(onClose)
         {
             AddToClassList(StringTable.GetString547());
@@ -399,6 +415,9 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
 
     private sealed partial class HeaderExpandContext
     {
+        internal DataItemListView owner;
+        internal int index;
+
         /// <summary>
         /// The delay lets the list lay out its newly expanded rows before the preview tries to
         /// scroll to one.
@@ -410,6 +429,10 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
 
     private sealed partial class ScrollToItemContext
     {
+        internal DataItemListView owner;
+        internal ItemRow row;
+        internal ScrollView scrollView;
+
         internal void OnGeometryChanged(GeometryChangedEvent evt)
         {
             scrollView.ScrollTo(row);
@@ -423,6 +446,8 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
 
     private sealed partial class ItemRefreshContext
     {
+        internal ItemRow row;
+
         internal void RefreshItemName() => row.RefreshName();
     }
 }

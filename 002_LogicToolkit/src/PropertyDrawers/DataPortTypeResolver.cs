@@ -9,7 +9,7 @@ namespace PropertyDrawers
     {
         public static Type GetDataPortType(Type dataType)
         {
-            return LogicToolkit.TypeUtility.GetImplementationInBaseType(dataType, typeof(LogicToolkit.DataPort<>), true);
+            return LogicToolkit.TypeUtility.FindFirstGenericTypeArgument(dataType, typeof(LogicToolkit.DataPort<>), true);
         }
     }
 }

@@ -18,6 +18,8 @@ namespace PropertyDrawers
         private readonly SerializedProperty serializedProperty;
         private readonly FieldInfo fieldInfo;
         private UnityEngine.UIElements.VisualElement messageContainer;
+        private Core.IOperationEvaluator item;
+        private Internal.IActivatable argumentsAttribute;
         /// <summary>
         /// Shows an evaluator as one row: its header field, its condition selector, and a status
         /// marker that is green or red by the live evaluation.
@@ -28,11 +30,11 @@ namespace PropertyDrawers
             this.fieldInfo = fieldInfo;
             style.flexDirection = FlexDirection.Row;
 
-            SerializedProperty headerProperty = serializedProperty.FindPropertyRelative(Core.ConditionalEvaluator<IEvaluator>.Header());
+            SerializedProperty headerProperty = serializedProperty.FindPropertyRelative(Core.ConditionalEvaluator<IEvaluator>.EvaluatorNameLabel);
             UnityEngine.UIElements.VisualElement header = func(serializedProperty, headerProperty);
             hierarchy.Add(header);
 
-            SerializedProperty conditionalProperty = serializedProperty.FindPropertyRelative(Core.ConditionalEvaluator<IEvaluator>.Condition());
+            SerializedProperty conditionalProperty = serializedProperty.FindPropertyRelative(Core.ConditionalEvaluator<IEvaluator>.ConditionNameLabel);
 
             var conditionalField = new ToggleEnumField
                                    {
@@ -128,7 +130,7 @@ namespace PropertyDrawers
 
         private void OnItemUpdateState()
         {
-            messageContainer.style.backgroundColor = item.EvaluateState() ? Color.green : Color.red;
+            messageContainer.style.backgroundColor = item.IsSatisfied() ? Color.green : Color.red;
         }
     }
 }

@@ -19,6 +19,7 @@ namespace PropertyDrawers
     {
         private readonly SerializedProperty property;
         private readonly ListView listView;
+        private readonly Core.IControllerHost graphAsset;
 
         public EventInterfaceListDrawer(SerializedProperty property, Core.IControllerHost graphAsset)
         {
@@ -229,6 +230,8 @@ namespace PropertyDrawers
             /// </summary>
             private readonly ObjectField objectField;
             private SerializedObjectScope serializedObjectScope;
+            private readonly Core.IControllerHost graphAsset;
+            private DataItemListView itemListView;
 
             public EventInterfaceField(Core.IControllerHost graphAsset)
             {

@@ -12,6 +12,9 @@ namespace PropertyDrawers
         public readonly bool IsCollection;
         public readonly FieldInfo Field;
         readonly string[] m_GroupNames;
+        readonly Internal.FieldGroupAttribute group;
+
+        public Internal.FieldGroupAttribute Group => group;
 
         /// <summary>
         /// Reads the group attribute of a type; Field stays null unless the named field exists, is
@@ -39,7 +42,7 @@ namespace PropertyDrawers
                     return;
                 }
 
-                if (!Core.SerializableTypes.IsSupported(Field))
+                if (!Core.SerializableTypes.IsSerializedField(Field))
                 {
                     IsCollection = false;
                     Field = null;

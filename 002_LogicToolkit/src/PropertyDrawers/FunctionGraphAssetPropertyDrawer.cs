@@ -48,6 +48,10 @@ namespace Reflection
 
         GraphView m_GraphView;
 
+        ForwardingBinding<Internal.FunctionGraphReference, GraphReferenceProperty> assetDragHandler;
+
+        SerializedList<NameEditor> m_FieldDescriptions;
+
         public List<Type> DroppableTypes
         {
             get => m_DropManipulator.AllowedTypes;
@@ -153,9 +157,9 @@ namespace Reflection
 
         void InvokeUpdated()
         {
-            Internal.FunctionGraphReference value = assetDragHandler.Value;
+            Internal.FunctionGraphReference value = assetDragHandler.Value();
             // The bool argument tells listeners whether the change came from a drop.
-            m_OnUpdated?.Invoke(value.GetFunctionGraph(), value.UID, m_IsDragPerforming);
+            m_OnUpdated?.Invoke(value.Asset, value.GraphId, m_IsDragPerforming);
         }
         
         NameEditor GetFieldDescriptionFromUID(long uid)
@@ -175,7 +179,7 @@ namespace Reflection
         
         public static Texture2D GetAssetIcon(FunctionGraphAssetBase asset)
         {
-            return MemberIcons.GraphAssetIcon;
+            return MemberIcons.IconForTypeOrMember(asset.GetType());
         }
 
         public static string GetAssetLabel(FunctionGraphAssetBase asset)
@@ -190,8 +194,8 @@ namespace Reflection
         /// </summary>
         void UpdateAssetContent()
         {
-            Internal.FunctionGraphReference value = assetDragHandler.Value;
-            FunctionGraphAssetBase graphAssetBase = value.GetFunctionGraph();
+            Internal.FunctionGraphReference value = assetDragHandler.Value();
+            FunctionGraphAssetBase graphAssetBase = value.Asset;
             
             if (graphAssetBase != null)
             {
@@ -200,8 +204,8 @@ namespace Reflection
             }
             else
             {
-                long uid = value.UID;
-                if (Core.SerializableTypes.IsReferenceId(uid))
+                long uid = value.GraphId;
+                if (Core.SerializableTypes.IsValidReferenceId(uid))
                 {
                     NameEditor selectedFieldDescription = GetFieldDescriptionFromUID(uid);
                     if (selectedFieldDescription != null)
@@ -212,7 +216,7 @@ namespace Reflection
                     }
                     else
                     {
-                        m_Icon.image = MemberIcons.MissingReferenceIcon;
+                        m_Icon.image = MemberIcons.WarningIcon;
                         m_LabelText.text = L10n.Tr(StringTable.GetString122());
                     }
                 }
@@ -230,7 +234,7 @@ namespace Reflection
             if (evt.button != 0)
                 return;
 
-            FunctionGraphAssetBase graphAssetBase = assetDragHandler.Value.GetFunctionGraph();
+            FunctionGraphAssetBase graphAssetBase = assetDragHandler.Value().Asset;
             if (graphAssetBase != null)
             {
                 if (evt.clickCount == 1)
@@ -265,7 +269,7 @@ namespace Reflection
             }
             else
             {
-                NameEditor fieldDescription = GetFieldDescriptionFromUID(assetDragHandler.Value.UID);
+                NameEditor fieldDescription = GetFieldDescriptionFromUID(assetDragHandler.Value().GraphId);
                 if (fieldDescription != null)
                 {
                     if (evt.clickCount == 1)
@@ -301,7 +305,7 @@ namespace Reflection
                 // A set ManagedReferenceProperty takes precedence for both the owning object and
                 // the id. Otherwise the graph property and the stored UID are used.
                 SerializedProperty property = ManagedReferenceProperty ?? graphEditor.GetGraphProperty();
-                long id = ManagedReferenceProperty != null ? ManagedReferenceProperty.managedReferenceId : assetDragHandler.Value.UID;
+                long id = ManagedReferenceProperty != null ? ManagedReferenceProperty.managedReferenceId : assetDragHandler.Value().GraphId;
                 editorWindow.TryRevealGraphItem(new InstanceReference2(property.serializedObject.targetObject.GetInstanceID(), id));
             }
         }

@@ -34,8 +34,8 @@ namespace PropertyDrawers
 
 		public void Value2(Internal.FunctionGraphReference value)
 		{
-			m_AssetProp.objectReferenceValue = (UnityEngine.Object)value.GetAsset();
-			m_IdProp.longValue = value.GetId();
+			m_AssetProp.objectReferenceValue = (UnityEngine.Object)value.Asset;
+			m_IdProp.longValue = value.GraphId;
 		}
 	}
 }

@@ -25,7 +25,7 @@ namespace PropertyDrawers
             var valueType = property.managedReferenceValue.GetType();
             // The value type is the generic argument of the OutputDataPort<> the stored port
             // derives from; the reference must be non-null.
-            return TypeUtility.GetGenericArgument(valueType, typeof(OutputDataPort<>), true);
+            return TypeUtility.FindFirstGenericTypeArgument(valueType, typeof(OutputDataPort<>), true);
         }
 
         protected override VisualElement CreateValueElement(InputPortItem item, string label)

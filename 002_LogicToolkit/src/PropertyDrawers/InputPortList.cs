@@ -10,7 +10,7 @@ namespace PropertyDrawers
     internal class InputPortList : SerializedListElement<InputPortItem, InputDataPortWithType>
     {
         public InputPortList(SerializedProperty property)
-            : base(property.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.OutputArgument>.GetItemsPath()))
+            : base(property.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.OutputArgument>.Label()))
         {
         }
 

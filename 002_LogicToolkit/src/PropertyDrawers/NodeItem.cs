@@ -30,11 +30,11 @@ namespace PropertyDrawers
         protected override void Initialize()
         {
             base.Initialize();
-            NameProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetNamePath());
-            BoundsProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetBoundsPath());
-            PinnedProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetPinnedPath());
-            HiddenProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetHiddenPath());
-            NoteProperty = Property.FindPropertyRelative(Internal.NodeRecord.GetNotePath());
+            NameProperty = Property.FindPropertyRelative(Internal.NodeRecord.TitleKey());
+            BoundsProperty = Property.FindPropertyRelative(Internal.NodeRecord.DescriptionKey());
+            PinnedProperty = Property.FindPropertyRelative(Internal.NodeRecord.CommentKey());
+            HiddenProperty = Property.FindPropertyRelative(Internal.NodeRecord.CategoryKey());
+            NoteProperty = Property.FindPropertyRelative(Internal.NodeRecord.ColorKey());
         }
 
         /// <summary>
@@ -43,12 +43,12 @@ namespace PropertyDrawers
         /// </summary>
         public void LoadFrom(Internal.NodeRecord data)
         {
-            Node = data.GetReference();
-            NameProperty.stringValue = data.Name;
-            BoundsProperty.rectIntValue = data.Bounds;
-            PinnedProperty.boolValue = data.Pinned;
-            HiddenProperty.boolValue = data.Hidden;
-            NoteProperty.stringValue = data.Note;
+            Node = data.GetManagedReference();
+            NameProperty.stringValue = data.Name();
+            BoundsProperty.rectIntValue = data.Position();
+            PinnedProperty.boolValue = data.CommentPin();
+            HiddenProperty.boolValue = data.ShowComment();
+            NoteProperty.stringValue = data.Comment();
         }
     }
 }

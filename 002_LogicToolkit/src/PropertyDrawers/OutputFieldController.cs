@@ -23,7 +23,7 @@ namespace PropertyDrawers
             var property = item.OutputProperty;
             var valueType = property.managedReferenceValue.GetType();
             // The stored managed reference must be non-null, or GetType throws.
-            return TypeUtility.GetGenericArgument(valueType, typeof(InputFieldBase<>), true);
+            return TypeUtility.FindFirstGenericTypeArgument(valueType, typeof(InputFieldBase<>), true);
         }
 
         protected override VisualElement CreateValueElement(OutputValueItem item, string label)

@@ -10,7 +10,7 @@ namespace PropertyDrawers
     internal class OutputFieldList : SerializedListElement<OutputValueItem, OutputDataPortWithType>
     {
         public OutputFieldList(SerializedProperty property)
-            : base(property.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.InputArgument>.GetItemsPath()))
+            : base(property.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.InputArgument>.Label()))
         {
         }
 

@@ -7,6 +7,10 @@ using Localization;
 
 internal partial struct OwnerIdProperty : IValueProperty<Internal.OwnerIdKey>
 {
+    private readonly SerializedProperty property;
+    private readonly SerializedProperty ownerProperty;
+    private readonly SerializedUniqueId idProperty;
+
     public SerializedProperty Property2() => property;
 
     /// <summary>

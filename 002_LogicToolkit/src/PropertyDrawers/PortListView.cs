@@ -253,7 +253,7 @@ namespace PropertyDrawers
 
                 m_NameLabel = new EditableLabel
                 {
-                    bindingPath = Internal.ArgumentBase.GetNamePath(),
+                    bindingPath = Internal.ArgumentBase.NameLabel,
                     style =
                     {
                         flexGrow = 1,
@@ -270,9 +270,9 @@ namespace PropertyDrawers
                 var typeField = new SerializableTypeField(StringTable.GetString0())
                 {
                     bindingPath = string.Concat(
-                        Core.PortArgument<DataPortWithType>.GetPortPath(),
+                        Core.PortArgument<DataPortWithType>.PortLabel,
                         StringTable.GetString298(),
-                        DataPortWithType.GetTypePath()
+                        DataPortWithType.Title
                     ),
                     ShowNoneItem = false,
                     TypeFilters = ~(TypeFilters.Abstract | TypeFilters.Generic | TypeFilters.Interface),
@@ -299,7 +299,7 @@ namespace PropertyDrawers
                 m_Port = port;
                 this.BindProperty(m_Port.Property);
 
-                var portProperty = m_Port.Property.FindPropertyRelative(Core.PortArgument<DataPortWithType>.GetPortPath());
+                var portProperty = m_Port.Property.FindPropertyRelative(Core.PortArgument<DataPortWithType>.PortLabel);
                 m_PortField = new PortField(portProperty)
                 {
                     style =

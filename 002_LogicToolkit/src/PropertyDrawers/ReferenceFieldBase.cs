@@ -64,12 +64,12 @@ namespace PropertyDrawers
 
         public static SerializedUniqueId CreateNodeReference(SerializedProperty arrayProperty)
         {
-            return new(arrayProperty.FindPropertyRelative(Internal.ArgumentBase.IdFieldName()));
+            return new(arrayProperty.FindPropertyRelative(Internal.ArgumentBase.IdLabel));
         }
 
         public static SerializedProperty FindSerializedProperty(SerializedProperty arrayProperty)
         {
-            return arrayProperty.FindPropertyRelative(Internal.ArgumentBase.LocalIdFieldName());
+            return arrayProperty.FindPropertyRelative(Internal.ArgumentBase.NameLabel);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace PropertyDrawers
         {
             // Base setup must run first so Property is available for the lookup below.
             base.Initialize();
-            serializedType = new SerializableTypeProperty(Property.FindPropertyRelative(Core.ParameterType.TypePath()));
+            serializedType = new SerializableTypeProperty(Property.FindPropertyRelative(Core.ParameterType.GetTypeKey()));
         }
     }
 }

@@ -135,7 +135,7 @@ namespace PropertyDrawers
                 this.owner = owner;
                 nameModification = new EditableLabel()
                 {
-                    bindingPath = Core.ParameterType.NamePath(),
+                    bindingPath = Core.ParameterType.NameLabel,
                     style =
                     {
                         flexGrow = 1,
@@ -150,7 +150,7 @@ namespace PropertyDrawers
 
                 SerializableTypeField typeField = new SerializableTypeField(StringTable.GetString0())
                 {
-                    bindingPath = Core.ParameterType.TypePath(),
+                    bindingPath = Core.ParameterType.GetTypeKey(),
                     ShowNoneItem = false,
                     TypeFilters = ~(TypeFilters.Delegate | TypeFilters.Attribute | TypeFilters.Static),
                     style =

@@ -16,6 +16,8 @@ namespace PropertyDrawers
 
         public override VisualElement contentContainer => _container;
 
+        protected abstract ArgumentElement<K, E> CreateController(int index, K item, Internal.ArgumentBase data);
+
         /// <summary>
         /// Builds the list of argument elements that mirrors a serialized array against a set of
         /// declared dependencies, matched by id. Children are added to an inner container, so
@@ -58,7 +60,7 @@ namespace PropertyDrawers
                 {
                     var item = _serializedArrayProperty.AddItem();
                     item.SetId(propertyDrawerDependency.Id);
-                    item.SetTargetType(propertyDrawerDependency.GetTargetType());
+                    item.SetTargetType(propertyDrawerDependency.ValueType);
                 }
                 // The new entries have to be applied before OnEnable reads the array back.
                 _serializedArrayProperty.ApplyChanges();
@@ -112,7 +114,7 @@ namespace PropertyDrawers
                     // unmatched entries are left for the orphan pass below.
                     if (serializedDictionaryItems.TryGetValue(localPropertyDrawerDependency.Id, out var serializedKeyValueItem))
                     {
-                        var serializedKeyValueItemRawIndex = CreateValueWrapperPropertyDrawer(serializedKeyValueItem.Item1, serializedKeyValueItem.Item2, localPropertyDrawerDependency);
+                        var serializedKeyValueItemRawIndex = CreateController(serializedKeyValueItem.Item1, serializedKeyValueItem.Item2, localPropertyDrawerDependency);
                         Add(serializedKeyValueItemRawIndex);
                         serializedDictionaryItems.Remove(localPropertyDrawerDependency.Id);
                     }
@@ -120,7 +122,7 @@ namespace PropertyDrawers
                     {
                         // A dependency with no stored entry gets an index of -1 and no value; its
                         // entry is created on demand through HandleAddItemButton.
-                        var valueWrapperPropertyDrawer = CreateValueWrapperPropertyDrawer(-1, default, localPropertyDrawerDependency);
+                        var valueWrapperPropertyDrawer = CreateController(-1, default, localPropertyDrawerDependency);
                         valueWrapperPropertyDrawer.AddValueProvider(HandleAddItemButton);
                         Add(valueWrapperPropertyDrawer);
                     }
@@ -130,7 +132,7 @@ namespace PropertyDrawers
             // removed.
             foreach (var leftoverItem in serializedDictionaryItems.Values)
             {
-                var valueWrapperPropertyDrawer = CreateValueWrapperPropertyDrawer(leftoverItem.Item1, leftoverItem.Item2, null);
+                var valueWrapperPropertyDrawer = CreateController(leftoverItem.Item1, leftoverItem.Item2, null);
                 valueWrapperPropertyDrawer.AddChangedHandler(HandleRemoveItemButton);
                 Add(valueWrapperPropertyDrawer);
             }
@@ -160,7 +162,7 @@ namespace PropertyDrawers
             var nextIndex = _serializedArrayProperty.Property.arraySize;
             var item = _serializedArrayProperty.AddItem();
             item.SetId(localPropertyDrawerDependency.Id);
-            item.SetTargetType(localPropertyDrawerDependency.GetTargetType());
+            item.SetTargetType(localPropertyDrawerDependency.ValueType);
             _serializedArrayProperty.ApplyChanges();
             return (nextIndex, item);
         }

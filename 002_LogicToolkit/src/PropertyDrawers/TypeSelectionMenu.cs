@@ -20,7 +20,7 @@ namespace PropertyDrawers
         static TypeSelectionMenu()
         {
             menu = new LogicToolkit.Editors.AdvancedMenu();
-            MenuBuilder.AddTypeItems<IGraphObject>(menu, IsSelectableType);
+            MenuBuilder.AddItemsByType<IGraphObject>(menu, IsSelectableType);
         }
 
         static bool IsSelectableType(Type type)

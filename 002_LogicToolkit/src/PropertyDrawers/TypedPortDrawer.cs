@@ -7,6 +7,8 @@ using Reflection;
 
 internal partial class TypedPortDrawer : ReferenceFieldBase<TypedPortDrawer>
 {
+    private TypedDataPortConnector typedConnector;
+
     public TypedDataPortConnector TypedConnector() => typedConnector;
 
     private void TypedConnector(TypedDataPortConnector value) => typedConnector = value;
@@ -16,7 +18,7 @@ internal partial class TypedPortDrawer : ReferenceFieldBase<TypedPortDrawer>
         base.Initialize();
         // The connector is built from the nested port field of the holder; the result is null if
         // the factory returns another connector type.
-        TypedConnector(PortConnector.CreateFromProperty(Property.FindPropertyRelative(Core.PortArgument<DataPortWithType>.PortFieldName())) as TypedDataPortConnector);
+        TypedConnector(PortConnector.CreateFromProperty(Property.FindPropertyRelative(Core.PortArgument<DataPortWithType>.PortLabel)) as TypedDataPortConnector);
     }
 
     protected override void OnBind()

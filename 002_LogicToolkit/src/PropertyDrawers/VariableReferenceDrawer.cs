@@ -36,7 +36,7 @@ namespace PropertyDrawers
                 type = fieldInfo.FieldType;
                 // For arrays and lists the drawer runs per element, so the element type is used
                 // instead of the collection type.
-                if (Core.SerializableTypes.IsInputIterable(type))
+                if (Core.SerializableTypes.IsSupportedCollection(type))
                 {
                     type = TypeUtility.GetArrayOrListElementType(type);
                 }
@@ -44,7 +44,7 @@ namespace PropertyDrawers
 
             // Finds the T of VariableReference<T> on the type or its bases; it is passed on so the
             // variable picker offers only variables of that type.
-            Type valueType = TypeUtility.GetGenericTypeParameterAtType(type, typeof(VariableReference<>), true);
+            Type valueType = TypeUtility.FindFirstGenericTypeArgument(type, typeof(VariableReference<>), true);
             var field = new VariableField(property, property.GetLocalizedDisplayName(), null);
             field.SetDeclaredType(valueType);
             return field;

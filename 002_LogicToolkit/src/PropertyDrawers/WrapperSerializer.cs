@@ -129,6 +129,7 @@ namespace PropertyDrawers
     partial class GraphData
     {
         public SerializableObjectRef Obj;
+        public List<Internal.NodeRecord> Nodes;
         public List<SerializedWire> Wires;
 
 
@@ -147,6 +148,7 @@ namespace PropertyDrawers
     class WireBundle
     {
         public SerializableObjectRef Obj = default;
+        public Internal.NodeComponentData ComponentData;
         public List<SerializedWire> Wires = new List<SerializedWire>();
     }
 }

@@ -34,6 +34,11 @@ namespace Reflection
         [UnityEngine.SerializeReference]
         internal ReflectedType[] _ExportedTypes;
 
+        /// <summary>
+        /// Types of this assembly that carry MovedFromAttribute, keyed by their old identity.
+        /// </summary>
+        internal SerializableLookup<Core.TypeIdentity, ReflectedType> movedFromTypes;
+
         public string GetName() => name;
 
         void SetName(string value) => name = value;

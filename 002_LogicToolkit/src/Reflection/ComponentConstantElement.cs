@@ -31,6 +31,9 @@ namespace Reflection
         private readonly SerializedProperty valueSP;
         private readonly SerializedProperty prefabSP;
         private readonly SerializedProperty runtimeSP;
+        private readonly SerializedPropertyBinding<Object> staticValueCallback;
+        private readonly SerializedPropertyBinding<Object> prefabValueCallback;
+        private readonly SerializedPropertyBinding<bool> runtimeValueCallback;
 
         private readonly Type componentType;
         private String labelText;
@@ -82,7 +85,7 @@ namespace Reflection
             this.staticValueCallback = new SerializedPropertyBinding<Object>(this.valueSP);
             this.staticValueElement.AddManipulator(this.staticValueCallback);
 
-            this.prefabSP = property.FindPropertyRelative(nameof(ComponentConstantContainer<Component>.Prefab));
+            this.prefabSP = property.FindPropertyRelative(ComponentConstantContainer<Component>.GetGameObjectKey());
             this.prefabValueElement = new ObjectField(StringTable.GetString0())
             {
                 objectType = typeof(GameObject),
@@ -95,7 +98,7 @@ namespace Reflection
             this.prefabValueCallback = new SerializedPropertyBinding<Object>(this.prefabSP);
             this.prefabValueElement.AddManipulator(this.prefabValueCallback);
 
-            this.runtimeSP = property.FindPropertyRelative(nameof(ComponentConstantContainer<Component>.Runtime));
+            this.runtimeSP = property.FindPropertyRelative(ComponentConstantContainer<Component>.GetRequireKey());
             // Drawn as a button-styled toggle and bound to the Runtime flag; shown alone for the
             // Runtime kind and beside the prefab field for Prefab.
             this.runtimeValueElement = new Toggle()
@@ -149,11 +152,11 @@ namespace Reflection
                 var type = this.GetCurrentTypeEnum();
                 switch (type)
                 {
-                    case ComponentConstantType.Runtime:
+                    case ComponentConstantType.Self:
                         this.inputFieldContainer.style.flexDirection = StyleKeyword.Null;
                         break;
-                    case ComponentConstantType.Static:
-                    case ComponentConstantType.Prefab:
+                    case ComponentConstantType.Value:
+                    case ComponentConstantType.GameObject:
                         this.inputFieldContainer.style.flexDirection = FlexDirection.Column;
                         break;
                 }
@@ -214,7 +217,7 @@ namespace Reflection
                     this.staticValueCallback.SetValue(reference);
                     // Setting the kind through the field writes it to the serialized property via
                     // the binding.
-                    this.typeElement.value = ComponentConstantType.Static;
+                    this.typeElement.value = ComponentConstantType.Value;
                     this.RefreshValueElement();
 
                     DragAndDrop.AcceptDrag();
@@ -233,7 +236,7 @@ namespace Reflection
                         this.inputFieldContainer.Disconnect();
                     }
                     this.prefabValueCallback.SetValue(referenceGameObject);
-                    this.typeElement.value = ComponentConstantType.Prefab;
+                    this.typeElement.value = ComponentConstantType.GameObject;
                     this.runtimeValueCallback.SetValue(true);
                     this.RefreshValueElement();
 
@@ -307,7 +310,7 @@ namespace Reflection
             var enumTextElement = this.typeElement.Q<TextElement>(null, EnumField.textUssClassName);
             switch (constantType)
             {
-                case ComponentConstantType.Runtime:
+                case ComponentConstantType.Self:
                 {
                     if (this.inputFieldContainer != null)
                     {
@@ -322,7 +325,7 @@ namespace Reflection
                     this.typeElement.style.flexGrow = 1;
                     break;
                 }
-                case ComponentConstantType.Static:
+                case ComponentConstantType.Value:
                 {
                     if (this.inputFieldContainer != null)
                     {
@@ -335,7 +338,7 @@ namespace Reflection
                     this.typeElement.style.flexGrow = StyleKeyword.Null;
                     break;
                 }
-                case ComponentConstantType.Prefab:
+                case ComponentConstantType.GameObject:
                 {
                     if (this.inputFieldContainer != null)
                     {

@@ -65,7 +65,15 @@ namespace Reflection
 
         protected virtual bool ShouldShowComputeToggle()
         {
-            return true;
+            return !HasBlockingIssue();
+        }
+
+        /// <summary>
+        /// True when the member cannot be computed, so the compute options stay hidden.
+        /// </summary>
+        protected virtual bool HasBlockingIssue()
+        {
+            return false;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace Reflection
             }
         
             // 如果是数组，则检查其元素类型
-            if (Core.SerializableTypes.IsArrayOrList(type))
+            if (Core.SerializableTypes.IsSupportedCollection(type))
             {
                 var elementType = TypeUtility.GetArrayOrListElementType(type);
                 result = AssignableType(elementType);
@@ -47,8 +47,8 @@ namespace Reflection
             else
             {
                 // 遍历类的字段，查找匹配的字段
-                var meta = Internal.FieldCache.Get(type);
-                foreach (var field in meta.UnsafeFields)
+                var meta = Internal.FieldCache.For(type);
+                foreach (var field in meta.Fields)
                 {
                     if (cachedFields.Add(field))
                     {

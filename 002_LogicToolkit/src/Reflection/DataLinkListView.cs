@@ -72,9 +72,9 @@ namespace Reflection
         public DataLinkListView(SerializedProperty property)
         {
             SourceProperty = property;
-            var dataLinkProperty = property.FindPropertyRelative(BlackboardDataLink.GetReferenceMapPath());
+            var dataLinkProperty = property.FindPropertyRelative(BlackboardDataLink.ReferencesPropertyName());
             m_VariablesProperty = dataLinkProperty.FindPropertyRelative(
-                Internal.IdentifiedList<UniqueId, BlackboardDataLinkReference>.GetEntriesPath());
+                Internal.IdentifiedList<UniqueId, BlackboardDataLinkReference>.Label());
 
             m_VariablesListSource = new SerializedList<DataLinkDrawer>(m_VariablesProperty);
             // Seeds the size guard so that the first binds are accepted.
@@ -267,7 +267,7 @@ namespace Reflection
         {
             if (m_BlackboardDataLinkReference is not null)
             {
-                m_BlackboardDataLinkReference.Changed -= OnBlackboardChange;
+                m_BlackboardDataLinkReference.changeCallback -= OnBlackboardChange;
                 m_BlackboardDataLinkReference = null;
             }
         }
@@ -374,7 +374,7 @@ namespace Reflection
             // handle new binding
             m_BlackboardDataLinkReference = dataLinkReference;
             if (m_BlackboardDataLinkReference is not null)
-                m_BlackboardDataLinkReference.Changed += OnBlackboardChange;
+                m_BlackboardDataLinkReference.changeCallback += OnBlackboardChange;
         }
 
         /// <summary>
@@ -470,7 +470,7 @@ namespace Reflection
             if (m_BlackboardDataLinkReference is null)
                 return;
 
-            BlackboardAsset blackboardAsset = m_BlackboardDataLinkReference.GetBlackboardAsset();
+            BlackboardAsset blackboardAsset = m_BlackboardDataLinkReference.BlackboardAsset;
             // The preview already shows this asset, so it isn't rebuilt, which keeps any scroll
             // and edit state.
             if (m_BlackboardDraggedOn != null && m_BlackboardDraggedOn.SerializedObject.targetObject == blackboardAsset)
@@ -485,10 +485,10 @@ namespace Reflection
                 // release must stay paired.
                 m_BlackboardDraggedOn = SerializedObjectCache.Acquire(blackboardAsset);
 
-                var serializedBlackboard = m_BlackboardDraggedOn.SerializedObject.FindProperty(BlackboardAsset.GetVariablesPath());
+                var serializedBlackboard = m_BlackboardDraggedOn.SerializedObject.FindProperty(BlackboardAsset.BlackboardPropertyName());
                 m_BlackboardPreview = new BlackboardVariableListView(serializedBlackboard, true,
                     StringTable.GetString0(),
-                    m_BlackboardDataLinkReference.GetName())
+                    m_BlackboardDataLinkReference.HasLinkedInstance())
                 {
                     style = { flexGrow = 1f }
                 };
@@ -615,7 +615,7 @@ namespace Reflection
                 AddToClassList(StringTable.GetString359());
                 m_Owner = owner;
 
-                m_Label = new EditableLabel() { bindingPath = BlackboardDataLinkReference.GetNamePath() };
+                m_Label = new EditableLabel() { bindingPath = BlackboardDataLinkReference.NamePath() };
                 m_Label.AddToClassList(StringTable.GetString361());
                 // Renames are made unique against every other link. The link's own current name is
                 // excluded so it can be kept.

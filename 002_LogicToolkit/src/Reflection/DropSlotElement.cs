@@ -134,8 +134,8 @@ namespace Reflection
 
             // Event drops are wired up only when the list's filter allows at least one of the
             // event component types.
-            if (componentList.ComponentFilter.IsAllowed(typeof(InvokeEventAction)) ||
-                componentList.ComponentFilter.IsAllowed(typeof(ReceiveEventComponent)))
+            if (componentList.ComponentFilter.IsSupported(typeof(InvokeEventAction)) ||
+                componentList.ComponentFilter.IsSupported(typeof(ReceiveEventComponent)))
             {
                 var eventDragger = new PropertyDrawers.DropTargetManipulator(this.OnEventDrop);
                 eventDragger.AddEnterHandler(OnEventDragEnter);
@@ -478,7 +478,7 @@ namespace Reflection
         void IPortPositionProvider.OnDrop(Vector2 a, PortWireDragger b)
         {
             {
-                var field = b.Field;
+                var field = b.PortField;
                 var portType = b.PortType;
                 var connector = b.TakeWire();
 
@@ -586,7 +586,7 @@ namespace Reflection
             var assignor = new FunctionFieldAssignor()
             {
                 Editor = graph,
-                Entry = b,
+                Function = b,
                 TargetType = e
             };
             componentList.ShowCreateMenu(worldBound, SlotIndex, assignor, MenuNameType.DisplayName, null);
@@ -615,8 +615,8 @@ namespace Reflection
             var assignor = new EventFieldAssignor()
             {
                 graphEditor = graph,
-                Event = b.GetEvent(),
-                Asset = b.GetAsset()
+                target = b.Target,
+                graphAsset = b.Asset
             };
             
             componentList.ShowCreateMenu(worldBound, SlotIndex, assignor, MenuNameType.DisplayName, null);

@@ -12,6 +12,8 @@ namespace Reflection
     internal partial class EventFieldAssignor : FieldAssignor
     {
         public GraphEditor graphEditor;
+        public Core.IControllerHost graphAsset;
+        public Internal.OwnerIdKey target;
 
         /// <summary>
         /// Always false, so this assignor never reports an existing assignment.
@@ -54,10 +56,10 @@ namespace Reflection
             SerializedProperty eventProperty;
             if (type == typeof(InvokeEventAction))
             {
-                eventProperty = property.FindPropertyRelative(InvokeEventAction.GetEventPropertyName());
+                eventProperty = property.FindPropertyRelative(InvokeEventAction.GetEventFieldName());
                 InvokeEventMenuContext.BindInvokeEvent(target.Owner, target.Id, property);
                 Core.IControllerHost currentGraph = graphEditor.GetGraphProperty().serializedObject.targetObject as Core.IControllerHost;
-                SerializedProperty targetProperty = property.FindPropertyRelative(InvokeEventAction.GetTargetPropertyName());
+                SerializedProperty targetProperty = property.FindPropertyRelative(InvokeEventAction.GetTargetFieldName());
                 SerializedProperty container = InputFieldContainerProperty.GetContainerProperty(targetProperty);
                 SerializedProperty constantType = ComponentConstantContainerProperty.GetConstantTypeProperty(container);
                 // Same graph: constant type index 0. Otherwise index 1 with the event's graph as
@@ -75,7 +77,7 @@ namespace Reflection
             }
             else if (type == typeof(ReceiveEventComponent))
             {
-                eventProperty = property.FindPropertyRelative(ReceiveEventComponent.GetEventPropertyName());
+                eventProperty = property.FindPropertyRelative(ReceiveEventComponent.GetEventFieldName());
                 ReceiveEventMenuCreator.BindReceiveEvent(target.Owner, target.Id, property);
             }
             else

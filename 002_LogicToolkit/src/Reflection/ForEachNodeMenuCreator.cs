@@ -116,7 +116,7 @@ namespace Reflection
                 using var _ = PortConnector.Get(IProperty, out PortConnector fieldPort);
                 if (connector.IsConnectable(
                     Editor,
-                    portFieldAssignor.PortField.GetMember().GetFieldInfo(),
+                    portFieldAssignor.PortField.NodeEditor,
                     nodeEditor,
                     fieldPort,
                     portType))

@@ -18,6 +18,7 @@ namespace Reflection
         /// </summary>
         public GraphEditor Editor;
         public Type TargetType;
+        public Internal.FunctionGraphReference Function;
 
         internal override Boolean IsAssigned() => false;
 
@@ -90,15 +91,15 @@ namespace Reflection
                 // A function stored in its own asset reads its graph from that asset; otherwise
                 // the graph is looked up by path in the logic graph asset open in the editor
                 // window.
-                if (Function.GetAsset() != null)
+                if (Function.Asset != null)
                 {
-                    graph = ((Internal.IValueSource<NodeGraph>) Function.GetAsset().GetContainer())?.GetGraph();
+                    graph = ((Internal.IValueSource<NodeGraph>) Function.Asset.GetGraph())?.GetValue();
                 }
                 else
                 {
-                    if (Editor.GetEditorWindow().GetAsset() is Core.IControllerHost logicGraphAsset)
+                    if (Editor.GetEditorWindow().GetSelectedTarget() is Core.IControllerHost logicGraphAsset)
                     {
-                        logicGraphAsset.LogicController.TryGetFunctionGraph(Function.GetPath(), out graph);
+                        logicGraphAsset.LogicController.TryGetFunctionGraph(Function.GraphId, out graph);
                     }
                 }
 
@@ -114,7 +115,7 @@ namespace Reflection
                     {
                         SerializedProperty sourceParams = secondProperty.FindPropertyRelative(StringTable.GetString544());
                         SerializedProperty arrayProperty = sourceParams.FindPropertyRelative(
-                            Internal.IdentifiedList<UniqueId, Core.InputArgument>.GetItemsPropertyName());
+                            Internal.IdentifiedList<UniqueId, Core.InputArgument>.Label());
                         foreach (Internal.ArgumentBase item in startNode._Parameters)
                         {
                             // Growing the array by one appends an element; entries already in the
@@ -126,7 +127,7 @@ namespace Reflection
                             using (OutputValueItem proxy = PooledPropertyEditor<OutputValueItem>.Get(listElementProperty))
                             {
                                 proxy.SetId(item.Id);
-                                proxy.SetTargetType(item.GetDataType());
+                                proxy.SetTargetType(item.ValueType);
                             }
                         }
                     }
@@ -135,7 +136,7 @@ namespace Reflection
                     {
                         SerializedProperty destinationParams = secondProperty.FindPropertyRelative(StringTable.GetString545());
                         SerializedProperty arrayProperty = destinationParams.FindPropertyRelative(
-                            Internal.IdentifiedList<UniqueId, Core.OutputArgument>.GetItemsPropertyName());
+                            Internal.IdentifiedList<UniqueId, Core.OutputArgument>.Label());
                         foreach (Internal.ArgumentBase item in returnNode._Parameters)
                         {
                             Int32 index = arrayProperty.arraySize++;
@@ -143,7 +144,7 @@ namespace Reflection
                             using (var proxy = PooledPropertyEditor<InputPortItem>.Get(listElementProperty))
                             {
                                 proxy.SetId(item.Id);
-                                proxy.SetTargetType(item.GetDataType());
+                                proxy.SetTargetType(item.ValueType);
                             }
                         }
                     }
@@ -170,9 +171,9 @@ namespace Reflection
                 SerializedProperty objectReferenceProperty = property.FindPropertyRelative(StringTable.GetString153());
                 // Asset and path are written together; a function with no asset of its own keeps a
                 // null object reference and is found by path only.
-                objectReferenceProperty.objectReferenceValue = Function.GetAsset();
+                objectReferenceProperty.objectReferenceValue = Function.Asset;
                 SerializedProperty objectPathProperty = property.FindPropertyRelative(StringTable.GetString161());
-                objectPathProperty.longValue = Function.GetPath();
+                objectPathProperty.longValue = Function.GraphId;
 
                 if (isApplyModifiedProperties)
                 {

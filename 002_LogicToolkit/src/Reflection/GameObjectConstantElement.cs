@@ -22,6 +22,7 @@ namespace Reflection
         private readonly VisualElement valueContainer;
         private readonly ObjectField valueElement;
         private readonly SerializedProperty valueSP;
+        private readonly SerializedPropertyBinding<Object> valueCallback;
         private String labelText;
         private InputFieldContainerElement inputFieldContainer;
 
@@ -95,10 +96,10 @@ namespace Reflection
                 var type = this.GetCurrentTypeEnum();
                 switch (type)
                 {
-                    case GameObjectConstantType.Static:
+                    case GameObjectConstantType.Self:
                         this.inputFieldContainer.style.flexDirection = StyleKeyword.Null;
                         break;
-                    case GameObjectConstantType.SceneReference:
+                    case GameObjectConstantType.Value:
                         this.inputFieldContainer.style.flexDirection = FlexDirection.Column;
                         break;
                 }
@@ -146,7 +147,7 @@ namespace Reflection
                         this.inputFieldContainer.Disconnect();
                     }
                     this.valueCallback.SetValue(reference);
-                    this.typeElement.value = GameObjectConstantType.SceneReference;
+                    this.typeElement.value = GameObjectConstantType.Value;
                     this.RefreshValueElement();
 
                     DragAndDrop.AcceptDrag();
@@ -210,7 +211,7 @@ namespace Reflection
             var enumTextElement = this.typeElement.Q<TextElement>(null, EnumField.textUssClassName);
             switch (constantType)
             {
-                case GameObjectConstantType.Static:
+                case GameObjectConstantType.Self:
                 {
                     if (this.inputFieldContainer != null)
                     {
@@ -223,7 +224,7 @@ namespace Reflection
                     this.typeElement.style.flexGrow = 1;
                     break;
                 }
-                case GameObjectConstantType.SceneReference:
+                case GameObjectConstantType.Value:
                 {
                     if (this.inputFieldContainer != null)
                     {

@@ -22,6 +22,7 @@ namespace Reflection
         private DropTargetManipulator dropManipulator;
         private ForwardingBinding<Internal.OwnerIdKey, OwnerIdProperty> binding;
         private GraphView graphView;
+        private Core.IControllerHost graphAsset;
 
         public event Action<DragDropContext> Dropped;
 
@@ -130,7 +131,7 @@ namespace Reflection
             }
             // Owners that are neither graph assets nor event interfaces get no refresh watcher.
             if (blackboard == null) return;
-            SerializedProperty items = blackboard.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Internal.FunctionDefinition>.GetItemsPropertyName());
+            SerializedProperty items = blackboard.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Internal.FunctionDefinition>.Label());
             refreshManipulator = new PanelAttachManipulator(items, OnReferencesChanged);
             this.AddManipulator(refreshManipulator);
         }
@@ -151,11 +152,11 @@ namespace Reflection
             Internal.FunctionDefinitionMap table = null;
             if (owner is Internal.INodeFactory provider)
             {
-                table = provider.GetReferenceTable();
+                table = provider.CreateNode();
             }
-            if (table != null && table.TryGetValue(target.Id, out Internal.FunctionDefinition entry))
+            if (table != null && table.TryGetById(target.Id, out Internal.FunctionDefinition entry))
             {
-                string text = entry.GetDisplayName();
+                string text = entry.GetName();
                 Core.IControllerHost ownerGraph = owner as Core.IControllerHost;
                 // The owner's name is appended unless the entry belongs to this graph or a
                 // non-graph owner; event-interface and LogicAsset owners are always named.
@@ -240,7 +241,7 @@ namespace Reflection
             try
             {
                 isConnecting = true;
-                binding.SetValue(context.GetTarget());
+                binding.SetValue(context.Target);
             }
             finally
             {

@@ -367,7 +367,7 @@ namespace Reflection
         {
             var menu = new AdvancedMenu();
             menu.SetRootName(L10n.Tr(StringTable.GetString445()));
-            MenuBuilder.AddTypeItems(menu, typeof(FunctionGraphBase), null);
+            MenuBuilder.AddItemsByType(menu, typeof(FunctionGraphBase), null);
 
             rect = PanelExtensions.WorldToScreen(panel, rect);
             menu.Show(rect, OnToolbarMenuSelected);
@@ -666,7 +666,7 @@ namespace Reflection
                 icon.AddToClassList(iconUssClassName);
                 Add(icon);
 
-                nameField = new EditableLabel { bindingPath = Internal.NodeGraphData.Name() };
+                nameField = new EditableLabel { bindingPath = Internal.NodeGraphData.DefaultGraphName };
                 // Renames pass through MakeUniqueName, which excludes this row's own name. Keeping
                 // the current name therefore is not treated as a clash.
                 nameField.ValueTransform = MakeUniqueName;

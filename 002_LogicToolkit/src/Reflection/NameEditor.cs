@@ -25,6 +25,8 @@ namespace Reflection
 
         public NameEditor AsSelf => this;
 
+        NameEditor IComponentSource.GetGraphObject() => AsSelf;
+
         public NameEditor AsEditable => this;
 
         public InstanceReference2 Target => m_Target;
@@ -32,7 +34,7 @@ namespace Reflection
         protected override void Initialize()
         {
             base.Initialize();
-            NameProperty = Property.FindPropertyRelative(Internal.NodeGraphData.GetNamePath());
+            NameProperty = Property.FindPropertyRelative(Internal.NodeGraphData.DefaultGraphName);
             UpdateTarget();
         }
 

@@ -92,7 +92,7 @@ namespace Reflection
             if (sourcePortType == PortType.Output)
             {
                 SerializedProperty state = componentBlock.FindPropertyRelative(StringTable.GetString544());
-                SerializedProperty inputFieldPorts = state.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.InputArgument>.GetPropertyName());
+                SerializedProperty inputFieldPorts = state.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.InputArgument>.Label());
                 for (int i = 0; i < inputFieldPorts.arraySize; i++)
                 {
                     SerializedProperty inputFieldPort = inputFieldPorts.GetArrayElementAtIndex(i);
@@ -101,7 +101,7 @@ namespace Reflection
                     using PooledObject<PortConnector> scopedPool = PortConnector.Get(inputPortProperty, out PortConnector inputPortConnector);
 
                     if (sourcePortConnector.IsConnectable(graphEditor,
-                            portFieldAssignor.PortField.GetField().GetValueType(),
+                            portFieldAssignor.PortField.NodeEditor,
                             nodeEditor,
                             inputPortConnector,
                             sourcePortType))
@@ -116,7 +116,7 @@ namespace Reflection
             else
             {
                 SerializedProperty state = componentBlock.FindPropertyRelative(StringTable.GetString545());
-                SerializedProperty outputFieldPorts = state.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.OutputArgument>.GetPropertyName());
+                SerializedProperty outputFieldPorts = state.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.OutputArgument>.Label());
                 for (int i = 0; i < outputFieldPorts.arraySize; i++)
                 {
                     SerializedProperty outputFieldPort = outputFieldPorts.GetArrayElementAtIndex(i);
@@ -124,7 +124,7 @@ namespace Reflection
                     using PooledObject<PortConnector> scopedPool = PortConnector.Get(outputProperty, out PortConnector outputPortConnector);
 
                     if (sourcePortConnector.IsConnectable(graphEditor,
-                            portFieldAssignor.PortField.GetField().GetValueType(),
+                            portFieldAssignor.PortField.NodeEditor,
                             nodeEditor,
                             outputPortConnector,
                             sourcePortType))

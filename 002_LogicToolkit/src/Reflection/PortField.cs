@@ -82,7 +82,7 @@ namespace Reflection
 
         void IPortPositionProvider.OnDragEnter(PortWireDragger sender)
         {
-            var srcPort = sender.port;
+            var srcPort = sender.PortField;
             var srcPortType = sender.PortType;
             if (wireSet == null)
                 wireSet = new HashSet<PortTooltipController>();
@@ -117,7 +117,7 @@ namespace Reflection
 
         void IPortPositionProvider.OnDrop(Vector2 mousePosition, PortWireDragger sender)
         {
-            var srcPort = sender.port;
+            var srcPort = sender.PortField;
             var srcType = sender.PortType;
             PortTooltipController.ClearCandidates(wireSet);
             PortConnector output = null;
@@ -150,7 +150,7 @@ namespace Reflection
 
         bool IPortPositionProvider.CanDrop(PortWireDragger sender)
         {
-            var srcPort = sender.port;
+            var srcPort = sender.PortField;
             var srcType = sender.PortType;
             var pc = viewer.PortConnector;
             var gv = viewer.GetGraphView();
@@ -236,7 +236,7 @@ namespace Reflection
 
         Type IPortPositionProvider.GetDropValueType(PortWireDragger sender)
         {
-            var srcPort = sender.port;
+            var srcPort = sender.PortField;
             var srcType = sender.PortType;
             Type type = fieldType;
             var assignor = new PortFieldAssignor { PortField = srcPort, PortType = srcType };
@@ -246,7 +246,7 @@ namespace Reflection
             while (field != null)
             {
                 type = field.FieldType;
-                if (Core.SerializableTypes.IsArrayOrListType(type))
+                if (Core.SerializableTypes.IsSupportedCollection(type))
                     type = TypeUtility.GetArrayOrListElementType(type);
                 field = assignor.FindAssignableField(type, null);
             }
@@ -256,7 +256,7 @@ namespace Reflection
         bool IPortPositionProvider.CanDrop(PortWireDragger sender)
         {
             // With no filter registered, drops are refused.
-            return canDropFilter != null && canDropFilter(sender.port, sender.PortType);
+            return canDropFilter != null && canDropFilter(sender.PortField, sender.PortType);
         }
 
         void IPortPositionProvider.OnDragEnter(PortWireDragger sender) { }
@@ -265,7 +265,7 @@ namespace Reflection
 
         void IPortPositionProvider.OnDrop(UnityEngine.Vector2 mousePosition, PortWireDragger sender)
         {
-            dropHandler?.Invoke(sender.port, sender.PortType);
+            dropHandler?.Invoke(sender.PortField, sender.PortType);
         }
 
         bool IPortPositionProvider.IsExclusive(PortWireDragger sender)

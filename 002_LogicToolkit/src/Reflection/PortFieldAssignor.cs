@@ -40,14 +40,14 @@ namespace Reflection
             {
                 switch (blackboardSource)
                 {
-                    case BlackboardSource.Global:
+                    case BlackboardSource.Root:
                         SerializedProperty controllerProperty = LogicEditorWindow.FindTargetFieldProperty(serializedObject);
                         if (controllerProperty != null)
                         {
                             blackboardProperty = controllerProperty.FindPropertyRelative(LogicController.GetBlackboardPropertyName());
                         }
                         break;
-                    case BlackboardSource.Blueprint:
+                    case BlackboardSource.Private:
                         SerializedProperty blueprintControllerProperty = LogicEditorWindow.FindTargetFieldProperty(serializedObject);
                         if (blueprintControllerProperty != null)
                         {
@@ -59,13 +59,13 @@ namespace Reflection
                         // be set when this source is used.
                         blackboardProperty = graphEditor.GetBlackboard().SourceProperty;
                         break;
-                    case BlackboardSource.Reference:
+                    case BlackboardSource.DataLink:
                         SerializedProperty referenceControllerProperty = LogicEditorWindow.FindTargetFieldProperty(serializedObject);
                         if (referenceControllerProperty != null)
                         {
                             SerializedProperty dataLinkProperty = referenceControllerProperty.FindPropertyRelative(LogicController.DataLinkPropertyName());
                             SerializedProperty referencesProperty = dataLinkProperty.FindPropertyRelative(BlackboardDataLink.ReferencesPropertyName());
-                            SerializedProperty itemsProperty = referencesProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, BlackboardDataLinkReference>.ItemsPropertyName());
+                            SerializedProperty itemsProperty = referencesProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, BlackboardDataLinkReference>.Label());
 
                             // Linear search for the link whose id equals uniqueId. If none
                             // matches, or the matched link has no asset, blackboardProperty stays
@@ -111,7 +111,7 @@ namespace Reflection
                 }
 
                 SerializedProperty variablesProperty = blackboardProperty.FindPropertyRelative(Blackboard.GetVariablesPropertyName());
-                SerializedProperty entriesProperty = variablesProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.BlackboardEntry>.ItemsPropertyName());
+                SerializedProperty entriesProperty = variablesProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.BlackboardEntry>.Label());
                 string[] variableNames = BlackboardVariableListView.GetVariableNames(entriesProperty, -1);
                 // The requested name is made unique against the existing names, so a port label
                 // that is already in use still yields a new, distinct variable.
@@ -174,7 +174,7 @@ namespace Reflection
 
             // For provided objects, the object assignor is also flagged as assigned once the
             // binding is written.
-            if (variableAssignor.BlackboardKind == BlackboardSource.ProvideObject && fieldAssignor is ObjectFieldAssignor objectFieldAssignor)
+            if (variableAssignor.BlackboardKind == BlackboardSource.External && fieldAssignor is ObjectFieldAssignor objectFieldAssignor)
             {
                 objectFieldAssignor.MarkAssigned();
             }

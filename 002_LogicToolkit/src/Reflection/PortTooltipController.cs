@@ -205,8 +205,8 @@ namespace Reflection
 		public void BeginConnectHighlight()
 		{
 			var connectItem = _connectItem.HitArea as ConnectorElement;
-			connectItem.HoverLeftColor = Color.red;
-			connectItem.HoverRightColor = Color.red;
+			connectItem.HaloStartColorOverride = Color.red;
+			connectItem.HaloEndColorOverride = Color.red;
 
 			_tooltipMode = TooltipMode.DisconnectCandiate;
 			DisconnectPort_NewTooltip();
@@ -215,8 +215,8 @@ namespace Reflection
 		public void EndConnectHighlight()
 		{
 			var connectItem = _connectItem.HitArea as ConnectorElement;
-			connectItem.HoverLeftColor = default;
-			connectItem.HoverRightColor = default;
+			connectItem.HaloStartColorOverride = default;
+			connectItem.HaloEndColorOverride = default;
 
 			_tooltipMode = TooltipMode.None;
 			DisconnectPort_MouseEnter(_altKeyPressedWhileContainsMouse, _actionKeyPressedWhileContainsMouse);
@@ -1134,7 +1134,7 @@ namespace Reflection
 				return false;
 			}
 			var wireType = PortConnector.FindSharedWireType(otherPortField.PortConnector, portConnector);
-			if (portField.GetNodeView().IsConnectedTo(otherPortField.GetNodeView(), portType, wireType))
+			if (portField.GetNodeView().CanConnect(otherPortField.GetNodeView(), portType, wireType))
 			{
 				return false;
 			}

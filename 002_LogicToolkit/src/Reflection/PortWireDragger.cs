@@ -175,6 +175,8 @@ namespace Reflection
             return true;
         }
 
+        public PortField PortField => m_PortField;
+
         public PortType PortType
         {
             get => m_PortType;

@@ -124,6 +124,8 @@ namespace Reflection {
 
         public bool IsOpenGeneric() => IsGenericTypeParameter() || IsGenericArgument();
 
+        public bool IsSerializableVariable() => (Attributes() & TypeAttributes.Serializable) != 0;
+
         public string GetRelativeName() {
             if (string.IsNullOrEmpty(Namespace())) {
                 return FullName();

@@ -26,8 +26,8 @@ namespace Reflection
         {
             base.OnInitialized();
 
-            m_OutputWiresProp = Property.FindPropertyRelative(ReroutePort.GetOutputWiresPropName());
-            m_InputWiresProp = Property.FindPropertyRelative(ReroutePort.GetInputWiresPropName());
+            m_OutputWiresProp = Property.FindPropertyRelative(ReroutePort.GetOutputKey());
+            m_InputWiresProp = Property.FindPropertyRelative(ReroutePort.GetInputKey());
         }
 
         /// <summary>

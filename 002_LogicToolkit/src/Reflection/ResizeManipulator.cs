@@ -10,6 +10,12 @@ namespace Reflection
 {
 	internal partial class ResizeManipulator : MouseCaptureManipulator
 	{
+		private readonly NodeElement targetNode;
+		private readonly ResizeDirection resizeDirection;
+		private Vector2 mousePosition;
+		private RectInt startBounds;
+		private Vector2Int startPosition;
+
 		public ResizeManipulator(NodeElement node, ResizeDirection direction)
 		{
 			base.activators.Add(new ManipulatorActivationFilter
@@ -27,7 +33,7 @@ namespace Reflection
 	        startBounds = targetNode.GetLayoutBounds();
 	        // The start position is rounded to whole content units so the delta is a whole number
 	        // too.
-	        startPosition = Vector2Int.RoundToInt(view.ScreenPointToContent(mousePosition));
+	        startPosition = Vector2Int.RoundToInt(view.WorldToContent(mousePosition));
 	        view.ToggleNodeSelection(targetNode, false);
 	        evt.StopPropagation();
 	        view.BeginEdgeScroll();
@@ -46,7 +52,7 @@ namespace Reflection
 		private void UpdateResize()
 		{
 			var view = targetNode.Canvas;
-	        var current = Vector2Int.RoundToInt(view.ScreenPointToContent(mousePosition));
+	        var current = Vector2Int.RoundToInt(view.WorldToContent(mousePosition));
 			var bounds = targetNode.GetLayoutBounds();
 			var delta = current - startPosition;
 			// An Auto minimum counts as 0, so the node may shrink to zero size.

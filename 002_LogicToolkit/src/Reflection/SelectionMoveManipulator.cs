@@ -9,9 +9,13 @@ namespace Reflection
 {
 	internal partial class SelectionMoveManipulator : MouseCaptureManipulator
 	{
+		private Vector2 dragOffset;
+		private SnapState snapState;
+		private Vector2 lastMousePosition;
+
 		/// <summary>
 		/// One filter for each modifier combination, so Alt and Shift chosen at press time reach
-		/// RebuildNodeCache as flags.
+		/// CollectMovingNodes as flags.
 		/// </summary>
 		public SelectionMoveManipulator()
 		{

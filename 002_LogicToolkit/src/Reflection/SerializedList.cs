@@ -41,6 +41,15 @@ namespace Reflection
 
 		public bool IsReadOnly => true;
 
+		/// <summary>
+		/// Array indices in display order; null shows every element in array order.
+		/// </summary>
+		public List<int> sorting
+		{
+			get => m_mappings;
+			set => m_mappings = value;
+		}
+
 		bool IList.IsFixedSize => true;
 
 		bool ICollection.IsSynchronized => ((ICollection)m_list).IsSynchronized;

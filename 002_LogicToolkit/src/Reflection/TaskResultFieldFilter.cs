@@ -15,7 +15,7 @@ namespace Reflection
         /// </summary>
         protected override void OnChanged()
         {
-            var type = Owner.ResolveType(TargetType) ?? TargetType;
+            var type = Owner.FindComponentType(TargetType) ?? TargetType;
             IsEnabled = type.IsDefined(typeof(HideResultFieldAttribute), true);
         }
 

@@ -60,8 +60,8 @@ namespace Reflection
             if (!typeCheckerTable.TryGetValue(memberInfo, out var allowedType))
             {
                 allowedType = new TypeRestriction(
-                    memberInfo.GetAttribute<AllowedTypesAttribute>()?.Types,
-                    memberInfo.GetAttribute<DisallowedTypesAttribute>()?.Types);
+                    Core.AttributeCache.GetAttribute<AllowedTypesAttribute>(memberInfo)?.Types,
+                    Core.AttributeCache.GetAttribute<DisallowedTypesAttribute>(memberInfo)?.Types);
                 typeCheckerTable.Add(memberInfo, allowedType);
             }
 

@@ -111,7 +111,7 @@ namespace Reflection
         {
             if (item is PlaceholderItem) return true;
             if (item is AssemblyItem aa)
-                return (aa.Source.GetAssemblySources() & Sources) != 0;
+                return (aa.Source.GetSources() & Sources) != 0;
             if (item is TypeEntry ta)
                 return (ta.FilterKind & Filters) != 0;
 

@@ -16,7 +16,7 @@ namespace Reflection
     /// </summary>
     internal class VariableReferenceAssignor : FieldAssignor
     {
-        public VariableSource SourceKind = VariableSource.Graph;
+        public VariableSource SourceKind = VariableSource.Blackboard;
         public BlackboardSource BlackboardKind = BlackboardSource.Asset;
         public UniqueId VariableUid = UniqueId.Empty;
         public long VariableKey;
@@ -149,7 +149,7 @@ namespace Reflection
             traverser.Set(SourceKind, BlackboardKind, VariableUid, VariableKey, graphPrefabProperty);
             // A self blackboard also needs the player stored in the reference so it can be
             // resolved at runtime.
-            if (SourceKind == VariableSource.Graph && BlackboardKind == BlackboardSource.Self && Player)
+            if (SourceKind == VariableSource.Blackboard && BlackboardKind == BlackboardSource.External && Player)
             {
                 var valueProperty = InputFieldProperty.GetValueProperty(traverser.targetProperty);
                 valueProperty.objectReferenceValue = Player;

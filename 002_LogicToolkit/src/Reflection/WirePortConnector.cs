@@ -21,7 +21,7 @@ namespace Reflection
         private protected override void OnInitialized()
         {
             base.OnInitialized();
-            ItemsProperty = Property.FindPropertyRelative(LogicToolkit.Port.GetWiresPath());
+            ItemsProperty = Property.FindPropertyRelative(LogicToolkit.Port.GetWireKey());
         }
 
         internal override IEnumerable<SerializedProperty> EnumerateProperties()

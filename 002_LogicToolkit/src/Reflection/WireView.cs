@@ -217,11 +217,11 @@ namespace Reflection
         
         public Color PrimaryColor
         {
-            get => canvas.startColor;
+            get => canvas.PrimaryColor;
             set
             {
-                if (canvas.startColor == value) return;
-                canvas.startColor = value;
+                if (canvas.PrimaryColor == value) return;
+                canvas.PrimaryColor = value;
                 
                 ScheduleRefresh();
             }
@@ -229,11 +229,11 @@ namespace Reflection
         
         public Color SecondaryColor
         {
-            get => canvas.endColor;
+            get => canvas.SecondaryColor;
             set
             {
-                if (canvas.endColor == value) return;
-                canvas.endColor = value;
+                if (canvas.SecondaryColor == value) return;
+                canvas.SecondaryColor = value;
                 
                 ScheduleRefresh();
             }
@@ -241,11 +241,11 @@ namespace Reflection
         
         public Color AccentColor
         {
-            get => canvas.middleColor;
+            get => canvas.TintColor;
             set
             {
-                if (canvas.middleColor == value) return;
-                canvas.middleColor = value;
+                if (canvas.TintColor == value) return;
+                canvas.TintColor = value;
                 
                 ScheduleRefresh();
             }
@@ -303,20 +303,20 @@ namespace Reflection
 
             // Point order is start, start handle, end handle, end; the index must follow the same
             // skips as the count above.
-            canvas.SetPointCount(pointCount);
-            canvas.SetPoint(0, start - origin);
+            canvas.PointCount = pointCount;
+            canvas.SetControlPoint(0, start - origin);
             int index = 1;
             if (hasStartHandle)
             {
-                canvas.SetPoint(index, startHandle - origin);
+                canvas.SetControlPoint(index, startHandle - origin);
                 index++;
             }
             if (hasEndHandle)
             {
-                canvas.SetPoint(index, endHandle - origin);
+                canvas.SetControlPoint(index, endHandle - origin);
                 index++;
             }
-            canvas.SetPoint(index, end - origin);
+            canvas.SetControlPoint(index, end - origin);
 
             style.left = origin.x;
             style.top = origin.y;
@@ -332,7 +332,7 @@ namespace Reflection
             {
                 LayoutConnectors();
         
-                canvas.UpdateRepaint();
+                canvas.RefreshBounds();
                 
                 LayoutCompleted?.Invoke();
                 // Cleared after the LayoutCompleted handlers run, so a handler that changes points
@@ -357,7 +357,7 @@ namespace Reflection
         public Vector2 ToConnectorSpace(Vector2 point)
         {
             point = this.ChangeCoordinatesTo(canvas, point);
-            Vector2 newPoint = canvas.Pick(in point);
+            Vector2 newPoint = canvas.NearestPointOnPath(in point);
             return canvas.ChangeCoordinatesTo(this, newPoint);
         }
 

@@ -11,6 +11,9 @@ namespace Reflection
 {
 	internal sealed partial class ZoomPanManipulator : MouseCaptureManipulator
 	{
+			private readonly float wheelScale;
+			private readonly Action<Vector2> panHandler;
+
 			/// <summary>
 			/// TrickleDown Both lets the manipulator see events before child elements do.
 			/// </summary>

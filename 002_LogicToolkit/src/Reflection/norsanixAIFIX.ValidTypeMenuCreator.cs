@@ -114,7 +114,7 @@ namespace Reflection
 
 				  // Connection is refused unless the ports are compatible, honouring whether the
 				  // source field permits conversion.
-				  if (fromPortConnector.IsConnectable(editor, portFieldAssignor.PortField.Attribute.permitConversion, nodeEditor, toPortConnector, fromPortType))
+				  if (fromPortConnector.IsConnectable(editor, portFieldAssignor.PortField.NodeEditor, nodeEditor, toPortConnector, fromPortType))
 				  {
 					  // It's connectable. Create node if requested.
 					  editor.CreateConvertNodeIfNesessaryAndConnectWire(fromPortConnector, toPortConnector, nodePosition);

@@ -29,6 +29,10 @@ namespace LogicToolkit.BehaviorTrees
         [DisallowedTypes(typeof(CompositeComponent))]
         [ExtendedTypes(typeof(ServiceExtendedTaskComponent), typeof(ServiceExtendedActionComponent), typeof(ServiceExtendedEvaluateComponent))]
         private      List<NodeComponentData>                   _Services           = new List<NodeComponentData>();
+        internal static string GetParentPortFieldName() => nameof(_ParentPort);
+        internal static string GetComponentFieldName() => nameof(_Component);
+        internal static string GetDecoratorsFieldName() => nameof(_Decorators);
+        internal static string GetServicesFieldName() => nameof(_Services);
         internal     BehaviorTreeRunner                        treeContext;
 
         // Properties

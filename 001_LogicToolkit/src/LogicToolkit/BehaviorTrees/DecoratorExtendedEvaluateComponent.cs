@@ -20,8 +20,11 @@ namespace LogicToolkit.BehaviorTrees
         // Variables
 
         [UnityEngine.SerializeField] private DecoratorMode _Mode = DecoratorMode.Evaluate;
+        internal static string GetModeFieldName() => nameof(_Mode);
         [UnityEngine.SerializeField] private AbortFlags _AbortFlags = AbortFlags.None;
+        internal static string GetAbortFlagsFieldName() => nameof(_AbortFlags);
         [UnityEngine.SerializeField] private LogicalCondition _LogicalCondition;
+        internal static string GetLogicalConditionFieldName() => nameof(_LogicalCondition);
         private bool _HasEntered = false;
         private bool _CachedResult = false;
         private event Action _OnResultChanged;

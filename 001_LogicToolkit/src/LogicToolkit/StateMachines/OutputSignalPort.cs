@@ -14,6 +14,7 @@ namespace LogicToolkit.StateMachines
     {
         [SerializeField]
         private SignalExpiration _Expiration = SignalExpiration.Evaluating;
+        internal static string Property_Expiration => nameof(_Expiration);
 
         private SignalState _LastSignal = SignalState.Unset;
         private Action<bool> _IsActiveChangedAction;

@@ -14,10 +14,13 @@ namespace LogicToolkit.StateMachines
     {
         [SerializeField]
         private InputSignalPort _Input = new InputSignalPort();
+        internal static string Property_Condition => nameof(_Input);
         [SerializeField]
         private OutputSignalPort _On = new OutputSignalPort();
+        internal static string Property_Input => nameof(_On);
         [SerializeField]
         private OutputSignalPort _Off = new OutputSignalPort();
+        internal static string Property_Negate => nameof(_Off);
 
         internal static string InputPortName => StringTable.GetString99();
 

@@ -17,12 +17,15 @@ namespace LogicToolkit.StateMachines
         [SerializeField]
         [InlineField]
         private List<ConditionalEvaluator<InputSignalPort>> _Inputs = new List<ConditionalEvaluator<InputSignalPort>>();
+        internal static string Property_Evaluators => nameof(_Inputs);
         [SerializeField]
         private OutputSignalPort _Output = new OutputSignalPort();
+        internal static string Property_Output => nameof(_Output);
         [SerializeField]
         [AllowedTypes(typeof(TaskComponent), typeof(EvaluateComponent))]
         [ExtendedTypes(typeof(ConditionExtendedTaskComponent), typeof(ConditionExtendedEvaluateComponent))]
         private List<NodeComponentData> _Conditions = new List<NodeComponentData>();
+        internal static string Property_Input => nameof(_Conditions);
         private bool _IsActive = false;
 
         internal static string InputsFieldName => StringTable.GetString98();

@@ -18,8 +18,10 @@ namespace LogicToolkit.StateMachines
         [AllowedTypes(typeof(TaskComponent), typeof(ActionComponent), typeof(EventComponent), typeof(EvaluateComponent), typeof(ServiceComponent))]
         [ExtendedTypes(typeof(StateExtendedTaskComponent), typeof(ServiceExtendedActionComponent), typeof(StateExtendedEventComponent), typeof(StateExtendedEvaluateComponent))]
         private List<NodeComponentData> _Components = new List<NodeComponentData>();
+        internal static string Property_Statements => nameof(_Components);
         [SerializeField]
         private OutputSignalPort _OutputSignalPort = new OutputSignalPort();
+        internal static string Property_Output => nameof(_OutputSignalPort);
 
         private List<SignalEvaluationNodeBase> _SignalEvaluationNodes = new List<SignalEvaluationNodeBase>();
         private bool _AssembleSignalEvaluations = true;

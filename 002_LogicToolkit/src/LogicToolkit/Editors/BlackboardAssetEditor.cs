@@ -24,7 +24,7 @@ namespace LogicToolkit.Editors
         /// </summary>
         public override VisualElement CreateInspectorGUI()
         {
-            var blackboardProp = serializedObject.FindProperty(nameof(BlackboardAsset.blackboard));
+            var blackboardProp = serializedObject.FindProperty(BlackboardAsset.BlackboardPropertyName());
             var foldout = new BlackboardVariableListView
             (
                 blackboardProp,

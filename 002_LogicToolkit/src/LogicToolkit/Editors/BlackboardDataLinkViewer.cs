@@ -51,12 +51,12 @@ namespace LogicToolkit.Editors
         private void OnEnable()
         {
             titleContent = new GUIContent(LocalizedTitle, MemberIcons.NumberIcon);
-            Internal.BlackboardRegistry.AddListener(OnBlackboardLinkListUpdated);
+            Internal.BlackboardRegistry.AddRegistryHandler(OnBlackboardLinkListUpdated);
         }
 
         private void OnDisable()
         {
-            Internal.BlackboardRegistry.RemoveListener(OnBlackboardLinkListUpdated);
+            Internal.BlackboardRegistry.RemoveRegistryHandler(OnBlackboardLinkListUpdated);
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace LogicToolkit.Editors
             if (!string.IsNullOrEmpty(searchString))
             {
                 var unsortedItems = new List<Internal.BlackboardLinkInstance>();
-                Internal.BlackboardRegistry.GetAll(unsortedItems);
+                Internal.BlackboardRegistry.CollectInstances(unsortedItems);
 
                 m_Items.Clear();
                 SearchUtility.FilterAndSort<Internal.BlackboardLinkInstance>(unsortedItems, searchString, m_Items,
@@ -189,7 +189,7 @@ namespace LogicToolkit.Editors
             else
             {
                 m_Items.Clear();
-                Internal.BlackboardRegistry.GetAll(m_Items);
+                Internal.BlackboardRegistry.CollectInstances(m_Items);
             }
 
             m_LeftListView.Rebuild();
@@ -198,14 +198,14 @@ namespace LogicToolkit.Editors
 
             static MatchInfo AsMatchInfo(Internal.BlackboardLinkInstance x)
             {
-                // Matching and sorting both call GetBlackboardAsset().name, which throws if a link
+                // Matching and sorting both call GetInstanceAsset().name, which throws if a link
                 // has no asset.
-                return new MatchInfo(x.GetBlackboardAsset().name, null, null, null);
+                return new MatchInfo(x.GetInstanceAsset().name, null, null, null);
             }
 
             static int CompareByName(Internal.BlackboardLinkInstance a, Internal.BlackboardLinkInstance b)
             {
-                return a.GetBlackboardAsset().name.CompareTo(b.GetBlackboardAsset().name);
+                return a.GetInstanceAsset().name.CompareTo(b.GetInstanceAsset().name);
             }
         }
 
@@ -219,7 +219,7 @@ namespace LogicToolkit.Editors
 
             if (m_Selected != null)
             {
-                m_References.AddRange(m_Selected.References);
+                m_References.AddRange(m_Selected.links);
             }
             
             m_RightListView.Rebuild();
@@ -290,9 +290,9 @@ namespace LogicToolkit.Editors
             // asset to show.
             var lastOrDefault = objects.LastOrDefault() as BlackboardDataLinkReference;
 
-            if (lastOrDefault != null && lastOrDefault.Script != null)
+            if (lastOrDefault != null && lastOrDefault.GetBoundObject() != null)
             {
-                EditorGUIUtility.PingObject(lastOrDefault.Script);
+                EditorGUIUtility.PingObject(lastOrDefault.GetBoundObject());
             }
         }
 
@@ -305,7 +305,7 @@ namespace LogicToolkit.Editors
         {
             if (m_Selected != null)
             {
-                m_Selected.RemoveListener(SetupReferences);
+                m_Selected.RemoveChangeHandler(SetupReferences);
                 m_Selected = null;
             }
         }
@@ -329,24 +329,24 @@ namespace LogicToolkit.Editors
 
             // A link whose blackboard asset is missing shows an empty details panel and is not
             // listened to, yet its reference list is still filled below.
-            if (m_Selected != null && m_Selected.GetBlackboardAsset() != null)
+            if (m_Selected != null && m_Selected.GetInstanceAsset() != null)
             {
                 // These fields are display-only and disabled; only the variable list below edits
                 // the asset.
-                var enumField = new EnumField(CreateLabel(BlackboardDataLinkReference.ReferenceTypeFieldName()),
-                    m_Selected.GetLinkInfo().ReferenceType);
+                var enumField = new EnumField(CreateLabel(BlackboardDataLinkReference.GetShareTypeLabel()),
+                    m_Selected.GetKey().ShareType);
                 enumField.SetEnabled(false);
 
                 m_RightPanel.Add(enumField);
 
-                var scriptField = new TextField(CreateLabel(BlackboardDataLinkReference.ScriptAssetNameFieldName()))
+                var scriptField = new TextField(CreateLabel(BlackboardDataLinkReference.GetTagLabel()))
                 {
-                    value = m_Selected.GetLinkInfo().ScriptAssetName
+                    value = m_Selected.GetKey().Tag
                 };
                 scriptField.SetEnabled(false);
                 m_RightPanel.Add(scriptField);
 
-                var objectField = new ObjectField(CreateLabel(BlackboardDataLinkReference.GraphRefFieldName()))
+                var objectField = new ObjectField(CreateLabel(BlackboardDataLinkReference.GetAssetLabel()))
                 {
                     value = m_Selected.GetSourceAsset(),
                     objectType = typeof(BlackboardAsset)
@@ -356,8 +356,8 @@ namespace LogicToolkit.Editors
 
                 // The scope is held until the selection changes or the window is destroyed,
                 // keeping the serialized object alive for the variable list.
-                m_SerializedObjectScope = SerializedObjectCache.Acquire(m_Selected.GetBlackboardAsset());
-                var blackboardProp = m_SerializedObjectScope.SerializedObject.FindProperty(nameof(BlackboardAsset.blackboard));
+                m_SerializedObjectScope = SerializedObjectCache.Acquire(m_Selected.GetInstanceAsset());
+                var blackboardProp = m_SerializedObjectScope.SerializedObject.FindProperty(BlackboardAsset.BlackboardPropertyName());
                 var foldout = new BlackboardVariableListView
                 (
                     blackboardProp,
@@ -374,7 +374,7 @@ namespace LogicToolkit.Editors
 
                 m_RightPanel.Add(foldout);
 
-                m_Selected.AddListener(SetupReferences);
+                m_Selected.AddChangeHandler(SetupReferences);
             }
 
             SetupReferences();
@@ -402,13 +402,13 @@ namespace LogicToolkit.Editors
             
             public void BindReferenceLabel(BlackboardDataLinkReference item)
             {
-                if (item.Script != null)
+                if (item.GetBoundObject() != null)
                 {
-                    Update(item.Script.name);
+                    Text = item.GetBoundObject().name;
                 }
                 else
                 {
-                    Update(L10n.Tr("Runtime Graph"));
+                    Text = L10n.Tr("Runtime Graph");
                 }
             }
         }
@@ -421,13 +421,13 @@ namespace LogicToolkit.Editors
 
             public void BindDataItemLabel(Internal.BlackboardLinkInstance item)
             {
-                if (item.GetBlackboardAsset() != null)
+                if (item.GetInstanceAsset() != null)
                 {
-                    Update(item.GetBlackboardAsset().name);
+                    Text = item.GetInstanceAsset().name;
                 }
                 else
                 {
-                    Update(L10n.Tr("Missing Blackboard Reference"));
+                    Text = L10n.Tr("Missing Blackboard Reference");
                 }
             }
         }

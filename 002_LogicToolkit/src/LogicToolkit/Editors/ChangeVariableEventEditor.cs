@@ -25,7 +25,7 @@ namespace LogicToolkit.Editors
 
             var dataTypeField = new VariableField(dataTypeProperty, StringTable.GetString0(), typeContainer);
             dataTypeField.AddValueTypeChangedHandler(OntypeField_TypeSelectionChanged);
-            GetContentView().HeaderElement.GetPortResizables().Add(dataTypeField);
+            GetContentView().HeaderElement.GetContentContainer().Add(dataTypeField);
             contentContainer.Add(typeContainer, FieldPlacement.Left);
 
             var portProperty = property.FindPropertyRelative(StringTable.GetString130());

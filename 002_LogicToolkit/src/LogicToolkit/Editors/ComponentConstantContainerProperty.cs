@@ -20,7 +20,7 @@ namespace LogicToolkit.Editors
             #endregion
 
             // Returns null if the serialized container has no field with this name.
-            return property.FindPropertyRelative(nameof(ComponentConstantContainer<Component>.Type));
+            return property.FindPropertyRelative(ComponentConstantContainer<Component>.GetTypePropertyName());
         }
     }
 }

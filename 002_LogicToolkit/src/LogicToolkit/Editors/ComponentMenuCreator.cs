@@ -15,11 +15,11 @@ namespace LogicToolkit.Editors
             // entry is built from the type's cached menu info.
             if (Menu is INodeMenuNameSource menuNameSource)
             {
-                return menuNameSource.AddMenuItem(menuName, Type, context);
+                return menuNameSource.CreateItem(menuName, Type, context);
             }
 
             TypeMenuInfo typeMenuInfo = TypeMenuInfo.Get(Type);
-            return MenuBuilder.Add(Menu, Type, in typeMenuInfo, menuName);
+            return MenuBuilder.AddTypeItem(Menu, Type, in typeMenuInfo, menuName);
         }
 
         protected AdvancedMenuItem AddMenuItem(string menuName, ITypeMenuContext context, MenuNameType menuNameType)
@@ -28,10 +28,10 @@ namespace LogicToolkit.Editors
             {
                 // Only this path uses menuNameType; the fallback below builds the same item as the
                 // overload without it.
-                return menuNameSource.AddMenuItem(menuName, Type, context, menuNameType);
+                return menuNameSource.CreateItem(menuName, Type, context, menuNameType);
             }
             TypeMenuInfo typeMenuInfo = TypeMenuInfo.Get(Type);
-            return MenuBuilder.Add(Menu, Type, in typeMenuInfo, menuName);
+            return MenuBuilder.AddTypeItem(Menu, Type, in typeMenuInfo, menuName);
         }
     }
 }

@@ -63,8 +63,8 @@ namespace LogicToolkit.Editors
                 ComputeNodeEventBinder.Subscribe(computeNode, OnVersionChanged);
 
                 // A negative version never triggers a redraw; an unchanged version is skipped.
-                if (computeNode.Version >= 0 &&
-                    computeNode.Version != oldVersion)
+                if (computeNode.lastComputedFrame >= 0 &&
+                    computeNode.lastComputedFrame != oldVersion)
                 {
                     OnVersionChanged();
                 }
@@ -86,7 +86,7 @@ namespace LogicToolkit.Editors
         void OnVersionChanged()
         {
             // The version is stored first so that the update check sees it as already drawn.
-            oldVersion = computeNode.Version;
+            oldVersion = computeNode.lastComputedFrame;
 
             // Apparently no API for updating everything, so we do this hack
             GetNodeView().SetSelected(true);

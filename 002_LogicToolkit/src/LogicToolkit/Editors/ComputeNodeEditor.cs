@@ -32,7 +32,7 @@ namespace LogicToolkit.Editors
             var extendedComponent = ownerComputeModel as ExtendedComponent;
             if (extendedComponent != null)
             {
-                ownerComputeModel = extendedComponent.GetInnerComponent();
+                ownerComputeModel = extendedComponent.GetComponent();
             }
             var type = ownerComputeModel?.GetType();
             FixedRecomputeModeAttribute fixedMode = null;
@@ -67,7 +67,7 @@ namespace LogicToolkit.Editors
                 }
                 };
                 // This binds the node's own recompute mode, not a property of the component.
-                field.BindProperty(NodeProperty.FindPropertyRelative(ComputeNode.RecomputeModePropertyName()));
+                field.BindProperty(NodeProperty.FindPropertyRelative(ComputeNode.RecomputeModeFieldName()));
                 GetNodeView().GetControlRow().Add(field);
             }
         }

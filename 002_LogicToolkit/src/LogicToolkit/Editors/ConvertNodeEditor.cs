@@ -17,14 +17,14 @@ namespace LogicToolkit.Editors
             base.OnSetupElement();
 
             GetNodeView().ShowSettingsButton(false);
-            var inputProperty = NodeProperty.FindPropertyRelative(ConvertNode.InputPropertyName());
+            var inputProperty = NodeProperty.FindPropertyRelative(ConvertNode.GetInputFieldName());
             var inputField = new PortField(inputProperty);
             GetNodeView().GetControlRow().Insert(0, inputField);
             // Drawn in the title, so it is left out of the default property list to avoid showing
             // it twice.
             AddIgnoreProperty(inputProperty.propertyPath);
 
-            var outputProperty = NodeProperty.FindPropertyRelative(ConvertNode.OutputPropertyName());
+            var outputProperty = NodeProperty.FindPropertyRelative(ConvertNode.GetOutputFieldName());
             var outputField = new PortField(outputProperty);
             GetNodeView().GetControlRow().Add(outputField);
             AddIgnoreProperty(outputProperty.propertyPath);

@@ -14,6 +14,7 @@ namespace LogicToolkit.Editors
         Precompiled = 4,
         UnityEngine = 8,
         SystemAssembly = 16,
+        All = Player | Package | Precompiled | UnityEngine | SystemAssembly,
     }
 
     /// <summary>
@@ -38,6 +39,7 @@ namespace LogicToolkit.Editors
     [Flags]
     internal enum MoveKeys
     {
+        None = 0,
         Up = 1,
         Down = 2,
         Left = 4,
@@ -102,7 +104,10 @@ namespace LogicToolkit.Editors
         Primitive = 64,
         Delegate = 128,
         Attribute = 256,
-        Static = 512
+        Static = 512,
+        Abstract = 1024,
+        Generic = 2048,
+        All = SceneObject | AssetObject | Class | Struct | Interface | Enum | Primitive | Delegate | Attribute | Static | Abstract | Generic
     }
 
     internal enum VariableType

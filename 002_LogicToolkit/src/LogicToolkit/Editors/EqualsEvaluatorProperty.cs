@@ -14,12 +14,12 @@ namespace LogicToolkit.Editors
         {
             // The generic arguments only reach the name constant, so this works for a property of
             // any EqualsEvaluator instantiation.
-            return property.FindPropertyRelative(EqualsEvaluator<int, InputField<int>>.Value1PropertyName);
+            return property.FindPropertyRelative(EqualsEvaluator<int, InputField<int>>.Value1Label);
         }
 
         public static SerializedProperty GetValue2Property(SerializedProperty property)
         {
-            return property.FindPropertyRelative(EqualsEvaluator<int, InputField<int>>.Value2PropertyName);
+            return property.FindPropertyRelative(EqualsEvaluator<int, InputField<int>>.Value2Label);
         }
     }
 }

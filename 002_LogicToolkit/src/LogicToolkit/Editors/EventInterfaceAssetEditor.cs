@@ -12,7 +12,7 @@ namespace LogicToolkit.Editors
     {
         public override UnityEngine.UIElements.VisualElement CreateInspectorGUI()
         {
-            var paritclesProperty = serializedObject.FindProperty(nameof(EventInterfaceAsset.particles));
+            var paritclesProperty = serializedObject.FindProperty(EventInterfaceAsset.GetBlackboardPropertyName());
             var visualElement = new DataItemListView(paritclesProperty, null, paritclesProperty.GetLocalizedDisplayName());
             return visualElement;
         }

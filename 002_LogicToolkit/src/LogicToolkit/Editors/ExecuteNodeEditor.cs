@@ -19,18 +19,20 @@ namespace LogicToolkit.Editors {
 
         VisualElement minimalButton;
 
-        public bool IsEnabled => toggleManipulator.Value;
+        Connectors.SerializedPropertyBinding<bool> toggleManipulator;
+
+        public bool IsEnabled => toggleManipulator.Value();
 
         public void SetEnabled(bool value) => toggleManipulator.SetValue(value);
 
         protected override void OnSetupElement() {
             base.OnSetupElement();
 
-            columnCountProperty = NodeProperty.FindPropertyRelative(nameof(ExecuteNode.columnCount));
-            minimalProperty = NodeProperty.FindPropertyRelative(nameof(ExecuteNode.minimal));
+            columnCountProperty = NodeProperty.FindPropertyRelative(ExecuteNode.GetInputPortFieldName());
+            minimalProperty = NodeProperty.FindPropertyRelative(ExecuteNode.GetBreakPointFieldName());
             PortField inputField = new PortField(columnCountProperty);
             GetNodeView().SetHeader(inputField);
-            // The column count is drawn as the header port field, so it is excluded from the
+            // The input port is drawn as the header port field, so it is excluded from the
             // content fields.
             AddIgnoreProperty(columnCountProperty.propertyPath);
 
@@ -68,7 +70,7 @@ namespace LogicToolkit.Editors {
             SubscribeExecuteNodeChanged();
             ExecuteNode currentExecuteNode = NodeProperty.managedReferenceValue as ExecuteNode;
             // The highlight shows only while the node is executing and the editor is paused.
-            OnExecutingChanged(currentExecuteNode.executing && EditorApplication.isPaused);
+            OnExecutingChanged(currentExecuteNode.IsBreakPointHit() && EditorApplication.isPaused);
 
         }
 
@@ -94,20 +96,20 @@ namespace LogicToolkit.Editors {
             UnsubscribeExecuteNodeChanged();
             executeNode = newExecuteNode;
             if (executeNode != null) {
-                executeNode.executingChanged += HandleExecutingChanged;
+                executeNode.AddBreakPointHitHandler(HandleExecutingChanged);
             }
         }
 
         void UnsubscribeExecuteNodeChanged() {
             if (executeNode != null) {
-                executeNode.executingChanged -= HandleExecutingChanged;
+                executeNode.RemoveBreakPointHitHandler(HandleExecutingChanged);
                 executeNode = null;
             }
         }
 
         void OnPauseStateChange(PauseState state) {
             ExecuteNode currentExecuteNode = NodeProperty.managedReferenceValue as ExecuteNode;
-            OnExecutingChanged(currentExecuteNode.executing && state == PauseState.Paused);
+            OnExecutingChanged(currentExecuteNode.IsBreakPointHit() && state == PauseState.Paused);
         }
 
         void HandleExecutingChanged(bool executing) {
@@ -132,11 +134,11 @@ namespace LogicToolkit.Editors {
         }
 
         void OnMinimalMenu(DropdownMenuAction action) {
-            toggleManipulator.SetValue(!toggleManipulator.Value);
+            toggleManipulator.SetValue(!toggleManipulator.Value());
         }
 
         DropdownMenuAction.Status OnMinimalStatus(DropdownMenuAction action) {
-            return toggleManipulator.Value ? DropdownMenuAction.Status.Checked : DropdownMenuAction.Status.Normal;
+            return toggleManipulator.Value() ? DropdownMenuAction.Status.Checked : DropdownMenuAction.Status.Normal;
         }
 
     }

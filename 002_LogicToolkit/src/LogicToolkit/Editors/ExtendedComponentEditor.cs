@@ -17,6 +17,8 @@ namespace LogicToolkit.Editors
         /// </summary>
         private NodeComponentEditor _ComponentEditor;
 
+        private ComponentItem TargetTypeProperty;
+
         internal override ComponentItem GetComponent() => TargetTypeProperty;
 
         protected string GetComponentPath() => TargetTypeProperty.Property.propertyPath;
@@ -34,7 +36,7 @@ namespace LogicToolkit.Editors
         {
             // Must be assigned before AddComponentFields runs, because GetComponentPath and
             // GetComponent read it.
-            TargetTypeProperty = PooledPropertyEditor<ComponentItem>.Get(property.FindPropertyRelative(ExtendedComponent.TargetTypePropertyName));
+            TargetTypeProperty = PooledPropertyEditor<ComponentItem>.Get(property.FindPropertyRelative(ExtendedComponent.ComponentFieldName()));
 
             Type type = TargetTypeProperty.ReferenceType;
             // A null reference type means the stored type can't be resolved, so an error box with

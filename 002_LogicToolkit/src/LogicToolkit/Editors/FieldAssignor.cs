@@ -94,7 +94,7 @@ namespace LogicToolkit.Editors
             Type current = type;
             do
             {
-                var fields = Internal.FieldCache.Get(current).UnsafeFields;
+                var fields = Internal.FieldCache.For(current).Fields;
                 for (int i = 0; i < fields.Count; i++)
                 {
                     FieldInfo field = fields[i];
@@ -102,7 +102,7 @@ namespace LogicToolkit.Editors
                         continue;
 
                     Type fieldType = field.FieldType;
-                    if (Core.SerializableTypes.IsArrayOrList(fieldType))
+                    if (Core.SerializableTypes.IsSupportedCollection(fieldType))
                         fieldType = TypeUtility.GetArrayOrListElementType(fieldType);
 
                     // Fields whose type is already assignable are skipped; the search looks for
@@ -123,7 +123,7 @@ namespace LogicToolkit.Editors
                     break;
                 current = current.BaseType;
             }
-            while (Internal.FieldCache.IsInspectable(current));
+            while (Internal.FieldCache.ShouldCache(current));
 
             return null;
         }

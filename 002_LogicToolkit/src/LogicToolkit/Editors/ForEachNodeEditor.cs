@@ -29,11 +29,11 @@ namespace LogicToolkit.Editors {
         /// pass at 172 does not draw them a second time.
         /// </summary>
         public override VisualElement CreateElement() {
-            dataTypeProperty = NodeProperty.FindPropertyRelative(nameof(ForEachNode.dataType));
+            dataTypeProperty = NodeProperty.FindPropertyRelative(ForEachNode.ElementTypeFieldName);
             AddIgnoreProperty(dataTypeProperty.propertyPath);
-            inputProperty = NodeProperty.FindPropertyRelative(nameof(ForEachNode.input));
+            inputProperty = NodeProperty.FindPropertyRelative(ForEachNode.ListFieldName);
             AddIgnoreProperty(inputProperty.propertyPath);
-            outputProperty = NodeProperty.FindPropertyRelative(nameof(ForEachNode.output));
+            outputProperty = NodeProperty.FindPropertyRelative(ForEachNode.ElementFieldName);
             AddIgnoreProperty(outputProperty.propertyPath);
 
             content = new NodeContentContainer();

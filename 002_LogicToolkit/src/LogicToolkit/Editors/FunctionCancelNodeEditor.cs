@@ -12,7 +12,7 @@ namespace LogicToolkit.Editors {
 
             base.OnSetupElement();
 
-            SerializedProperty idProperty = NodeProperty.FindPropertyRelative(nameof(FunctionCancelNode.id));
+            SerializedProperty idProperty = NodeProperty.FindPropertyRelative(FunctionCancelNode.GetExecuteFieldName());
             PortField portField = new PortField(idProperty);
             GetNodeView().SetFooter(portField);
             AddIgnoreProperty(idProperty.propertyPath);

@@ -12,7 +12,7 @@ namespace LogicToolkit.Editors {
 
             base.OnSetupElement();
 
-            SerializedProperty idProperty = NodeProperty.FindPropertyRelative(nameof(FunctionReturnNode.id));
+            SerializedProperty idProperty = NodeProperty.FindPropertyRelative(FunctionReturnNode.GetInputPortFieldName());
             PortField portField = new PortField(idProperty);
             GetNodeView().SetHeader(portField);
 
@@ -25,13 +25,13 @@ namespace LogicToolkit.Editors {
 
             VisualElement container = new VisualElement();
 
-            SerializedProperty successProperty = NodeProperty.FindPropertyRelative(nameof(FunctionReturnNode.success));
+            SerializedProperty successProperty = NodeProperty.FindPropertyRelative(FunctionReturnNode.GetResultFieldName());
             InputFieldElementBase successField = InputFieldElementUtility.CreateElement(successProperty, typeof(InputField<bool>));
             container.Add(successField);
 
-            SerializedProperty dataPortsProperty = NodeProperty.FindPropertyRelative(nameof(FunctionReturnNode.dataPorts));
+            SerializedProperty dataPortsProperty = NodeProperty.FindPropertyRelative(nameof(FunctionReturnNode._Parameters));
             // The list inside the dictionary is bound directly, so each entry gets its own row.
-            SerializedProperty dataPortsListProperty = dataPortsProperty.FindPropertyRelative(nameof(Internal.IdentifiedList<UniqueId, Core.PortArgument<InputDataPortWithType>>.list));
+            SerializedProperty dataPortsListProperty = dataPortsProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.PortArgument<InputDataPortWithType>>.Label());
 
             PropertyDrawers.PortListView listView = new PropertyDrawers.PortListView(dataPortsListProperty);
             container.Add(listView);

@@ -10,11 +10,13 @@ namespace LogicToolkit.Editors {
     [CustomNodeEditor(typeof(FunctionStartNode))]
     partial class FunctionStartNodeEditor : NodeEditor {
 
+        PropertyDrawers.PortListView portList;
+
         protected override void OnSetupElement() {
 
             base.OnSetupElement();
 
-            SerializedProperty idProperty = NodeProperty.FindPropertyRelative(nameof(FunctionStartNode.id));
+            SerializedProperty idProperty = NodeProperty.FindPropertyRelative(FunctionStartNode.GetExecuteFieldName());
             PortField portField = new PortField(idProperty);
             GetNodeView().SetFooter(portField);
 
@@ -25,8 +27,8 @@ namespace LogicToolkit.Editors {
         /// </summary>
         public override VisualElement CreateElement() {
 
-            SerializedProperty dataPortsProperty = NodeProperty.FindPropertyRelative(nameof(FunctionStartNode.dataPorts));
-            SerializedProperty dataPortsListProperty = dataPortsProperty.FindPropertyRelative(nameof(Internal.IdentifiedList<UniqueId, Core.OutputDataVariable>.list));
+            SerializedProperty dataPortsProperty = NodeProperty.FindPropertyRelative(nameof(FunctionStartNode._Parameters));
+            SerializedProperty dataPortsListProperty = dataPortsProperty.FindPropertyRelative(Internal.IdentifiedList<UniqueId, Core.OutputDataVariable>.Label());
 
             portList = new PropertyDrawers.PortListView(dataPortsListProperty);
             ListView listView = portList.listView;
@@ -41,7 +43,7 @@ namespace LogicToolkit.Editors {
                 UnityEngine.Object target = drawer.Property.serializedObject.targetObject;
                 UniqueId id = drawer.GetUniqueId();
                 Type dataType = drawer.TypedConnector().DataType;
-                App.Blackboard.Data.DragPayload.Create(ref dragArgs, target, VariableSource.FunctionArgument, BlackboardSource.Graph, id, -2L, dataType);
+                App.Blackboard.Data.DragPayload.Create(ref dragArgs, target, VariableSource.FunctionParameter, BlackboardSource.Root, id, -2L, dataType);
                 return dragArgs;
             };
             // When this list both started the drag and holds mouse capture, it releases the mouse

@@ -20,12 +20,12 @@ namespace LogicToolkit.Editors
 
         protected override void SetupFields(SerializedProperty property, NodeContentContainer contentContainer)
         {
-            var dataTypeProperty = property.FindPropertyRelative(GetVariableCompute.DataTypePropertyName());
+            var dataTypeProperty = property.FindPropertyRelative(GetVariableCompute.GetVariablePropertyName());
             var typeContainer = new VisualElement();
 
             var dataTypeField = new VariableField(dataTypeProperty, StringTable.GetString0(), typeContainer);
             dataTypeField.AddValueTypeChangedHandler(OntypeField_TypeSelectionChanged);
-            GetContentView().HeaderElement.GetPortResizables().Add(dataTypeField);
+            GetContentView().HeaderElement.GetContentContainer().Add(dataTypeField);
             contentContainer.Add(typeContainer, FieldPlacement.Left);
 
             var portProperty = property.FindPropertyRelative(GetVariableCompute.DataPortPropertyName());

@@ -38,7 +38,7 @@ namespace LogicToolkit.Editors
             // The fields live in the embedded compute model, so its reference property is resolved
             // first.
             var embeddedComputeModel = ManagedReferenceEditor<DefaultSettings>.FindReferenceProperty(computeModel);
-            var typeProperty = embeddedComputeModel.FindPropertyRelative(GetVariableCompute.DataTypePropertyName());
+            var typeProperty = embeddedComputeModel.FindPropertyRelative(GetVariableCompute.GetVariablePropertyName());
             var dataProperty = embeddedComputeModel.FindPropertyRelative(GetVariableCompute.DataPortPropertyName());
 
             // A null container places the picker's content inside the field itself.

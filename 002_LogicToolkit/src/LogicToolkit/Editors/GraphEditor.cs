@@ -80,7 +80,7 @@ namespace LogicToolkit.Editors
             m_sharedObject = sharedObject;
 
             SerializedProperty graph = sharedObject.FindPropertyRelative(NodeGraph.GetNodesPropertyName());
-            m_nodeCollection = graph.FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeRecord>.GetValuesPropertyName());
+            m_nodeCollection = graph.FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeRecord>.Label());
             m_nodeWatchProperty = m_nodeCollection.FindPropertyRelative(StringTable.GetString131());
             NodeGraph nodeGraph = m_sharedObject.managedReferenceValue as NodeGraph;
             Type nodeGraphType = nodeGraph?.GetType();
@@ -94,7 +94,7 @@ namespace LogicToolkit.Editors
                 m_wireCollection = null;
             }
 
-            m_wireProperty = sharedObject.FindPropertyRelative(NodeGraph.GetWiresPropertyName()).FindPropertyRelative(Internal.IdentifiedList<long, Internal.SerializedWireHolder>.GetValuesPropertyName());
+            m_wireProperty = sharedObject.FindPropertyRelative(NodeGraph.GetWiresPropertyName()).FindPropertyRelative(Internal.IdentifiedList<long, Internal.SerializedWireHolder>.Label());
             m_wireCollection = new SerializedList<DefaultSettings>(m_wireProperty);
 
             m_view = new GraphView(this);
@@ -108,7 +108,7 @@ namespace LogicToolkit.Editors
             NodeListView.FilterChanged(OnFilterCleared);
             window.GetSidePanelTabs().SetOptionContent(SidePanelTabType.Nodes, NodeListView);
 
-            m_blackboardView = new BlackboardVariableListView(sharedObject.FindPropertyRelative(NodeGraph.GetVariablesPropertyName()), true, StringTable.GetString0(), false) { style = { flexGrow = 1f } };
+            m_blackboardView = new BlackboardVariableListView(sharedObject.FindPropertyRelative(NodeGraph.BlackboardPropertyName()), true, StringTable.GetString0(), false) { style = { flexGrow = 1f } };
             m_blackboardView.Source = BlackboardSource.Graph;
             EnumToolbarField<SidePanelTabType> sidePanelTabs = window.GetSidePanelTabs();
             EnumToolbarField<BlackboardSource> blackboardTabs = sidePanelTabs.GetOptionContent(SidePanelTabType.Blackboard) as EnumToolbarField<BlackboardSource>;
@@ -191,7 +191,7 @@ namespace LogicToolkit.Editors
                 if (!IsCreatableNodeType(nodeType, fieldAssignor)) continue;
 
                 FieldGroupInfo nodeInfo = FieldGroupInfo.GetFor(nodeType);
-                if (nodeInfo.IsValid() && nodeInfo.MenuSettings.ShowCreateMenu)
+                if (nodeInfo.IsValid() && nodeInfo.Group.ShowCreateMenu)
                 {
                     bindings.Add(new FieldBinding(nodeType, nodeInfo, fieldAssignor == null || fieldAssignor.HasAssignableField(nodeType, null)));
                 }
@@ -241,7 +241,7 @@ namespace LogicToolkit.Editors
                 if (!IsCreatableNodeType(nodeType, fieldAssignor)) continue;
 
                 FieldGroupInfo nodeInfo = FieldGroupInfo.GetFor(nodeType);
-                if (nodeInfo.IsValid() && nodeInfo.MenuSettings.ShowCreateMenu)
+                if (nodeInfo.IsValid() && nodeInfo.Group.ShowCreateMenu)
                 {
                     bindings.Add(new FieldBinding(nodeType, nodeInfo, fieldAssignor == null || fieldAssignor.HasAssignableField(nodeType, null)));
                 }
@@ -340,7 +340,7 @@ namespace LogicToolkit.Editors
 
         internal bool ValidateNodeTypeForCreation(Type type, bool showDialog)
         {
-            Internal.NodeKindAttribute attribute = Core.AttributeCache.Get<Internal.NodeKindAttribute>(type);
+            Internal.NodeKindAttribute attribute = Core.AttributeCache.GetAttribute<Internal.NodeKindAttribute>(type);
             // Bit 1 of the reroute attribute means only one node of this type may exist in the
             // graph; creation is refused when an editor for that type is already present.
             if (attribute != null && ((int)attribute.Attributes & 1) == 1 && GetHasBehaviourNodeEditor(type) != null)
@@ -517,7 +517,7 @@ namespace LogicToolkit.Editors
                 }
 
                 FieldGroupInfo nodeInfo = FieldGroupInfo.GetFor(nodeType);
-                if (!nodeInfo.IsValid() || !nodeInfo.MenuSettings.ShowCreateMenu) continue;
+                if (!nodeInfo.IsValid() || !nodeInfo.Group.ShowCreateMenu) continue;
 
                 FieldBinding binding = new FieldBinding(nodeType, nodeInfo, fieldAssignor == null || fieldAssignor.HasAssignableField(nodeType, null));
                 if (!binding.Descriptor.Accepts(componentType, isFallback)) continue;
@@ -640,7 +640,7 @@ namespace LogicToolkit.Editors
                     }
 
                     typeFilters |= TypeEntry.GetFilterKind(declaringType);
-                    assemblySources |= declaringType.Module().GetAssemblySource();
+                    assemblySources |= declaringType.Module().GetSources();
                     // Each script kind sets its own bit, so the filter offers only kinds that
                     // occur. Kind 3 sets bit 8.
                     scriptTypeFilters = (Generator.ScriptTypeFilters)((int)scriptTypeFilters | 1 << (int)scriptKey.ScriptKind);
@@ -759,8 +759,8 @@ namespace LogicToolkit.Editors
             string title = menuEntry.Name ?? StringTable.GetString0();
 
             Internal.NodeRecord nodeData = Internal.NodeRecord.Create(nodeType);
-            nodeData.SetTitle(title);
-            nodeData.SetRect(rectInt);
+            nodeData.SetName(title);
+            nodeData.SetPosition(rectInt);
             nodeItem.LoadFrom(nodeData);
 
             SerializedProperty nodeProperty = nodeItem.ReferenceProperty;
@@ -1161,8 +1161,8 @@ namespace LogicToolkit.Editors
                 if (!nodeGraph.TryGetNode(id, out Node node)) continue;
                 if (node == null) continue;
 
-                int index = nodeGraph.IndexOf(node.Data);
-                graph.Nodes.Add(node.Data);
+                int index = nodeGraph.IndexOfNode(node.nodeRecord);
+                graph.Nodes.Add(node.nodeRecord);
                 SerializedProperty nodeProperty = ManagedReferenceEditor<NodeItem>.FindReferenceProperty(m_nodeCollection.GetArrayElementAtIndex(index));
                 CollectWires(nodeProperty, graph.Wires, visitedWireIds);
             }
@@ -1291,7 +1291,7 @@ namespace LogicToolkit.Editors
                 if (!m_typeRestriction.IsSupported(nodeType)) continue;
 
                 targetNodes.Add(nodeData);
-                minPos = Vector2Int.Min(nodeData.GetRect().min, minPos);
+                minPos = Vector2Int.Min(nodeData.Position().min, minPos);
             }
 
             if (targetNodes.Count == 0) return;
@@ -1305,7 +1305,7 @@ namespace LogicToolkit.Editors
             {
                 Node loadedNode = ((Internal.IValueSource<Node>)nodeData).GetValue();
                 Type nodeType = loadedNode.GetType();
-                Internal.NodeKindAttribute attribute = Core.AttributeCache.Get<Internal.NodeKindAttribute>(nodeType);
+                Internal.NodeKindAttribute attribute = Core.AttributeCache.GetAttribute<Internal.NodeKindAttribute>(nodeType);
                 NodeEditor associatedNodeEditor = null;
                 // Bit 1 of the reroute attribute marks a type that may exist only once per graph;
                 // pasting such a type overwrites the existing node's title, visibility, note,
@@ -1318,16 +1318,16 @@ namespace LogicToolkit.Editors
                 if (associatedNodeEditor != null)
                 {
                     NodeItem nodeItem = associatedNodeEditor.GetSerializedNode();
-                    nodeItem.NameProperty.stringValue = nodeData.GetTitle();
-                    nodeItem.HiddenProperty.boolValue = nodeData.IsHidden();
-                    nodeItem.NoteProperty.stringValue = nodeData.GetNote();
+                    nodeItem.NameProperty.stringValue = nodeData.Name();
+                    nodeItem.HiddenProperty.boolValue = nodeData.ShowComment();
+                    nodeItem.NoteProperty.stringValue = nodeData.Comment();
 
                     SerializedProperty boundsProperty = nodeItem.BoundsProperty;
                     RectInt offsetRect = boundsProperty.rectIntValue;
                     // Pasted nodes keep their layout relative to each other: each is shifted by
                     // the snapped paste point minus the top-left of the copied set. With minPos
                     // (100, 40), a node at (130, 90) pasted at (300, 200) lands at (330, 250).
-                    offsetRect.position = nodeData.GetRect().position + screenPos - minPos;
+                    offsetRect.position = nodeData.Position().position + screenPos - minPos;
                     boundsProperty.rectIntValue = offsetRect;
 
                     SerializedProperty nodeProperty = nodeItem.ReferenceProperty;
@@ -1348,9 +1348,9 @@ namespace LogicToolkit.Editors
                     Internal.NodeRecord newNodeData = new Internal.NodeRecord();
                     EditorUtility.CopySerializedManagedFieldsOnly(nodeData, newNodeData);
 
-                    RectInt offsetRect = newNodeData.GetRect();
+                    RectInt offsetRect = newNodeData.Position();
                     offsetRect.position += screenPos - minPos;
-                    newNodeData.SetRect(offsetRect);
+                    newNodeData.SetPosition(offsetRect);
 
                     nodeItem.LoadFrom(newNodeData);
                     // Same as above for newly appended nodes: references are cleared so the pasted
@@ -1496,7 +1496,7 @@ namespace LogicToolkit.Editors
 
                     // On failure ReconnectWire returns -2, which is not recorded as visited.
                     long newWireId = ReconnectWire(pastedNodeEditor, pastedPortConnector, pastedPortType, objectWire, wireId);
-                    if (Core.SerializableTypes.IsValidId(newWireId))
+                    if (Core.SerializableTypes.IsValidReferenceId(newWireId))
                     {
                         visitedWireIds.Add(newWireId);
                     }
@@ -1504,7 +1504,7 @@ namespace LogicToolkit.Editors
                 else
                 {
                     long newWireId = ReconnectWireFromSource(pastedPortConnector, pastedPortType, wire, wireId);
-                    if (Core.SerializableTypes.IsValidId(newWireId))
+                    if (Core.SerializableTypes.IsValidReferenceId(newWireId))
                     {
                         visitedWireIds.Add(newWireId);
                     }
@@ -1535,7 +1535,7 @@ namespace LogicToolkit.Editors
         {
             // A type with no filter attribute never connects. An attribute with no listed types
             // accepts every target; otherwise the target must derive from one listed type.
-            Internal.DisallowTypesAttribute port = Core.AttributeCache.Get<Internal.DisallowTypesAttribute>(fromType);
+            Internal.DisallowTypesAttribute port = Core.AttributeCache.GetAttribute<Internal.DisallowTypesAttribute>(fromType);
             if (port == null) return false;
 
             if (port.DisallowTypes == null || port.DisallowTypes.Length == 0) return true;
@@ -1563,7 +1563,7 @@ namespace LogicToolkit.Editors
 
             if (toNode == fromNode) return true;
 
-            using (Internal.StackPool<NodeEditor>.Get(out Stack<NodeEditor> openNodes))
+            using (Internal.StackPool<NodeEditor>.RentPooled(out Stack<NodeEditor> openNodes))
             using (UnityEngine.Pool.CollectionPool<HashSet<long>, long>.Get(out HashSet<long> closedIds))
             {
                 openNodes.Push(toNode);
@@ -1622,7 +1622,7 @@ namespace LogicToolkit.Editors
             {
                 otherWireOwnerProperty = pastedPortConnector.Property.GetManagedReferenceAncestor();
             }
-            else if (Core.SerializableTypes.IsValidId(objectWire.OwnerId))
+            else if (Core.SerializableTypes.IsValidReferenceId(objectWire.OwnerId))
             {
                 otherWireOwnerProperty = SerializedObjectExtensions.GetManagedReferenceProperty(pastedPortConnector.Property.serializedObject, objectWire.OwnerId);
             }
@@ -1642,7 +1642,7 @@ namespace LogicToolkit.Editors
 
             ScriptAttributeUtilityBridge.GetFieldInfoFromProperty(wireConnectionProperty, out Type wirePortType);
             // A port field declared as an array or list is checked by its element type.
-            if (Core.SerializableTypes.IsArrayOrList(wirePortType))
+            if (Core.SerializableTypes.IsSupportedCollection(wirePortType))
             {
                 wirePortType = TypeUtility.GetArrayOrListElementType(wirePortType);
             }
@@ -2127,7 +2127,7 @@ namespace LogicToolkit.Editors
 
         internal bool RemoveWireById(long id)
         {
-            if (!Core.SerializableTypes.IsValidId(id)) return false;
+            if (!Core.SerializableTypes.IsValidReferenceId(id)) return false;
 
             bool removed = false;
             // Ids are unique, so the loop stops at the first match.
@@ -2178,7 +2178,7 @@ namespace LogicToolkit.Editors
 
         internal bool RemoveWireWithUndo(long id)
         {
-            if (!Core.SerializableTypes.IsValidId(id)) return false;
+            if (!Core.SerializableTypes.IsValidReferenceId(id)) return false;
 
             GetGraphProperty().serializedObject.Update();
 

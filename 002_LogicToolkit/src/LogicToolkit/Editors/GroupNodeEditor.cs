@@ -9,6 +9,8 @@ namespace LogicToolkit.Editors {
     [CustomNodeEditor(typeof(GroupNode))]
     partial class GroupNodeEditor : NodeEditor {
 
+        Connectors.SerializedPropertyBinding<Color> colorManipulator;
+
         /// <summary>
         /// Groups go on their own layer with sort order 1001, so they sort separately from ordinary
         /// nodes.
@@ -23,7 +25,7 @@ namespace LogicToolkit.Editors {
 
             base.OnSetupElement();
 
-            colorManipulator = new Connectors.SerializedPropertyBinding<Color>(NodeProperty.FindPropertyRelative(nameof(GroupNode.backgroundColor)), OnBackgroundColorChanged);
+            colorManipulator = new Connectors.SerializedPropertyBinding<Color>(NodeProperty.FindPropertyRelative(GroupNode.GetColorFieldName()), OnBackgroundColorChanged);
             GetNodeView().AddManipulator(colorManipulator);
 
             GetNodeView().UseBodyRect = true;
@@ -49,7 +51,7 @@ namespace LogicToolkit.Editors {
         void OnBackgroundColorMenu(DropdownMenuAction action) {
             // Changes from the picker go through the binding, so the tint is updated by
             // OnBackgroundColorChanged.
-            ColorPickerBridge.Show(SetBackgroundColor, colorManipulator.Value, false, false);
+            ColorPickerBridge.Show(SetBackgroundColor, colorManipulator.Value(), false, false);
         }
 
         void OnBackgroundColorChanged(Color value) {

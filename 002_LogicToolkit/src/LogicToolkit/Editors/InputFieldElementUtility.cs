@@ -129,7 +129,7 @@ namespace Connectors
                 label = property.GetLocalizedDisplayName();
 
             if (fieldName == null)
-                fieldName = nameof(InputField<int>.value);
+                fieldName = InputField<int>.GetValueKey();
 
             this.valueType = valueType;
             valueProperty = property.FindPropertyRelative(fieldName);
@@ -257,7 +257,7 @@ namespace PropertyDrawers
             else
             {
                 valueType = fieldInfo.FieldType;
-                if (Core.SerializableTypes.IsArrayOrList(valueType))
+                if (Core.SerializableTypes.IsSupportedCollection(valueType))
                     valueType = TypeUtility.GetArrayOrListElementType(valueType);
             }
             return InputFieldElementUtility.CreateElement(property, valueType, preferredLabel);
@@ -357,7 +357,7 @@ namespace LogicToolkit.Editors
         /// </summary>
         public static SerializedProperty GetInputPortProperty(SerializedProperty property)
         {
-            return property.FindPropertyRelative(nameof(InputFieldBase<int>.Input));
+            return property.FindPropertyRelative(InputFieldBase<int>.GetInputPortKey());
         }
     }
 
@@ -368,7 +368,7 @@ namespace LogicToolkit.Editors
         /// </summary>
         public static SerializedProperty GetValueProperty(SerializedProperty property)
         {
-            return property.FindPropertyRelative(nameof(InputField<int>.value));
+            return property.FindPropertyRelative(InputField<int>.GetValueKey());
         }
     }
 
@@ -379,7 +379,7 @@ namespace LogicToolkit.Editors
         /// </summary>
         public static SerializedProperty GetContainerProperty(SerializedProperty property)
         {
-            return property.FindPropertyRelative(nameof(InputField<GameObject, GameObjectConstantContainer>.container));
+            return property.FindPropertyRelative(InputField<GameObject, GameObjectConstantContainer>.GetContainerKey());
         }
     }
 }
@@ -397,12 +397,12 @@ namespace LogicToolkit.Editors
             if (TypeUtility.IsImplementedTo(typeof(InputField<,>), inputType))
                 return new InputFieldContainerElement(property, label);
             
-            var valueType = TypeUtility.GetGenericArgumentsType(inputType, typeof(InputFieldBase<>), true);
+            var valueType = TypeUtility.FindFirstGenericTypeArgument(inputType, typeof(InputFieldBase<>), true);
             
             // A TargetFieldNameAttribute on the input type redirects which serialized member holds
             // the constant; without it "value" is used.
             var targetFieldNameAttribute = Core.AttributeCache.GetAttribute<TargetFieldNameAttribute>(inputType);
-            var fieldName = targetFieldNameAttribute?.FieldName ?? nameof(InputField<int>.value);
+            var fieldName = targetFieldNameAttribute?.FieldName ?? InputField<int>.GetValueKey();
             
             return new InputFieldValueElement(property, valueType, label, fieldName);
         }

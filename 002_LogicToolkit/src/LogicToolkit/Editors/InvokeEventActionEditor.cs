@@ -17,6 +17,7 @@ namespace LogicToolkit.Editors
         private SerializedObjectScope _EventInterfaceFile;
         private PanelAttachManipulator _EventNodeRetriever;
         private GraphObjectField _EventSelector;
+        private OutputFieldList _EventParameterInputs;
 
         /// <summary>
         /// Builds the instance input, the parameter list and an event picker placed in the node
@@ -25,25 +26,25 @@ namespace LogicToolkit.Editors
         protected override void SetupFields(SerializedProperty property, NodeContentContainer contentContainer)
         {
             // Event Object
-            SerializedProperty assetInstanceIdProperty = property.FindPropertyRelative(InvokeEventAction.AssetInstanceIdPropertyName);
+            SerializedProperty assetInstanceIdProperty = property.FindPropertyRelative(InvokeEventAction.GetTargetFieldName());
             // The target instance is an input that accepts a LogicPlayerBase.
             InputFieldElementBase element = InputFieldElementUtility.CreateElement(assetInstanceIdProperty, typeof(InputComponent<LogicPlayerBase>), null);
             contentContainer.AddField(assetInstanceIdProperty, element);
 
             // Event Parameters
-            SerializedProperty eventParametersProperty = property.FindPropertyRelative(InvokeEventAction.EventParametersPropertyName);
+            SerializedProperty eventParametersProperty = property.FindPropertyRelative(InvokeEventAction.GetArgumentsFieldName());
             _EventParameterInputs = new OutputFieldList(eventParametersProperty);
             contentContainer.AddField(eventParametersProperty, _EventParameterInputs);
 
             // Event Search
-            SerializedProperty eventIndexProperty = property.FindPropertyRelative(InvokeEventAction.EventIndexPropertyName);
+            SerializedProperty eventIndexProperty = property.FindPropertyRelative(InvokeEventAction.GetEventFieldName());
             _EventSelector = new GraphObjectField(StringTable.GetString0(), eventIndexProperty);
             _EventSelector.RegisterCallback<AttachToPanelEvent>(OnAttachToPanel);
             _EventSelector.RegisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);
             _EventSelector.TargetChanged += OnEventSelected;
             _EventSelector.Dropped += HandleConnection;
 
-            GetContentView().HeaderElement.TitleContainer.Add(_EventSelector);
+            GetContentView().HeaderElement.GetContentContainer().Add(_EventSelector);
 
             // Rebuilds the map watcher and parameter list each time the view is attached, with no
             // undo step.
@@ -69,7 +70,7 @@ namespace LogicToolkit.Editors
             {
                 // Dropping a player rewires the instance input to a constant instead of a
                 // connection.
-                if (context.DraggedObject is LogicPlayerBase player)
+                if (context.Asset is LogicPlayerBase player)
                 {
                     element.Disconnect();
                     SerializedProperty containerProperty = InputFieldContainerProperty.GetContainerProperty(assetInstanceIdProperty);
@@ -77,7 +78,7 @@ namespace LogicToolkit.Editors
                     Core.IControllerHost graphAsset = property.serializedObject.targetObject as Core.IControllerHost;
                     // Dropping the graph asset being edited stores constant kind 0 with no object
                     // value; any other player is stored as kind 1 along with the reference.
-                    if (ReferenceEquals(graphAsset, context.DraggedObject))
+                    if (ReferenceEquals(graphAsset, context.Asset))
                     {
                         constantTypeProperty.enumValueIndex = 0;
                     }
@@ -135,7 +136,7 @@ namespace LogicToolkit.Editors
                     bool isEventContainer = asset is EventInterfaceAsset;
                     if (isEventContainer)
                     {
-                        mapProperty = _EventInterfaceFile.SerializedObject.FindProperty(EventInterfaceAsset.TargetMapField);
+                        mapProperty = _EventInterfaceFile.SerializedObject.FindProperty(EventInterfaceAsset.GetBlackboardPropertyName());
                     }
                 }
 
@@ -163,11 +164,11 @@ namespace LogicToolkit.Editors
             Internal.FunctionDefinitionMap extData = null;
             if (asset is Internal.INodeFactory tableOwner)
             {
-                extData = tableOwner.GetReferenceTable();
+                extData = tableOwner.CreateNode();
             }
 
             IReadOnlyCollection<Core.ParameterType> parameters = null;
-            if (extData != null && extData.TryGetValue(instanceId, out Internal.FunctionDefinition interfaceData))
+            if (extData != null && extData.TryGetById(instanceId, out Internal.FunctionDefinition interfaceData))
             {
                 parameters = interfaceData.GetParameters();
             }

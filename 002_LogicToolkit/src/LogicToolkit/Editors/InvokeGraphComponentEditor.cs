@@ -46,7 +46,7 @@ namespace LogicToolkit.Editors
 
             functionGraphSelector.AddSelectionListener(OnValueChanged);
 
-            GetContentView().HeaderElement.TitleContainer.Add(functionGraphSelector);
+            GetContentView().HeaderElement.GetContentContainer().Add(functionGraphSelector);
 
             // Draw remaining type fields
             contentContainer.AddPropertyFields(property, false, functionConfigProperty.propertyPath);
@@ -58,7 +58,7 @@ namespace LogicToolkit.Editors
                 NodeGraph nodeGraph = null;
                 if (asset != null)
                 {
-                    nodeGraph = asset.GetGraphSource()?.GetGraph();
+                    nodeGraph = asset.GetGraph()?.GetManagedReference();
                 }
                 else
                 {
@@ -69,8 +69,8 @@ namespace LogicToolkit.Editors
                 // Graphs that are not FunctionGraphBase, or that could not be found, clear both
                 // lists with null.
                 FunctionGraphBase graph = nodeGraph as FunctionGraphBase;
-                FunctionStartNode startNode = graph?.StartNode;
-                FunctionReturnNode resultNode = graph?.ResultNode;
+                FunctionStartNode startNode = graph?.GetStartNode();
+                FunctionReturnNode resultNode = graph?.GetReturnNode();
 
                 inputTerminalCollection.SetItems(startNode?._Parameters, stackCallback);
                 resultMap.SetItems(resultNode?._Parameters, stackCallback);

@@ -89,13 +89,13 @@ namespace LogicToolkit.Editors
             long graphId;
             if (node.NodeGraph.Owner is SubGraphObject subGraph)
             {
-                instanceId = subGraph.GetOwnerSlot().Node.NodeGraph.Owner.GetInstanceID();
-                graphId = ((Core.ManagedReference<NodeComponent>)subGraph.GetOwnerSlot().Component).Id;
+                instanceId = subGraph.GetOwnerComponent().Node.NodeGraph.Owner.GetInstanceID();
+                graphId = ((Core.ManagedReference<NodeComponent>)subGraph.GetOwnerComponent().componentData).Id;
             }
             else
             {
                 instanceId = player.GetInstanceID();
-                graphId = ((Core.ManagedReference<NodeGraph>)node.NodeGraph.Component).Id;
+                graphId = ((Core.ManagedReference<NodeGraph>)node.NodeGraph.graphData).Id;
             }
             // Example: a root graph node on a player with instance id 1234 in a graph with
             // component id 7 gives the key (1234, 7).
@@ -172,6 +172,10 @@ namespace LogicToolkit.Editors
         LogicPlayer m_Player;
         internal static bool selectionLocked = false;
         PropertyTreePanel m_GraphTree;
+        ItemListView m_GraphList;
+        DataItemListView m_EventsView;
+        SerializedPropertyBinding<Object> m_PlayerBinding;
+        ForwardingBinding<InstanceReference2, InstanceReferenceProperty> m_GraphItemKeyBinding;
         ToggleItemList m_Breadcrumb;
         IComponentSource m_ActiveSource = null;
         TwoPaneSplitView m_MainSplitView;
@@ -239,13 +243,13 @@ namespace LogicToolkit.Editors
                 {
                     if (!(m_Player is null))
                     {
-                        m_Player.RemoveGraphChangedHandler(RefreshFromPlayer);
+                        m_Player.RemoveReadyCallback(RefreshFromPlayer);
                         m_Player = null;
                     }
                     m_Player = player;
                     if (!(m_Player is null))
                     {
-                        m_Player.AddGraphChangedHandler(RefreshFromPlayer);
+                        m_Player.AddReadyCallback(RefreshFromPlayer);
                     }
                     RefreshFromPlayer();
                 }
@@ -266,7 +270,7 @@ namespace LogicToolkit.Editors
             }
             if (!(m_Player is null))
             {
-                m_Player.RemoveGraphChangedHandler(RefreshFromPlayer);
+                m_Player.RemoveReadyCallback(RefreshFromPlayer);
                 m_Player = null;
             }
             if (m_PlayerScope != null)
@@ -657,7 +661,7 @@ namespace LogicToolkit.Editors
                     TitledPane graphListPane = new TitledPane(L10n.Tr(StringTable.GetString445()));
                     graphListContainer.Add(graphListPane);
                     SerializedProperty graphsProperty = controllerProperty.FindPropertyRelative(LogicController.GetGraphsPropertyPath());
-                    SerializedProperty graphValuesProperty = graphsProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeGraphData>.GetValuesPropertyPath());
+                    SerializedProperty graphValuesProperty = graphsProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeGraphData>.Label());
                     m_GraphList = new ItemListView(this, graphValuesProperty);
                     m_GraphList.AddChangedListener(SetActiveSource);
                     graphListPane.Add(m_GraphList);
@@ -679,13 +683,13 @@ namespace LogicToolkit.Editors
                     blackboardTabs.RegisterValueChangedCallback(evt => ScriptableSingleton<UserSettings>.instance.SetBlackboardTabType(evt.newValue));
                     blackboardTabs.SetValueWithoutNotify(ScriptableSingleton<UserSettings>.instance.GetBlackboardTabType());
                     m_SidePanelTabs.SetOptionContent(SidePanelTabType.Blackboard, blackboardTabs);
-                    m_InputsView = new BlackboardVariableListView(controllerProperty.FindPropertyRelative(LogicController.GetInputsPropertyPath()), true, StringTable.GetString0(), false) { style = { flexGrow = 1f } };
+                    m_InputsView = new BlackboardVariableListView(controllerProperty.FindPropertyRelative(LogicController.GetBlackboardPropertyName()), true, StringTable.GetString0(), false) { style = { flexGrow = 1f } };
                     m_InputsView.Source = BlackboardSource.Inputs;
                     blackboardTabs.SetOptionContent(BlackboardSource.Inputs, m_InputsView);
-                    m_OutputsView = new BlackboardVariableListView(controllerProperty.FindPropertyRelative(LogicController.GetOutputsPropertyPath()), true, StringTable.GetString0(), false) { style = { flexGrow = 1f } };
+                    m_OutputsView = new BlackboardVariableListView(controllerProperty.FindPropertyRelative(LogicController.BackupBlackboardPropertyName()), true, StringTable.GetString0(), false) { style = { flexGrow = 1f } };
                     m_OutputsView.Source = BlackboardSource.Outputs;
                     blackboardTabs.SetOptionContent(BlackboardSource.Outputs, m_OutputsView);
-                    m_DataLinkView = new DataLinkListView(controllerProperty.FindPropertyRelative(LogicController.GetDataLinksPropertyPath())) { style = { flexGrow = 1f } };
+                    m_DataLinkView = new DataLinkListView(controllerProperty.FindPropertyRelative(LogicController.DataLinkPropertyName())) { style = { flexGrow = 1f } };
                     blackboardTabs.SetOptionContent(BlackboardSource.DataLink, m_DataLinkView);
 
                     m_Breadcrumb.style.display = DisplayStyle.Flex;
@@ -751,12 +755,12 @@ namespace LogicToolkit.Editors
             if (target is LogicPlayer player)
             {
                 m_Player = player;
-                m_Player.AddGraphChangedHandler(RefreshFromPlayer);
+                m_Player.AddReadyCallback(RefreshFromPlayer);
                 m_PlayerScope = SerializedObjectCache.Acquire(player);
                 SerializedProperty graphProperty = m_PlayerScope.SerializedObject.FindProperty(StringTable.GetString153());
                 m_PlayerBinding = new SerializedPropertyBinding<Object>(graphProperty, OnPlayerGraphChanged);
                 rootVisualElement.AddManipulator(m_PlayerBinding);
-                target = player.GetGraphObject();
+                target = player.GetEffectiveAsset();
             }
             SetTarget(target);
         }
@@ -771,7 +775,7 @@ namespace LogicToolkit.Editors
             if (m_Player == null)
                 return;
 
-            SetTarget(m_Player.GetGraphObject());
+            SetTarget(m_Player.GetEffectiveAsset());
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace LogicToolkit.Editors
 
 		public static DataItemListView CreateDisplayNameField(SerializedProperty property)
 		{
-			var instanceProperty = property.FindPropertyRelative(LogicController.Instance);
+			var instanceProperty = property.FindPropertyRelative(LogicController.EventInterfaceMapPropertyName);
 			var listView = new DataItemListView(instanceProperty, property.serializedObject.targetObject as Core.IControllerHost, LogicToolkit.UnityEditorBridge.Extensions.SerializedPropertyExtensions.GetLocalizedDisplayName(instanceProperty));
 			return listView;
 		}
@@ -85,7 +85,7 @@ namespace LogicToolkit.Editors
 		protected virtual void AddFieldsInspector(VisualElement root)
 		{
 			var targetType = target.GetType();
-			var attribute = Core.AttributeCache.GetSingleAttribute<TargetFieldNameAttribute>(targetType);
+			var attribute = Core.AttributeCache.GetAttribute<TargetFieldNameAttribute>(targetType);
 			var targetFieldName = attribute?.FieldName ?? SerializedNames.Target;
 			PropertyFieldUtility.AddPropertyFields(root, serializedObject, false, new[] { targetFieldName, nameof(LogicObject.Graph) });
 			var foldout = CreateFoldout(serializedObject);
@@ -152,9 +152,9 @@ namespace LogicToolkit.Editors
 		{
 			root = new VisualElement();
 
-			var gateProperty = serializedObject.FindProperty(nameof(LogicPlayer.Gate));
-			var virtualsProperty = gateProperty.FindPropertyRelative(nameof(Internal.VariableOverrideStore.Virtuals));
-			variablesProperty = serializedObject.FindProperty(nameof(LogicPlayer.Variables));
+			var gateProperty = serializedObject.FindProperty(LogicPlayer.VariableOverridesFieldName);
+			var virtualsProperty = gateProperty.FindPropertyRelative(Internal.VariableOverrideStore.ListFieldName);
+			variablesProperty = serializedObject.FindProperty(LogicPlayer.VariableOverrideAssetsFieldName);
 			var assetProperty = serializedObject.FindProperty(nameof(LogicPlayer.Asset));
 
 			LogicObjectEditor.AddDisabledScriptField(root, this);
@@ -474,6 +474,7 @@ namespace LogicToolkit.Editors
 			HelpBox warningBox;
 			VariableOverrideList virtualsList;
 			SerializedObjectScope targetScope;
+			SerializedPropertyBinding<Object> targetBinding;
 			/// <summary>
 			/// Row for one override asset. The object field is disabled, so the asset is changed
 			/// only through the list binding, and its virtuals are shown under bindingRoot.
@@ -549,8 +550,8 @@ namespace LogicToolkit.Editors
 				if (asset != null)
 				{
 					overrideScope = SerializedObjectCache.Acquire(asset);
-					var gateProperty = overrideScope.SerializedObject.FindProperty(nameof(LogicPlayer.Gate));
-					var virtualsProperty = gateProperty.FindPropertyRelative(nameof(Internal.VariableOverrideStore.Virtuals));
+					var gateProperty = overrideScope.SerializedObject.FindProperty(VariableOverrideAsset.VariableOverridesFieldName);
+					var virtualsProperty = gateProperty.FindPropertyRelative(Internal.VariableOverrideStore.ListFieldName);
 					virtualsList = new VariableOverrideList(virtualsProperty);
 					virtualsList.AddToClassList(StyleSheets.data_override_section);
 					bindingRoot.Add(virtualsList);

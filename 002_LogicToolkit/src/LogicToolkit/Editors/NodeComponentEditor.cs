@@ -9,6 +9,7 @@ namespace LogicToolkit.Editors
     {
         private NodeEditor _NodeEditor;
         internal NodeComponentElement contentView;
+        private ComponentItem _Component;
 
         public NodeEditor NodeEditor => _NodeEditor;
 

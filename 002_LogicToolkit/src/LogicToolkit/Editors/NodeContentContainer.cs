@@ -142,7 +142,7 @@ namespace LogicToolkit.Editors
 		{
 			// A FieldPlacementAttribute wins; without one, output port fields go to the right view
 			// and all other fields to the left view.
-			FieldPlacement placement = FieldPlacement.Default;
+			FieldPlacement placement = FieldPlacement.Left;
 			// fieldInfo is dereferenced without a null check, so the property must map to a
 			// reflected field.
 			FieldInfo fieldInfo = ScriptAttributeUtilityBridge.GetFieldInfoFromProperty(property, out var type);
@@ -153,7 +153,7 @@ namespace LogicToolkit.Editors
 			}
 			else if (typeof(IOutputPort).IsAssignableFrom(fieldInfo.FieldType))
 			{
-				placement = FieldPlacement.RightView;
+				placement = FieldPlacement.Right;
 			}
 
 			int order = 0;
@@ -216,10 +216,10 @@ namespace LogicToolkit.Editors
 			{
 				switch(slot.placement)
 				{
-					case FieldPlacement.TopView:
+					case FieldPlacement.Top:
 						topView.Add(slot.element);
 						break;
-					case FieldPlacement.Default:
+					case FieldPlacement.Left:
 						leftView.Add(slot.element);
 						leftView.style.display = DisplayStyle.Flex;
 						// resolvedStyle is the computed style, so a right view made visible
@@ -232,7 +232,7 @@ namespace LogicToolkit.Editors
 							rightView.style.marginLeft = 10;
 						}
 						break;
-					case FieldPlacement.RightView:
+					case FieldPlacement.Right:
 						rightView.Add(slot.element);
 						rightView.style.display = DisplayStyle.Flex;
 						if (leftView.resolvedStyle.display == DisplayStyle.Flex)
@@ -240,7 +240,7 @@ namespace LogicToolkit.Editors
 							rightView.style.marginLeft = 10;
 						}
 						break;
-					case FieldPlacement.BottomView:
+					case FieldPlacement.Bottom:
 						bottomView.Add(slot.element);
 						break;
 				}

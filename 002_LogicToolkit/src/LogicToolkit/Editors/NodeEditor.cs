@@ -132,7 +132,7 @@ namespace LogicToolkit.Editors
             if (nodeType is object)
             {
                 ussList.Add(SearchUtility.GetNonGenericName(nodeType));
-                foreach (Internal.UssClassAttribute attr in Core.AttributeCache.GetAttributes<Internal.UssClassAttribute>(nodeType))
+                foreach (Internal.UssClassAttribute attr in Core.AttributeCache.EnumerateAttributes<Internal.UssClassAttribute>(nodeType))
                 {
                     if (!string.IsNullOrEmpty(attr.UssClassName))
                     {
@@ -194,7 +194,7 @@ namespace LogicToolkit.Editors
                 contentIcon = null;
                 return;
             }
-            SerializedProperty propComponent = NodeProperty.FindPropertyRelative(nodeAttr.NodeAttribute.FieldName);
+            SerializedProperty propComponent = NodeProperty.FindPropertyRelative(nodeAttr.Group.FieldName);
             // 対象ノードが存在していなければ
             if (propComponent is null)
             {
@@ -209,7 +209,7 @@ namespace LogicToolkit.Editors
                 if (component is null)
                 {
                     contentName = L10n.Tr(StringTable.GetString122());
-                    contentIcon = MemberIcons.MissingIcon;
+                    contentIcon = MemberIcons.WarningIcon;
                 }
                 else
                 {
@@ -217,11 +217,11 @@ namespace LogicToolkit.Editors
                     // ExtandedComponentは解凍する
                     if (typeof(ExtendedComponent).IsAssignableFrom(contentType))
                     {
-                        propComponent = referenceProperty.FindPropertyRelative(ExtendedComponent.BaseName());
+                        propComponent = referenceProperty.FindPropertyRelative(ExtendedComponent.ComponentFieldName());
                         if (propComponent is null)
                         {
                             contentName = L10n.Tr(StringTable.GetString122());
-                            contentIcon = MemberIcons.MissingIcon;
+                            contentIcon = MemberIcons.WarningIcon;
                             return;
                         }
                         referenceProperty = ManagedReferenceEditor<DefaultSettings>.FindReferenceProperty(propComponent);
@@ -229,7 +229,7 @@ namespace LogicToolkit.Editors
                         if (component is null)
                         {
                             contentName = L10n.Tr(StringTable.GetString122());
-                            contentIcon = MemberIcons.MissingIcon;
+                            contentIcon = MemberIcons.WarningIcon;
                             return;
                         }
                         contentType = component.GetType();
@@ -343,8 +343,8 @@ namespace LogicToolkit.Editors
             Internal.ResizeAttribute sizeAttr = Core.AttributeCache.GetAttribute<Internal.ResizeAttribute>(nodeType);
             if (sizeAttr is object)
             {
-                view.SetFixedWidth(sizeAttr.Horizontal);
-                view.SetFixedHeight(sizeAttr.Vertivcal);
+                view.SetWidthMode(sizeAttr.Horizontal);
+                view.SetHeightMode(sizeAttr.Vertivcal);
             }
             // A vertical width mode forces the node into the collapsed state. Nothing here clears
             // isCollapsed otherwise, so a collapsed state from an earlier binding carries over.
@@ -419,9 +419,9 @@ namespace LogicToolkit.Editors
             SerializedProperty componentField = null;
             bool extensionField = false;
             var nodeAttr = FieldGroupInfo.GetFor(NodeType);
-            if (nodeAttr.NodeAttribute is object && !string.IsNullOrEmpty(nodeAttr.NodeAttribute.FieldName))
+            if (nodeAttr.Group is object && !string.IsNullOrEmpty(nodeAttr.Group.FieldName))
             {
-                componentField = NodeProperty.FindPropertyRelative(nodeAttr.NodeAttribute.FieldName);
+                componentField = NodeProperty.FindPropertyRelative(nodeAttr.Group.FieldName);
                 extensionField = nodeAttr.IsCollection;
             }
             // The component field is drawn separately below, so it is excluded from the basic

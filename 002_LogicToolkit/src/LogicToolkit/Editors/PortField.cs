@@ -468,7 +468,7 @@ namespace LogicToolkit.Editors
                     _visualInputBody.AddToClassList(typeClassName);
                 }
 
-                foreach (Internal.UssClassAttribute classNameAttribute in Core.AttributeCache.GetAttributes<Internal.UssClassAttribute>(type))
+                foreach (Internal.UssClassAttribute classNameAttribute in Core.AttributeCache.EnumerateAttributes<Internal.UssClassAttribute>(type))
                 {
                     if (string.IsNullOrEmpty(classNameAttribute.UssClassName) == false)
                     {
@@ -546,8 +546,8 @@ namespace LogicToolkit.Editors
                 var portType = _portConnector.ConnectorPortType;
                 connected = _portConnector.HasConnectableWires(portType);
             }
-            this.SetChecked(connected);
-            _visualInputBody.SetChecked(connected);
+            VisualElementBridge.SetChecked(this, connected);
+            VisualElementBridge.SetChecked(_visualInputBody, connected);
             _connectionChanged?.Invoke(connected);
         }
 

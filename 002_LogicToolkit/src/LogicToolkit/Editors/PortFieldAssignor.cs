@@ -139,16 +139,16 @@ namespace LogicToolkit.Editors
 
                 PortConnector sourceConnector = null;
                 PortConnector destinationConnectror = null;
-                // The dragged port's role decides the wire direction: a source drag makes the
-                // found port the source, and Destination or Unassigned makes it the destination.
+                // The dragged port's role decides the wire direction: an input drag makes the
+                // found port the source, and Output or Reroute makes it the destination.
                 switch (this.PortType)
                 {
-                    case PortType.Source:
+                    case PortType.Input:
                         destinationConnectror = this.PortConnector;
                         sourceConnector = connector;
                         break;
-                    case PortType.Destination:
-                    case PortType.Unassigned:
+                    case PortType.Output:
+                    case PortType.Reroute:
                         destinationConnectror = connector;
                         sourceConnector = this.PortConnector;
                         break;
@@ -166,8 +166,8 @@ namespace LogicToolkit.Editors
         Boolean IGraphEditorHandler.CanHandle(ScriptKey scriptKey)
         {
             {
-                // Connectors without data accept any script key; for data, a source drag needs a
-                // matching accessor and a destination drag needs a compatible type.
+                // Connectors without data accept any script key; for data, an input drag needs a
+                // matching accessor and an output drag needs a compatible type.
                 if (!(this.PortConnector is IDataPortConnector dataPortConnector))
                 {
                     return true;
@@ -176,11 +176,11 @@ namespace LogicToolkit.Editors
                 System.Type dataType = dataPortConnector.DataType;
                 switch (this.PortType)
                 {
-                    case PortType.Source:
+                    case PortType.Input:
                         return GeneratorHelper.HasTypeCompatibleAccessor(scriptKey.Target, scriptKey.ScriptKind,
                             dataType);
-                    case PortType.Destination:
-                    case PortType.Unassigned:
+                    case PortType.Output:
+                    case PortType.Reroute:
                         return GeneratorHelper.IsCompatibleWithType(scriptKey.Target, scriptKey.ScriptKind,
                             dataType, null);
                 }

@@ -21,6 +21,7 @@ namespace LogicToolkit.Editors
         private SerializedObjectScope _EventInterfaceFile;
         private PanelAttachManipulator _EventNodeRetriever;
         private GraphObjectField _EventSelector;
+        private InputPortList connectionsField;
 
         /// <summary>
         /// The fields are added in order: the extra fields, then the port list, then the header
@@ -32,17 +33,17 @@ namespace LogicToolkit.Editors
             SerializedProperty componentSerializedObject = property;
 
             // Draw remaining type fields
-            contentContainer.AddPropertyField(componentSerializedObject.FindPropertyRelative(ReceiveEventComponent.FieldsPropertyName), false);
+            contentContainer.AddPropertyField(componentSerializedObject.FindPropertyRelative(ReceiveEventComponent.GetSenderFieldName()), false);
 
 
             // Event Parameters
-            SerializedProperty eventMap = componentSerializedObject.FindPropertyRelative(ReceiveEventComponent.MapsPropertyName);
+            SerializedProperty eventMap = componentSerializedObject.FindPropertyRelative(ReceiveEventComponent.GetArgumentsFieldName());
             connectionsField = new InputPortList(eventMap);
             contentContainer.AddField(eventMap, connectionsField);
 
 
             // Event Search
-            SerializedProperty interfaceIndex = componentSerializedObject.FindPropertyRelative(ReceiveEventComponent.EventInterfaceIndexPropertyName);
+            SerializedProperty interfaceIndex = componentSerializedObject.FindPropertyRelative(ReceiveEventComponent.GetEventFieldName());
             _EventSelector = new GraphObjectField(StringTable.GetString0(), interfaceIndex);
             _EventSelector.RegisterCallback<AttachToPanelEvent>(OnAttachToPanel);
             _EventSelector.RegisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);
@@ -51,7 +52,7 @@ namespace LogicToolkit.Editors
             _EventSelector.DropFilter = IsSelfSource;
 
 
-            GetContentView().HeaderElement.TitleContainer.Add(_EventSelector);
+            GetContentView().HeaderElement.GetContentContainer().Add(_EventSelector);
 
             // Rebuilds the map watcher and port list each time the view is attached, with no undo
             // step.
@@ -75,7 +76,7 @@ namespace LogicToolkit.Editors
             bool IsSelfSource(DragDropContext context)
             {
                 Core.IControllerHost graphAsset = componentSerializedObject.serializedObject.targetObject as Core.IControllerHost;
-                return ReferenceEquals(graphAsset, context.DraggedObject);
+                return ReferenceEquals(graphAsset, context.Asset);
             }
         }
 
@@ -121,7 +122,7 @@ namespace LogicToolkit.Editors
                     bool isEventContainer = asset is EventInterfaceAsset;
                     if (isEventContainer)
                     {
-                        mapProperty = _EventInterfaceFile.SerializedObject.FindProperty(EventInterfaceAsset.TargetMapField);
+                        mapProperty = _EventInterfaceFile.SerializedObject.FindProperty(EventInterfaceAsset.GetBlackboardPropertyName());
                     }
                 }
 
@@ -148,11 +149,11 @@ namespace LogicToolkit.Editors
             Internal.FunctionDefinitionMap data = null;
             if (asset is Internal.INodeFactory tableOwner)
             {
-                data = tableOwner.GetReferenceTable();
+                data = tableOwner.CreateNode();
             }
 
             IReadOnlyCollection<Core.ParameterType> eventInterfaceMap = null;
-            if (data != null && data.TryGetValue(instanceId, out Internal.FunctionDefinition eventMap))
+            if (data != null && data.TryGetById(instanceId, out Internal.FunctionDefinition eventMap))
             {
                 eventInterfaceMap = eventMap.GetParameters();
             }

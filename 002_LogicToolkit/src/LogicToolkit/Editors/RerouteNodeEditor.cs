@@ -38,7 +38,7 @@ namespace LogicToolkit.Editors
         {
             // The generic argument only serves to reach the static field name; the same name is
             // used for every reroute variant.
-            SerializedProperty outputSource = NodeProperty.FindPropertyRelative(RerouteNode<ReroutePort>.OutputSourceFieldName());
+            SerializedProperty outputSource = NodeProperty.FindPropertyRelative(RerouteNode<ReroutePort>.RerouteKey());
             portField = new PortField(outputSource);
             portField.ConfigureField(StringTable.GetString0(), outputSource);
             portField.StretchToParentSize();

@@ -112,15 +112,15 @@ namespace LogicToolkit.Editors
 
             // Hidden inputs are bound to the three string parts of the serialized value. They
             // carry data only and are never shown.
-            assemblyNameInput = new BindableValueField<string> { bindingPath = SerializableType.AssemblyNamePropertyPath };
+            assemblyNameInput = new BindableValueField<string> { bindingPath = SerializableType.GetAssemblyNameFieldName() };
             assemblyNameInput.style.display = DisplayStyle.None;
             assemblyNameInput.RegisterValueChangedCallback(OnTextChanged);
             Add(assemblyNameInput);
-            namespaceNameInput = new BindableValueField<string> { bindingPath = SerializableType.NamespacePropertyPath };
+            namespaceNameInput = new BindableValueField<string> { bindingPath = SerializableType.GetNamespaceFieldName() };
             namespaceNameInput.style.display = DisplayStyle.None;
             namespaceNameInput.RegisterValueChangedCallback(OnTextChanged);
             Add(namespaceNameInput);
-            textInput = new BindableValueField<string> { bindingPath = SerializableType.TypeNamePropertyPath };
+            textInput = new BindableValueField<string> { bindingPath = SerializableType.GetTypeNameFieldName() };
             textInput.style.display = DisplayStyle.None;
             textInput.RegisterValueChangedCallback(OnTextChanged);
             Add(textInput);
@@ -157,8 +157,8 @@ namespace LogicToolkit.Editors
             if (meta != null)
                 return MemberIcons.IconForTypeReference(meta);
 
-            if (!string.IsNullOrEmpty(value.TypeName))
-                return MemberIcons.TypeIcon;
+            if (!string.IsNullOrEmpty(value.TypeNameValue()))
+                return MemberIcons.ClassIcon;
 
             return MemberIcons.NullMemberIcon;
         }
@@ -171,8 +171,8 @@ namespace LogicToolkit.Editors
             if (meta != null)
                 return TypeDisplayUtility.GetTypeName(meta, false);
 
-            if (!string.IsNullOrEmpty(value.TypeName))
-                return value.TypeName;
+            if (!string.IsNullOrEmpty(value.TypeNameValue()))
+                return value.TypeNameValue();
 
             return PlaceholderItem.NoneLabel;
         }
@@ -254,22 +254,22 @@ namespace LogicToolkit.Editors
 
             // Each part is written both to the hidden input and straight to its bound property.
             // This keeps the serialized data current without waiting for binding to sync.
-            assemblyNameInput.value = value.AssemblyName;
+            assemblyNameInput.value = value.AssemblyNameValue();
             if (VisualElementBridge.TryGetBoundProperty(assemblyNameInput, out SerializedProperty assemblyNameProp))
             {
-                assemblyNameProp.stringValue = value.AssemblyName;
+                assemblyNameProp.stringValue = value.AssemblyNameValue();
                 so = assemblyNameProp.serializedObject;
             }
-            namespaceNameInput.value = value.Namespace;
+            namespaceNameInput.value = value.NamespaceValue();
             if (VisualElementBridge.TryGetBoundProperty(namespaceNameInput, out SerializedProperty namespaceNameProp))
             {
-                namespaceNameProp.stringValue = value.Namespace;
+                namespaceNameProp.stringValue = value.NamespaceValue();
                 so = namespaceNameProp.serializedObject;
             }
-            textInput.value = value.TypeName;
+            textInput.value = value.TypeNameValue();
             if (VisualElementBridge.TryGetBoundProperty(textInput, out SerializedProperty typeNameProp))
             {
-                typeNameProp.stringValue = value.TypeName;
+                typeNameProp.stringValue = value.TypeNameValue();
                 so = typeNameProp.serializedObject;
             }
 

@@ -30,13 +30,13 @@ namespace LogicToolkit.Editors
                 string assemblyName = assemblyNameProp.stringValue;
                 string @namespace = namespaceProp.stringValue;
                 string className = typeNameProp.stringValue;
-                return Core.TypeNameResolver.Convert(assemblyName, @namespace, className, out _);
+                return Core.TypeNameResolver.GetType(assemblyName, @namespace, className, out _);
             }
             // Splits the type into assembly, namespace and class names and writes all three
             // strings.
             set
             {
-                Core.TypeNameResolver.Convert(
+                Core.TypeNameResolver.SplitTypeName(
                     value,
                     out string assemblyName,
                     out string @namespace,
@@ -61,9 +61,9 @@ namespace LogicToolkit.Editors
                 }
             set
                 {
-                assemblyNameProp.stringValue = value.AssemblyName;
-                namespaceProp.stringValue    = value.Namespace;
-                typeNameProp.stringValue     = value.TypeName;
+                assemblyNameProp.stringValue = value.AssemblyNameValue();
+                namespaceProp.stringValue    = value.NamespaceValue();
+                typeNameProp.stringValue     = value.TypeNameValue();
                 }
         }
 

@@ -22,7 +22,7 @@ namespace LogicToolkit.Editors
 
         protected override void SetupFields(SerializedProperty property, NodeContentContainer contentContainer)
         {
-            var dataTypeProperty = property.FindPropertyRelative(SetVariableAction.DataTypePropertyName());
+            var dataTypeProperty = property.FindPropertyRelative(SetVariableAction.GetVariablePropertyName());
             var currentDataProperty = property.FindPropertyRelative(SetVariableAction.DataPropertyName());
             var typeContainer = new VisualElement();
 
@@ -50,7 +50,7 @@ namespace LogicToolkit.Editors
                 dataContainer.Add(inputField);
             }));
 
-            GetContentView().HeaderElement.GetPortResizables().Add(typeField);
+            GetContentView().HeaderElement.GetContentContainer().Add(typeField);
             contentContainer.Add(typeContainer, FieldPlacement.Left);
             contentContainer.Add(dataContainer, FieldPlacement.Left);
         }
@@ -67,7 +67,7 @@ namespace LogicToolkit.Editors
             // port.
             dataProperty.managedReferenceValue = System.Activator.CreateInstance(inputFieldType);
             // The closed generic type is used only to get the port property name.
-            var dataPortProperty = dataProperty.FindPropertyRelative(InputFieldBase<int>.PortPropertyName());
+            var dataPortProperty = dataProperty.FindPropertyRelative(InputFieldBase<int>.GetInputPortKey());
             
             using var _ = PortConnector.Get(dataPortProperty, out var outputPort);
             foreach (var outputConnection in copiedConnections)

@@ -31,7 +31,7 @@ namespace LogicToolkit.Editors
         {
             base.OnSetupElement();
 
-            var typePathProperty = NodeProperty.FindPropertyRelative(nameof(SwitchNode.typePath));
+            var typePathProperty = NodeProperty.FindPropertyRelative(SwitchNode.TitleKey());
             m_TypeProperty = new SerializableTypeProperty(typePathProperty);
             m_TypeField = new SerializableTypeField
             {
@@ -53,7 +53,7 @@ namespace LogicToolkit.Editors
             // must skip them.
             AddIgnoreProperty(m_TypeProperty.Property.propertyPath);
 
-            m_CasePropertiesProperty = NodeProperty.FindPropertyRelative(nameof(SwitchNode.cases));
+            m_CasePropertiesProperty = NodeProperty.FindPropertyRelative(SwitchNode.MenuKey());
             AddIgnoreProperty(m_CasePropertiesProperty.propertyPath);
 
             GetNodeView().RegisterCallback<AttachToPanelEvent>(OnAttachToPanel);
@@ -137,32 +137,32 @@ namespace LogicToolkit.Editors
         {
             // Pulls current values first so the ids read below are not stale.
             m_CasePropertiesProperty.serializedObject.Update();
-            var portProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int, InputField<int>,
-                OutputExecutePort>.port));
+            var portProp = m_CasePropertiesProperty.FindPropertyRelative(Internal.SwitchTable<int, InputField<int>,
+                OutputExecutePort>.ValueLabel());
             // The input port's value type changes with the switch type, so its existing wire is
             // removed.
             GetNodeView().GetEditor().GraphEditor.DeleteWireFromConnectionProperty(portProp);
             // Restore switch case ids.
             var caseIds = new List<long>();
-            var casesProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int, InputField<int>, OutputExecutePort>.outputs));
+            var casesProp = m_CasePropertiesProperty.FindPropertyRelative(Internal.SwitchTable<int, InputField<int>, OutputExecutePort>.CaseLabel());
             for (var i = 0; i < casesProp.arraySize; i++)
             {
                 var casePropertyProp = casesProp.GetArrayElementAtIndex(i);
-                var casePortProp = casePropertyProp.FindPropertyRelative(nameof(OutputExecutePort.port));
+                var casePortProp = casePropertyProp.FindPropertyRelative(nameof(Internal.ValuePair<InputField<int>, OutputExecutePort>.Then));
                 var portsProp = casePortProp.FindPropertyRelative("_ports");
                 // Case i's wire id is saved at index i so it can be put back on the same case
                 // after the instance is replaced.
                 var id = GetEventId(casePortProp);
                 caseIds.Add(id);
-                var portProp1 = casePropertyProp.FindPropertyRelative(nameof(OutputExecutePort.input));
+                var portProp1 = casePropertyProp.FindPropertyRelative(nameof(Internal.ValuePair<InputField<int>, OutputExecutePort>.When));
                 // Each case's input field takes the old value type, so its wire is dropped as
                 // well.
                 GetNodeView().GetEditor().GraphEditor.DeleteWireFromConnectionProperty(portProp1);
             }
 
-            var defaultPortProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int,
+            var defaultPortProp = m_CasePropertiesProperty.FindPropertyRelative(Internal.SwitchTable<int,
                 InputField<int>,
-                OutputExecutePort>.@default));
+                OutputExecutePort>.DefaultLabel());
             var defaultId = GetEventId(defaultPortProp);
             var type = evt.newValue;
             m_TypeProperty.RawValue = type;
@@ -175,19 +175,19 @@ namespace LogicToolkit.Editors
             // only thing carried over.
             m_CasePropertiesProperty.managedReferenceValue = Activator.CreateInstance(casePropertiesType);
             // Apply ids.
-            casesProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int, InputField<int>, OutputExecutePort>.outputs));
+            casesProp = m_CasePropertiesProperty.FindPropertyRelative(Internal.SwitchTable<int, InputField<int>, OutputExecutePort>.CaseLabel());
             // Recreates as many cases as before, e.g. three old cases give three new cases holding
             // the same three ids.
             casesProp.arraySize = caseIds.Count;
             for (var i = 0; i < caseIds.Count; i++)
             {
                 var casePropertyProp = casesProp.GetArrayElementAtIndex(i);
-                var casePortProp = casePropertyProp.FindPropertyRelative(nameof(OutputExecutePort.port));
+                var casePortProp = casePropertyProp.FindPropertyRelative(nameof(Internal.ValuePair<InputField<int>, OutputExecutePort>.Then));
                 SetEventId(casePortProp, caseIds[i]);
             }
-            defaultPortProp = m_CasePropertiesProperty.FindPropertyRelative(nameof(Internal.SwitchTable<int,
+            defaultPortProp = m_CasePropertiesProperty.FindPropertyRelative(Internal.SwitchTable<int,
                 InputField<int>,
-                OutputExecutePort>.@default));
+                OutputExecutePort>.DefaultLabel());
             SetEventId(defaultPortProp, defaultId);
 
             m_CasePropertiesProperty.serializedObject.ApplyModifiedProperties();

@@ -17,7 +17,7 @@ namespace LogicToolkit.Editors
         protected override void OnSetupElement()
         {
             base.OnSetupElement();
-            m_TaskProperty = NodeProperty.FindPropertyRelative(nameof(TaskNode.task));
+            m_TaskProperty = NodeProperty.FindPropertyRelative(TaskNode.ComponentFieldName);
         }
 
         public override VisualElement CreateElement()
@@ -49,7 +49,7 @@ namespace LogicToolkit.Editors
                 return;
             }
 
-            var portProp = NodeProperty.FindPropertyRelative(nameof(TaskNode.port));
+            var portProp = NodeProperty.FindPropertyRelative(TaskNode.CompletedPortName);
             var executePortField = new PortField(portProp);
             executePortField.ConfigureField(null, portProp);
             container.AddField(portProp, executePortField);
@@ -61,7 +61,7 @@ namespace LogicToolkit.Editors
             if (taskTypeAttrs == null || taskTypeAttrs.Length == 0)
             {
                 // result field
-                var resultPortProp = NodeProperty.FindPropertyRelative(nameof(TaskNode.resultPort));
+                var resultPortProp = NodeProperty.FindPropertyRelative(TaskNode.ResultPortName);
                 var resultPortField = new PortField(resultPortProp);
                 resultPortField.ConfigureField(null, resultPortProp);
                 container.AddField(resultPortProp, resultPortField);

@@ -27,12 +27,12 @@ namespace LogicToolkit.Editors
 
         TypeMenuInfo(Type type)
         {
-            var menuName = type.GetAttribute<MenuNameAttribute>();
-            var typeMenu = type.GetAttribute<Internal.GroupNameAttribute>();
-            var displayName = type.GetAttribute<System.ComponentModel.DisplayNameAttribute>();
-            var helpURL = type.GetAttribute<HelpURLAttribute>();
-            var description = type.GetAttribute<System.ComponentModel.DescriptionAttribute>();
-            var keyword = type.GetAttribute<MenuKeywordsAttribute>();
+            var menuName = Core.AttributeCache.GetAttribute<MenuNameAttribute>(type);
+            var typeMenu = Core.AttributeCache.GetAttribute<Internal.GroupNameAttribute>(type);
+            var displayName = Core.AttributeCache.GetAttribute<System.ComponentModel.DisplayNameAttribute>(type);
+            var helpURL = Core.AttributeCache.GetAttribute<HelpURLAttribute>(type);
+            var description = Core.AttributeCache.GetAttribute<System.ComponentModel.DescriptionAttribute>(type);
+            var keyword = Core.AttributeCache.GetAttribute<MenuKeywordsAttribute>(type);
 
             TypeName = ObjectNames.NicifyVariableName(type.Name);
 

@@ -19,6 +19,8 @@ namespace LogicToolkit.Editors
 		internal AssemblyInfo[] _Assemblies;
 		[UnityEngine.SerializeReference]
 		internal ReflectedType _SystemArrayType;
+		[UnityEngine.SerializeReference]
+		internal PropertyAccessor[] _AwaitableExtensionMethods;
 
 		[UnityEditor.InitializeOnLoadMethod]
 		static void Initialize()
@@ -169,14 +171,14 @@ namespace LogicToolkit.Editors
 
 		public ReflectedType FindSerializedType(in SerializableType serializableType)
 		{
-			var name = serializableType.name;
-			// Nested types are looked up as the declaring type name, a separator and the nested
+			var name = serializableType.TypeNameValue();
+			// Types are looked up as the namespace name, a separator and the type
 			// name.
-			if (!string.IsNullOrEmpty(serializableType.declaringTypeName))
+			if (!string.IsNullOrEmpty(serializableType.NamespaceValue()))
 			{
-				name = serializableType.declaringTypeName + StringTable.GetString298() + name;
+				name = serializableType.NamespaceValue() + StringTable.GetString298() + name;
 			}
-			return this.FindTypeInAssembly(name, serializableType.assemblyName);
+			return this.FindTypeInAssembly(name, serializableType.AssemblyNameValue());
 		}
 
 		public bool TryGetExtensionMethod(ReflectedType type, out ReflectedType methodType)
@@ -193,10 +195,10 @@ namespace LogicToolkit.Editors
 				// The first parameter of an awaitable extension is the receiver type. The first
 				// extension whose receiver accepts the type decides the result, so list order
 				// matters when several extensions overlap.
-				var extensionType = awaitableExtension.GetParameters()[0].ParameterType();
+				var extensionType = awaitableExtension.GetParameters()[0].ParameterType;
 				if (AssignableTo(extensionType, type))
 				{
-					methodType = awaitableExtension.GetHandle().ParameterType().GetAwaiterResultType();
+					methodType = awaitableExtension.GetHandle().ParameterType.GetAwaiterResultType();
 					return true;
 				}
 			}

@@ -19,7 +19,7 @@ namespace LogicToolkit.Editors
 		[SerializeField]
 		private SidePanelTabType _SidePanelTabType = SidePanelTabType.Graphs;
 		[SerializeField]
-		private BlackboardSource _BlackboardTabType = BlackboardSource.Graph;
+		private BlackboardSource _BlackboardTabType = BlackboardSource.Local;
 		[SerializeField]
 		private SelectScriptTabType _SelectScriptTabType = SelectScriptTabType.Scripts;
 		/// <summary>

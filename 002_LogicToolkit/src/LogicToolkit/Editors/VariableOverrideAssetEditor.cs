@@ -22,9 +22,9 @@ namespace LogicToolkit.Editors
         {
             var container = new VisualElement();
             
-            var initialValuesEntriesProperty = serializedObject.FindProperty(nameof(VariableOverrideAsset.VariableOverrides));
-            var variablesProperty = initialValuesEntriesProperty.FindPropertyRelative(nameof(VariableOverrideAsset.Variables));
-            var sourceAssetProperty = serializedObject.FindProperty(nameof(VariableOverrideAsset.m_SourceLogic));
+            var initialValuesEntriesProperty = serializedObject.FindProperty(VariableOverrideAsset.VariableOverridesFieldName);
+            var variablesProperty = initialValuesEntriesProperty.FindPropertyRelative(Internal.VariableOverrideStore.ListFieldName);
+            var sourceAssetProperty = serializedObject.FindProperty(VariableOverrideAsset.TargetFieldName);
 
             var field = new ObjectField(sourceAssetProperty.GetLocalizedDisplayName())
             {
@@ -75,7 +75,7 @@ namespace LogicToolkit.Editors
 
         void _OnAttachedToPanel(AttachToPanelEvent evt)
         {
-            var sourceAssetProperty = serializedObject.FindProperty(nameof(VariableOverrideAsset.m_SourceLogic));
+            var sourceAssetProperty = serializedObject.FindProperty(VariableOverrideAsset.TargetFieldName);
             _ObserveLogicAsset(sourceAssetProperty.objectReferenceValue as LogicAsset, false);
         }
 

@@ -198,13 +198,13 @@ namespace App.Blackboard.Data
     internal static class ExecuteWireRegistry
     {
         static KeyedBatchRegistry<ExecuteWire, PlayState> PlayStateChangedDispatcher = new(
-            (wire, handler) => wire.AddListener(handler),
-            (wire, handler) => wire.RemoveListener(handler),
+            (wire, handler) => wire.AddFlowListener(handler),
+            (wire, handler) => wire.RemoveFlowListener(handler),
             IdentityComparer<ExecuteWire>.Instance());
 
         static KeyedBatchRegistry<ExecuteWire, Internal.IBindable> ExecuteStateChangedDispatcher = new(
-            (wire, handler) => wire.AddListener(handler),
-            (wire, handler) => wire.RemoveListener(handler),
+            (wire, handler) => wire.AddFlowListener(handler),
+            (wire, handler) => wire.RemoveFlowListener(handler),
             IdentityComparer<ExecuteWire>.Instance());
 
         public static void SubscribeToPlayStates(ExecuteWire wire, System.Action<List<PlayState>> handler)
@@ -235,8 +235,8 @@ namespace App.Blackboard.Data
     internal static class BoolListenerRegistry
     {
         static KeyedBatchRegistry<Internal.IActivatable, bool> HandshakingStateChangeDispatcher = new(
-            (input, handler) => input.AddListener(handler),
-            (input, handler) => input.RemoveListener(handler),
+            (input, handler) => input.AddCompletedHandler(handler),
+            (input, handler) => input.RemoveCompletedHandler(handler),
             IdentityComparer<Internal.IActivatable>.Instance());
 
         public static void SubscribeToBools(Internal.IActivatable input, System.Action<List<bool>> handler)
@@ -253,8 +253,8 @@ namespace App.Blackboard.Data
     internal static class NodeListRegistry
     {
         static BatchedListRegistry<LogicToolkit.Node> NodeTexturesChangedEvenDispatcher = new(
-            handler => Internal.NodeEvents.AddListener(handler),
-            handler => Internal.NodeEvents.RemoveListener(handler));
+            handler => Internal.NodeEvents.AddNodeHandler(handler),
+            handler => Internal.NodeEvents.RemoveNodeHandler(handler));
 
         public static void SubscribeToNodes(System.Action<List<LogicToolkit.Node>> handler)
         {

@@ -31,6 +31,8 @@ namespace App.Blackboard.Data
         private ScrollView scrollView;
         public readonly SerializedProperty SourceProperty;
         private SerializedProperty variablesProperty;
+        private SerializedList<VariableDrawer> itemsView;
+        private TypeBadge highlighted;
         private int lastKnownCount;
         private ScrollView panelScrollView;
         internal BlackboardSource Source = default(BlackboardSource);
@@ -74,7 +76,7 @@ namespace App.Blackboard.Data
             // Add serialized variable changed callbacks.
             var variablesContainer = SourceProperty.FindPropertyRelative(LogicToolkit.Blackboard.GetVariablesPropertyName());
             variablesProperty = variablesContainer.FindPropertyRelative(
-                Internal.IdentifiedList<long, Internal.BlackboardEntry>.GetValuesPropertyName());
+                Internal.IdentifiedList<long, Internal.BlackboardEntry>.Label());
             itemsView = new SerializedList<VariableDrawer>(variablesProperty);
             // Remembers the array size the rows were last bound against. BindItem and
             // BindHeaderItem skip binding while the serialized size differs from this, which
@@ -262,7 +264,7 @@ namespace App.Blackboard.Data
                 // The selected indices are visible positions; MapIndex turns each into an index in
                 // the full variables array.
                 var itemsIndex = itemsView.MapIndex(selectedIndex);
-                var entry = blackboard.GetVariableAt(itemsIndex);
+                var entry = blackboard.GetEntryAt(itemsIndex);
                 // Entries with no variable value are skipped, so they never reach the clipboard.
                 if (((Internal.IValueSource<Variable>)entry).GetValue() == null)
                     continue;

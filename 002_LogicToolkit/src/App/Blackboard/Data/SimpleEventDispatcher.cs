@@ -119,8 +119,8 @@ namespace PropertyDrawers
         /// registries.
         /// </summary>
         static KeyedUpdateDispatcher<Internal.SubGraphCaller> ValueChangedDispatcher = new(
-            (value, handler) => value.AddListener(handler),
-            (value, handler) => value.RemoveListener(handler),
+            (value, handler) => value.AddActivatedHandler(handler),
+            (value, handler) => value.RemoveActivatedHandler(handler),
             null);
 
         public static void Subscribe(Internal.SubGraphCaller value, System.Action handler)
@@ -137,8 +137,8 @@ namespace PropertyDrawers
     internal static class AssignorEventRegistry
     {
         static KeyedUpdateDispatcher<Core.IOperationEvaluator> ActivationChangedDispatcher = new(
-            (component, handler) => component.AddActivationListener(handler),
-            (component, handler) => component.RemoveActivationListener(handler),
+            (component, handler) => component.AddChangedHandler(handler),
+            (component, handler) => component.SetSatisfiedChangedHandler(handler),
             IdentityComparer<Core.IOperationEvaluator>.Instance());
 
         public static void Subscribe(Core.IOperationEvaluator component, System.Action handler)
@@ -155,8 +155,8 @@ namespace PropertyDrawers
     internal static class NodeGraphEventRegistry
     {
         static KeyedUpdateDispatcher<NodeGraph> NodeGraphChangedDispatcher = new(
-            (graph, handler) => graph.AddListener(handler),
-            (graph, handler) => graph.RemoveListener(handler),
+            (graph, handler) => graph.AddPauseListener(handler),
+            (graph, handler) => graph.RemovePauseListener(handler),
             IdentityComparer<NodeGraph>.Instance());
 
         public static void Subscribe(NodeGraph graph, System.Action handler)
@@ -173,8 +173,8 @@ namespace PropertyDrawers
     internal static class ProgressRegistry
     {
         static KeyedBatchRegistry<ProgressPlayer, float> ProgressChangedDispatcher = new(
-            (component, handler) => component.AddListener(handler),
-            (component, handler) => component.RemoveListener(handler),
+            (component, handler) => component.AddProgressHandler(handler),
+            (component, handler) => component.RemoveProgressHandler(handler),
             IdentityComparer<ProgressPlayer>.Instance());
 
         public static void SubscribeToProgress(ProgressPlayer component, System.Action<List<float>> handler)

@@ -29,7 +29,7 @@ namespace App.Blackboard.Data
         /// </summary>
         public static SerializedProperty FindNameProperty(SerializedProperty property)
         {
-            return property.FindPropertyRelative(Internal.BlackboardEntry.NamePath());
+            return property.FindPropertyRelative(Internal.BlackboardEntry.GetNameFieldName());
         }
 
         public static string GetName(SerializedProperty property)

@@ -40,7 +40,7 @@ namespace App.Blackboard.Data
 
             _DisplayName = new EditableLabel
             {
-                bindingPath = Internal.BlackboardEntry.GetDisplayNamePath()
+                bindingPath = Internal.BlackboardEntry.GetNameFieldName()
             };
             _DisplayName.AddToClassList(NameFieldClass);
             // Every edited name passes through this transform before it is stored, so two

@@ -133,7 +133,7 @@ namespace App.Blackboard.Data
                     warningMessage.SetMessageType(HelpBoxMessageType.Warning);
                     _PropertyField = warningMessage;
                 }
-                else if (variable == null && Core.SerializableTypes.IsManagedReference(nativeId))
+                else if (variable == null && Core.SerializableTypes.IsValidReferenceId(nativeId))
                 {
                     // It's not null, it's missing.
                     // Let's show that its type is missing

@@ -36,13 +36,13 @@ namespace LogicToolkit.Editors.BehaviorTrees
 
             // The input port is placed in the node view header, and GetPort exposes it so
             // AbortFlagsField can inspect this node's parent connection.
-            inputEdgePort = new PortField(NodeProperty.FindPropertyRelative(nameof(BehaviorTreeNode.Input)));
+            inputEdgePort = new PortField(NodeProperty.FindPropertyRelative(BehaviorTreeNode.GetParentPortFieldName()));
             GetNodeView().SetHeader(inputEdgePort);
         }
 
-        internal override void ApplyConnectedProperties()
+        internal override void OnInitialize()
         {
-            base.ApplyConnectedProperties();
+            base.OnInitialize();
 
             // Re-sort the connected parent ports whenever the input edge is modified.
             foreach (long portHashCode in inputEdgePort.PortConnector.GetConnectedWireIds(PortType.Input))
@@ -76,17 +76,17 @@ namespace LogicToolkit.Editors.BehaviorTrees
             var element = new VisualElement();
 
             // Add Periods
-            headerLabel = new NodeComponentList(this, NodeProperty.FindPropertyRelative(nameof(BehaviorTreeNode.Periods)));
+            headerLabel = new NodeComponentList(this, NodeProperty.FindPropertyRelative(BehaviorTreeNode.GetDecoratorsFieldName()));
             headerLabel.AddToClassList(StringTable.GetString648());
             element.Add(headerLabel);
 
             // Add Action
             var actionElement = new NodeComponentElement(this, null){showHeader = false};
-            actionElement.BindSerializedProperty(NodeProperty.FindPropertyRelative(nameof(BehaviorTreeNode.Action)));
+            actionElement.BindSerializedProperty(NodeProperty.FindPropertyRelative(BehaviorTreeNode.GetComponentFieldName()));
             element.Add(actionElement);
 
             // Add FrameCount
-            footerLabel = new NodeComponentList(this, NodeProperty.FindPropertyRelative(nameof(BehaviorTreeNode.FrameCount)));
+            footerLabel = new NodeComponentList(this, NodeProperty.FindPropertyRelative(BehaviorTreeNode.GetServicesFieldName()));
             footerLabel.AddToClassList(StringTable.GetString649());
             element.Add(footerLabel);
 
@@ -98,7 +98,7 @@ namespace LogicToolkit.Editors.BehaviorTrees
             base.GetSearchableTypes(searchTypes);
 
             // Limit the search to the Action type
-            var actionProperty = NodeProperty.FindPropertyRelative(nameof(BehaviorTreeNode.Action));
+            var actionProperty = NodeProperty.FindPropertyRelative(BehaviorTreeNode.GetComponentFieldName());
             // Action is a managed reference and may be unassigned, in which case no type is added
             // to the search set.
             object action = ManagedReferenceEditor<ComponentItem>.GetReference(actionProperty);

@@ -16,11 +16,12 @@ namespace LogicToolkit.Editors.BehaviorTrees
     {
         private EnumField modeField;
         private EnumFlagsField evaluateStateField;
+        private ToggleEnumField valueField;
 
         protected override void AddComponentFields(SerializedProperty property, NodeContentContainer nodeContentContainer)
         {
             // Add Mode
-            var modeProperty = property.FindPropertyRelative(nameof(DecoratorExtendedEvaluateComponent.Mode));
+            var modeProperty = property.FindPropertyRelative(DecoratorExtendedEvaluateComponent.GetModeFieldName());
             // The change callback is registered before binding so the initial bound value also
             // reaches OnModeChanged; ConfigureElementAccordingToModel runs again at the end in
             // case no change event fires.
@@ -30,14 +31,14 @@ namespace LogicToolkit.Editors.BehaviorTrees
             nodeContentContainer.AddField(modeProperty, modeField);
 
             // Add EvaluateState
-            var trueEvaluateStateProperty = property.FindPropertyRelative(nameof(DecoratorExtendedEvaluateComponent.EvaluateState));
+            var trueEvaluateStateProperty = property.FindPropertyRelative(DecoratorExtendedEvaluateComponent.GetAbortFlagsFieldName());
             evaluateStateField = new EnumFlagsField(trueEvaluateStateProperty.GetLocalizedDisplayName());
             evaluateStateField.BindProperty(trueEvaluateStateProperty);
             nodeContentContainer.AddField(trueEvaluateStateProperty, evaluateStateField);
 
             // Add NotEvaluatedState
-            var notEvaluatedStateProperty = property.FindPropertyRelative(nameof(DecoratorExtendedEvaluateComponent.NotEvaluatedState));
-            // valueField is not declared in this partial file; it is assigned here and read by
+            var notEvaluatedStateProperty = property.FindPropertyRelative(DecoratorExtendedEvaluateComponent.GetLogicalConditionFieldName());
+            // valueField is assigned here and read by
             // ConfigureElementAccordingToModel, so this must run before that call.
             valueField = new ToggleEnumField();
             valueField.ConfigureField(notEvaluatedStateProperty.GetLocalizedDisplayName(), notEvaluatedStateProperty);
@@ -54,12 +55,12 @@ namespace LogicToolkit.Editors.BehaviorTrees
             // style; And hides them. Any other mode leaves the fields as they were.
             switch (mode)
             {
-                case DecoratorMode.Not:
+                case DecoratorMode.Evaluate:
                     evaluateStateField.style.display = DisplayStyle.Flex;
                     valueField.wrapper.EnableInClassList(StyleSheetLoader.ButtonVariantOneUssClass, true);
                     valueField.label.style.display = DisplayStyle.Flex;
                     break;
-                case DecoratorMode.And:
+                case DecoratorMode.LoopCheck:
                     evaluateStateField.style.display = DisplayStyle.None;
                     valueField.wrapper.EnableInClassList(StyleSheetLoader.ButtonVariantOneUssClass, false);
                     valueField.label.style.display = DisplayStyle.None;

@@ -52,7 +52,7 @@ namespace LogicToolkit.Editors.Extensions
 
                     if (iterateProperty.propertyType == SerializedPropertyType.ManagedReference)
                     {
-                        if (Core.SerializableTypes.IsValid(iterateProperty.managedReferenceId))
+                        if (Core.SerializableTypes.IsValidReferenceId(iterateProperty.managedReferenceId))
                         {
                             if (!managedReferenceIds.Add(iterateProperty.managedReferenceId))
                                 nestRecursive = false;
@@ -103,7 +103,7 @@ namespace LogicToolkit.Editors.Extensions
                     // Reads the value through reflection on the target object. Failures come back
                     // as null, so fields of other types are simply skipped.
                     var weakManagedRef = childProperty.GetFieldValue<Core.ManagedReferenceHolder>(fieldInfo);
-                    if (weakManagedRef != null && weakManagedRef.GetManagedRefID() == managedReferenceId)
+                    if (weakManagedRef != null && weakManagedRef.GetRid() == managedReferenceId)
                     {
                         return childProperty.Copy();
                     }
@@ -196,7 +196,7 @@ namespace LogicToolkit.Editors.Extensions
                         }
                         case SerializedPropertyType.ManagedReference:
                         {
-                            if (Core.SerializableTypes.IsValid(iterateProperty.managedReferenceId))
+                            if (Core.SerializableTypes.IsValidReferenceId(iterateProperty.managedReferenceId))
                             {
                                 if (managedReferenceIds.Add(iterateProperty.managedReferenceId))
                                 {
@@ -447,7 +447,7 @@ namespace LogicToolkit.Editors.Extensions
                         }
                     case SerializedPropertyType.ManagedReference:
                         {
-                            if (Core.SerializableTypes.IsValid(curProperty.managedReferenceId))
+                            if (Core.SerializableTypes.IsValidReferenceId(curProperty.managedReferenceId))
                             {
                                 var realType = curProperty.managedReferenceValue?.GetType();
                                 if (valueType.IsAssignableFrom(realType))

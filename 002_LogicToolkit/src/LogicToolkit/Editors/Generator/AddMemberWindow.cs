@@ -187,7 +187,7 @@ namespace LogicToolkit.Editors.Generator
             {
                 // With one script kind or none there is nothing to choose, so no script-kind field
                 // is shown.
-                if (Core.EnumHelper.BitCount<ScriptTypeFilters>(allowedScriptFilters) <= 1)
+                if (Core.EnumHelper.CountFlags<ScriptTypeFilters>(allowedScriptFilters) <= 1)
                 {
                     return;
                 }
@@ -211,7 +211,7 @@ namespace LogicToolkit.Editors.Generator
                     // A row passes only if its owner's assembly source, its type kind and its
                     // script-kind bit are all still selected. For example, scriptType 2 tests bit
                     // 1 << 2 = 4. Non-member rows always pass.
-                    return (ownerType.Module().GetAssemblySource() & Sources) != 0 && (TypeEntry.GetFilterKind(ownerType) & Filters) != 0 && ((1 << (int)memberElement.scriptType) & (int)SelectedScriptFilters) != 0;
+                    return (ownerType.Module().GetSources() & Sources) != 0 && (TypeEntry.GetFilterKind(ownerType) & Filters) != 0 && ((1 << (int)memberElement.scriptType) & (int)SelectedScriptFilters) != 0;
                 }
 
                 return true;
@@ -232,7 +232,7 @@ namespace LogicToolkit.Editors.Generator
                 {
                     if (Member.HasCustomAttribute(typeof(ObsoleteAttribute), false))
                     {
-                        base.Icon = MemberIcons.Error;
+                        base.Icon = MemberIcons.ObsoleteIcon;
                     }
                     else
                     {
@@ -324,7 +324,7 @@ namespace LogicToolkit.Editors.Generator
                 // These accumulate only the kinds, sources and script kinds that actually occur.
                 // The filter UI then offers just those.
                 typeFilter |= TypeEntry.GetFilterKind(me);
-                assemblySource |= me.Module().GetAssemblySource();
+                assemblySource |= me.Module().GetSources();
                 filter |= (ScriptTypeFilters)(1 << (int)handle.ScriptKind);
             }
 

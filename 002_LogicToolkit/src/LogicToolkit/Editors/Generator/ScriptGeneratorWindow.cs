@@ -840,7 +840,7 @@ namespace LogicToolkit.Editors.Generator
                 var cachedParameterType = cachedParameter.ParameterType;
                 // Modified parameter types are compared by their underlying type, so the stored
                 // identifier does not need to record the modifier.
-                if (cachedParameterType.IsModified)
+                if (cachedParameterType.ModifierType() != null)
                 {
                     cachedParameterType = cachedParameterType.ModifierType();
                 }

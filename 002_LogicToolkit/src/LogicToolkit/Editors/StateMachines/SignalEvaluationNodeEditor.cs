@@ -95,7 +95,7 @@ namespace LogicToolkit.Editors.StateMachines
                 // wrapped type is indexed and not the wrapper.
                 while (nodeComponent is ExtendedComponent ec)
                 {
-                    nodeComponent = ec.Component;
+                    nodeComponent = ec.GetComponent();
                 }
                 if (nodeComponent != null)
                 {

@@ -56,7 +56,7 @@ namespace LogicToolkit.Editors.StateMachines
                 var nodeComponent = ManagedReferenceEditor<ComponentItem>.GetReference(prop) as NodeComponent;
                 while (nodeComponent is ExtendedComponent ec)
                 {
-                    nodeComponent = ec.Component;
+                    nodeComponent = ec.GetComponent();
                 }
                 if (nodeComponent != null)
                 {
