@@ -332,10 +332,10 @@ namespace Connectors
             var inputPortConnector = aPortType == PortType.Input ? aPortConnector : wireConnector;
             var outputPortConnector = aPortType == PortType.Input ? wireConnector : aPortConnector;
 
-            if (!EditorGraph.TryGetNodeEditor(inputPortConnector.Property, out var inputNodeEditor))
+            if (!EditorGraph.TryGetNodeEditorFromProperty(inputPortConnector.Property, out var inputNodeEditor))
                 return false;
 
-            if (!EditorGraph.TryGetNodeEditor(outputPortConnector.Property, out var outputNodeEditor))
+            if (!EditorGraph.TryGetNodeEditorFromProperty(outputPortConnector.Property, out var outputNodeEditor))
                 return false;
 
             return TransitionWireView.IsValidWireConnection(outputNodeEditor, outputPortConnector, inputNodeEditor, inputPortConnector, this, fieldType);

@@ -164,7 +164,7 @@ namespace Connectors
 		protected override void WriteToProperty()
 		{
 			// Copied to a local because UnsafeUtility.As needs a ref to reinterpret.
-			var value = Value;
+			var value = Value();
 			switch (property.propertyType)
 			{
 				case SerializedPropertyType.AnimationCurve: if (typeof(T) == typeof(AnimationCurve)) property.animationCurveValue = UnsafeUtility.As<T, AnimationCurve>(ref value); break;
@@ -217,7 +217,7 @@ namespace Connectors
 			var underlyingType = enumType.GetEnumUnderlyingType();
 			// Value is a boxed Enum here, so Convert unboxes it by number instead of
 			// reinterpreting bits.
-			var value = Value;
+			var value = Value();
 			switch (property.numericType)
 			{
 				case SerializedPropertyNumericType.UInt64: if (underlyingType == typeof(ulong)) property.ulongValue = Convert.ToUInt64(value); break;
@@ -238,7 +238,7 @@ namespace Connectors
 		/// <param name="underlyingType">Numeric type expected in the property.</param>
 		private void writeUnderlyingValue(Type underlyingType)
 		{
-			var value = Value;
+			var value = Value();
 			switch (property.numericType)
 			{
 				// Each write happens only when the stored width equals underlyingType, so T and

@@ -147,7 +147,7 @@ namespace Controls
 
         private void OnFilterDropdownClicked()
         {
-            TreeViewFilterWindow.Open(GUIUtility.GUIToScreenRect(m_PopupField.worldBound), m_DataSource);
+            TreeViewFilterWindow.ShowWindow(GUIUtility.GUIToScreenRect(m_PopupField.worldBound), m_DataSource);
         }
 
         private void SelectByIdWithoutNotify(int id)

@@ -57,7 +57,7 @@ namespace Controls
 
             m_SourceProperty = sourceProperty;
             m_Items = new SerializedList<T>(m_SourceProperty);
-            m_Items.AddItemAdded(OnItemAdded);
+            m_Items.ElementAdded += OnItemAdded;
             m_Items.AddIndexRemovedHandler(OnItemChanged);
 
             // Baseline size; a bind is skipped while the live array size differs from it.

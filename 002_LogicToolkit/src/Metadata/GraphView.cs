@@ -2101,7 +2101,7 @@ namespace Metadata
         /// <param name="toggle">切换选中状态</param>
         internal void ToggleNodeSelection(NodeElement node, bool toggle)
         {
-            long id = node.GetBoundProperty().GetId();
+            long id = node.GetBoundProperty().Id;
             if (toggle)
             {
                 if (selectedNodeIds.Contains(id))

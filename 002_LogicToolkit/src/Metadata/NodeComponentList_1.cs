@@ -44,6 +44,14 @@ namespace Metadata
 
         public readonly NodeEditor OwnerEditor;
 
+        /// <summary>
+        /// The filter comes from the list property's own field and the label from its display name.
+        /// </summary>
+        public NodeComponentList(NodeEditor nodeEditor, SerializedProperty listProp)
+            : this(nodeEditor, listProp, LogicToolkit.UnityEditorBridge.ScriptAttributeUtilityBridge.GetFieldInfoFromProperty(listProp, out _), null)
+        {
+        }
+
         public NodeComponentList(NodeEditor nodeEditor, SerializedProperty listProp, FieldInfo listfieldInfo, string displayName)
         {
             serializedProperty_component_VE_pair = new Dictionary<long, NodeComponentSelector>();

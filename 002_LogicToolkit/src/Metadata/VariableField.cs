@@ -124,7 +124,7 @@ namespace Metadata
         {
             switch (_state.BlackboardSource)
             {
-                case BlackboardSource.Asset:
+                case BlackboardSource.DataLink:
                     if (_window == null)
                         return;
 
@@ -139,7 +139,7 @@ namespace Metadata
                     }
 
                     break;
-                case BlackboardSource.ScriptableObjectInstance:
+                case BlackboardSource.External:
                     var graphAsset = _state.ReferencedObject;
                     if (graphAsset != null)
                     {
@@ -235,7 +235,7 @@ namespace Metadata
         private void Refresh(bool applyData = false)
         {
             if (_state.VariableSource == VariableSource.Blackboard &&
-                _state.BlackboardSource == BlackboardSource.ScriptableObjectInstance)
+                _state.BlackboardSource == BlackboardSource.External)
             {
                 if (_inputField == null)
                 {
@@ -283,7 +283,7 @@ namespace Metadata
                     SerializedProperty blackboardProperty = null;
                     switch (_state.BlackboardSource)
                     {
-                        case BlackboardSource.Graph:
+                        case BlackboardSource.Root:
                         {
                             var assetObject = _window.GetGraphEditor().GetEditorWindow().GetSelectedTarget();
                             if (assetObject != null)
@@ -300,7 +300,7 @@ namespace Metadata
 
                             break;
                         }
-                        case BlackboardSource.AssetGraph:
+                        case BlackboardSource.Private:
                         {
                             var assetObject = _window.GetGraphEditor().GetEditorWindow().GetSelectedTarget();
                             if (assetObject != null)
@@ -318,7 +318,7 @@ namespace Metadata
 
                             break;
                         }
-                        case BlackboardSource.SubGraph:
+                        case BlackboardSource.Local:
                         {
                             var graph = flowGraph.Owner;
                             if (graph != null)
@@ -338,7 +338,7 @@ namespace Metadata
 
                             break;
                         }
-                        case BlackboardSource.Asset:
+                        case BlackboardSource.DataLink:
                         {
                             var graphAsset = flowGraph.LogicController;
                             if (graphAsset != null &&
@@ -361,7 +361,7 @@ namespace Metadata
 
                             break;
                         }
-                        case BlackboardSource.ScriptableObjectInstance:
+                        case BlackboardSource.External:
                         {
                             UnityEngine.Object fieldValue = _state.ReferencedObject;
                             if (fieldValue != null)
@@ -384,7 +384,7 @@ namespace Metadata
                     {
                         var serializeReferences = blackboardProperty.FindPropertyRelative(Blackboard.GetVariablesPropertyName())
                             .FindPropertyRelative(Internal.IdentifiedList<long,
-                                Internal.BlackboardEntry>.serializeReferencesPropertyName);
+                                Internal.BlackboardEntry>.Label());
                         // The first entry whose id matches wins. When nothing matches, _variable
                         // stays null, which UpdateName shows as a missing variable.
                         for (int i = 0; i < serializeReferences.arraySize; i++)
@@ -419,7 +419,7 @@ namespace Metadata
                         {
                             var nodes = editor.FindPropertyRelative(NodeGraph.GetNodesPropertyName());
                             var serializeReferences = nodes.FindPropertyRelative(Internal.IdentifiedList<long,
-                                Internal.NodeRecord>.serializeReferencesPropertyName);
+                                Internal.NodeRecord>.Label());
                             for (int i = 0; i < serializeReferences.arraySize; i++)
                             {
                                 var itemProperty = serializeReferences.GetArrayElementAtIndex(i);
@@ -431,7 +431,7 @@ namespace Metadata
                                         nodeProperty.FindPropertyRelative(nameof(FunctionStartNode._Parameters));
                                     var serializeReferences2 =
                                         parameters.FindPropertyRelative(Internal.IdentifiedList<UniqueId,
-                                            Core.OutputDataVariable>.serializeReferencesPropertyName);
+                                            Core.OutputDataVariable>.Label());
                                     // All parameters are scanned without breaking, so if ids were
                                     // duplicated the last match wins and OnVariableChanged runs
                                     // once per match.
@@ -559,7 +559,7 @@ namespace Metadata
                     var subgraphsProperty = serializedProperty.FindPropertyRelative(LogicController.GetGraphsPropertyPath());
                     var serializeReferencesProperty =
                         subgraphsProperty.FindPropertyRelative(Internal.IdentifiedList<long, Internal.NodeGraphData>
-                            .serializeReferencesPropertyName);
+                            .Label());
                     for (int i = 0; i < serializeReferencesProperty.arraySize; i++)
                     {
                         var itemProperty = serializeReferencesProperty.GetArrayElementAtIndex(i);
@@ -670,7 +670,7 @@ namespace Metadata
             if (_variable != null)
             {
                 using (StringBuilderPool.Get(out var builder))
-                using (Internal.StackPool<string>.Get(out var items))
+                using (Internal.StackPool<string>.RentPooled(out var items))
                 {
                     var variableSource = _state.VariableSource;
                     switch (variableSource)
@@ -697,7 +697,7 @@ namespace Metadata
                                 // Asset and scriptable-object sources get a dynamic tooltip naming
                                 // the linked object. Other sources get a fixed tooltip; ClearIcon
                                 // removes this handler on the next update.
-                                if (source is BlackboardSource.Asset or BlackboardSource.ScriptableObjectInstance)
+                                if (source is BlackboardSource.DataLink or BlackboardSource.External)
                                 {
                                     _icon.RegisterCallback<TooltipEvent>(OnTooltip);
                                 }
@@ -778,7 +778,7 @@ namespace Metadata
                 {
                     if (_state.VariableSource is VariableSource.Blackboard)
                     {
-                        if (_state.BlackboardSource is BlackboardSource.ScriptableObjectInstance)
+                        if (_state.BlackboardSource is BlackboardSource.External)
                         {
                             EditorGUIUtility.PingObject(_state.ReferencedObject);
                         }
@@ -951,8 +951,8 @@ namespace Metadata
                     if (_controllerProperty != null)
                     {
                         using var @ref = PooledPropertyEditor<TypedPortDrawer>.Get(_controllerProperty);
-                        var connector = @ref.TypedConnector;
-                        type = connector.TypeValue;
+                        var connector = @ref.TypedConnector();
+                        type = connector.TypeValue();
                     }
 
                     break;

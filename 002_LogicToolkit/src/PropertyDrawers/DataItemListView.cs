@@ -377,7 +377,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
                     DragAndDrop.PrepareStartDrag();
                     // The drag payload carries the graph asset and the item's owner/id target for
                     // the graph view to read on drop; the item name is the drag title.
-                    DragDropContext.SetDragData(asset, target);
+                    DragDropContext.SetData(asset, target);
                     DragAndDrop.StartDrag(item.Name);
                     // Ending capture on drag start hands the pointer to DragAndDrop and prevents a
                     // second StartDrag on later moves.

@@ -103,7 +103,7 @@ namespace PropertyDrawers
         {
             AdvancedMenu menu = new();
 
-            CreateAssetMenuItem createAssetMenuItem = menu.AddItem<CreateAssetMenuItem>(StringTable.GetString112() + L10n.Tr(StringTable.GetString113()) + StringTable.GetString114(), null);
+            CreateAssetMenuItem createAssetMenuItem = menu.AddItem<CreateAssetMenuItem>(StringTable.GetString112() + L10n.Tr(StringTable.GetString113()) + StringTable.GetString114());
             createAssetMenuItem.listView = baseListView;
             createAssetMenuItem.elementProperty = property;
 
@@ -124,7 +124,7 @@ namespace PropertyDrawers
                 {
                     continue;
                 }
-                AssetMenuItem assetMenuItem = menu.AddItem<AssetMenuItem>(asset.name, null);
+                AssetMenuItem assetMenuItem = menu.AddItem<AssetMenuItem>(asset.name);
                 assetMenuItem.listView = baseListView;
                 assetMenuItem.elementProperty = property;
                 assetMenuItem.asset = asset;

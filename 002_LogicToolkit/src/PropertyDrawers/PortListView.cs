@@ -63,7 +63,7 @@ namespace PropertyDrawers
             // Ports are rebuilt before the type is set so the type change applies to the rebuilt
             // ports.
             property.TypedConnector().RebuildAllPorts();
-            property.TypedConnector().SetType(typeof(int));
+            property.TypedConnector().TypeValue(typeof(int));
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace PropertyDrawers
                 // Value changes update the connector; selection raises a Changed event for the
                 // whole port property.
                 typeField.RegisterValueChangedCallback(OnTypeChanged);
-                typeField.AddChangeCallback(OnTypeSelected);
+                typeField.ChangeCallback += OnTypeSelected;
                 Add(typeField);
 
                 m_PortContainer = new VisualElement();

@@ -21,6 +21,11 @@ namespace PropertyDrawers
 		EnumField m_EnumField;
 
 		/// <summary>
+		/// The toggle drawn as a button, whose variant style its owner switches.
+		/// </summary>
+		public Toggle wrapper => m_Toggle;
+
+		/// <summary>
 		/// Defaults to no label.
 		/// </summary>
 		public ToggleEnumField() : this(null)

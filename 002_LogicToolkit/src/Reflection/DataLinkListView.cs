@@ -493,7 +493,7 @@ namespace Reflection
                     style = { flexGrow = 1f }
                 };
 
-                m_BlackboardPreview.Source = BlackboardSource.BlackboardComponent;
+                m_BlackboardPreview.Source = BlackboardSource.DataLink;
                 m_BlackboardPreview.OwnerId = m_BlackboardDataLinkReference.Id;
 
                 m_VariableDetails.Add(m_BlackboardPreview);

@@ -91,7 +91,7 @@ namespace Reflection
                 var selectedElement = view.GetRootElementForIndex(view.selectedIndex);
                 selectedElement?.EnableInClassList(BaseVerticalCollectionView.itemSelectedVariantUssClassName, true);
 
-                var draggedElement = view.GetRootElementForIndex(draggedEntry.EntryId);
+                var draggedElement = view.GetRootElementForIndex(draggedEntry.EntryId());
                 draggedElement?.EnableInClassList(BaseVerticalCollectionView.itemSelectedVariantUssClassName, false);
             }
             DisableDragAnDropBar();
@@ -130,7 +130,7 @@ namespace Reflection
                     var selectedElement = view.GetRootElementForIndex(view.selectedIndex);
                     selectedElement?.EnableInClassList(BaseVerticalCollectionView.itemSelectedVariantUssClassName, false);
 
-                    var draggedElement = view.GetRootElementForIndex(draggedEntry.EntryId);
+                    var draggedElement = view.GetRootElementForIndex(draggedEntry.EntryId());
                     draggedElement?.EnableInClassList(BaseVerticalCollectionView.itemSelectedVariantUssClassName, true);
                 }
                 if (string.IsNullOrEmpty(searchField.value))
@@ -536,7 +536,7 @@ namespace Reflection
             }
 
             // A null filter, from an empty search, shows every item in stored order.
-            GetItems().viewFilters = customOrder;
+            GetItems().sorting = customOrder;
             listView.Rebuild();
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the Unity editor's main menu: the [MenuItem] methods of the loaded assemblies, run by
-// their path, each checked first by its validate function if it has one.
+// their path, each checked first by its validate function if it has one; and "Assets/Create/…" for each
+// ScriptableObject class with [CreateAssetMenu], creating the asset in the active folder.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,7 @@ namespace UnityEditor.StandIn
             public int Priority;
             public MethodInfo Command;
             public MethodInfo Validate;
+            public Action Create;
         }
 
         static Dictionary<string, Entry> s_Entries;
@@ -48,6 +50,19 @@ namespace UnityEditor.StandIn
                     }
                 }
             }
+            foreach (var type in EditorAssemblies.Types)
+            {
+                var attribute = type.GetCustomAttribute<UnityEngine.CreateAssetMenuAttribute>(false);
+                if (attribute == null || type.IsAbstract || !typeof(UnityEngine.ScriptableObject).IsAssignableFrom(type)) continue;
+                var path = "Assets/Create/" + (attribute.menuName ?? type.Name);
+                var fileName = attribute.fileName ?? "New " + type.Name + ".asset";
+                entries[path] = new Entry
+                {
+                    Path = path,
+                    Priority = attribute.order,
+                    Create = () => ProjectWindowUtil.CreateAsset(UnityEngine.ScriptableObject.CreateInstance(type), fileName),
+                };
+            }
             s_Entries = entries;
         }
 
@@ -67,25 +82,26 @@ namespace UnityEditor.StandIn
 
         /// <summary>Every menu path that has a command, in priority then path order.</summary>
         public static IReadOnlyList<string> Paths =>
-            Entries.Values.Where(e => e.Command != null).OrderBy(e => e.Priority).ThenBy(e => e.Path, StringComparer.Ordinal).Select(e => e.Path).ToList();
+            Entries.Values.Where(e => e.Command != null || e.Create != null).OrderBy(e => e.Priority).ThenBy(e => e.Path, StringComparer.Ordinal).Select(e => e.Path).ToList();
 
         /// <summary>Whether the item exists and its validate function (if any) allows it now.</summary>
         public static bool IsEnabled(string path)
         {
-            if (!Entries.TryGetValue(StripShortcut(path ?? string.Empty), out var entry) || entry.Command == null) return false;
+            if (!Entries.TryGetValue(StripShortcut(path ?? string.Empty), out var entry) || entry.Command == null && entry.Create == null) return false;
             return entry.Validate == null || Call(entry.Validate) is bool ok && ok;
         }
 
         /// <summary>Runs the menu item; false if it does not exist or its validate function says no.</summary>
         public static bool Execute(string path)
         {
-            if (!Entries.TryGetValue(StripShortcut(path ?? string.Empty), out var entry) || entry.Command == null)
+            if (!Entries.TryGetValue(StripShortcut(path ?? string.Empty), out var entry) || entry.Command == null && entry.Create == null)
             {
                 UnityEngine.Debug.LogError("ExecuteMenuItem failed because there is no menu named '" + path + "'");
                 return false;
             }
             if (entry.Validate != null && !(Call(entry.Validate) is bool ok && ok)) return false;
-            Call(entry.Command);
+            if (entry.Create != null) entry.Create();
+            else Call(entry.Command);
             return true;
         }
 

@@ -28,7 +28,7 @@ namespace UnityEngine
         internal override void Activate()
         {
             base.Activate();
-            if (m_Destroyed || !m_Enabled || m_EnabledState || !gameObject.activeInHierarchy) return;
+            if (m_Destroyed || !m_Enabled || m_EnabledState || !gameObject.activeInHierarchy || !RunsScripts) return;
             m_EnabledState = true;
             if (this is MonoBehaviour) Messages.Send(this, "OnEnable");
         }

@@ -40,7 +40,7 @@ namespace UnityEngine
         /// <summary>The GameObject became active in the hierarchy (or the component was added to an active one).</summary>
         internal virtual void Activate()
         {
-            if (!m_Awoken)
+            if (!m_Awoken && RunsScripts)
             {
                 m_Awoken = true;
                 if (this is MonoBehaviour) Messages.Send(this, "Awake");
@@ -50,5 +50,8 @@ namespace UnityEngine
         internal virtual void Deactivate()
         {
         }
+
+        /// <summary>In the editor, out of play mode, a script's messages don't run (no [ExecuteAlways] here).</summary>
+        internal bool RunsScripts => !(this is MonoBehaviour) || !Application.isEditor || Application.isPlaying;
     }
 }

@@ -74,7 +74,7 @@ namespace LogicToolkit.Editors
 
         internal void Initialize(LogicEditorWindow window, IComponentSource source)
         {
-            SerializedProperty sharedObject = source.GetGraphReference().ReferenceProperty();
+            SerializedProperty sharedObject = source.GetGraphObject().ReferenceProperty;
 
             m_window = window;
             m_sharedObject = sharedObject;
@@ -104,17 +104,17 @@ namespace LogicToolkit.Editors
             window.mainContent.Insert(0, m_view);
 
             NodeListView = new NodeSearchView(this);
-            NodeListView.FilterChanged(OnFilterChanged);
-            NodeListView.FilterChanged(OnFilterCleared);
+            NodeListView.FilterChanged += OnFilterChanged;
+            NodeListView.SearchCleared += OnFilterCleared;
             window.GetSidePanelTabs().SetOptionContent(SidePanelTabType.Nodes, NodeListView);
 
             m_blackboardView = new BlackboardVariableListView(sharedObject.FindPropertyRelative(NodeGraph.BlackboardPropertyName()), true, StringTable.GetString0(), false) { style = { flexGrow = 1f } };
-            m_blackboardView.Source = BlackboardSource.Graph;
+            m_blackboardView.Source = BlackboardSource.Local;
             EnumToolbarField<SidePanelTabType> sidePanelTabs = window.GetSidePanelTabs();
             EnumToolbarField<BlackboardSource> blackboardTabs = sidePanelTabs.GetOptionContent(SidePanelTabType.Blackboard) as EnumToolbarField<BlackboardSource>;
             if (blackboardTabs != null)
             {
-                blackboardTabs.SetOptionContent(BlackboardSource.Graph, m_blackboardView);
+                blackboardTabs.SetOptionContent(BlackboardSource.Local, m_blackboardView);
             }
             else
             {
@@ -269,7 +269,7 @@ namespace LogicToolkit.Editors
             {
                 // A component is listed under a node only if the node accepts it and the
                 // component's restriction allows that node type.
-                if (!binding.Descriptor.Accepts(componentType) || !restriction.IsSupported(binding.FieldType)) continue;
+                if (!binding.Descriptor.IsSupported(componentType) || !restriction.IsSupported(binding.FieldType)) continue;
 
                 bool isAssignable = binding.IsOptional;
                 FieldBindingBase handler = binding.Handler;
@@ -290,7 +290,7 @@ namespace LogicToolkit.Editors
 
                 if (!isAssignable)
                 {
-                    Type assignableType = binding.Descriptor.GetAssignableType(componentType);
+                    Type assignableType = binding.Descriptor.FindComponentType(componentType);
                     // An unassignable binding is still shown if the assignor accepts the
                     // component's assignable type or the component itself.
                     if ((assignableType == null || !fieldAssignor.HasAssignableField(assignableType, null)) && !fieldAssignor.HasAssignableField(componentType, null)) continue;
@@ -427,7 +427,7 @@ namespace LogicToolkit.Editors
 
                 if (script != null)
                 {
-                    Type nodeType = Core.TypeNameResolver.ResolveType(assemblyInfo.Name, ScriptGenerator.Core.ScriptBase.DefaultNamespace, script.ScriptName, out bool _);
+                    Type nodeType = Core.TypeNameResolver.GetType(assemblyInfo.Name, ScriptGenerator.Core.ScriptBase.DefaultNamespace, script.ScriptName, out bool _);
                     AdvancedMenuWindow.Show(
                         windowRect,
                         token => CreateMenu(nodeType, fieldAssignor, MenuNameType.NodeDisplayName),
@@ -520,7 +520,7 @@ namespace LogicToolkit.Editors
                 if (!nodeInfo.IsValid() || !nodeInfo.Group.ShowCreateMenu) continue;
 
                 FieldBinding binding = new FieldBinding(nodeType, nodeInfo, fieldAssignor == null || fieldAssignor.HasAssignableField(nodeType, null));
-                if (!binding.Descriptor.Accepts(componentType, isFallback)) continue;
+                if (!binding.Descriptor.IsTypeAllowed(componentType, isFallback)) continue;
 
                 TypeMenuEntry menuEntry = TypeMenuEntry.GetMenuInfo(nodeType);
                 TypedMenuItem item = menu.AddItem<TypedMenuItem>(menuEntry.DisplayName, nodeType);
@@ -585,7 +585,7 @@ namespace LogicToolkit.Editors
                     bool isMatch = false;
                     foreach (FieldBinding binding in bindings)
                     {
-                        if (binding.Descriptor.Accepts(resolvedType, isFallback))
+                        if (binding.Descriptor.IsTypeAllowed(resolvedType, isFallback))
                         {
                             isMatch = true;
                             break;
@@ -2328,12 +2328,12 @@ namespace LogicToolkit.Editors
 
             public void SetMenuNameType(MenuNameType menuNameType) => m_menuNameType = menuNameType;
 
-            public AdvancedMenuItem CreateMenuItem(string name, Type type, ITypeMenuContext context)
+            public AdvancedMenuItem CreateItem(string name, Type type, ITypeMenuContext context)
             {
-                return CreateMenuItemWithName(name, type, context, GetMenuNameType());
+                return CreateItem(name, type, context, GetMenuNameType());
             }
 
-            public AdvancedMenuItem CreateMenuItemWithName(string name, Type type, ITypeMenuContext context, MenuNameType menuNameType)
+            public AdvancedMenuItem CreateItem(string name, Type type, ITypeMenuContext context, MenuNameType menuNameType)
             {
                 TypeMenuInfo menuInfo = TypeMenuInfo.Get(type);
                 TypeMenuEntry nodeEntry = TypeMenuEntry.GetMenuInfo(NodeTypeInfo.FieldType);

@@ -93,7 +93,7 @@ namespace Connectors
                 if (base.Label != value)
                 {
                     base.Label = value;
-                    switch (field)
+                    switch (this.field)
                     {
                         case ObjectField objectField:
                             objectField.label = value;
@@ -289,7 +289,7 @@ namespace LogicToolkit.Editors
                 if (base.Label != value)
                 {
                     base.Label = value;
-                    switch (field)
+                    switch (this.field)
                     {
                         case PropertyField propertyField:
                             propertyField.label = value;
@@ -392,7 +392,7 @@ namespace LogicToolkit.Editors
     /// </summary>
     public static class InputFieldElementUtility
     {
-        public static InputFieldElementBase CreateElement(SerializedProperty property, System.Type inputType, string label)
+        public static InputFieldElementBase CreateElement(SerializedProperty property, System.Type inputType, string label = null)
         {
             if (TypeUtility.IsImplementedTo(typeof(InputField<,>), inputType))
                 return new InputFieldContainerElement(property, label);

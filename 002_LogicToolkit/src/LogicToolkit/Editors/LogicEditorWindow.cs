@@ -919,7 +919,7 @@ namespace LogicToolkit.Editors
             if (m_EventsView != null)
             {
                 m_SidePanelTabs.value = SidePanelTabType.Events;
-                if (m_EventsView.SelectById(id))
+                if (m_EventsView.TryRevealItem(id))
                 {
                     return true;
                 }
@@ -975,7 +975,7 @@ namespace LogicToolkit.Editors
 
         void ShowGraphEditor(IComponentSource source)
         {
-            SerializedProperty graphProperty = source?.GetEditor().ReferenceProperty();
+            SerializedProperty graphProperty = source?.GetGraphObject().ReferenceProperty;
             if (graphProperty != null)
             {
                 if (m_EmptyStatePanel != null)

@@ -53,7 +53,7 @@ namespace LogicToolkit.Editors
                 // have their background view placed on an overlay layer.
                 if (NodeType is object && !NodeType.IsDefined(typeof(Internal.ClassOnlyAttribute), true))
                 {
-                    GraphEditor.GetOverlay().GetLayerElement(value)?.Add(GetNodeBackgroundView());
+                    GraphEditor.GetOverlay().GetLayer(value)?.Add(GetNodeBackgroundView());
                 }
             }
         }

@@ -445,7 +445,7 @@ namespace LogicToolkit.Editors
                         continue;
                     }
 
-                    var ns = type.Namespace;
+                    var ns = type.Namespace();
                     // Types with no namespace are gathered under a single shared category.
                     if (string.IsNullOrEmpty(ns))
                         ns = StringTable.GetString633();

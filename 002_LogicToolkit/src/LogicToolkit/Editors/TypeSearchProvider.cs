@@ -133,13 +133,13 @@ namespace LogicToolkit.Editors
 
 		public ReflectedType FindType(string name, string assemblyName, string genericTypes)
 		{
-			var key = new ComponentTypes.MetadataTypeKey(name, assemblyName, genericTypes);
+			var key = new Core.TypeIdentity(name, assemblyName, genericTypes);
 
 			// Assemblies are searched in array order, and the first assembly that holds the key
 			// wins.
 			foreach (var assembly in GetAssemblies())
 			{
-				if (assembly._Types.TryGetValue(key, out var type))
+				if (assembly.movedFromTypes.TryGetValue(key, out var type))
 				{
 					return type;
 				}

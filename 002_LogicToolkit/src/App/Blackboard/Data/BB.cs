@@ -73,7 +73,7 @@ namespace Connectors
                 AddMenuAction(StringTable.GetString113(), OnAddVariable, null, null, null,
                     DropdownMenuAction.Status.Normal, DropdownMenuAction.Status.Disabled, true);
 
-                AddMenuAction(StringTable.GetString125(), OnDelete, m_Control.HasSelectedItems, StringTable.GetString125(), null,
+                AddMenuAction(StringTable.GetString125(), OnDelete, m_Control.HasSelection, StringTable.GetString125(), null,
                     DropdownMenuAction.Status.Normal, DropdownMenuAction.Status.Disabled, true);
             }
         }

@@ -626,7 +626,7 @@ namespace App.Blackboard.Data
             var item = itemsView[visibleIndex];
 
             var row = itemElement as VariableRowElement;
-            row.visibleIndex = visibleIndex;
+            row.Index = visibleIndex;
             row.listIndex = itemIndex;
             row.Bind(item);
             if (focusIndex != -1 && focusIndex == visibleIndex)
@@ -680,7 +680,7 @@ namespace App.Blackboard.Data
             schedule.Execute(() =>
             {
                 var row = element as VariableRowElement;
-                listView.ScrollToItem(row.visibleIndex);
+                listView.ScrollToItem(row.Index);
                 if (panelScrollView != null)
                     ScrollIntoView(element.worldBound);
             }).ExecuteLater(100);

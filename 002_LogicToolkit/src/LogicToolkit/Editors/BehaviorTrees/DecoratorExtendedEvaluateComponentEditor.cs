@@ -58,12 +58,12 @@ namespace LogicToolkit.Editors.BehaviorTrees
                 case DecoratorMode.Evaluate:
                     evaluateStateField.style.display = DisplayStyle.Flex;
                     valueField.wrapper.EnableInClassList(StyleSheetLoader.ButtonVariantOneUssClass, true);
-                    valueField.label.style.display = DisplayStyle.Flex;
+                    valueField.labelElement.style.display = DisplayStyle.Flex;
                     break;
                 case DecoratorMode.LoopCheck:
                     evaluateStateField.style.display = DisplayStyle.None;
                     valueField.wrapper.EnableInClassList(StyleSheetLoader.ButtonVariantOneUssClass, false);
-                    valueField.label.style.display = DisplayStyle.None;
+                    valueField.labelElement.style.display = DisplayStyle.None;
                     break;
             }
         }

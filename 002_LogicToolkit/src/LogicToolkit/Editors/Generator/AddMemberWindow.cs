@@ -294,7 +294,7 @@ namespace LogicToolkit.Editors.Generator
                 var tid = GeneratorHelper.ToTypeIdentifier(me);
                 if (!typeItems.TryGetValue(tid, out var typeItem))
                 {
-                    var containerNamespace = GeneratorUtility.GetDisplayNamespace(me.Namespace);
+                    var containerNamespace = GeneratorUtility.GetDisplayNamespace(me.Namespace());
 
                     if (!namespaceItems.TryGetValue(containerNamespace, out var namespaceItem))
                     {
