@@ -142,6 +142,11 @@ namespace Core
 			return IsSupportedCollection(type) && IsSerializableElementType(TypeUtility.GetArrayOrListElementType(type));
 		}
 
+		public static bool ContainsGenericParameters(Type type)
+		{
+			return type.ContainsGenericParameters;
+		}
+
 		public static bool IsSupportedCollection(Type type)
 		{
 			if (!type.IsArray && !IsListType(type)) return false;

@@ -10,5 +10,6 @@ namespace LogicToolkit
     {
         Unique = 1,
         DontDelete = 2,
+        UI = 4,
     }
 }

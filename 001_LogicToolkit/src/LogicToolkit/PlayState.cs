@@ -8,5 +8,6 @@ namespace LogicToolkit
         Stopped = 0,
         Playing = 1,
         Paused = 2,
+        Failed = 3,
     }
 }

@@ -7,5 +7,6 @@ namespace LogicToolkit
     {
         Manual = 0,
         Auto = 1,
+        Configurable = 2,
     }
 }

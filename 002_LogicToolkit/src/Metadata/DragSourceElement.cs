@@ -60,7 +60,7 @@ namespace Metadata
 
             this.valueToggle = new Toggle()
             {
-                bindingPath = Internal.NodeComponentData.GetEnabledBindingPath(),
+                bindingPath = Internal.NodeComponentData.GetDefaultBindingPath(),
                 pickingMode = PickingMode.Ignore,
                 focusable = false
             };
@@ -93,7 +93,7 @@ namespace Metadata
 
             this.labelToggle = new Toggle()
             {
-                bindingPath = Internal.NodeComponentData.GetDefaultBindingPath(),
+                bindingPath = Internal.NodeComponentData.GetEnabledBindingPath(),
                 label = StringTable.GetString0(),
             };
 

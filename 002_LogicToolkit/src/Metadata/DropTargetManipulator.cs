@@ -89,7 +89,7 @@ namespace Metadata
 				if (functionGraph != null)
 				{
 					_objectsBeingDragged = new Internal.FunctionGraphReference(functionGraph);
-					_graphType = functionGraph.Graph.AsEditable()?.GetType();
+					_graphType = functionGraph.GetGraph().GetManagedReference()?.GetType();
 					Entered?.Invoke();
 				}
 			}

@@ -108,7 +108,7 @@ namespace Metadata
 
 				var label = new Label
 				{
-					bindingPath = nameof(FunctionGraphAssetBase.GraphName),
+					bindingPath = Internal.NodeGraphData.DefaultGraphName,
 					pickingMode = PickingMode.Ignore
 				};
 				label.AddToClassList(LabelClass);

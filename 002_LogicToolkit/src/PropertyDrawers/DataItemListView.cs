@@ -340,7 +340,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
                 {
                     return;
                 }
-                if (evt.pointerType != PointerType.mouse)
+                if (evt.pointerType != UnityEngine.UIElements.PointerType.mouse)
                 {
                     return;
                 }

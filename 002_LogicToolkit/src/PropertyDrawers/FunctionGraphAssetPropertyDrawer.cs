@@ -184,7 +184,7 @@ namespace Reflection
 
         public static string GetAssetLabel(FunctionGraphAssetBase asset)
         {
-            return string.Concat(asset.GetDescriptor().GetDisplayName(), StringTable.GetString199(), asset.name, StringTable.GetString200());
+            return string.Concat(asset.GetGraph().GetName(), StringTable.GetString199(), asset.name, StringTable.GetString200());
         }
 
         /// <summary>

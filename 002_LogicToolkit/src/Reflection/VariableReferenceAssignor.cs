@@ -17,7 +17,7 @@ namespace Reflection
     internal class VariableReferenceAssignor : FieldAssignor
     {
         public VariableSource SourceKind = VariableSource.Blackboard;
-        public BlackboardSource BlackboardKind = BlackboardSource.Asset;
+        public BlackboardSource BlackboardKind = BlackboardSource.Root;
         public UniqueId VariableUid = UniqueId.Empty;
         public long VariableKey;
         public UnityEngine.Object ContextObject;

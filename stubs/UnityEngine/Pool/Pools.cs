@@ -29,7 +29,7 @@ namespace UnityEngine.Pool
             m_Pool = pool;
         }
 
-        void IDisposable.Dispose() => m_Pool?.Release(m_ToReturn);
+        public void Dispose() => m_Pool?.Release(m_ToReturn);
     }
 
     public class ObjectPool<T> : IDisposable, IObjectPool<T> where T : class

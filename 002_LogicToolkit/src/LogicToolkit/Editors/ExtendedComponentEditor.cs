@@ -68,7 +68,7 @@ namespace LogicToolkit.Editors
                 // Keeps long type names from widening the node.
                 textField.style.maxWidth = 300;
 
-                contentContainer.Add(helpBoxGroup, FieldPlacement.Both);
+                contentContainer.Add(helpBoxGroup, FieldPlacement.Top);
             }
         }
 

@@ -684,11 +684,11 @@ namespace LogicToolkit.Editors
                     blackboardTabs.SetValueWithoutNotify(ScriptableSingleton<UserSettings>.instance.GetBlackboardTabType());
                     m_SidePanelTabs.SetOptionContent(SidePanelTabType.Blackboard, blackboardTabs);
                     m_InputsView = new BlackboardVariableListView(controllerProperty.FindPropertyRelative(LogicController.GetBlackboardPropertyName()), true, StringTable.GetString0(), false) { style = { flexGrow = 1f } };
-                    m_InputsView.Source = BlackboardSource.Inputs;
-                    blackboardTabs.SetOptionContent(BlackboardSource.Inputs, m_InputsView);
+                    m_InputsView.Source = BlackboardSource.Root;
+                    blackboardTabs.SetOptionContent(BlackboardSource.Root, m_InputsView);
                     m_OutputsView = new BlackboardVariableListView(controllerProperty.FindPropertyRelative(LogicController.BackupBlackboardPropertyName()), true, StringTable.GetString0(), false) { style = { flexGrow = 1f } };
-                    m_OutputsView.Source = BlackboardSource.Outputs;
-                    blackboardTabs.SetOptionContent(BlackboardSource.Outputs, m_OutputsView);
+                    m_OutputsView.Source = BlackboardSource.Private;
+                    blackboardTabs.SetOptionContent(BlackboardSource.Private, m_OutputsView);
                     m_DataLinkView = new DataLinkListView(controllerProperty.FindPropertyRelative(LogicController.DataLinkPropertyName())) { style = { flexGrow = 1f } };
                     blackboardTabs.SetOptionContent(BlackboardSource.DataLink, m_DataLinkView);
 

@@ -17,7 +17,7 @@ using Object = UnityEngine.Object;
 namespace LogicToolkit.Editors
 {
 	/// <summary>
-	/// UI Toolkit inspector for graph objects: a disabled Graph field, an open-window button, the
+	/// UI Toolkit inspector for graph objects: a disabled script field, an open-window button, the
 	/// other serialized fields, then the access points foldout.
 	/// </summary>
 	internal class LogicObjectEditor : Editor
@@ -36,7 +36,7 @@ namespace LogicToolkit.Editors
 
 		public static void AddDisabledScriptField(VisualElement parent, Editor editor)
 		{
-			var property = editor.serializedObject.FindProperty(nameof(LogicObject.Graph));
+			var property = editor.serializedObject.FindProperty("m_Script");
 			var field = PropertyFieldUtility.CreatePropertyField(property, false, null);
 			field.SetEnabled(false);
 			parent.Add(field);
@@ -79,7 +79,7 @@ namespace LogicToolkit.Editors
 
 		/// <summary>
 		/// A TargetFieldNameAttribute on the target type renames the target field. Otherwise
-		/// SerializedNames.Target is used. That field and Graph are passed to AddPropertyFields to
+		/// SerializedNames.Target is used. That field and m_Script are passed to AddPropertyFields to
 		/// be left out of the generic list, since the foldout and script field draw them.
 		/// </summary>
 		protected virtual void AddFieldsInspector(VisualElement root)
@@ -87,7 +87,7 @@ namespace LogicToolkit.Editors
 			var targetType = target.GetType();
 			var attribute = Core.AttributeCache.GetAttribute<TargetFieldNameAttribute>(targetType);
 			var targetFieldName = attribute?.FieldName ?? SerializedNames.Target;
-			PropertyFieldUtility.AddPropertyFields(root, serializedObject, false, new[] { targetFieldName, nameof(LogicObject.Graph) });
+			PropertyFieldUtility.AddPropertyFields(root, serializedObject, false, new[] { targetFieldName, "m_Script" });
 			var foldout = CreateFoldout(serializedObject);
 			root.Add(foldout);
 		}
@@ -159,9 +159,9 @@ namespace LogicToolkit.Editors
 
 			LogicObjectEditor.AddDisabledScriptField(root, this);
 			LogicObjectEditor.AddOpenEditorButton(root, this);
-			// Asset, Gate, Variables and Graph get custom UI below, so they are passed here to be
+			// Asset, Gate, Variables and m_Script get custom UI below, so they are passed here to be
 			// left out of the generic fields.
-			PropertyFieldUtility.AddPropertyFields(root, serializedObject, false, new[] { assetProperty.propertyPath, gateProperty.propertyPath, variablesProperty.propertyPath, nameof(LogicPlayer.Graph) });
+			PropertyFieldUtility.AddPropertyFields(root, serializedObject, false, new[] { assetProperty.propertyPath, gateProperty.propertyPath, variablesProperty.propertyPath, "m_Script" });
 
 			var assetRow = new VisualElement()
 			{

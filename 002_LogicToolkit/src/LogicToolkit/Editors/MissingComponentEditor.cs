@@ -25,7 +25,7 @@ namespace LogicToolkit.Editors
             // Keeps long type names from widening the node.
             textField.style.maxWidth = 300;
 
-            contentContianer.Add(helpBoxGroup, FieldPlacement.Both);
+            contentContianer.Add(helpBoxGroup, FieldPlacement.Top);
         }
     }
 }

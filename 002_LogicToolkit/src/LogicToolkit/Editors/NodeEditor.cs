@@ -346,9 +346,9 @@ namespace LogicToolkit.Editors
                 view.SetWidthMode(sizeAttr.Horizontal);
                 view.SetHeightMode(sizeAttr.Vertivcal);
             }
-            // A vertical width mode forces the node into the collapsed state. Nothing here clears
+            // A configurable width mode forces the node into the collapsed state. Nothing here clears
             // isCollapsed otherwise, so a collapsed state from an earlier binding carries over.
-            if (view.GetWidthMode() == ResizeMode.Vertical)
+            if (view.GetWidthMode() == ResizeMode.Configurable)
             {
                 isCollapsed = true;
             }
@@ -439,7 +439,7 @@ namespace LogicToolkit.Editors
             contents.BuildFields();
             // The inspector styling is applied only when the node's width can change; for
             // fixed-width nodes the fields keep their own layout.
-            if (GetNodeView().GetWidthMode() != ResizeMode.None)
+            if (GetNodeView().GetWidthMode() != ResizeMode.Manual)
             {
                 contents?.AddToClassList(InspectorElement.ussClassName);
                 contents?.AddToClassList(contentClassName);

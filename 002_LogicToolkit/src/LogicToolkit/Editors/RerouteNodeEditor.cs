@@ -29,9 +29,9 @@ namespace LogicToolkit.Editors
 
             // Reroute nodes are always collapsed and fixed to DefaultSize, for example 50 by 32.
             SetCollapsed(true);
-            GetNodeView().SetWidthMode(ResizeMode.HorizontalAndVertical);
+            GetNodeView().SetWidthMode(ResizeMode.Configurable);
             GetNodeView().SetFixedWidth(DefaultSize.x);
-            GetNodeView().SetHeightMode(ResizeMode.HorizontalAndVertical);
+            GetNodeView().SetHeightMode(ResizeMode.Configurable);
             GetNodeView().SetFixedHeight(DefaultSize.y);
         }
         public override VisualElement CreateElement()
