@@ -27,7 +27,8 @@ namespace Game
                 return 1;
             }
 
-            Console.WriteLine($"{Time.frameCount} frames, {Time.time:0.##} s: {player.name} is {player.PlayState}");
+            Console.WriteLine($"{Time.frameCount} frames, {Time.time:0.##} s: {player.name} is {player.PlayState}"
+                              + (Engine.IsPaused ? " (Debug.Break paused the loop)" : ""));
             Engine.Quit();
             return 0;
         }

@@ -15,6 +15,11 @@
 // are { "fileID": 2 } for an object of the same file, { "asset": "Assets/Other.asset", "fileID": 1 }
 // for an object of another asset file, and { "fileID": 0 } for null (or an object that is not an asset).
 //
+// A GameObject asset (a prefab) is the GameObject as main object, with "active": true|false, and its
+// components (Transform aside) as the next objects, each with "gameObject": <fileID of its GameObject>
+// and, for a Behaviour, "enabled". A loaded prefab is a template: it stays inactive and its components
+// get no messages; Object.Instantiate makes the live copy with the stored active state.
+//
 // Loading is cached: a path gives the same objects until they are destroyed or the file is unloaded.
 // Loaded ScriptableObjects get Awake and OnEnable once all objects of the file are read.
 using System;
@@ -89,6 +94,8 @@ namespace UnityEngine.StandIn
 
         private static readonly Dictionary<string, AssetEntry> s_Entries = new(StringComparer.Ordinal);
         private static readonly Dictionary<Object, Location> s_Locations = new(ReferenceEqualityComparer.Instance);
+        /// <summary>The active state stored for each loaded prefab's GameObject (the template itself stays inactive).</summary>
+        private static readonly Dictionary<GameObject, bool> s_PrefabActive = new(ReferenceEqualityComparer.Instance);
         private static readonly JsonSerializerOptions s_WriteOptions = new() { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         private static string s_ProjectFolder = Directory.GetCurrentDirectory();
 
@@ -101,8 +108,13 @@ namespace UnityEngine.StandIn
                 s_ProjectFolder = Path.GetFullPath(value);
                 s_Entries.Clear();
                 s_Locations.Clear();
+                s_PrefabActive.Clear();
             }
         }
+
+        /// <summary>The active state a loaded prefab's GameObject was saved with, or null if it is not one.</summary>
+        public static bool? GetPrefabActive(GameObject gameObject) =>
+            (object)gameObject != null && s_PrefabActive.TryGetValue(gameObject, out var active) ? active : null;
 
         /// <summary>"Assets/..." with forward slashes, from a project-relative or absolute path.</summary>
         public static string NormalizePath(string path)
@@ -185,9 +197,25 @@ namespace UnityEngine.StandIn
             {
                 entry = Exists(path) ? LoadEntry(path) ?? NewEntry(path) : NewEntry(path);
             }
-            if (entry.objects.TryGetValue(1, out var main) && !ReferenceEquals(main, obj)) s_Locations.Remove(main);
+            if (entry.objects.TryGetValue(1, out var main) && !ReferenceEquals(main, obj)) Forget(main);
             entry.objects[1] = obj;
             s_Locations[obj] = new Location(entry, 1);
+            if (obj is GameObject gameObject)
+            {
+                // A prefab: its components are saved with it, in place of those of a GameObject saved there before.
+                foreach (var pair in entry.objects.Where(p => p.Value is Component c && !ReferenceEquals(c.gameObject, gameObject)).ToArray())
+                {
+                    entry.objects.Remove(pair.Key);
+                    Forget(pair.Value);
+                }
+                foreach (var component in gameObject.m_Components)
+                {
+                    if (component is Transform || component.m_Destroyed || s_Locations.ContainsKey(component)) continue;
+                    long fileId = entry.objects.Keys.Max() + 1;
+                    entry.objects[fileId] = component;
+                    s_Locations[component] = new Location(entry, fileId);
+                }
+            }
             WriteEntry(entry);
         }
 
@@ -232,7 +260,7 @@ namespace UnityEngine.StandIn
         {
             path = NormalizePath(path);
             if (!s_Entries.TryGetValue(path, out var entry)) return;
-            foreach (var obj in entry.objects.Values) s_Locations.Remove(obj);
+            foreach (var obj in entry.objects.Values) Forget(obj);
             s_Entries.Remove(path);
         }
 
@@ -278,7 +306,13 @@ namespace UnityEngine.StandIn
         private static void Forget(AssetEntry entry, Object obj)
         {
             foreach (var pair in entry.objects.Where(p => ReferenceEquals(p.Value, obj)).ToArray()) entry.objects.Remove(pair.Key);
+            Forget(obj);
+        }
+
+        private static void Forget(Object obj)
+        {
             s_Locations.Remove(obj);
+            if (obj is GameObject gameObject) s_PrefabActive.Remove(gameObject);
         }
 
         private static string ReadGuid(string path)
@@ -301,7 +335,7 @@ namespace UnityEngine.StandIn
             {
                 if (!cached.objects.TryGetValue(1, out var main) || main != null) return cached;
                 // The main object was destroyed: the file is read again.
-                foreach (var obj in cached.objects.Values) s_Locations.Remove(obj);
+                foreach (var obj in cached.objects.Values) Forget(obj);
                 s_Entries.Remove(path);
             }
 
@@ -324,14 +358,35 @@ namespace UnityEngine.StandIn
                     long fileId = item["fileID"]?.GetValue<long>() ?? 0;
                     var typeName = item["type"]?.GetValue<string>();
                     var type = Serializer.ResolveType(typeName);
-                    if (type == null || !typeof(Object).IsAssignableFrom(type) || type.IsAbstract || typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type))
+                    bool isComponent = type != null && typeof(Component).IsAssignableFrom(type) && type != typeof(Transform);
+                    long gameObjectId = item["gameObject"]?.GetValue<long>() ?? 0;
+                    if (type == null || !typeof(Object).IsAssignableFrom(type) || type.IsAbstract || type == typeof(Transform)
+                        || (isComponent && !(entry.objects.TryGetValue(gameObjectId, out var owner) && owner is GameObject)))
                     {
                         Debug.LogError($"The object {fileId} of '{path}' has a type that cannot be loaded: {typeName}.");
                         continue;
                     }
-                    var obj = typeof(ScriptableObject).IsAssignableFrom(type)
-                        ? ScriptableObject.CreateInstanceWithoutMessages(type)
-                        : (Object)Activator.CreateInstance(type, true);
+                    Object obj;
+                    if (type == typeof(GameObject))
+                    {
+                        // The template of a prefab: inactive, so nothing of it runs.
+                        var gameObject = new GameObject(item["name"]?.GetValue<string>() ?? "", false);
+                        s_PrefabActive[gameObject] = item["active"]?.GetValue<bool>() ?? true;
+                        obj = gameObject;
+                    }
+                    else if (isComponent)
+                    {
+                        var component = ((GameObject)entry.objects[gameObjectId]).AddComponentWithoutMessages(type);
+                        if ((object)component == null) continue;
+                        if (component is Behaviour behaviour) behaviour.m_Enabled = item["enabled"]?.GetValue<bool>() ?? true;
+                        obj = component;
+                    }
+                    else
+                    {
+                        obj = typeof(ScriptableObject).IsAssignableFrom(type)
+                            ? ScriptableObject.CreateInstanceWithoutMessages(type)
+                            : (Object)Activator.CreateInstance(type, true);
+                    }
                     if (obj == null) continue;
                     obj.name = item["name"]?.GetValue<string>() ?? Path.GetFileNameWithoutExtension(path);
                     obj.hideFlags = (HideFlags)(item["hideFlags"]?.GetValue<int>() ?? 0);
@@ -361,14 +416,21 @@ namespace UnityEngine.StandIn
             {
                 var obj = pair.Value;
                 if (obj == null) continue;
-                objects.Add(new JsonObject
+                var item = new JsonObject
                 {
                     ["fileID"] = pair.Key,
                     ["type"] = Serializer.GetTypeName(obj.GetType()),
                     ["name"] = obj.name,
-                    ["hideFlags"] = (int)obj.hideFlags,
-                    ["data"] = Serializer.Write(obj, references)
-                });
+                    ["hideFlags"] = (int)obj.hideFlags
+                };
+                if (obj is GameObject gameObject) item["active"] = GetPrefabActive(gameObject) ?? gameObject.activeSelf;
+                if (obj is Component component)
+                {
+                    item["gameObject"] = s_Locations.TryGetValue(component.gameObject, out var owner) && owner.Entry == entry ? owner.FileId : 0;
+                    if (obj is Behaviour behaviour) item["enabled"] = behaviour.m_Enabled;
+                }
+                item["data"] = Serializer.Write(obj, references);
+                objects.Add(item);
             }
             var root = new JsonObject { ["guid"] = entry.guid, ["objects"] = objects };
             var full = GetFullPath(entry.path);

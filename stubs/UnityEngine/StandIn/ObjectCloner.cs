@@ -83,7 +83,8 @@ namespace UnityEngine.StandIn
             {
                 if (!ReferenceEquals(copy, root)) copy.SetActiveWithoutMessages(active);
             }
-            root.SetActive(original.activeSelf);
+            // A prefab's template stays inactive; its copy gets the active state the prefab was saved with.
+            root.SetActive(AssetFiles.GetPrefabActive(original) ?? original.activeSelf);
             return references;
         }
 

@@ -12,7 +12,9 @@ namespace LogicToolkit.Tests.Runtime
         /// <summary>
         /// Blackboards.asset, played as the player does: Set/Get Variable on the public, private and local
         /// blackboards and on three data links to Shared.asset (global, scene, reference counter), a Change
-        /// Variable event, a missing variable, and the player's and an asset's variable overrides.
+        /// Variable event, a missing variable, and the player's and an asset's variable overrides. Then
+        /// External.prefab: its LogicPlayer plays External.asset, which reads and writes the variable Lives
+        /// of another player (External source), the LogicBehavior that its variable Other names.
         /// </summary>
         [Fact]
         public void VariablesDataLinksAndOverridesPlay()
@@ -84,6 +86,23 @@ namespace LogicToolkit.Tests.Runtime
                 e.Play();
                 Assert.Equal("Eve", logs[3]);
                 Assert.Equal("Grace", logs[13]);
+
+                // External: Other is overridden in the prefab with the LogicBehavior beside the player, and
+                // the copy's override names the copy's LogicBehavior. The reader gets Lives there (3),
+                // sets it (the holder's change event logs 2) and gets it again.
+                logs.Clear();
+                var holder = (LogicBehavior)PlayerHost.Play("Assets/Blackboards/External.prefab", 1);
+                Assert.Equal(new[] { "3", "2", "2" }, logs);
+                Assert.True(holder.LogicController.Blackboard.TryGetVariable("Lives", out var lives));
+                Assert.Equal(2, ((IValueGetter)lives).GetValueObject());
+                var reader = holder.GetComponent<LogicPlayer>();
+                Assert.Equal(PlayState.Playing, reader.PlayState);
+                Assert.True(reader.LogicController.Blackboard.TryGetVariable("Other", out var otherVariable));
+                Assert.Same(holder, ((IValueGetter)otherVariable).GetValueObject());
+                // Without another player the reference finds nothing: setting does nothing, reading gives nothing.
+                logs.Clear();
+                Player("Alone", reader.Asset);
+                Assert.Equal(new[] { "Null", "Null" }, logs);
             }
             finally
             {

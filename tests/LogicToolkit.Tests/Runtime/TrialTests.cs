@@ -1,0 +1,77 @@
+using System.Linq;
+using Game;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace LogicToolkit.Tests.Runtime
+{
+    [Collection(RuntimeCollection.Name)]
+    public class TrialTests
+    {
+        private const float Step = 0.5f;
+
+        private static string[] Notices() => Engine.GuiLabels.Select(label => label.Text).Distinct().ToArray();
+
+        /// <summary>
+        /// In a player run the graphs stop once 120 s of game time have passed, and the notice is drawn
+        /// with the time left, then the expired message (string-table texts 1 + 3, then 1 + 2). A graph
+        /// played after that does not start. Each frame here is 0.5 s; the engine restarts around it.
+        /// </summary>
+        [Fact]
+        public void InAPlayerGraphsStopAfter120Seconds()
+        {
+            float step = Time.captureDeltaTime;
+            Engine.Quit();
+            Time.captureDeltaTime = Step;
+            try
+            {
+                var player = PlayerHost.Start("Assets/PlayControl/Ticker.asset");
+                Engine.RunFrames(240);
+                var counter = player.GetComponent<Counter>();
+                Assert.Equal(119.5f, Time.unscaledTime);
+                Assert.Equal(240, counter.Count);
+                Assert.Equal(new[] { "<EncodedStrings:1><EncodedStrings:3>" }, Notices());
+                Assert.Equal(5, Engine.GuiLabels.Count);
+
+                Engine.RunFrames(4);
+                Assert.Equal(240, counter.Count);
+                Assert.Equal(new[] { "<EncodedStrings:1><EncodedStrings:2>" }, Notices());
+
+                player.Stop();
+                player.Play();
+                Engine.RunFrames(1);
+                Assert.Equal(PlayState.Stopped, player.LogicController.MainGraph.PlayState);
+                Assert.Equal(240, counter.Count);
+            }
+            finally
+            {
+                Time.captureDeltaTime = step;
+                Engine.Quit();
+            }
+        }
+
+        /// <summary>In the editor (Application.isEditor) there is no notice and no time limit.</summary>
+        [Fact]
+        public void InTheEditorThereIsNoLimit()
+        {
+            float step = Time.captureDeltaTime;
+            Engine.Quit();
+            Application.isEditor = true;
+            Time.captureDeltaTime = Step;
+            try
+            {
+                var player = PlayerHost.Start("Assets/PlayControl/Ticker.asset");
+                Engine.RunFrames(250);
+                Assert.Equal(250, player.GetComponent<Counter>().Count);
+                Assert.Empty(Engine.GuiLabels);
+            }
+            finally
+            {
+                Application.isEditor = false;
+                Time.captureDeltaTime = step;
+                Engine.Quit();
+            }
+        }
+    }
+}
