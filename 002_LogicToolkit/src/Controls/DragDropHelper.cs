@@ -12,7 +12,7 @@ namespace Controls
         
         public static BaseListView GetDraggedListView()
         {
-            return DragAndDrop.GetGenericData(ReorderableListDragAndDrop.ReorderableListKey) as BaseListView;
+            return DragAndDrop.GetGenericData(SourceViewDataKey) as BaseListView;
         }
         
         public static VisualElement GetReorderableItem(BaseListView source, int index)

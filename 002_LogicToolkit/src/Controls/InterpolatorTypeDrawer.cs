@@ -16,9 +16,9 @@ namespace Controls
         {
             var typeProp = property.FindPropertyRelative(Core.Interpolation<int>.NameofInterpolatorType);
             var typeType = fieldInfo.FieldType;
-            // The value type comes from the Interpolator<> base of the field type, so the choices
-            // always match the field's generic argument.
-            var valueType = typeType.FindTypeAsBase(typeof(Interpolator<>), true);
+            // The value type is the generic argument of the field's Interpolation<> type, so the
+            // choices always match it.
+            var valueType = TypeUtility.FindFirstGenericTypeArgument(typeType, typeof(Core.Interpolation<>), true);
             var field = new SerializableTypeField(preferredLabel)
             {
                 ShowNoneItem = false,

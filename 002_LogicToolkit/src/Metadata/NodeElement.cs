@@ -168,6 +168,14 @@ namespace Metadata
 
         public VisualElement GetControlRow() => _controlRow;
 
+        /// <summary>
+        /// Shows or hides the node's settings button. The node view draws no settings button of its
+        /// own, so there is nothing to hide.
+        /// </summary>
+        public void ShowSettingsButton(bool show)
+        {
+        }
+
         public Func<string, string> GetLabelFormatter() => _nameLabel.ValueTransform;
 
         public void SetLabelFormatter(Func<string, string> formatter) => _nameLabel.ValueTransform = formatter;

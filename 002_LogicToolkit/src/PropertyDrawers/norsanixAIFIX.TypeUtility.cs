@@ -66,7 +66,7 @@ namespace PropertyDrawers
         static ConvertibleTypeRegistry()
         {
             Type[] args = new Type[2] { typeof(Type), typeof(Type) };
-            foreach (var type in typeof(ConvertNode).GetAllDerivedTypes())
+            foreach (var type in Internal.TypeCache.GetImplementations(typeof(ConvertNode)))
             {
                 if (type.IsAbstract || type.IsGenericTypeDefinition)
                     continue;

@@ -50,17 +50,17 @@ namespace Reflection
 
             element.Add(m_LinkButton);
 
-            // With a script asset the button pings it; without one it starts a conversion of the
-            // component type in the editor window.
+            // With an asset of its own the button pings the function's asset; without one it
+            // selects the function graph by its id in the editor window.
             void OpenComponentSource()
             {
-                if (Owner.Component.GetScript() != null)
+                if (Owner.Function.Asset != null)
                 {
-                    EditorGUIUtility.PingObject(Owner.Component.GetScript());
+                    EditorGUIUtility.PingObject(Owner.Function.Asset);
                 }
                 else
                 {
-                    Owner.Editor.GetEditorWindow().StartConvert(Owner.Component.GetComponentType());
+                    Owner.Editor.GetEditorWindow().SelectGraphById(Owner.Function.GraphId);
                 }
             }
         }

@@ -27,6 +27,14 @@ namespace LogicToolkit.UnityEditorBridge.UIElements.Extensions
         }
 
         /// <summary>
+        /// Sets the element's layout rect directly, as the layout pass would.
+        /// </summary>
+        public static void SetLayout(this VisualElement element, Rect layout)
+        {
+            element.layout = layout;
+        }
+
+        /// <summary>
         /// The editor window the element is shown in, or null when it is on no window's panel.
         /// </summary>
         public static EditorWindow GetOwnerWindow(this VisualElement element)
