@@ -38,9 +38,22 @@ namespace Game.Editor
             typeof(EditorStart).Assembly,
         };
 
-        /// <summary>Starts the editor on the project folder (the found one when null).</summary>
-        public static void Start(string projectFolder = null) =>
+        /// <summary>The package the toolkit is installed as in a Unity project (its editor finds its EditorResources through it).</summary>
+        public const string ToolkitPackageName = "logictoolkit";
+
+        static HashSet<int> s_ObjectsBeforeStart = new HashSet<int>();
+
+        /// <summary>
+        /// Starts the editor on the project folder (the found one when null), with the toolkit's runtime
+        /// and editor assemblies installed as the package "Packages/logictoolkit".
+        /// </summary>
+        public static void Start(string projectFolder = null)
+        {
+            s_ObjectsBeforeStart = new HashSet<int>(UnityEngine.StandIn.Engine.Objects.Select(o => o.GetInstanceID()));
+            EditorHost.RegisterPackage(ToolkitPackageName, "Logic Toolkit", "1.0.0",
+                typeof(LogicToolkit.LogicAsset).Assembly, Assembly.Load("LogicToolkit.Editor"));
             EditorHost.Start(projectFolder ?? FindProjectFolder(), EditorAssemblies());
+        }
 
         /// <summary>Whether an argument names an asset ("Assets/…") rather than a menu item.</summary>
         public static bool IsAssetPath(string argument) => argument.StartsWith("Assets/", StringComparison.Ordinal);
@@ -104,8 +117,34 @@ namespace Game.Editor
         }
 
         /// <summary>
+        /// The scene's root GameObjects as the Hierarchy window lists them (hidden ones and those of prefab
+        /// assets left out), each with its components, children indented under it; empty when there are none.
+        /// The editor starts on an empty scene: what existed before it started (left by an earlier run in
+        /// this process) is not in it.
+        /// </summary>
+        public static string DescribeScene()
+        {
+            var roots = UnityEngine.StandIn.Engine.Objects.OfType<GameObject>()
+                .Where(g => g.transform.parent == null && (g.hideFlags & HideFlags.HideInHierarchy) == 0 && !UnityEditor.EditorUtility.IsPersistent(g)
+                            && !s_ObjectsBeforeStart.Contains(g.GetInstanceID())).ToList();
+            if (roots.Count == 0) return string.Empty;
+            var text = new System.Text.StringBuilder();
+            text.AppendLine("=== Scene");
+            foreach (var root in roots) DescribeGameObject(root, 0, text);
+            return text.ToString();
+        }
+
+        static void DescribeGameObject(GameObject gameObject, int depth, System.Text.StringBuilder text)
+        {
+            var components = gameObject.GetComponents<Component>().Select(c => c == null ? "(missing script)" : c.GetType().Name);
+            text.Append(' ', depth * 2).Append("GameObject \"").Append(gameObject.name).Append('"')
+                .Append(gameObject.activeSelf ? "" : " [inactive]").Append(": ").AppendLine(string.Join(", ", components));
+            foreach (Transform child in gameObject.transform) DescribeGameObject(child.gameObject, depth + 1, text);
+        }
+
+        /// <summary>
         /// Starts the editor, takes the arguments in order (--list-menus, --select Assets/…, menu paths, Assets/ paths),
-        /// prints the open windows, saves and quits. 0 when each step ran and none of them logged an
+        /// prints the open windows and the scene, saves and quits. 0 when each step ran and none of them logged an
         /// exception, else 1 (what the start-up itself logs is printed but does not count).
         /// </summary>
         public static int Run(IReadOnlyList<string> args, TextWriter output, TextWriter error, string projectFolder = null)
@@ -142,6 +181,7 @@ namespace Game.Editor
                     }
                 }
                 output.Write(DescribeWindows());
+                output.Write(DescribeScene());
                 EditorHost.Save();
                 if (exceptions > 0) error.WriteLine($"{exceptions} exception(s) logged by the steps.");
                 return ok && exceptions == 0 ? 0 : 1;

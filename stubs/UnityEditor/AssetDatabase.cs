@@ -2,6 +2,7 @@
 // project folder's Assets/. Asset files are read and written through the engine stand-in's asset
 // files (one object per path, sub-assets with it); each asset has a GUID kept in a "<file>.meta"
 // text file next to it (made from the path when missing). Assets made dirty are written by SaveAssets.
+// The textures and style sheets of a package the host declared are blank placeholders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -178,10 +179,30 @@ namespace UnityEditor
 
         public static Object LoadAssetAtPath(string assetPath, Type type)
         {
-            var objects = LoadFile(assetPath);
+            var objects = LoadFile(assetPath) ?? PackageArt(Normalize(assetPath), type);
             if (objects == null) return null;
             type = type ?? typeof(Object);
             return objects.FirstOrDefault(type.IsInstanceOfType);
+        }
+
+        /// <summary>
+        /// The art (textures, style sheets) of a package the host declared: its files are not here, so
+        /// each one asked for is a blank placeholder, one per path.
+        /// </summary>
+        static List<Object> PackageArt(string path, Type type)
+        {
+            if (type == null || !(typeof(Texture).IsAssignableFrom(type) || typeof(UnityEngine.UIElements.StyleSheet).IsAssignableFrom(type))) return null;
+            if (!PackageManager.PackageInfo.IsDeclaredPackagePath(path) || File.Exists(FullPath(path))) return null;
+            if (s_Loaded.TryGetValue(path, out var objects) && objects.Count > 0 && objects[0] != null && type.IsInstanceOfType(objects[0])) return objects;
+            Object made = typeof(Texture).IsAssignableFrom(type)
+                ? new Texture2D(1, 1)
+                : (Object)ScriptableObject.CreateInstance(typeof(UnityEngine.UIElements.ThemeStyleSheet).IsAssignableFrom(type) ? typeof(UnityEngine.UIElements.ThemeStyleSheet) : typeof(UnityEngine.UIElements.StyleSheet));
+            made.name = Path.GetFileNameWithoutExtension(path);
+            objects = new List<Object> { made };
+            s_Loaded[path] = objects;
+            s_PathOf[made] = path;
+            EngineBridge.Remember(made);
+            return objects;
         }
 
         public static T LoadAssetAtPath<T>(string assetPath) where T : Object => (T)LoadAssetAtPath(assetPath, typeof(T));

@@ -147,6 +147,8 @@ namespace UnityEditor
             }
             if (s_IsPlaying && (!s_IsPaused || s_QueuedPlayerLoop))
                 EngineBridge.RunFrame();
+            else if (!s_IsPlaying)
+                EngineBridge.RunPendingContinuations();
             s_QueuedPlayerLoop = false;
         }
 

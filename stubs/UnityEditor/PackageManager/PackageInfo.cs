@@ -1,6 +1,8 @@
 // Stand-in for Unity's UnityEditor.PackageManager: the packages of the project are the folders
 // "Packages/<name>/" holding a package.json ({"name", "version", "displayName"}); a package holds the
-// assemblies whose .asmdef lies in its folder. PackageManager.UI.Window.Open records what it was asked.
+// assemblies whose .asmdef lies in its folder. A host may also declare a package installed with the
+// editor (EditorHost.RegisterPackage: name, version and its assemblies), found at "Packages/<name>" in
+// the project folder, as an embedded package is. PackageManager.UI.Window.Open records what it was asked.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,10 +54,37 @@ namespace UnityEditor.PackageManager
 
         static string PackagesFolder => Path.Combine(EditorHost.ProjectFolder ?? Directory.GetCurrentDirectory(), "Packages");
 
+        // Packages the host declared: name → (display name, version, the assemblies it holds).
+        static readonly Dictionary<string, (string displayName, string version, System.Reflection.Assembly[] assemblies)> s_Declared =
+            new Dictionary<string, (string, string, System.Reflection.Assembly[])>(StringComparer.Ordinal);
+
+        internal static void Declare(string name, string displayName, string version, System.Reflection.Assembly[] assemblies) =>
+            s_Declared[name] = (displayName ?? name, version ?? "0.0.0", assemblies ?? Array.Empty<System.Reflection.Assembly>());
+
+        /// <summary>Whether an asset path lies in a package the host declared ("Packages/&lt;name&gt;/…").</summary>
+        internal static bool IsDeclaredPackagePath(string assetPath) =>
+            assetPath != null && assetPath.StartsWith("Packages/", StringComparison.Ordinal)
+                              && s_Declared.ContainsKey(assetPath.Substring("Packages/".Length).Split('/')[0]);
+
+        static PackageInfo Declared(string name)
+        {
+            var (displayName, version, _) = s_Declared[name];
+            return new PackageInfo
+            {
+                name = name,
+                displayName = displayName,
+                version = version,
+                description = string.Empty,
+                assetPath = "Packages/" + name,
+                resolvedPath = Path.GetFullPath(Path.Combine(PackagesFolder, name)),
+            };
+        }
+
         public static PackageInfo[] GetAllRegisteredPackages()
         {
-            if (!Directory.Exists(PackagesFolder)) return Array.Empty<PackageInfo>();
-            return Directory.GetDirectories(PackagesFolder).Select(Read).Where(p => p != null).OrderBy(p => p.name, StringComparer.Ordinal).ToArray();
+            var found = Directory.Exists(PackagesFolder) ? Directory.GetDirectories(PackagesFolder).Select(Read).Where(p => p != null) : Enumerable.Empty<PackageInfo>();
+            return found.Where(p => !s_Declared.ContainsKey(p.name)).Concat(s_Declared.Keys.Select(Declared))
+                .OrderBy(p => p.name, StringComparer.Ordinal).ToArray();
         }
 
         public static PackageInfo FindForAssetPath(string assetPath)
@@ -80,8 +109,11 @@ namespace UnityEditor.PackageManager
         {
             if (assembly == null) return null;
             var assemblyName = assembly.GetName().Name;
+            foreach (var declared in s_Declared)
+                if (declared.Value.assemblies.Contains(assembly)) return Declared(declared.Key);
             foreach (var package in GetAllRegisteredPackages())
             {
+                if (!Directory.Exists(package.resolvedPath)) continue;
                 foreach (var asmdef in Directory.EnumerateFiles(package.resolvedPath, "*.asmdef", SearchOption.AllDirectories))
                 {
                     if (Compilation.CompilationPipeline.ReadAsmdefName(asmdef) == assemblyName) return package;

@@ -7,5 +7,9 @@ namespace UnityEditor.StandIn
         /// <summary>Opens the Project Settings window on its first page (the project's [SettingsProvider] pages).</summary>
         [MenuItem("Edit/Project Settings...", false, 259)]
         static void OpenProjectSettings() => SettingsService.OpenProjectSettings();
+
+        /// <summary>Opens the Inspector window on the active selection.</summary>
+        [MenuItem(InspectorWindow.MenuPath, false, 2002)]
+        static void OpenInspector() => EditorWindow.GetWindow<InspectorWindow>();
     }
 }

@@ -34,6 +34,7 @@ namespace UnityEditor.StandIn
             Directory.CreateDirectory(Path.Combine(ProjectFolder, "Assets"));
             s_Clock.Restart();
             EngineBridge.StartEditor(ProjectFolder);
+            ScriptableSingletons.ForgetAll();
             IsRunning = true;
             EditorAssemblies.LoadReferenced(editorAssemblies);
             Menus.Rebuild();
@@ -53,9 +54,18 @@ namespace UnityEditor.StandIn
             }
         }
 
+        /// <summary>
+        /// Declares a package installed in the project ("Packages/&lt;name&gt;", as an embedded package) that
+        /// holds these assemblies: PackageManager.PackageInfo finds it by name, asset path or assembly.
+        /// </summary>
+        public static void RegisterPackage(string name, string displayName, string version, params Assembly[] assemblies) =>
+            PackageManager.PackageInfo.Declare(name, displayName, version, assemblies);
+
         /// <summary>One editor tick: EditorApplication.delayCall and update, the UIElements scheduler, a game frame while playing.</summary>
         public static void Tick()
         {
+            // Web requests in flight finish within the tick, as they would while the real editor ticks on.
+            UnityEngine.Networking.UnityWebRequest.WaitForRequestsInFlight(10000);
             EditorApplication.Tick();
             EngineBridge.TickScheduler((long)(TimeSinceStartup * 1000));
             // Each tick is one user action for Undo, as each event is in Unity.

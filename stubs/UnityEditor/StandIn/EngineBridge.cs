@@ -133,6 +133,8 @@ namespace UnityEditor.StandIn
         public static void StartEditor(string projectFolder)
         {
             UnityEngine.Application.isEditor = true;
+            // The editor's thread is the main thread: what is awaited there continues on it, on a tick.
+            UnityEngine.StandIn.Engine.UseCurrentThreadAsMainThread();
             AssetFilesStart(projectFolder);
             EditorPrefs.Reload();
         }
@@ -144,6 +146,9 @@ namespace UnityEditor.StandIn
         }
 
         public static void RunFrame() => UnityEngine.StandIn.Engine.RunFrame();
+
+        /// <summary>Runs the continuations posted to the main thread (out of play mode, where no frame runs them).</summary>
+        public static void RunPendingContinuations() => UnityEngine.StandIn.Engine.RunPendingContinuations();
 
         // ---- UIElements ---------------------------------------------------------------------
 

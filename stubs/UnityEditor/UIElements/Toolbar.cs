@@ -188,6 +188,9 @@ namespace UnityEditor.UIElements
                 throw new ArgumentException("Type mismatch: " + newValue.GetType() + " is not a " + m_ObjectType);
             base.SetValueWithoutNotify(newValue);
         }
+
+        /// <summary>What the field shows: "Name (Type)" or "None (Type)".</summary>
+        internal override string DescribeValue(Object v) => EditorGUIUtility.ObjectContent(v, m_ObjectType).text;
     }
 
     public class ColorField : BaseField<Color>

@@ -117,9 +117,19 @@ namespace UnityEngine.Networking
 
         public string GetRequestHeader(string name) => m_Headers.TryGetValue(name, out var v) ? v : null;
 
+        static int s_InFlight;
+
+        /// <summary>
+        /// Waits until each request sent has finished and posted its completion to the main thread (or
+        /// the timeout passes): the editor's tick stands for the time the real editor ticks meanwhile.
+        /// </summary>
+        internal static bool WaitForRequestsInFlight(int millisecondsTimeout) =>
+            System.Threading.SpinWait.SpinUntil(() => System.Threading.Volatile.Read(ref s_InFlight) == 0, millisecondsTimeout);
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            System.Threading.Interlocked.Increment(ref s_InFlight);
             Task.Run(() => Send(operation));
             return operation;
         }
@@ -165,6 +175,7 @@ namespace UnityEngine.Networking
             downloadProgress = 1f;
             isDone = true;
             Engine.PostToMainThread(operation.Complete);
+            System.Threading.Interlocked.Decrement(ref s_InFlight);
         }
 
         public void Abort()

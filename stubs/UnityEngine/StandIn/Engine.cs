@@ -103,9 +103,7 @@ namespace UnityEngine.StandIn
                 s_NextFrame.Clear();
                 s_DueThisFrame.Clear();
             }
-            s_MainThread = Thread.CurrentThread;
-            s_Context = new MainThreadContext();
-            SynchronizationContext.SetSynchronizationContext(s_Context);
+            UseCurrentThreadAsMainThread();
             Application.isPlaying = true;
             Time.Reset(realtime: false);
             s_FirstFrame = true;
@@ -361,7 +359,7 @@ namespace UnityEngine.StandIn
             Application.RaiseQuitting();
 
             foreach (var scene in SceneManager.GetLoadedScenes()) UnloadScene(scene);
-            if (SceneManager.DontDestroyOnLoadScene.isLoaded) UnloadScene(SceneManager.DontDestroyOnLoadScene);
+            foreach (var root in SceneManager.DontDestroyOnLoadScene.GetRootGameObjects()) DestroyNow(root);
             ProcessDestroys(true);
             Application.isPlaying = false;
         }
@@ -481,6 +479,17 @@ namespace UnityEngine.StandIn
             {
                 s_NextFrame.Add(action);
             }
+        }
+
+        /// <summary>
+        /// Makes the calling thread the main thread, with a synchronization context whose posts run in
+        /// RunPendingContinuations (the player's loop; the editor, which starts on its own main thread, on its tick).
+        /// </summary>
+        public static void UseCurrentThreadAsMainThread()
+        {
+            s_MainThread = Thread.CurrentThread;
+            s_Context = new MainThreadContext();
+            SynchronizationContext.SetSynchronizationContext(s_Context);
         }
 
         /// <summary>Queues a continuation to run on the main thread (in the loop, or when the editor ticks).</summary>

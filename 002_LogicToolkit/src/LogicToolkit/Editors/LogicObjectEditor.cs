@@ -155,7 +155,7 @@ namespace LogicToolkit.Editors
 			var gateProperty = serializedObject.FindProperty(LogicPlayer.VariableOverridesFieldName);
 			var virtualsProperty = gateProperty.FindPropertyRelative(Internal.VariableOverrideStore.ListFieldName);
 			variablesProperty = serializedObject.FindProperty(LogicPlayer.VariableOverrideAssetsFieldName);
-			var assetProperty = serializedObject.FindProperty(nameof(LogicPlayer.Asset));
+			var assetProperty = serializedObject.FindProperty("_Asset");
 
 			LogicObjectEditor.AddDisabledScriptField(root, this);
 			LogicObjectEditor.AddOpenEditorButton(root, this);
@@ -406,7 +406,7 @@ namespace LogicToolkit.Editors
 		{
 			// The property is looked up again because the inspector can reattach after the
 			// serialized data has changed.
-			var assetProperty = serializedObject.FindProperty(nameof(LogicPlayer.Asset));
+			var assetProperty = serializedObject.FindProperty("_Asset");
 			SetAsset(assetProperty.objectReferenceValue as LogicAsset, false);
 			BindingsStyleHelpersBridge.UpdateElementStyle(evt.target as VisualElement, assetProperty);
 		}
