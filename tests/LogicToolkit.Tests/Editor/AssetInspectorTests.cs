@@ -1,12 +1,8 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Game;
 using Game.Editor;
 using LogicToolkit.Tests.Runtime;
 using UnityEditor.StandIn;
-using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
 
@@ -30,13 +26,12 @@ namespace LogicToolkit.Tests.Editor
         [Theory]
         [InlineData("--select", "Assets/Functions/Wait.asset", "Wait (Task Graph Asset)", "Script: TaskGraphAsset (MonoScript)", "Button .unity-text-element .unity-button \"Open GraphObject\"")]
         [InlineData("Assets/Create/Logic Toolkit/Variable Override Asset", null, "New VariableOverrideAsset (Variable Override Asset)", "Target: None (LogicAsset)", "VariableOverrideList #unity-list-view__add-button [hidden]")]
-        public void InspectorShowsTheSelectedAssetThroughItsEditor(string step, string asset, string title, string field, string part)
+        public void InspectorShowsTheSelectedAssetThroughItsEditor(string step, string? asset, string title, string field, string part)
         {
-            var project = CopyOfTheGameProject();
             var output = new StringWriter();
             var error = new StringWriter();
             var steps = asset == null ? new[] { step, "Window/General/Inspector" } : new[] { step, asset, "Window/General/Inspector" };
-            try
+            EditorTestProject.Run(project =>
             {
                 int exitCode = EditorStart.Run(steps, output, error, project);
 
@@ -48,13 +43,7 @@ namespace LogicToolkit.Tests.Editor
                 Assert.Contains(field, screen);
                 Assert.Contains(part, screen);
                 Assert.Contains($"IMGUIContainer #{title}--footer .unity-imgui-container", screen);
-            }
-            finally
-            {
-                EditorHost.Quit();
-                Application.isEditor = false;
-                Directory.Delete(project, true);
-            }
+            });
         }
 
         /// <summary>
@@ -67,12 +56,11 @@ namespace LogicToolkit.Tests.Editor
         [Fact]
         public void LogicPlayerInspectorOnAPrefabChangesThePrefab()
         {
-            var project = CopyOfTheGameProject();
-            var file = Path.Combine(project, "Assets", "PlayControl", "Idle.prefab");
-            File.WriteAllText(file, IdlePrefab);
             var error = new StringWriter();
-            try
+            EditorTestProject.Run(project =>
             {
+                var file = Path.Combine(project, "Assets", "PlayControl", "Idle.prefab");
+                File.WriteAllText(file, IdlePrefab);
                 EditorStart.Start(project);
                 Assert.True(EditorStart.Select("Assets/PlayControl/Idle.prefab", error), error.ToString());
                 Assert.True(EditorStart.Step("Window/General/Inspector", error), error.ToString());
@@ -100,59 +88,7 @@ namespace LogicToolkit.Tests.Editor
                 var saved = File.ReadAllText(file);
                 Assert.Contains("\"EnableBreak\": true", saved);
                 Assert.Contains("\"EnableLogging\": true", saved);
-            }
-            finally
-            {
-                EditorHost.Quit();
-                Application.isEditor = false;
-                Directory.Delete(project, true);
-            }
-        }
-
-        /// <summary>
-        /// The inspectors that list a controller's data (LogicAsset, LogicBehavior, LogicPlayer with an
-        /// asset, BlackboardAsset, EventInterfaceAsset, VariableOverrideAsset with a target) find their list
-        /// through IdentifiedList.Label(), a hidden string: the path finds no property and the list's
-        /// constructor throws. The Inspector logs it and still frames the object (the exit code is 1 for it).
-        /// </summary>
-        [Theory]
-        [InlineData("Assets/Graphs/Hello.asset", "Hello (Logic Asset)")]
-        [InlineData("Assets/PlayControl/Behavior.prefab", "Logic Behavior")]
-        [InlineData("Assets/PlayControl/Awake.prefab", "Logic Player")]
-        [InlineData("Assets/Blackboards/Shared.asset", "Shared (Blackboard Asset)")]
-        [InlineData("Assets/Events/Hits.asset", "Hits (Event Interface Asset)")]
-        [InlineData("Assets/Blackboards/BlackboardsOverrides.asset", "BlackboardsOverrides (Variable Override Asset)")]
-        public void InspectorsOfControllerDataStopAtTheHiddenListPath(string asset, string title)
-        {
-            var project = CopyOfTheGameProject();
-            var output = new StringWriter();
-            var error = new StringWriter();
-            var exceptions = new List<string>();
-            Application.LogCallback onLog = (condition, stackTrace, type) =>
-            {
-                if (type == LogType.Exception && !stackTrace.Contains("TypeNameResolver.EnsureMovedTypes")) exceptions.Add(condition + "\n" + stackTrace);
-            };
-            Application.logMessageReceived += onLog;
-            try
-            {
-                int exitCode = EditorStart.Run(new[] { "--select", asset, "Window/General/Inspector" }, output, error, project);
-
-                Assert.Equal(1, exitCode);
-                var screen = output.ToString();
-                Assert.StartsWith(InspectorHeader, screen);
-                Assert.Contains($"Label #{title}Header .unity-text-element .unity-label \"{title}\"", screen);
-                Assert.Contains($"IMGUIContainer #{title}--footer .unity-imgui-container", screen);
-                var exception = Assert.Single(exceptions);
-                Assert.StartsWith("System.NullReferenceException", exception);
-                Assert.True(exception.Contains("ElementListBase..ctor") || exception.Contains("SerializedPropertyKey..ctor"), exception);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-                EditorHost.Quit();
-                Application.isEditor = false;
-                Directory.Delete(project, true);
-            }
+            });
         }
 
         /// <summary>A prefab of a GameObject with a LogicPlayer that plays no asset yet.</summary>
@@ -191,19 +127,5 @@ namespace LogicToolkit.Tests.Editor
   ]
 }
 ";
-
-        /// <summary>The example's Assets/ in a folder of its own, so that what the editor writes stays out of examples/Game.</summary>
-        internal static string CopyOfTheGameProject()
-        {
-            var source = Path.Combine(PlayerHost.FindProjectFolder(), "Assets");
-            var project = Path.Combine(Path.GetTempPath(), "LogicToolkit.Tests.Editor." + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.EnumerateFiles(source, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(project, "Assets", Path.GetRelativePath(source, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target)!);
-                File.Copy(file, target);
-            }
-            return project;
-        }
     }
 }

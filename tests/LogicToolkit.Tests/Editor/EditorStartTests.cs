@@ -1,10 +1,6 @@
-using System;
 using System.IO;
-using Game;
 using Game.Editor;
 using LogicToolkit.Tests.Runtime;
-using UnityEditor.StandIn;
-using UnityEngine;
 using Xunit;
 
 namespace LogicToolkit.Tests.Editor
@@ -23,10 +19,9 @@ namespace LogicToolkit.Tests.Editor
         [Fact]
         public void ProjectSettingsMenuShowsTheLogicToolkitSettingsPage()
         {
-            var project = CopyOfTheGameProject();
             var output = new StringWriter();
             var error = new StringWriter();
-            try
+            EditorTestProject.Run(project =>
             {
                 int exitCode = EditorStart.Run(new[] { "Edit/Project Settings..." }, output, error, project);
 
@@ -38,27 +33,7 @@ namespace LogicToolkit.Tests.Editor
                 Assert.Contains("Toggle .unity-base-field", screen);
                 Assert.Contains("HelpBox .unity-help-box", screen);
                 Assert.Contains("SliderInt .unity-base-field .unity-base-slider .unity-base-slider--horizontal .unity-slider-int = <Localization:325>: 200", screen);
-            }
-            finally
-            {
-                EditorHost.Quit();
-                Application.isEditor = false;
-                Directory.Delete(project, true);
-            }
-        }
-
-        /// <summary>The example's Assets/ in a folder of its own, so that what the editor writes stays out of examples/Game.</summary>
-        static string CopyOfTheGameProject()
-        {
-            var source = Path.Combine(PlayerHost.FindProjectFolder(), "Assets");
-            var project = Path.Combine(Path.GetTempPath(), "LogicToolkit.Tests.Editor." + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.EnumerateFiles(source, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(project, "Assets", Path.GetRelativePath(source, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target)!);
-                File.Copy(file, target);
-            }
-            return project;
+            });
         }
     }
 }

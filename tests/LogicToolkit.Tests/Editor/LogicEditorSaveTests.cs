@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Game;
@@ -31,12 +30,10 @@ namespace LogicToolkit.Tests.Editor
         public void RenamedNodeIsSavedAndTheSavedAssetPlaysTheSame()
         {
             const string assetPath = "Assets/Graphs/Hello.asset";
-            var project = LogicEditorOpenTests.CopyOfTheGameProject();
-            var file = Path.Combine(project, "Assets", "Graphs", "Hello.asset");
             var error = new StringWriter();
-            var currentDirectory = Directory.GetCurrentDirectory();
-            try
+            EditorTestProject.RunInProjectFolder(project =>
             {
+                var file = Path.Combine(project, "Assets", "Graphs", "Hello.asset");
                 EditorStart.Start(project);
                 EditorStart.Step(assetPath, error);
                 Assert.Contains(EditorHost.Windows, w => w.GetType().FullName == "LogicToolkit.Editors.LogicEditorWindow");
@@ -56,14 +53,8 @@ namespace LogicToolkit.Tests.Editor
                 Assert.Contains("\"Set Greeting\"", saved);
                 Assert.DoesNotContain("\"Set Message\"", saved);
 
-                Directory.SetCurrentDirectory(project);
                 var logs = new List<string>();
-                Application.LogCallback onLog = (condition, _, type) =>
-                {
-                    if (type == LogType.Log) logs.Add(condition);
-                };
-                Application.logMessageReceived += onLog;
-                try
+                PlayerRun.Run(logs, () =>
                 {
                     var player = PlayerHost.Play(assetPath, 5);
                     Assert.Equal(Path.GetFullPath(project), Path.GetFullPath(AssetFiles.ProjectFolder));
@@ -71,20 +62,8 @@ namespace LogicToolkit.Tests.Editor
                     Assert.True(player.LogicController.Blackboard.TryGetVariable("Message", out var message));
                     Assert.Equal("Hello from the graph!", ((IValueGetter)message).GetValueObject());
                     Assert.Equal(new[] { "Hello from the graph!" }, logs);
-                }
-                finally
-                {
-                    Application.logMessageReceived -= onLog;
-                    Engine.Quit();
-                }
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(currentDirectory);
-                EditorHost.Quit();
-                Application.isEditor = false;
-                Directory.Delete(project, true);
-            }
+                });
+            });
         }
 
         /// <summary>The first string property (managed references entered) holding the value.</summary>

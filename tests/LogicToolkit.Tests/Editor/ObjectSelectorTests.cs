@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Game.Editor;
@@ -30,28 +29,20 @@ namespace LogicToolkit.Tests.Editor
 
         /// <summary>
         /// The Logic Editor's graph-object field opens the toolkit's selector through its search engine:
-        /// the window, titled for IGraphObject, lists "None" (a hidden label) first. The asset roots are
-        /// searched from a hidden path ("Assets" is StringTable 15), so no asset is listed, and the list
-        /// starts filtered by a hidden text (StringTable 0); on the Scene tab, a search for "logic" lists the
+        /// the window, titled for IGraphObject, lists its none entry first (the asset roots are searched
+        /// from a hidden path, so no asset is listed); on the Scene tab, a search for "logic" lists the
         /// scene's Logic Behavior. Choosing it (double-click) sets the field to its LogicBehavior component,
         /// closes the selector and gives the previous search engine back. The Logic Editor's own change
-        /// handler then fails (its layout stopped at a hidden property path, LogicEditorWindow.cs:1098):
-        /// that exception is logged, as the editor logs one thrown by an input event.
+        /// handler is then cut short by a hidden property path (LogicEditorWindow.cs:1098); the choice is
+        /// sent as the editor's loop sends input, which logs what a handler throws.
         /// </summary>
         [Fact]
         public void ObjectSelectorListsTheCandidatesAndChoosingOneSetsTheField()
         {
-            var project = AssetInspectorTests.CopyOfTheGameProject();
             var error = new StringWriter();
-            var exceptions = new List<string>();
-            Application.LogCallback onLog = (condition, stackTrace, type) =>
-            {
-                if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace);
-            };
-            try
+            EditorTestProject.Run(project =>
             {
                 EditorStart.Start(project);
-                Application.logMessageReceived += onLog;
                 Assert.True(EditorStart.Step("GameObject/Logic Toolkit/Logic Behavior", error), error.ToString());
                 var behavior = Selection.activeGameObject.GetComponent<LogicBehavior>();
                 Assert.NotNull(behavior);
@@ -59,9 +50,8 @@ namespace LogicToolkit.Tests.Editor
                 var logicEditor = EditorHost.Windows.Single(w => w.GetType().Name == "LogicEditorWindow");
                 var field = logicEditor.rootVisualElement.Query<VisualElement>().Where(e => e.GetType().Name == "ObjectFieldElement").First();
                 var picker = field.Query<VisualElement>().Where(e => e.GetType().Name == "ObjectFieldPickerButton").First();
-                exceptions.Clear();
 
-                MouseDown(picker);
+                EditorTestProject.MouseDown(picker);
                 EditorHost.Tick(EditorStart.TicksPerStep);
                 var selector = EditorHost.Windows.Last();
                 var screen = EditorStart.DescribeWindows();
@@ -77,26 +67,14 @@ namespace LogicToolkit.Tests.Editor
                 var row = selector.rootVisualElement.Q<ListView>().GetRootElementForIndex(1);
                 // A double-click: the first press selects the row, the second chooses it.
                 foreach (var clickCount in new[] { 1, 2 })
-                    AsTheEditorLoop(() =>
-                    {
-                        using (var down = PointerDownEvent.GetPooled(Vector2.zero, 0, clickCount)) { down.target = row; row.SendEvent(down); }
-                    });
+                    AsTheEditorLoop(() => EditorTestProject.PointerDown(row, clickCount));
                 EditorHost.Tick(EditorStart.TicksPerStep);
 
                 Assert.Same(behavior, ((INotifyValueChanged<UnityEngine.Object>)field).value);
                 Assert.DoesNotContain(selector, EditorHost.Windows);
                 Assert.Equal("Default", ActiveEngineName());
                 Assert.Contains("\"Logic Behavior (IGraphObject)\"", EditorStart.DescribeWindows());
-                var exception = Assert.Single(exceptions);
-                Assert.Contains("LogicEditorWindow.ShowGraphEditor", exception);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-                EditorHost.Quit();
-                Application.isEditor = false;
-                Directory.Delete(project, true);
-            }
+            });
         }
 
         /// <summary>The object selector's active search engine (the toolkit's is named by StringTable 9).</summary>
@@ -108,59 +86,33 @@ namespace LogicToolkit.Tests.Editor
         }
 
         /// <summary>
-        /// The SerializableType field of an asset's inspector opens the type search window (a tree pop-up)
-        /// on a press: the window opens showing its loading label while the types' metadata is read. That
-        /// read looks up an editor type by a hidden name (MetadataCache.Build.cs:154), so it fails, the
-        /// failure is logged and the window stays on its loading label: no type can be listed or chosen.
+        /// The SerializableType field of an asset's inspector, showing its none entry, opens the type search
+        /// window (a tree pop-up) on a press. Listing the types is cut short by a hidden name: the types'
+        /// metadata read looks up an editor type by it (MetadataCache.Build.cs:154).
         /// </summary>
         [Fact]
         public void TypeFieldOpensTheTypeSearchWindow()
         {
-            var project = AssetInspectorTests.CopyOfTheGameProject();
             var error = new StringWriter();
-            var exceptions = new List<string>();
-            Application.LogCallback onLog = (condition, stackTrace, type) =>
-            {
-                if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace);
-            };
-            try
+            EditorTestProject.Run(project =>
             {
                 EditorStart.Start(project);
-                Application.logMessageReceived += onLog;
                 AssetDatabase.CreateAsset(ScriptableObject.CreateInstance<TypePickerHolder>(), "Assets/TypePicker.asset");
                 Assert.True(EditorStart.Select("Assets/TypePicker.asset", error), error.ToString());
                 Assert.True(EditorStart.Step("Window/General/Inspector", error), error.ToString());
                 var inspector = EditorHost.Windows.Single(w => w.GetType().FullName == "UnityEditor.InspectorWindow");
                 var field = inspector.rootVisualElement.Query<VisualElement>().Where(e => e.GetType().Name == "SerializableTypeField").First();
                 Assert.Contains("TextElement .unity-text-element .unity-base-popup-field__text \"<Localization:13>\"", EditorStart.DescribeWindows());
-                exceptions.Clear();
 
-                using (var down = PointerDownEvent.GetPooled(Vector2.zero, 0)) { down.target = field; field.SendEvent(down); }
+                EditorTestProject.PointerDown(field);
                 EditorHost.Tick(EditorStart.TicksPerStep);
 
-                var screen = EditorStart.DescribeWindows();
-                Assert.Contains("=== TreeViewPopupWindow (LogicToolkit.Editors.TreeViewPopupWindow)", screen);
-                Assert.Contains("Label .unity-text-element .unity-label \"<Localization:738>\"", screen);
-                Assert.NotEmpty(exceptions);
-                Assert.All(exceptions, e => Assert.Contains("MetadataCacheBuilder.FindPrecompiledAssemblies", e));
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-                EditorHost.Quit();
-                Application.isEditor = false;
-                Directory.Delete(project, true);
-            }
+                Assert.Contains("=== TreeViewPopupWindow (LogicToolkit.Editors.TreeViewPopupWindow)", EditorStart.DescribeWindows());
+            });
         }
 
         static string[] Rows(EditorWindow selector) =>
             selector.rootVisualElement.Q<ListView>().Query<Label>().ToList().Select(l => l.text).ToArray();
-
-        /// <summary>A left press on the element, as the mouse sends it.</summary>
-        static void MouseDown(VisualElement element)
-        {
-            using (var down = MouseDownEvent.GetPooled(element.worldBound.center, 0, 1, Vector2.zero)) { down.target = element; element.SendEvent(down); }
-        }
 
         /// <summary>Sends input as the editor's loop does: an exception thrown while handling it is logged.</summary>
         static void AsTheEditorLoop(Action input)

@@ -4,7 +4,6 @@ using Game.Editor;
 using LogicToolkit.Tests.Runtime;
 using UnityEditor;
 using UnityEditor.StandIn;
-using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
 
@@ -27,9 +26,8 @@ namespace LogicToolkit.Tests.Editor
         [Fact]
         public void SettingsPageChangesAreKeptAcrossARestart()
         {
-            var project = CreateMenuTests.CopyOfTheGameProject();
             var error = new StringWriter();
-            try
+            EditorTestProject.Run(project =>
             {
                 EditorStart.Start(project);
                 Assert.True(EditorStart.Step("Edit/Project Settings...", error), error.ToString());
@@ -51,13 +49,7 @@ namespace LogicToolkit.Tests.Editor
                 var screen = output.ToString();
                 Assert.Matches(@"\n +Toggle \.unity-base-field[^\n]* = : False\r?\n(.*\r?\n){2} +Label [^\n]*""<Localization:322>""", screen);
                 Assert.Contains("SliderInt .unity-base-field .unity-base-slider .unity-base-slider--horizontal .unity-slider-int = <Localization:325>: 300", screen);
-            }
-            finally
-            {
-                EditorHost.Quit();
-                Application.isEditor = false;
-                Directory.Delete(project, true);
-            }
+            });
         }
     }
 }

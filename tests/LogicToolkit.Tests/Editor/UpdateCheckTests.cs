@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using Game.Editor;
 using LogicToolkit.Tests.Runtime;
-using UnityEditor.StandIn;
 using UnityEngine;
 using Xunit;
 
@@ -24,7 +23,6 @@ namespace LogicToolkit.Tests.Editor
         [Fact]
         public void CheckForUpdateShowsTheAlreadyLatestPageWhenTheRequestFails()
         {
-            var project = CreateMenuTests.CopyOfTheGameProject();
             var output = new StringWriter();
             var error = new StringWriter();
             var logged = new List<string>();
@@ -32,8 +30,7 @@ namespace LogicToolkit.Tests.Editor
             {
                 if (type == LogType.Error || type == LogType.Warning) logged.Add(condition);
             };
-            Application.logMessageReceived += onLog;
-            try
+            EditorTestProject.Run(project =>
             {
                 int exitCode = EditorStart.Run(new[] { "Window/Logic Toolkit/Check for Update" }, output, error, project);
 
@@ -46,14 +43,7 @@ namespace LogicToolkit.Tests.Editor
                 Assert.DoesNotContain("<Localization:643>", screen);
                 Assert.DoesNotContain("<Localization:458>", screen);
                 Assert.Empty(logged);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-                EditorHost.Quit();
-                Application.isEditor = false;
-                Directory.Delete(project, true);
-            }
+            }, onLog);
         }
     }
 }

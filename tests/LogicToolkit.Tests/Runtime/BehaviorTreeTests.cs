@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game;
-using UnityEngine;
-using UnityEngine.StandIn;
 using Xunit;
 
 namespace LogicToolkit.Tests.Runtime
@@ -20,22 +18,11 @@ namespace LogicToolkit.Tests.Runtime
         public void DayTreeRunsItsNodesInOrder()
         {
             var logs = new List<(int frame, string message)>();
-            Application.LogCallback onLog = (condition, _, type) =>
-            {
-                if (type == LogType.Log) logs.Add((Time.frameCount, condition));
-            };
-            Engine.Quit();
-            Application.logMessageReceived += onLog;
-            try
+            PlayerRun.Run(logs, () =>
             {
                 var player = PlayerHost.Play("Assets/BehaviorTrees/Day.asset", 60);
                 Assert.Equal(PlayState.Playing, player.PlayState);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-                Engine.Quit();
-            }
+            });
 
             Assert.Equal(new[]
             {

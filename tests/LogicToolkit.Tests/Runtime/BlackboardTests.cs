@@ -20,9 +20,7 @@ namespace LogicToolkit.Tests.Runtime
         public void VariablesDataLinksAndOverridesPlay()
         {
             var logs = new List<string>();
-            Application.LogCallback onLog = (condition, _, type) => { if (type == LogType.Log) logs.Add(condition); };
-            Application.logMessageReceived += onLog;
-            try
+            PlayerRun.Run(logs, () =>
             {
                 var a = (LogicPlayer)PlayerHost.Play("Assets/Blackboards/Blackboards.asset", 2);
                 var source = a.Asset;
@@ -103,11 +101,7 @@ namespace LogicToolkit.Tests.Runtime
                 logs.Clear();
                 Player("Alone", reader.Asset);
                 Assert.Equal(new[] { "Null", "Null" }, logs);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-            }
+            });
         }
 
         private static LogicPlayer Player(string name, LogicAsset asset)

@@ -18,9 +18,7 @@ namespace LogicToolkit.Tests.Runtime
         public void InvokeEventReachesReceiversWithArguments()
         {
             var logs = new List<string>();
-            Application.LogCallback onLog = (condition, _, type) => { if (type == LogType.Log) logs.Add(condition); };
-            Application.logMessageReceived += onLog;
-            try
+            PlayerRun.Run(logs, () =>
             {
                 var receiver = (LogicPlayer)PlayerHost.Play("Assets/Events/Events.asset", 1);
                 // No Target: only the hit on itself.
@@ -45,11 +43,7 @@ namespace LogicToolkit.Tests.Runtime
                 again.SetVariableOverride<LogicPlayerBase>(targetId, receiver);
                 again.Play();
                 Assert.Equal(new[] { "self", "7", "Again (LogicToolkit.LogicPlayer)" }, logs);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-            }
+            });
         }
     }
 }

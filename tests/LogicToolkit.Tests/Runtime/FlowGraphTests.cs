@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game;
@@ -10,21 +11,11 @@ namespace LogicToolkit.Tests.Runtime
     [Collection(RuntimeCollection.Name)]
     public class FlowGraphTests
     {
-        private static List<(int frame, LogType type, string message)> Run(string asset, int frames, out LogicPlayerBase player)
+        /// <summary>Plays the asset for the frames on a new player run, then hands what was logged (with its frame) and the player to the test.</summary>
+        private static void Run(string asset, int frames, Action<List<(int frame, LogType type, string message)>, LogicPlayerBase> test)
         {
-            var logs = new List<(int, LogType, string)>();
-            Application.LogCallback onLog = (condition, _, type) => logs.Add((Time.frameCount, type, condition));
-            Engine.Quit();
-            Application.logMessageReceived += onLog;
-            try
-            {
-                player = PlayerHost.Play(asset, frames);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-            }
-            return logs;
+            var logs = new List<(int frame, LogType type, string message)>();
+            PlayerRun.Run((condition, _, type) => logs.Add((Time.frameCount, type, condition)), () => test(logs, PlayerHost.Play(asset, frames)));
         }
 
         private static IEnumerable<string> Messages(List<(int frame, LogType type, string message)> logs, LogType type) =>
@@ -39,10 +30,8 @@ namespace LogicToolkit.Tests.Runtime
         [Fact]
         public void EventsAndConvertNodesRunInTheirPlaces()
         {
-            try
+            Run("Assets/Flow/Events.asset", 3, (logs, player) =>
             {
-                var logs = Run("Assets/Flow/Events.asset", 3, out var player);
-
                 Assert.Equal(new[]
                 {
                     (0, "start"), (0, "44"), (0, "300"), (0, "Events (LogicToolkit.LogicPlayer)"), (0, "(0.00000, 0.70711, 0.00000, 0.70711)"),
@@ -51,11 +40,7 @@ namespace LogicToolkit.Tests.Runtime
                     (3, "fixed update"), (3, "update"), (3, "late update"),
                 }, logs.Where(log => log.type == LogType.Log).Select(log => (log.frame, log.message)));
                 Assert.Equal(300, player.GetComponent<Counter>().Count);
-            }
-            finally
-            {
-                Engine.Quit();
-            }
+            });
         }
 
         /// <summary>
@@ -67,10 +52,8 @@ namespace LogicToolkit.Tests.Runtime
         [Fact]
         public void FlowControlsBranchLoopAndExit()
         {
-            try
+            Run("Assets/Flow/Controls.asset", 6, (logs, player) =>
             {
-                var logs = Run("Assets/Flow/Controls.asset", 6, out var player);
-
                 Assert.Equal(new[]
                 {
                     "branch: false", "if: second", "0", "2",
@@ -81,11 +64,7 @@ namespace LogicToolkit.Tests.Runtime
                 Assert.Equal(0, FrameOf("parallel: quick"));
                 Assert.Equal(4, FrameOf("parallel: done"));
                 Assert.Equal(3, player.GetComponent<Counter>().Count);
-            }
-            finally
-            {
-                Engine.Quit();
-            }
+            });
         }
 
         /// <summary>
@@ -96,10 +75,8 @@ namespace LogicToolkit.Tests.Runtime
         [Fact]
         public void LoopGuardStopsAnEndlessLoopAndBreaks()
         {
-            try
+            Run("Assets/Flow/Guard.prefab", 5, (logs, _) =>
             {
-                var logs = Run("Assets/Flow/Guard.prefab", 5, out _);
-
                 Assert.Equal(new[] { "guard: start" }, Messages(logs, LogType.Log));
                 Assert.Equal(new[] { "<EncodedStrings:37>" }, Messages(logs, LogType.Warning));
                 Assert.Equal(1, Time.frameCount);
@@ -108,11 +85,7 @@ namespace LogicToolkit.Tests.Runtime
                 Engine.Resume();
                 Assert.Equal(1, Engine.RunFrames(5));
                 Assert.True(Engine.IsPaused);
-            }
-            finally
-            {
-                Engine.Quit();
-            }
+            });
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Game;
-using UnityEngine;
 using Xunit;
 
 namespace LogicToolkit.Tests.Runtime
@@ -18,9 +17,7 @@ namespace LogicToolkit.Tests.Runtime
         public void FunctionGraphsRunWithArgumentsResultsAndCancel()
         {
             var logs = new List<(int frame, string text)>();
-            Application.LogCallback onLog = (condition, _, type) => { if (type == LogType.Log) logs.Add((Time.frameCount, condition)); };
-            Application.logMessageReceived += onLog;
-            try
+            PlayerRun.Run(logs, () =>
             {
                 var player = PlayerHost.Play("Assets/Functions/Functions.asset", 60);
                 Assert.Equal(new[] { "hello", "hello", "True", "checked", "A done", "B done" }, logs.ConvertAll(l => l.text));
@@ -31,11 +28,7 @@ namespace LogicToolkit.Tests.Runtime
                 player.Stop();
                 Assert.Equal("C cancelled", logs[^1].text);
                 Assert.Equal(7, logs.Count);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-            }
+            });
         }
     }
 }

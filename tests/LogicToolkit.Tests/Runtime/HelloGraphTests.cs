@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Game;
-using UnityEngine;
 using Xunit;
 
 namespace LogicToolkit.Tests.Runtime
@@ -16,12 +15,7 @@ namespace LogicToolkit.Tests.Runtime
         public void StartFlowSetsTheVariableAndLogsIt()
         {
             var logs = new List<string>();
-            Application.LogCallback onLog = (condition, _, type) =>
-            {
-                if (type == LogType.Log) logs.Add(condition);
-            };
-            Application.logMessageReceived += onLog;
-            try
+            PlayerRun.Run(logs, () =>
             {
                 var player = PlayerHost.Play("Assets/Graphs/Hello.asset", 5);
 
@@ -29,11 +23,7 @@ namespace LogicToolkit.Tests.Runtime
                 Assert.True(player.LogicController.Blackboard.TryGetVariable("Message", out var message));
                 Assert.Equal("Hello from the graph!", ((IValueGetter)message).GetValueObject());
                 Assert.Equal(new[] { "Hello from the graph!" }, logs);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-            }
+            });
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Game;
-using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -12,32 +11,12 @@ namespace LogicToolkit.Tests.Runtime
     {
         private readonly List<string> m_Logs = new();
 
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type == LogType.Log) m_Logs.Add(condition);
-        }
-
-        private void Run(System.Action test)
-        {
-            Engine.Quit();
-            Application.logMessageReceived += OnLog;
-            try
-            {
-                test();
-            }
-            finally
-            {
-                Application.logMessageReceived -= OnLog;
-                Engine.Quit();
-            }
-        }
-
         /// <summary>
         /// Awake.prefab (a LogicPlayer on Ticker.asset) plays as soon as it is made; Behavior.prefab (a
         /// LogicBehavior with its own controller, auto-play on Start) plays at its first frame.
         /// </summary>
         [Fact]
-        public void AutoPlayOnAwakeAndOnStart() => Run(() =>
+        public void AutoPlayOnAwakeAndOnStart() => PlayerRun.Run(m_Logs, () =>
         {
             var onAwake = PlayerHost.Start("Assets/PlayControl/Awake.prefab");
             Assert.Equal(PlayState.Playing, onAwake.PlayState);
@@ -58,7 +37,7 @@ namespace LogicToolkit.Tests.Runtime
         /// destroying the player stops its graph and destroys its copy of the asset.
         /// </summary>
         [Fact]
-        public void PauseResumeStopEnableAndDestroy() => Run(() =>
+        public void PauseResumeStopEnableAndDestroy() => PlayerRun.Run(m_Logs, () =>
         {
             var player = PlayerHost.Start("Assets/PlayControl/Ticker.asset");
             Engine.RunFrames(3);
@@ -105,7 +84,7 @@ namespace LogicToolkit.Tests.Runtime
         /// 10 per Update); while paused, the new asset is left paused.
         /// </summary>
         [Fact]
-        public void SwappingTheAssetKeepsThePlayState() => Run(() =>
+        public void SwappingTheAssetKeepsThePlayState() => PlayerRun.Run(m_Logs, () =>
         {
             var player = (LogicPlayer)PlayerHost.Start("Assets/PlayControl/Ticker.asset");
             Engine.RunFrames(2);

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Game;
 using UnityEngine;
@@ -19,46 +20,32 @@ namespace LogicToolkit.Tests.Runtime
         /// played after that does not start. Each frame here is 0.5 s; the engine restarts around it.
         /// </summary>
         [Fact]
-        public void InAPlayerGraphsStopAfter120Seconds()
+        public void InAPlayerGraphsStopAfter120Seconds() => RunInSteps(() =>
         {
-            float step = Time.captureDeltaTime;
-            Engine.Quit();
-            Time.captureDeltaTime = Step;
-            try
-            {
-                var player = PlayerHost.Start("Assets/PlayControl/Ticker.asset");
-                Engine.RunFrames(240);
-                var counter = player.GetComponent<Counter>();
-                Assert.Equal(119.5f, Time.unscaledTime);
-                Assert.Equal(240, counter.Count);
-                Assert.Equal(new[] { "<EncodedStrings:1><EncodedStrings:3>" }, Notices());
-                Assert.Equal(5, Engine.GuiLabels.Count);
+            var player = PlayerHost.Start("Assets/PlayControl/Ticker.asset");
+            Engine.RunFrames(240);
+            var counter = player.GetComponent<Counter>();
+            Assert.Equal(119.5f, Time.unscaledTime);
+            Assert.Equal(240, counter.Count);
+            Assert.Equal(new[] { "<EncodedStrings:1><EncodedStrings:3>" }, Notices());
+            Assert.Equal(5, Engine.GuiLabels.Count);
 
-                Engine.RunFrames(4);
-                Assert.Equal(240, counter.Count);
-                Assert.Equal(new[] { "<EncodedStrings:1><EncodedStrings:2>" }, Notices());
+            Engine.RunFrames(4);
+            Assert.Equal(240, counter.Count);
+            Assert.Equal(new[] { "<EncodedStrings:1><EncodedStrings:2>" }, Notices());
 
-                player.Stop();
-                player.Play();
-                Engine.RunFrames(1);
-                Assert.Equal(PlayState.Stopped, player.LogicController.MainGraph.PlayState);
-                Assert.Equal(240, counter.Count);
-            }
-            finally
-            {
-                Time.captureDeltaTime = step;
-                Engine.Quit();
-            }
-        }
+            player.Stop();
+            player.Play();
+            Engine.RunFrames(1);
+            Assert.Equal(PlayState.Stopped, player.LogicController.MainGraph.PlayState);
+            Assert.Equal(240, counter.Count);
+        });
 
         /// <summary>In the editor (Application.isEditor) there is no notice and no time limit.</summary>
         [Fact]
-        public void InTheEditorThereIsNoLimit()
+        public void InTheEditorThereIsNoLimit() => RunInSteps(() =>
         {
-            float step = Time.captureDeltaTime;
-            Engine.Quit();
             Application.isEditor = true;
-            Time.captureDeltaTime = Step;
             try
             {
                 var player = PlayerHost.Start("Assets/PlayControl/Ticker.asset");
@@ -69,8 +56,21 @@ namespace LogicToolkit.Tests.Runtime
             finally
             {
                 Application.isEditor = false;
+            }
+        });
+
+        /// <summary>Runs the test as a new player run whose frames are Step long.</summary>
+        private static void RunInSteps(Action test)
+        {
+            float step = Time.captureDeltaTime;
+            Time.captureDeltaTime = Step;
+            try
+            {
+                PlayerRun.Run(test);
+            }
+            finally
+            {
                 Time.captureDeltaTime = step;
-                Engine.Quit();
             }
         }
     }

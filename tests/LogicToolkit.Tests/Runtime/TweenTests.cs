@@ -25,9 +25,7 @@ namespace LogicToolkit.Tests.Runtime
         {
             var logs = new List<string>();
             var logFrames = new List<int>();
-            Application.LogCallback onLog = (condition, _, type) => { if (type == LogType.Log) { logs.Add(condition); logFrames.Add(Time.frameCount); } };
-            Application.logMessageReceived += onLog;
-            try
+            PlayerRun.Run((condition, _, type) => { if (type == LogType.Log) { logs.Add(condition); logFrames.Add(Time.frameCount); } }, () =>
             {
                 var player = PlayerHost.Start("Assets/Tweens/Tweens.asset");
                 for (int i = 0; i < 120 && logs.Count < 5; i++) Engine.RunFrames(1);
@@ -120,11 +118,7 @@ namespace LogicToolkit.Tests.Runtime
                     timer.Stop();
                     Assert.Equal(0f, timer.Time);
                 }
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-            }
+            });
 
             // Each easing function: in and out mirror each other, in-out joins them at the middle, and
             // each starts at 0 and ends at 1.
