@@ -118,6 +118,8 @@ namespace UnityEditor.StandIn
                 window.Close();
             Save();
             IsRunning = false;
+            // The editor is gone: what runs after it in this process is a player.
+            UnityEngine.Application.isEditor = false;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace UnityEngine
     public class Application
     {
         /// <summary>False in the player; the editor stand-in sets it when it starts.</summary>
-        public static bool isEditor { get; set; }
+        public static bool isEditor { get; internal set; }
 
         public static bool isPlaying { get; set; }
 

@@ -57,7 +57,6 @@ namespace LogicToolkit.Tests.Editor
                 try
                 {
                     int exitCode = EditorStart.Run(arguments, output, error, project);
-                    Application.isEditor = false;
 
                     Assert.True(exitCode == 0, error.ToString());
                     for (int i = 1; i < CreatedAssets.Length; i += 2)

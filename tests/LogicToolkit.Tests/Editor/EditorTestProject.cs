@@ -45,7 +45,6 @@ namespace LogicToolkit.Tests.Editor
             {
                 Application.logMessageReceived -= onLog;
                 EditorHost.Quit();
-                Application.isEditor = false;
                 Directory.Delete(project, true);
             }
         }

@@ -47,7 +47,6 @@ namespace LogicToolkit.Tests.Editor
                 Assert.Contains("\"Set Message\"", File.ReadAllText(file));
                 EditorHost.Save();
                 EditorHost.Quit();
-                Application.isEditor = false;
 
                 var saved = File.ReadAllText(file);
                 Assert.Contains("\"Set Greeting\"", saved);

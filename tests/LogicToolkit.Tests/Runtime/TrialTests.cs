@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Game;
+using Game.Editor;
+using LogicToolkit.Tests.Editor;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -41,23 +43,16 @@ namespace LogicToolkit.Tests.Runtime
             Assert.Equal(240, counter.Count);
         });
 
-        /// <summary>In the editor (Application.isEditor) there is no notice and no time limit.</summary>
+        /// <summary>In the editor (the editor stand-in started: Application.isEditor) there is no notice and no time limit.</summary>
         [Fact]
-        public void InTheEditorThereIsNoLimit() => RunInSteps(() =>
+        public void InTheEditorThereIsNoLimit() => RunInSteps(() => EditorTestProject.Run(project =>
         {
-            Application.isEditor = true;
-            try
-            {
-                var player = PlayerHost.Start("Assets/PlayControl/Ticker.asset");
-                Engine.RunFrames(250);
-                Assert.Equal(250, player.GetComponent<Counter>().Count);
-                Assert.Empty(Engine.GuiLabels);
-            }
-            finally
-            {
-                Application.isEditor = false;
-            }
-        });
+            EditorStart.Start(project);
+            var player = PlayerHost.Start("Assets/PlayControl/Ticker.asset");
+            Engine.RunFrames(250);
+            Assert.Equal(250, player.GetComponent<Counter>().Count);
+            Assert.Empty(Engine.GuiLabels);
+        }));
 
         /// <summary>Runs the test as a new player run whose frames are Step long.</summary>
         private static void RunInSteps(Action test)
