@@ -106,6 +106,7 @@ namespace Core
         {
             private static Dictionary<Type, TypeHandler> handlers = new();
             private static readonly HashSet<FieldInfo> visitedFields = new();
+            private static readonly List<(Type owner, bool isValueType, InheritedTypeHandler parent, FieldInfo field, bool isReference)> pendingFields = new();
 
             #region statics
 
@@ -118,8 +119,39 @@ namespace Core
             {
                 lock (syncRoot)
                 {
-                    return Create(type, false);
+                    var result = Create(type, false);
+                    if (pendingFields.Count > 0)
+                    {
+                        ResolvePendingFields();
+                        result = Create(type, false);
+                    }
+                    return result;
                 }
+            }
+
+            /// <summary>
+            /// Retries fields whose type had no handler while it was still being built, until no
+            /// more fields gain a handler.
+            /// </summary>
+            static private void ResolvePendingFields()
+            {
+                var progress = true;
+                while (progress)
+                {
+                    progress = false;
+                    for (var i = pendingFields.Count - 1; i >= 0; i--)
+                    {
+                        var (owner, isValueType, parent, field, isReference) = pendingFields[i];
+                        var child = Create(field.FieldType, isReference);
+                        if (child != null && CreateHandler(owner, isValueType, parent) is ComplexTypeHandler complex)
+                        {
+                            complex.AddField(field, child);
+                            pendingFields.RemoveAt(i);
+                            progress = true;
+                        }
+                    }
+                }
+                pendingFields.Clear();
             }
 
             static private TypeHandler Create(Type type, bool isReference)
@@ -202,6 +234,10 @@ namespace Core
                                     {
                                         complex.AddField(field, child);
                                     }
+                                }
+                                else
+                                {
+                                    pendingFields.Add((type, isValueType, parent, field, SerializableTypes.IsSerializeReferenceField(field)));
                                 }
                             }
                         }
