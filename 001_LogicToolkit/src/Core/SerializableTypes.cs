@@ -189,7 +189,7 @@ namespace Core
 			// accepted above, whatever its visibility.
 			if (!field.IsPublic && !field.IsDefined(typeof(SerializeField))) return false;
             var fieldType = field.FieldType;
-            if (fieldType.IsPrimitive || fieldType.IsSerializable) return true;
+            if (fieldType.IsPrimitive) return true;
 			return IsSerializableType(field.FieldType);
 		}
 
