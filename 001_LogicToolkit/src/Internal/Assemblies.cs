@@ -77,13 +77,15 @@ namespace Internal
 					var assembly = assemblies[i];
 
 					// GetTypes throws ReflectionTypeLoadException if any type in the assembly
-					// fails to load, and that fails the whole static constructor.
-					var types = assembly.GetTypes();
+					// fails to load; the types that did load are then taken from the exception.
+					Type[] types;
+					try { types = assembly.GetTypes(); }
+					catch (ReflectionTypeLoadException e) { types = e.Types; }
 					foreach (var type in types)
 					{
 						// Compiler-generated types, such as closures and iterator state machines,
 						// are left out.
-						if (type.IsDefined(typeof(CompilerGeneratedAttribute)))
+						if (type is null || type.IsDefined(typeof(CompilerGeneratedAttribute)))
 							continue;
 
 						result.Add(type);
@@ -115,8 +117,7 @@ namespace Internal
 					var type = Types[i];
 					// inherit is true, so a type also matches when only a base class carries the
 					// attribute.
-					var customAttribute = type.GetCustomAttribute(targetType, true);
-					if (customAttribute is null)
+					if (!type.IsDefined(targetType, true))
 						continue;
 
 					list.Add(i);
