@@ -36,7 +36,7 @@ namespace Internal
         /// </summary>
         public override int GetHashCode()
         {
-            return HashCode.Combine(Owner != null ? Owner.GetInstanceID() : 0, Id);
+            return HashCode.Combine(!ReferenceEquals(Owner, null) ? Owner.GetInstanceID() : 0, Id);
         }
 
         public static bool operator ==(OwnerIdKey left, OwnerIdKey right)
