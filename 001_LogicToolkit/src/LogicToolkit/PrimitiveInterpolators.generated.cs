@@ -65,8 +65,8 @@ namespace LogicToolkit
     {
         public override uint Interpolate(uint from, uint to, float t)
         {
-            // to-from wraps as uint when to < from before the float multiply.
-            return (uint)(from + (to - from) * t);
+            // to-from is taken in long so it stays signed when to < from.
+            return (uint)(from + ((long)to - from) * t);
         }
     }
 
@@ -84,8 +84,8 @@ namespace LogicToolkit
     {
         public override ulong Interpolate(ulong from, ulong to, float t)
         {
-            // to-from wraps as ulong when to < from before the float multiply.
-            return (ulong)(from + (to - from) * t);
+            // to-from is taken in float so it stays signed when to < from.
+            return (ulong)(from + ((float)to - from) * t);
         }
     }
 
