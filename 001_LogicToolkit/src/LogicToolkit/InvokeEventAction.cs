@@ -27,7 +27,7 @@ namespace LogicToolkit
                 return;
             }
 
-            logicPlayer.LogicController.DispatchEvent(_Reference, Player, _Arguments);
+            logicPlayer.LogicController?.DispatchEvent(_Reference, Player, _Arguments);
         }
     }
 }

@@ -162,7 +162,7 @@ namespace LogicToolkit
                 case BlackboardSource.External:
                     if (owner != null && owner is IControllerHost host)
                     {
-                        blackboard = host.LogicController.Blackboard;
+                        blackboard = host.LogicController?.Blackboard;
                     }
                     break;
             }
