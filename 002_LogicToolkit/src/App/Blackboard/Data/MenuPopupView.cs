@@ -240,6 +240,8 @@ namespace App.Blackboard.Data
         }
         void OnCancel(KeyDownEvent e)
         {
+            if (e.target == this)
+                return;
             // Escape is sent again from this element so handlers above it, such as the window, can
             // close the popup.
             using var ne = KeyDownEvent.GetPooled(e.imguiEvent);
