@@ -191,7 +191,7 @@ namespace App.Blackboard.Data
                     var nativeClassId = int.Parse(command);
 
                     var wrapperTypeName = RuntimeClassMetadataUtilsBridge.ScriptingWrapperTypeNameForNativeID(nativeClassId);
-                    type = System.Type.GetType (wrapperTypeName + "+BindingsMarshaller, UnityEngine", false);
+                    type = System.Type.GetType (wrapperTypeName + ", UnityEngine", false);
                 }
 
                 if (type != null)
