@@ -83,6 +83,7 @@ namespace App.Blackboard.Data
             var serializedProperty = drawer.ReferenceProperty;
             
             _Property = serializedProperty;
+            _VariableValueProperty = null;
             
             var variable = serializedProperty.managedReferenceValue as Variable;
             var variableType = variable?.GetType();
