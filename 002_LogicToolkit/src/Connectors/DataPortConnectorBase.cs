@@ -106,9 +106,9 @@ internal abstract partial class DataPortConnectorBase : WirePortConnector, IData
             }
             Type fromType = PortType == PortType.Output ? newType : (fromField.PortConnector as IDataPortConnector).DataType;
             Type toType = PortType == PortType.Output ? (toField.PortConnector as IDataPortConnector).DataType : newType;
-            // The arguments are passed as (to, from), so the type check runs with the target as
-            // source; registry matches are not consulted here.
-            if (!IsTypeCompatible(toType, fromType))
+            // The check runs with the wire's source as source. A registry match needs a convert
+            // node between the ports, so it does not keep a direct wire.
+            if (!IsTypeCompatible(fromType, toType))
             {
                 incompatibleWires.Add(wireId);
             }
