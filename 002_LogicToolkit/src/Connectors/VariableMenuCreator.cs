@@ -400,6 +400,12 @@ namespace Connectors
                 {
                     if (obj is Core.IControllerHost graphAsset)
                     {
+                        // A player with no asset has no blackboard to list.
+                        if (graphAsset.LogicController == null)
+                        {
+                            return true;
+                        }
+
                         string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
                         menuPath1 = Combine(menuPath1, graphFieldAssignor.Obj.name);
                         AddMenuItem(menuPath1, BlackboardSource.External, UniqueId.Empty, graphAsset.LogicController.Blackboard, obj, obj as LogicPlayerBase);
@@ -480,6 +486,11 @@ namespace Connectors
                 if (logicPlayerBase is LogicPlayer logicPlayer)
                 {
                     LogicAsset logicAsset = logicPlayer.Asset;
+                    if (logicAsset == null)
+                    {
+                        continue;
+                    }
+
                     logicProvideAsset = logicAsset;
                     asset = logicAsset;
                 }
