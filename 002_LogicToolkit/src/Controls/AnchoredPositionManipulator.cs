@@ -61,6 +61,7 @@ namespace Controls
         {
             target.UnregisterCallback<AttachToPanelEvent>(OnAttachToPanel);
             target.UnregisterCallback<DetachFromPanelEvent>(OnDetachToPanel);
+            UnregisterPanelParentLayoutCallbacks();
         }
         
         void OnAttachToPanel(AttachToPanelEvent evt)
