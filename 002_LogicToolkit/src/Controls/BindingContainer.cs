@@ -167,7 +167,7 @@ namespace Controls
 
             private void NotifyBindings()
             {
-                foreach (PanelAttachManipulator manipulator in PropertyBindings)
+                foreach (PanelAttachManipulator manipulator in PropertyBindings.ToArray())
                 {
                     manipulator.InvokeCallback();
                 }
