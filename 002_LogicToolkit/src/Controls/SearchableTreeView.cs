@@ -356,12 +356,12 @@ namespace Controls
         public void Refresh()
         {
             if (m_TreeView == null)return;
-            m_TreeView.EnableInClassList(PlaceholderClassName, IsPlaceholderShown);
+            m_TreeView.EnableInClassList(PlaceholderClassName, m_DataSource != null && IsPlaceholderShown);
             var items = m_DataSource?.VisibleItems;
             m_TreeView.SetRootItems(items);
             // Rebuild comes before reselecting, so the selection applies to the new rows.
             m_TreeView.Rebuild();
-            if (selectedNode != null && FindNodeId(items, selectedNode, out var id))
+            if (selectedNode != null && items != null && FindNodeId(items, selectedNode, out var id))
                 m_TreeView.SetSelectionByIdWithoutNotify(new[] { id });
             else
                 m_TreeView.ClearSelection();
