@@ -238,7 +238,7 @@ namespace Controls
                 }
                 // Primitive keywords replace the namespace form in both qualified and plain
                 // output.
-                if (TryGetPrimitiveKeyword(type.FullName, out var keyword))
+                if (type.FullName != null && TryGetPrimitiveKeyword(type.FullName, out var keyword))
                 {
                     builder.Append(keyword);
                     return;
@@ -703,12 +703,12 @@ namespace Controls
         }
 
         /// <summary>
-        /// First checks through normal reflection. Reflection-only assemblies cannot instantiate
+        /// Loaded assemblies are checked through normal reflection. Reflection-only assemblies cannot instantiate
         /// attributes, so their attribute data is compared by full type name instead.
         /// </summary>
         public static bool IsAttributeDefined(Type type, Type attributeType, bool inherit)
         {
-            if (type.IsDefined(attributeType, inherit) == true)
+            if (type.Assembly.ReflectionOnly == false && type.IsDefined(attributeType, inherit) == true)
             {
                 return true;
             }
