@@ -644,7 +644,7 @@ namespace LogicToolkit.Editors
             if (evt.newValue)
             {
                 m_hierarchyType = HierarchyType.GameObjects;
-                m_AssetToggle.SetValueWithoutNotify(false);
+                m_AssetToggle?.SetValueWithoutNotify(false);
                 RefreshListView();
             }
             else
