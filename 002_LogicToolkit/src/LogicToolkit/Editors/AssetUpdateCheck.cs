@@ -81,6 +81,8 @@ namespace LogicToolkit.Editors
             _UpdateInfo = null;
             // The URL includes the current major version, so only releases within that major line
             // are queried.
+            if (AssetPackageInfo.CurrentVersion == null)
+                return null;
             www = UnityWebRequest.Get(updateCheckUrl + AssetPackageInfo.CurrentVersion.Major + StringTable.GetString635());
             var req = www.SendWebRequest();
             await req;
