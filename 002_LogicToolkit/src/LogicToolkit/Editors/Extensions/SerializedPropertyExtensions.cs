@@ -476,6 +476,12 @@ namespace LogicToolkit.Editors.Extensions
                     // The managed reference gets a fresh instance with the serialized fields
                     // copied in, so the property never shares the caller's object. This needs a
                     // public parameterless constructor.
+                    if (value == null)
+                    {
+                        property.managedReferenceValue = null;
+                        break;
+                    }
+
                     var type = value.GetType();
                     var instance = Activator.CreateInstance(type);
                     EditorUtility.CopySerializedManagedFieldsOnly(value, instance);
@@ -545,13 +551,13 @@ namespace LogicToolkit.Editors.Extensions
                     var valueType = value.GetType();
                     if (valueType.IsDefined(typeof(FlagsAttribute), false))
                     {
-                        // Flags enums store the raw bit value; other enums are written as the
-                        // value cast to int into enumValueIndex.
+                        // Flags enums store the raw bit value; other enums are written as their
+                        // numeric value into intValue.
                         property.enumValueFlag = (int)value;
                     }
                     else
                     {
-                        property.enumValueIndex = (int)value;
+                        property.intValue = Convert.ToInt32(value);
                     }
 
                     break;
@@ -562,7 +568,7 @@ namespace LogicToolkit.Editors.Extensions
                 case SerializedPropertyType.Generic:
                     if (property.isArray)
                     {
-                        var enumerable = value as IList;
+                        var enumerable = value == null ? Array.Empty<object>() : value as IList;
                         // Resizes to match the list first, then writes each element recursively,
                         // so extra old elements are dropped.
                         property.arraySize = enumerable.Count;
