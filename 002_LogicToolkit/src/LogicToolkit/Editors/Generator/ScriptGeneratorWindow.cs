@@ -514,17 +514,18 @@ namespace LogicToolkit.Editors.Generator
 
             // A newer call cancels the running build and waits for its finally block to signal the
             // completion source, so two builds never fill the shared tree collections at once.
-            if (generateScriptsCts != null)
+            while (generateScriptsCts != null)
             {
                 generateScriptsCts.Cancel();
                 await generateScriptsTcs.Task;
-                generateScriptsTcs = null;
             }
+            generateScriptsTcs = null;
 
             using (var cts = new CancellationTokenSource())
             {
+                var tcs = new TaskCompletionSource<bool>();
                 generateScriptsCts = cts;
-                generateScriptsTcs = new TaskCompletionSource<bool>();
+                generateScriptsTcs = tcs;
                 try
                 {
                     var dataSource = await UpdateLogicScriptWindow(cts.Token);
@@ -541,8 +542,11 @@ namespace LogicToolkit.Editors.Generator
                     // The result is set on every exit path, including cancellation, so a newer
                     // call waiting on this task is always released; the token source is cleared so
                     // that OnDisable does not cancel a finished build.
-                    generateScriptsTcs.SetResult(true);
-                    generateScriptsCts = null;
+                    if (generateScriptsCts == cts)
+                    {
+                        generateScriptsCts = null;
+                    }
+                    tcs.SetResult(true);
                 }
             }
 
