@@ -200,6 +200,8 @@ namespace Connectors
                 return;
             if (reference is UnityEngine.GameObject gameObject && typeof(UnityEngine.Component).IsAssignableFrom(this.valueType))
                 reference = gameObject.GetComponent(this.valueType);
+            if (reference == null)
+                return;
             if (this.valueType.IsAssignableFrom(reference.GetType()))
             {
                 // Dropping a constant removes any wire first, so the input never holds both a
