@@ -88,6 +88,7 @@ namespace LogicToolkit.Editors
                         SerializedProperty valueProperty = ConstantContainerProperty.GetValueProperty(containerProperty);
                         valueProperty.objectReferenceValue = player;
                     }
+                    property.serializedObject.ApplyModifiedProperties();
                 }
             }
         }
