@@ -274,6 +274,10 @@ namespace LogicToolkit.Editors
 			void OnAssetPicked()
 			{
 				var asset = AssetUtility.CreateAssetOf<LogicAsset>(null);
+				if (asset == null)
+				{
+					return;
+				}
 				assetField.value = asset;
 			}
 		}
