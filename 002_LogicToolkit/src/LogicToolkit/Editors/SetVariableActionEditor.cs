@@ -44,8 +44,8 @@ namespace LogicToolkit.Editors
             typeField.AddManipulator(new PanelAttachManipulator(currentDataProperty, property =>
             {
                 inputField.RemoveFromHierarchy();
-                // This uses the type captured at setup, not a type picked later.
-                inputField = InputFieldElementUtility.CreateElement(currentDataProperty, currentDataType);
+                // This uses the type of the data currently held, including a type picked later.
+                inputField = InputFieldElementUtility.CreateElement(currentDataProperty, currentDataProperty.managedReferenceValue.GetType());
                 inputField.ConfigureField(null, currentDataProperty);
                 dataContainer.Add(inputField);
             }));
