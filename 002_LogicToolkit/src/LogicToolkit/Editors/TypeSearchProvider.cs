@@ -235,7 +235,7 @@ namespace LogicToolkit.Editors
 				if (!flag) return false;
 
 				var extensionParams = extensionType.GenericArguments();
-				var typeParams = type.GenericArguments();
+				var typeParams = tempType.GenericArguments();
 
 				for (int i = 0; i < extensionParams.Count; i++)
 				{
@@ -330,16 +330,16 @@ namespace LogicToolkit.Editors
 				substitutedType.SetMetadataCache(this);
 				substitutedType.attributeFlags = genericType.Attributes();
 				substitutedType._GenericArguments = genericTypes;
+				match = substitutedType;
+				// The new type is registered once its arguments are set. Substituting the
+				// declaring, base, interface and nested types may recurse into MakeGenericType for
+				// this or other generics.
+				this.AddGenericType(match);
 				substitutedType._DeclaringType = this.SubstituteGenerics(genericType.DeclaringType(), genericTypes);
 				substitutedType._BaseType = this.SubstituteGenerics(genericType.BaseType(), genericTypes);
 				substitutedType._Interfaces = this.SubstituteAll(genericType.NestedTypes(), genericTypes);
 				substitutedType._NestedTypes = this.SubstituteAll(genericType.Interfaces(), genericTypes);
 				substitutedType._CustomAttributes = genericType.Members().ToArray();
-				match = substitutedType;
-				// The new type is registered only after all of its fields are set. Substituting
-				// the declaring and base types may recurse into MakeGenericType for other
-				// generics.
-				this.AddGenericType(match);
 			}
 			return match;
 		}
