@@ -190,6 +190,7 @@ namespace Metadata
                 // new transform.
                 IsSettling = true;
                 ViewChanged?.Invoke();
+                IsSettling = false;
             }
         }
 
