@@ -644,7 +644,14 @@ namespace Metadata
         {
             if (!m_TypeDefinitionCache.TryGetValue(type, out var typeDefinition))
             {
-                typeDefinition = type.Resolve();
+                try
+                {
+                    typeDefinition = type.Resolve();
+                }
+                catch (AssemblyResolutionException)
+                {
+                    // A reference into an assembly that cannot be found stays unresolved.
+                }
                 m_TypeDefinitionCache.Add(type, typeDefinition);
             }
 
@@ -654,7 +661,7 @@ namespace Metadata
         /// <summary>
         /// Plain references are swapped for their definitions. Definitions, generic parameters and
         /// type specifications such as arrays and generic instances are returned as they are. Null
-        /// stays null. A reference that cannot be resolved also becomes null.
+        /// stays null. A reference that cannot be resolved is returned as it is.
         /// </summary>
         public TypeReference NormalizeTypeReference(TypeReference typeReference)
         {
@@ -667,7 +674,7 @@ namespace Metadata
             {
                 return typeReference;
             }
-            return ResolveDefinition(typeReference);
+            return ResolveDefinition(typeReference) ?? typeReference;
         }
 
         /// <summary>
@@ -1495,7 +1502,7 @@ namespace Metadata
             foreach (var customAttribute in customAttributes)
             {
                 var attributeType = NormalizeTypeReference(customAttribute.AttributeType);
-                var attributeDefinition = attributeType as TypeDefinition ?? attributeType.Resolve();
+                var attributeDefinition = attributeType as TypeDefinition ?? ResolveDefinition(attributeType);
                 if (attributeDefinition != null && !IsPubliclyVisible(attributeDefinition))
                 {
                     continue;
