@@ -423,7 +423,7 @@ namespace Metadata
             if (existingNodeType != null)
             {
                 // Set class reference.
-                if (existingNodeType != oldInfo.Component.GetType())
+                if (existingNodeType != oldInfo.Component?.GetType())
                 {
                     NodeComponent existComponent = Activator.CreateInstance(existingNodeType) as NodeComponent;
                     oldInfo.Component = existComponent;
