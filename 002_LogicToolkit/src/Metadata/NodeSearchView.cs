@@ -462,6 +462,9 @@ namespace Metadata
           BoolListenerRegistry.SubscribeToBools(_graphNode, new Action<List<bool>>(UpdateIcons));
           UpdateIcons(_graphNode.IsActive);
         }
+        else {
+          UpdateIcons(false);
+        }
       }
 
       private void UnregisterToggle()
