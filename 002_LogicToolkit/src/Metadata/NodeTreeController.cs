@@ -121,11 +121,12 @@ namespace Metadata
                 this.rootItem.Release();
                 this.rootItem = null;
             }
-            foreach (NodeTreeController.GraphEntry pendingEntry in this.pendingEntries)
+            List<NodeTreeController.GraphEntry> pendingList = new List<NodeTreeController.GraphEntry>(this.pendingEntries);
+            this.pendingEntries.Clear();
+            foreach (NodeTreeController.GraphEntry pendingEntry in pendingList)
             {
                 pendingEntry.Release();
             }
-            this.pendingEntries.Clear();
             this.items.Clear();
             this.editorsById.Clear();
             this.itemsByKey.Clear();
@@ -424,7 +425,7 @@ namespace Metadata
             {
                 SerializedProperty serializedProperty = ManagedReferenceEditor<ComponentItem>.FindReferenceProperty(property);
                 NodeComponent nodeComponent = serializedProperty.managedReferenceValue as NodeComponent;
-                if (this.component == nodeComponent)
+                if (this.component == nodeComponent && this.nodeWatcher != null)
                 {
                     return;
                 }
@@ -929,8 +930,18 @@ namespace Metadata
                     this.RemoveFromParent();
                     this.isAttached = false;
                 }
-                // Only the graph reference is cleared here. The graph editor and graph scope from
-                // ApplyGraph stay as they are.
+                // The graph reference, graph editor and graph scope from ApplyGraph are cleared
+                // here.
+                if (this.graphEditor != null)
+                {
+                    PooledPropertyEditor<NameEditor>.Release(this.graphEditor);
+                    this.graphEditor = null;
+                }
+                if (this.graphScope != null)
+                {
+                    this.graphScope.Dispose();
+                    this.graphScope = null;
+                }
                 this.SetGraph(null);
                 this.entry = newEntry;
                 if (!this.isAttached && this.entry != null)
@@ -1019,6 +1030,7 @@ namespace Metadata
                 }
                 this.DisposeScopes();
                 this.ReleaseChildren();
+                this.ReleasePendingChildren();
                 this.subGraph = newSubGraph;
                 if (this.subGraph != null)
                 {
@@ -1068,6 +1080,23 @@ namespace Metadata
                 }
             }
 
+            private void ReleasePendingChildren()
+            {
+                List<NodeTreeController.GraphEntry> pendingChildren = new List<NodeTreeController.GraphEntry>();
+                foreach (NodeTreeController.GraphEntry pendingEntry in this.owner.pendingEntries)
+                {
+                    if (pendingEntry.parent == this)
+                    {
+                        pendingChildren.Add(pendingEntry);
+                    }
+                }
+                foreach (NodeTreeController.GraphEntry pendingChild in pendingChildren)
+                {
+                    this.owner.pendingEntries.Remove(pendingChild);
+                    pendingChild.Release();
+                }
+            }
+
             /// <summary>
             /// isDisposing is set first, so a play mode callback that arrives during teardown
             /// cannot bind the node again.
@@ -1076,6 +1105,7 @@ namespace Metadata
             {
                 this.isDisposing = true;
                 this.DisposeScopes();
+                this.ReleasePendingChildren();
                 if (this.graphScope != null)
                 {
                     this.graphScope.Dispose();
