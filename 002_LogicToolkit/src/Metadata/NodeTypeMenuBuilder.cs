@@ -241,7 +241,7 @@ namespace Metadata
                     member is not MemberRecord && parent.IsAssignableFrom(portType))
                 {
                     // Entries are keyed by the parent type, so later they can be looked up by
-                    // walking the port type's base chain and nested types.
+                    // walking the port type's base chain and nested types, then any others.
                     if (!interfaceItems.TryGetValue(parent, out List<ScriptKey>? interfaceItems__))
                     {
                         interfaceItems__ = new List<ScriptKey>();
@@ -308,7 +308,7 @@ namespace Metadata
                 // most derived type come before groups for its ancestors.
                 for (ReflectedType? baseType = portType; baseType != null; baseType = baseType.BaseType())
                 {
-                    if (interfaceItems.TryGetValue(baseType, out List<ScriptKey>? outputSources))
+                    if (interfaceItems.Remove(baseType, out List<ScriptKey>? outputSources))
                     {
                         // Extension groups have no namespace node and take ids from the same
                         // counter as the rest of the tree.
@@ -322,10 +322,16 @@ namespace Metadata
                 for (int i = 0; i < nestedTypes.Count; i++)
                 {
                     ReflectedType nestedType = nestedTypes[i];
-                    if (interfaceItems.TryGetValue(nestedType, out List<ScriptKey>? outputSources))
+                    if (interfaceItems.Remove(nestedType, out List<ScriptKey>? outputSources))
                     {
                         items__.Add(CreateExtensionGroup(nestedType, outputSources, ref index));
                     }
+                }
+
+                // Remaining groups, such as interfaces that a base type implements, follow.
+                foreach (KeyValuePair<ReflectedType, List<ScriptKey>> remaining in interfaceItems)
+                {
+                    items__.Add(CreateExtensionGroup(remaining.Key, remaining.Value, ref index));
                 }
             }
 
