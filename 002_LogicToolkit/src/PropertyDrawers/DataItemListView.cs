@@ -65,6 +65,9 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
     protected override void OnItemChanged(int index)
     {
         VisualElement element = listView.GetRootElementForIndex(index);
+        // A row scrolled out of view has no element, and nothing is bound for it.
+        if (element == null)
+            return;
         // The root element for an index may be a wrapper around the row, so the row is also
         // searched for among its descendants.
         ItemRow row = element as ItemRow ?? element.Q<ItemRow>();

@@ -73,6 +73,16 @@ namespace PropertyDrawers
         protected override void OnItemChanged(int index)
         {
             var itemElement = listView.GetRootElementForIndex(index);
+            if (itemElement == null)
+            {
+                // Rows scrolled out of view have no element, so the port's wires are dropped and the
+                // Deleted event is raised through its drawer.
+                var port = GetItems()[index];
+                if (port.TypedConnector() != null)
+                    GetFirstAncestorOfType<GraphView>().GetGraphEditor().Disconnect(port.TypedConnector());
+                SerializedPropertyEvents.Raise(new SerializedPropertyKey(port.Property), SerializedPropertyEventType.Deleted);
+                return;
+            }
             // The root element may be a wrapper around the item rather than the item itself, so
             // the item is searched for inside it.
             if (!(itemElement is PortListItem itemField))
@@ -192,12 +202,16 @@ namespace PropertyDrawers
                         scrollIntoViewSchedule = null;
                     }
 
-                    var editingElement = new PortListLabel(port, StopRename);
-                    editingElement.SetPingTarget(itemElement.m_NameLabel);
-                    m_EditingElement = editingElement;
+                    var target = itemElement ?? listView.GetRootElementForIndex(index) as PortListItem;
+                    if (target != null)
+                    {
+                        var editingElement = new PortListLabel(port, StopRename);
+                        editingElement.SetPingTarget(target.m_NameLabel);
+                        m_EditingElement = editingElement;
 
-                    var scrollView = listView.Q<ScrollView>();
-                    scrollView.contentContainer.Add(m_EditingElement);
+                        var scrollView = listView.Q<ScrollView>();
+                        scrollView.contentContainer.Add(m_EditingElement);
+                    }
 
                     // With more than two items, scrolling to item 1 before item 0 appears to
                     // settle the first row fully into view.

@@ -49,6 +49,9 @@ namespace PropertyDrawers
         protected override void OnItemChanged(int index)
         {
             VisualElement root = listView.GetRootElementForIndex(index);
+            // A row scrolled out of view has no element, and nothing is bound for it.
+            if (root == null)
+                return;
             // The root may be a wrapper, so the item is searched inside it.
             if (root is not TypeListItem ve)
             {

@@ -577,6 +577,9 @@ namespace Reflection
         protected override void OnItemChanged(int index)
         {
             var rootElement = listView.GetRootElementForIndex(index);
+            // A row scrolled out of view has no element, and nothing is bound for it.
+            if (rootElement == null)
+                return;
             // The root element may wrap the row, so the row is searched for below it.
             var propertyItem = rootElement as ItemRow ?? rootElement.Q<ItemRow>();
             propertyItem.Unbind();
