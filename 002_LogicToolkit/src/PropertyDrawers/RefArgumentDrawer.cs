@@ -20,6 +20,10 @@ namespace PropertyDrawers
             SerializedProperty portProperty = property.FindPropertyRelative(StringTable.GetString130());
 
             Type fieldType = fieldInfo.FieldType;
+            // For array or list fields Unity calls the drawer per element, so the element type is
+            // what carries the generic arguments.
+            if (Core.SerializableTypes.IsSupportedCollection(fieldType))
+                fieldType = TypeUtility.GetArrayOrListElementType(fieldType);
             VisualElement container = new() { style = { flexDirection = FlexDirection.Row, flexGrow = 1, flexShrink = 0 } };
 
             // The second generic argument of RefArgument<,> is the value type; for RefArgument<A,
