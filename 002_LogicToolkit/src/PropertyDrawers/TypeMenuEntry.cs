@@ -52,7 +52,7 @@ namespace PropertyDrawers
                 var nestIndex = MenuInfo.TypeName.LastIndexOf(nestSeparator);
                 if (nestIndex >= 0)
                 {
-                    Name = MenuInfo.TypeName.Substring(0, nestIndex).TrimEnd();
+                    Name = MenuInfo.TypeName.Substring(nestIndex + 1).TrimStart();
                 }
                 else
                 {
