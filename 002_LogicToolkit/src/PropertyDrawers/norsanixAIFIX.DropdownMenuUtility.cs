@@ -77,12 +77,12 @@ namespace PropertyDrawers
                         // dropped silently and the item stays enabled.
                         if (menuItemAttribute.validate)
                         {
-                            if (method.ReturnType == typeof(bool))
+                            if (method.ReturnType == typeof(bool) && componentMethod.validateMethod == null)
                             {
                                 componentMethod.validateMethod = method;
                             }
                         }
-                        else
+                        else if (componentMethod.menuMethod == null)
                         {
                             componentMethod.menuMethod = method;
                         }
