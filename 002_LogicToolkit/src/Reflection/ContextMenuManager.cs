@@ -264,10 +264,6 @@ namespace Reflection
 
         MenuEntry GetContextualMenuEntry(string commandName)
         {
-            // Rename commands are routed to the entry registered for SoftDelete.
-            if (commandName == EventCommandNames.Rename)
-                commandName = EventCommandNames.SoftDelete;
-
             foreach (var entry in m_ContextualMenuActions)
             {
                 // Returns the first match in insertion order; later entries with the same command
