@@ -273,7 +273,7 @@ internal partial class DataItemListView : SerializedListBase<BlackboardLinkDrawe
             if (boundItem is not null)
             {
                 boundItem = null;
-                this.Unbind();
+                UnityEditor.UIElements.BindingExtensions.Unbind(this);
             }
             if (typeList is not null)
             {

@@ -695,7 +695,7 @@ namespace Reflection
                 if (boundItem != null)
                 {
                     boundItem = null;
-                    this.Unbind();
+                    UnityEditor.UIElements.BindingExtensions.Unbind(this);
                 }
             }
 
