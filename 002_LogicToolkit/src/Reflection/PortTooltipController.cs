@@ -849,8 +849,8 @@ namespace Reflection
 		/// <summary>
 		/// Walks through chains of reroute nodes with an explicit stack and collects the real node
 		/// editors at the far end. Reroute ports push the opposite port of each connected wire.
-		/// Other ports add their node editor, and the set removes duplicates. A reroute cycle would
-		/// keep this loop running, since visited fields are not tracked.
+		/// Other ports add their node editor, and the set removes duplicates. Visited fields are
+		/// tracked, so a reroute cycle does not keep this loop running.
 		/// </summary>
 		private static HashSet<NodeEditor> GetNodeEditorsAssocaitedWithPort(
 										PortField portField, GraphEditor graphEditor, PortType portType)
@@ -858,10 +858,15 @@ namespace Reflection
 			var nodeEditors = new HashSet<NodeEditor>();
 
 			var portFieldStack = new Stack<PortField>();
+			var visitedPortFields = new HashSet<PortField>();
 			portFieldStack.Push(portField);
 			while (portFieldStack.Count > 0)
 			{
 				var portFieldTop = portFieldStack.Pop();
+				if (!visitedPortFields.Add(portFieldTop))
+				{
+					continue;
+				}
 				var portConnector = portFieldTop.PortConnector;
 				if (portConnector != null && portConnector.PortType == PortType.Reroute)
 				{
