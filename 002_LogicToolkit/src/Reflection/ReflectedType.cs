@@ -164,9 +164,8 @@ namespace Reflection {
             // The base type's IsAwaiter call caches its result type, which is what
             // GetAwaiterResultType reads next.
             if (a.BaseType() != null && a.BaseType().IsAwaiter()) {
-                // Reads this instance's own cached field, which is still null while IsAwaiter is
-                // assigning it.
-                b = a.GetAwaiterResultType();
+                // Reads the base type's cached result type.
+                b = a.BaseType().GetAwaiterResultType();
                 return true;
             }
 
