@@ -618,10 +618,10 @@ namespace Metadata
                 CollectMovingNodes((eventModifiers & EventModifiers.Alt) != 0,
                     (eventModifiers & EventModifiers.Shift) != 0, false);
 
-                // InitOn is not On, so a Shift held to choose input nodes does not turn snapping
-                // off. Only a later Shift press after release, which went through KeyUp's reset to
-                // On, turns it off.
-                shortcutSnapState = SnapState.InitOn;
+                // A Shift held to choose input nodes gives InitOn, which is not On, so it does not
+                // turn snapping off. Only a later Shift press after release, which went through
+                // KeyUp's reset to On, turns it off.
+                shortcutSnapState = (eventModifiers & EventModifiers.Shift) != 0 ? SnapState.InitOn : SnapState.On;
                 // The timer removes itself once every move key is released.
                 shortcutMoveScheduledItem = schedule.Execute(ShortcutMoveUpdateHandler)
                     .Until(MoveKeysReleased);
@@ -633,7 +633,7 @@ namespace Metadata
                 CollectMovingNodes((eventModifiers & EventModifiers.Alt) != 0,
                     (eventModifiers & EventModifiers.Shift) != 0, false);
 
-                shortcutSnapState = SnapState.InitOn;
+                shortcutSnapState = (eventModifiers & EventModifiers.Shift) != 0 ? SnapState.InitOn : SnapState.On;
                 // A paused timer is reused. The total offset and the node set are reset, as for a
                 // new move.
                 shortcutMoveScheduledItem.Resume();

@@ -69,9 +69,9 @@ namespace Reflection
 				return;
 			}
 			lastMousePosition = evt.mousePosition;
-			// InitOn marks a new drag. Only the On state is turned off when Shift is pressed, so a
-			// Shift held from the press keeps snapping on.
-			snapState = SnapState.InitOn;
+			// InitOn marks a new drag begun with Shift held. Only the On state is turned off when
+			// Shift is pressed, so a Shift held from the press keeps snapping on.
+			snapState = evt.shiftKey ? SnapState.InitOn : SnapState.On;
 			var view = node.Canvas;
 			var contentRect = node.GetContentRect();
 			contentRect = view.ContentToLocal(base.target, contentRect);
