@@ -197,7 +197,7 @@ namespace Metadata
         void UpdateSelectionBox()
         {
             GraphView controller = graphEditor.GetGraphView();
-            Rect controllerRect = controller.LocalToContent(controller, controller.layout);
+            Rect controllerRect = controller.LocalToContent(controller, new Rect(Vector2.zero, controller.layout.size));
             Rect toolbarPosition = ContentRectToScreen(controllerRect);
             selectionBox.style.left = toolbarPosition.xMin;
             selectionBox.style.top = toolbarPosition.yMin;

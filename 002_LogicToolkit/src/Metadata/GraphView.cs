@@ -671,7 +671,7 @@ namespace Metadata
             // up rounding drift.
             MoveSelectedNodes(shortcutMoveTotalTranslation,
                 shortcutSnapState != SnapState.Off);
-            var e = LocalToContent(this, layout);
+            var e = LocalToContent(this, new Rect(Vector2.zero, layout.size));
             Vector2 overflowTranslation = Vector2.zero;
             foreach (var k in willMoveNodeDict)
             {

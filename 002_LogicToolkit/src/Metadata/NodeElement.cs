@@ -611,7 +611,7 @@ namespace Metadata
             Rect boundingBox = this.GetBoundingBox();
             // Converts the canvas rect into this element's space so it can be compared with the
             // bounding box in the same space.
-            Rect visibilityRect = Canvas.ChangeCoordinatesTo(this, Canvas.layout);
+            Rect visibilityRect = Canvas.ChangeCoordinatesTo(this, new Rect(Vector2.zero, Canvas.layout.size));
             visible = boundingBox.Overlaps(visibilityRect);
         }
 

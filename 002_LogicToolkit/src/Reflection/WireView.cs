@@ -167,7 +167,7 @@ namespace Reflection
             GraphView drawingSurface = wireEditor.EditorGraph.GetGraphView();
 
             // Transform the view's bounds into this element's space
-            Rect intersectionInChipCoordinates = drawingSurface.ChangeCoordinatesTo(this, drawingSurface.layout);
+            Rect intersectionInChipCoordinates = drawingSurface.ChangeCoordinatesTo(this, new Rect(Vector2.zero, drawingSurface.layout.size));
 
             bool isInBounds = sizeInSurfaceCoordinates.Overlaps(intersectionInChipCoordinates);
             if (visible != isInBounds)
