@@ -199,6 +199,7 @@ namespace LogicToolkit.ScriptGenerator
                 // moved. The number of arguments collected must match its arity for Construct to
                 // succeed.
                 var constructFrom = GetTypeByMetadataName(namedTypeMetadata) as INamedTypeSymbol;
+                if (constructFrom == null || types.Contains(null)) return null;
                 type = constructFrom.Construct(types.ToArray());
                 _MetadataNameToTypes.Add(fullyQualifiedMetadataName, type);
                 return type;
@@ -209,6 +210,7 @@ namespace LogicToolkit.ScriptGenerator
                 var lastIndex = fullyQualifiedMetadataName.LastIndexOf('[');
                 var elementsTypeMetadata = fullyQualifiedMetadataName.Substring(0, lastIndex);
                 var elementsType = GetTypeByMetadataName(elementsTypeMetadata);
+                if (elementsType == null) return null;
                 // The rank is the number of characters after the last "[". Example: "T[]" gives 3
                 // - (1 + 1) = 1, and "T[,]" gives 4 - (1 + 1) = 2.
                 var rank = fullyQualifiedMetadataName.Length - (lastIndex + 1);
@@ -221,6 +223,7 @@ namespace LogicToolkit.ScriptGenerator
                 // Pointer
                 var pointedAtTypeMetadata = fullyQualifiedMetadataName.Substring(0, fullyQualifiedMetadataName.Length - 1);
                 var pointedAtType = GetTypeByMetadataName(pointedAtTypeMetadata);
+                if (pointedAtType == null) return null;
                 type = Compilation.CreatePointerTypeSymbol(pointedAtType);
                 _MetadataNameToTypes.Add(fullyQualifiedMetadataName, type);
                 return type;
