@@ -118,12 +118,8 @@ namespace LogicToolkit.ScriptGenerator
                 Write("                ");
                 if (ReturnField != null)
                 {
-                    // Keeps ref and readonly returns in the result declaration so the local
-                    // matches the method's return kind.
-                    if (this.Member.Return.IsByRef)
-                        Write("ref ");
-                    if (this.Member.Return.IsReadOnly)
-                        Write("readonly ");
+                    // The value of an await is never a reference, so a ref or readonly return
+                    // gives a plain local.
                     Write("var result_ = ");
                 }
 

@@ -99,7 +99,7 @@ $@"            if( target == null )
             else
             {
                 var instance = Member.IsStatic ? DeclaringTypeCodingStyleName : "target";
-                Write($@"var result_ = {instance}.{Member.Name}(");
+                Write($@"var result_ = {(Member.Return.IsByRef ? "ref " : "")}{instance}.{Member.Name}(");
                 for (int i = 0; i < Parameters.Length; ++i)
                 {
                     var parameter = Parameters[i];
