@@ -76,7 +76,11 @@ $@"            {TargetFieldCache.FieldName} = {src}.{Member.Name};
                 WriteLine(
 @"        {");
                 foreach (var argument in Arguments)
+                {
+                    if (argument.ArgumentDeclarationStatement.TrimStart().StartsWith("out "))
+                        WriteLine($"            {argument.FieldName} = default;");
                     WriteLine($"            this.{argument.ParameterField.FieldName}.SetValue(in {argument.FieldName});");
+                }
                 WriteLine(
 @"            OnEvent();
         }
