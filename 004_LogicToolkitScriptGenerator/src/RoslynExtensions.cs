@@ -54,7 +54,7 @@ internal static class RoslynExtensions
         if (arrayType != null)
             symbol = arrayType.ElementType;
 
-        ISymbol s = symbol.ContainingSymbol;
+        ISymbol s = symbol.ContainingNamespace;
         while (s != null && !IsRootNamespace(s))
         {
             if (sb.Length != 0)
