@@ -51,7 +51,12 @@ namespace Game
         public int Add(int a, int b) => a + b;
         public Task WaitAsync(float seconds) => Task.Delay((int)(seconds * 1000));
         public int NotAwaitable() => 0;
+        private bool _Alive;
+        public ref bool Alive() => ref _Alive;
+        public event Asked Questioned;
     }
+
+    public delegate void Asked(out int answer);
 
     public struct Vec
     {

@@ -130,5 +130,40 @@ namespace LogicToolkit.Tests.Generator
             string tween = sources["Tween_Player_Speed.g.cs"];
             Assert.Contains("internal sealed class Tween_Player_Speed : TweenComponent<global::Game.Player, InputComponent<global::Game.Player>, float>", tween);
         }
+
+        /// <summary>
+        /// A method that returns by reference is called as a ref expression into its ref local, and a
+        /// delegate event's out parameter is assigned before the callback reads it, so both compile.
+        /// </summary>
+        [Fact]
+        public void ByRefReturnsAndOutParametersCompile()
+        {
+            string file = Serialize(
+                new InvokeMethodScript
+                {
+                    ScriptName = "Invoke_Player_Alive",
+                    Member = new MethodIdentifier
+                    {
+                        Name = "Alive",
+                        DeclaringType = Player,
+                        Parameters = new ParameterIdentifier[0],
+                        Return = new ReturnIdentifier { ReturnType = Type("System", "Boolean", true), IsByRef = true },
+                    },
+                },
+                new EventScript
+                {
+                    ScriptName = "Event_Player_Questioned",
+                    Member = new EventIdentifier { Name = "Questioned", DeclaringType = Player },
+                });
+
+            GeneratorRunResult result = Run(file);
+
+            Assert.Empty(result.Diagnostics);
+            var sources = Sources(result);
+            Assert.Contains("ref var result_ = ref target.Alive();", sources["Invoke_Player_Alive.g.cs"]);
+            string evt = sources["Event_Player_Questioned.g.cs"];
+            Assert.Contains("answer = default;", evt);
+            Assert.True(evt.IndexOf("answer = default;") < evt.IndexOf("SetValue(in answer)"));
+        }
     }
 }

@@ -101,6 +101,19 @@ namespace LogicToolkit.Tests.Runtime
                 logs.Clear();
                 Player("Alone", reader.Asset);
                 Assert.Equal(new[] { "Null", "Null" }, logs);
+                // Nor with another player that has no asset, and nothing throws.
+                logs.Clear();
+                var exceptions = new List<string>();
+                Application.LogCallback onException = (condition, _, type) => { if (type == LogType.Exception) exceptions.Add(condition); };
+                Application.logMessageReceived += onException;
+                var withoutAsset = new GameObject("Without Asset").AddComponent<LogicPlayer>();
+                var aimed = new GameObject("Aimed").AddComponent<LogicPlayer>();
+                aimed.Asset = reader.Asset;
+                Assert.True(aimed.SetVariableOverride<LogicPlayerBase>(reader.Asset.LogicController.Blackboard.NameToId("Other"), withoutAsset));
+                aimed.Play();
+                Application.logMessageReceived -= onException;
+                Assert.Equal(new[] { "Null", "Null" }, logs);
+                Assert.Empty(exceptions);
             });
         }
 

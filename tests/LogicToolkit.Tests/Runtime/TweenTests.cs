@@ -144,7 +144,7 @@ namespace LogicToolkit.Tests.Runtime
                 Assert.Equal(Ease(EasingMode.In, 0.5f) * 0.5f, Ease(EasingMode.InOut, 0.25f), 3);
             }
 
-            // Each interpolator of a primitive type goes from 10 to 20 through 15.
+            // Each interpolator of a primitive type goes from 10 to 20 through 15, and back.
             int primitives = 0;
             foreach (var type in typeof(Interpolator<>).Assembly.GetTypes())
             {
@@ -155,6 +155,7 @@ namespace LogicToolkit.Tests.Runtime
                 object Value(int n) => Convert.ChangeType(n, valueType);
                 var interpolator = Activator.CreateInstance(type);
                 Assert.Equal(Value(15), type.GetMethod("Interpolate").Invoke(interpolator, new[] { Value(10), Value(20), 0.5f }));
+                Assert.Equal(Value(15), type.GetMethod("Interpolate").Invoke(interpolator, new[] { Value(20), Value(10), 0.5f }));
                 primitives++;
             }
             Assert.Equal(11, primitives);
