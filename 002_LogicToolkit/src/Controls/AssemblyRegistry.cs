@@ -21,7 +21,7 @@ namespace Controls
         /// <summary>
         /// Collection of all the standard assemblies of your project. Does <b>NOT</b> include test assemblies.
         /// </summary>
-        public static IEnumerable<Assembly> GetEditorAssemblies()
+        public static IEnumerable<Assembly> GetPlayerAssemblies()
         {
             if (standardAssembliesCache == null)
             {
@@ -50,7 +50,7 @@ namespace Controls
             int idx = GetPathToAssemblyId(path);
             if (idx >= 0)
             {
-                // The index is the position in standardAssembliesCache, which GetEditorAssemblies
+                // The index is the position in standardAssembliesCache, which GetPlayerAssemblies
                 // has filled by the time the map exists.
                 return standardAssembliesCache[idx];
             }
@@ -64,7 +64,7 @@ namespace Controls
             {
                 pathToAssemblyId = new Dictionary<string, int>();
                 int count = 0;
-                foreach (var assembly in GetEditorAssemblies())
+                foreach (var assembly in GetPlayerAssemblies())
                 {
                     string name = assembly.name;
                     // When names repeat, the first assembly wins, while count still advances so

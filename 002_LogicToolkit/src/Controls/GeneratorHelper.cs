@@ -1423,7 +1423,7 @@ namespace Controls
         }
 
         /// <summary>
-        /// Computed once and cached. Only editor assemblies that use the generator analyzer are
+        /// Computed once and cached. Only player assemblies that use the generator analyzer are
         /// listed, each with the first additional file whose name is valid for that assembly.
         /// </summary>
         public static IReadOnlyList<AssemblyInfo> GetAnalyzerAssemblies()
@@ -1431,7 +1431,7 @@ namespace Controls
             if (analyzerAssemblies == null)
             {
                 List<AssemblyInfo> assemblies = new List<AssemblyInfo>();
-                foreach (UnityEditor.Compilation.Assembly assembly in AssemblyRegistry.GetEditorAssemblies())
+                foreach (UnityEditor.Compilation.Assembly assembly in AssemblyRegistry.GetPlayerAssemblies())
                 {
                     if (!HasGeneratorAnalyzer(assembly.compilerOptions.RoslynAnalyzerDllPaths))
                     {

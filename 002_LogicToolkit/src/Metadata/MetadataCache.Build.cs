@@ -92,7 +92,7 @@ namespace Metadata
             var defHeaders = EditorUserBuildSettings.activeScriptCompilationDefines;
             var buildTarget = EditorUserBuildSettings.activeBuildTarget;
             var list = new List<(string path, AssemblySources source)>();
-            foreach (var assembly in AssemblyRegistry.GetEditorAssemblies())
+            foreach (var assembly in AssemblyRegistry.GetPlayerAssemblies())
             {
                 var outputPath = assembly.outputPath;
                 // Assemblies the build filter rejects are left out of the catalogue.
