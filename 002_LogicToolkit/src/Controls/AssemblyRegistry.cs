@@ -16,7 +16,7 @@ namespace Controls
         /// after a recompile within that lifetime.
         /// </summary>
         private static List<Assembly> standardAssembliesCache;
-        private static Dictionary<string, int> pathToAssemblyId;
+        private static Dictionary<string, int> nameToAssemblyIndex;
 
         /// <summary>
         /// Collection of all the standard assemblies of your project. Does <b>NOT</b> include test assemblies.
@@ -45,9 +45,9 @@ namespace Controls
         /// <summary>
         /// Returns the assembly with the given name.
         /// </summary>
-        public static Assembly GetAssembly(string path)
+        public static Assembly GetAssembly(string name)
         {
-            int idx = GetPathToAssemblyId(path);
+            int idx = GetAssemblyIndex(name);
             if (idx >= 0)
             {
                 // The index is the position in standardAssembliesCache, which GetPlayerAssemblies
@@ -58,26 +58,26 @@ namespace Controls
             return null;
         }
 
-        private static int GetPathToAssemblyId(string path)
+        private static int GetAssemblyIndex(string assemblyName)
         {
-            if (pathToAssemblyId == null)
+            if (nameToAssemblyIndex == null)
             {
-                pathToAssemblyId = new Dictionary<string, int>();
+                nameToAssemblyIndex = new Dictionary<string, int>();
                 int count = 0;
                 foreach (var assembly in GetPlayerAssemblies())
                 {
                     string name = assembly.name;
                     // When names repeat, the first assembly wins, while count still advances so
                     // later indices stay aligned with the list.
-                    if (!pathToAssemblyId.ContainsKey(name))
+                    if (!nameToAssemblyIndex.ContainsKey(name))
                     {
-                        pathToAssemblyId.Add(name, count);
+                        nameToAssemblyIndex.Add(name, count);
                     }
                     count += 1;
                 }
             }
 
-            bool valid = pathToAssemblyId.TryGetValue(path, out int id);
+            bool valid = nameToAssemblyIndex.TryGetValue(assemblyName, out int id);
             if (valid)
             {
                 return id;
@@ -92,7 +92,7 @@ namespace Controls
         /// </summary>
         public static bool HasAssembly(string name)
         {
-            return GetPathToAssemblyId(name) != -1;
+            return GetAssemblyIndex(name) != -1;
         }
     }
 }
