@@ -11,7 +11,7 @@ namespace LogicToolkit
     [AssetGuid("")]
     sealed class ForFloatNode : ForNode<float>
     {
-        protected override float RunTransitionChain(float a, float b)
+        protected override float Add(float a, float b)
         {
             return a + b;
         }
@@ -28,7 +28,7 @@ namespace LogicToolkit
     [AssetGuid("")]
     sealed class ForIntNode : ForNode<int>
     {
-        protected override int RunTransitionChain(int a, int b)
+        protected override int Add(int a, int b)
         {
             return a + b;
         }
@@ -45,7 +45,7 @@ namespace LogicToolkit
     [AssetGuid("")]
     sealed class ForLongNode : ForNode<long>
     {
-        protected override long RunTransitionChain(long a, long b)
+        protected override long Add(long a, long b)
         {
             return a + b;
         }
@@ -79,7 +79,7 @@ namespace LogicToolkit
         bool runloop;
 
         protected abstract T GetStep();
-        protected abstract T RunTransitionChain(T value1, T value2);
+        protected abstract T Add(T value1, T value2);
 
         public ForNode()
         {
@@ -119,7 +119,7 @@ namespace LogicToolkit
             var loopCount = 0;
             do
             {
-                runningValue = RunTransitionChain(runningValue, _Amount.Value);
+                runningValue = Add(runningValue, _Amount.Value);
                 loopCount++;
                 if (accessor.CheckLoopLimit(loopCount, this)) return;
             }
@@ -147,7 +147,7 @@ namespace LogicToolkit
         {
             if (exitNode == null || exitNode is ExitNode || exitNode is ContinueNode)
             {
-                runningValue = RunTransitionChain(runningValue, _Amount.Value);
+                runningValue = Add(runningValue, _Amount.Value);
                 _Value.SetValue(runningValue);
                 if (IsValid())
                 {
