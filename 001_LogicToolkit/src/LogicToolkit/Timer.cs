@@ -45,10 +45,10 @@ namespace LogicToolkit
         {
             // Elapsed time = current source time - origin + accumulated offset. Example: origin
             // 10, offset 2, source 15 gives 7.
-            return Time0() - _Origin + _Offset;
+            return SourceTime() - _Origin + _Offset;
         }
 
-        private float Time0()
+        private float SourceTime()
         {
             switch (_TimerType)
             {
@@ -63,7 +63,7 @@ namespace LogicToolkit
 
         private void InitOrigin()
         {
-            _Origin = Time0();
+            _Origin = SourceTime();
         }
 
         private void PauseTimer()
