@@ -68,7 +68,7 @@ namespace Internal
             _AssignedSubgraphObject = SubGraphObject.Acquire(graphData);
             _AssignedSubgraphObject.SetOwnerComponent(component);
 
-            NodeGraph graph = _AssignedSubgraphObject.GetGraph2();
+            NodeGraph graph = _AssignedSubgraphObject.GetNodeGraph();
             graph.LogicController = logicController;
             graph.Player = component.Player;
             

@@ -30,7 +30,7 @@ namespace LogicToolkit
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private NodeComponent _NodeComponent;
 
-        public NodeGraph GetGraph2() => _NodeGraphData.GetManagedReference();
+        public NodeGraph GetNodeGraph() => _NodeGraphData.GetManagedReference();
 
         public NodeComponent GetOwnerComponent() => _NodeComponent;
 
@@ -121,10 +121,10 @@ namespace LogicToolkit
 
             // Wires are reconnected after remapping, and the owner is set before ReleaseNodes, so
             // the nodes see the cloned object as their owner.
-            subGraphObject.GetGraph2().ReconnectWires();
+            subGraphObject.GetNodeGraph().ReconnectWires();
 
-            subGraphObject.GetGraph2().Owner = subGraphObject;
-            subGraphObject.GetGraph2().ReleaseNodes();
+            subGraphObject.GetNodeGraph().Owner = subGraphObject;
+            subGraphObject.GetNodeGraph().ReleaseNodes();
             return subGraphObject;
         }
 
