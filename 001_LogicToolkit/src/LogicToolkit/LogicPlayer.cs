@@ -40,15 +40,15 @@ namespace LogicToolkit
             }
         }
 
-        internal LogicAsset GetRuntimeAsset() => ___Asset;
+        internal LogicAsset GetRuntimeAsset() => _RuntimeAsset;
 
         /// <summary>
         /// Prefers the runtime copy once it exists and falls back to the assigned asset, so callers
         /// see the overridden blackboard after initialization.
         /// </summary>
         internal LogicAsset GetEffectiveAsset() {
-            if (___Asset != null) {
-                return  ___Asset;
+            if (_RuntimeAsset != null) {
+                return  _RuntimeAsset;
             }
 
             return _Asset;
@@ -94,9 +94,9 @@ namespace LogicToolkit
             {
                 // The copy takes precedence; returns null when neither a copy nor an assigned
                 // asset exists.
-                if (___Asset != null)
+                if (_RuntimeAsset != null)
                 {
-                    return ___Asset.LogicController;
+                    return _RuntimeAsset.LogicController;
                 }
                 else if (_Asset != null)
                 {
@@ -198,22 +198,22 @@ namespace LogicToolkit
         /// </summary>
         private protected override LogicController CreateController()
         {
-            if (___Asset == null && _Asset != null)
+            if (_RuntimeAsset == null && _Asset != null)
             {
                 // remember which asset the copy was made from
                 __Asset = _Asset;
 
                 // create a new instance (a copy)
-                ___Asset = Instantiate(_Asset);
+                _RuntimeAsset = Instantiate(_Asset);
                 // The copy's controller is pointed at this player and at the copy, so it refers to
                 // neither the source asset nor another player.
-                ___Asset.LogicController._Player = this;
-                ___Asset.LogicController.SetOwner(___Asset);
+                _RuntimeAsset.LogicController._Player = this;
+                _RuntimeAsset.LogicController.SetOwner(_RuntimeAsset);
 
                 // setup the variable overrides
                 using (CollectionPool<HashSet<long>, long>.Get(out var trackVariableIds))
                 {
-                    var blackboard = ___Asset.LogicController.Blackboard;
+                    var blackboard = _RuntimeAsset.LogicController.Blackboard;
 
                     // Per-object overrides are applied before the override assets. The shared id
                     // set is passed to each, so later sources can see which variables were already
@@ -231,9 +231,9 @@ namespace LogicToolkit
             }
 
             // Null when no asset is assigned.
-            if (___Asset != null)
+            if (_RuntimeAsset != null)
             {
-                return ___Asset.LogicController;
+                return _RuntimeAsset.LogicController;
             }
             else return default;
         }
@@ -244,10 +244,10 @@ namespace LogicToolkit
 
             // The copy exists only while playing; clearing the field keeps a later call from using
             // the destroyed object.
-            if (___Asset != null)
+            if (_RuntimeAsset != null)
             {
-                Destroy(___Asset);
-                ___Asset = null;
+                Destroy(_RuntimeAsset);
+                _RuntimeAsset = null;
             }
         }
 
@@ -258,7 +258,7 @@ namespace LogicToolkit
         private void OnAssetChanged()
         {
             // skip this if there is no runtime copy or the assigned asset is unchanged
-            if (___Asset == null || (__Asset == _Asset))
+            if (_RuntimeAsset == null || (__Asset == _Asset))
             {
                 // do nothing
             }
@@ -274,9 +274,9 @@ namespace LogicToolkit
                 ReleaseController();
 
                 // Destroy Asset
-                Destroy(___Asset);
+                Destroy(_RuntimeAsset);
                 // Clearing the copy lets the next Play build a fresh copy from the new asset.
-                ___Asset = null;
+                _RuntimeAsset = null;
 
                 // only resume when an asset is assigned and playback was running
                 if (_Asset == null || playState == PlayState.Stopped)
@@ -322,7 +322,7 @@ namespace LogicToolkit
         /// <summary>
         /// Runtime copy; never serialized, so it is rebuilt in each session.
         /// </summary>
-        [NonSerialized] LogicAsset ___Asset;
+        [NonSerialized] LogicAsset _RuntimeAsset;
         /// <summary>
         /// The asset the current copy was made from; OnAssetChanged compares it with the assigned
         /// asset.
