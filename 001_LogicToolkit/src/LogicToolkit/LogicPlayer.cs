@@ -201,7 +201,7 @@ namespace LogicToolkit
             if (_RuntimeAsset == null && _Asset != null)
             {
                 // remember which asset the copy was made from
-                __Asset = _Asset;
+                _RuntimeAssetSource = _Asset;
 
                 // create a new instance (a copy)
                 _RuntimeAsset = Instantiate(_Asset);
@@ -258,7 +258,7 @@ namespace LogicToolkit
         private void OnAssetChanged()
         {
             // skip this if there is no runtime copy or the assigned asset is unchanged
-            if (_RuntimeAsset == null || (__Asset == _Asset))
+            if (_RuntimeAsset == null || (_RuntimeAssetSource == _Asset))
             {
                 // do nothing
             }
@@ -327,7 +327,7 @@ namespace LogicToolkit
         /// The asset the current copy was made from; OnAssetChanged compares it with the assigned
         /// asset.
         /// </summary>
-        [NonSerialized] LogicAsset __Asset;
+        [NonSerialized] LogicAsset _RuntimeAssetSource;
         /// <summary>
         /// Ready listeners, invoked each time a new copy is created and overridden.
         /// </summary>
