@@ -59,13 +59,13 @@ namespace LogicToolkit
         /// loop retries with the newer value instead of losing either registration.
         /// </summary>
         internal void AddReadyCallback(Action a) {
-            var current = ___PostLogicInitialization;
+            var current = _PostLogicInitialization;
             Action previous;
             do
             {
                previous = current;
                var combined = (Action) Delegate.Combine(previous, a);
-               current = System.Threading.Interlocked.CompareExchange(ref ___PostLogicInitialization, combined, previous);
+               current = System.Threading.Interlocked.CompareExchange(ref _PostLogicInitialization, combined, previous);
             } while ((object) current != previous);
         }
 
@@ -74,13 +74,13 @@ namespace LogicToolkit
         /// delegate unchanged.
         /// </summary>
         internal void RemoveReadyCallback(Action a) {
-            var current = ___PostLogicInitialization;
+            var current = _PostLogicInitialization;
             Action previous;
             do
             {
                previous = current;
                var removed = (Action) Delegate.Remove(previous, a);
-               current = System.Threading.Interlocked.CompareExchange(ref ___PostLogicInitialization, removed, previous);
+               current = System.Threading.Interlocked.CompareExchange(ref _PostLogicInitialization, removed, previous);
             } while ((object) current != previous);
         }
 
@@ -227,7 +227,7 @@ namespace LogicToolkit
                 }
 
                 // notify listeners that the copy is ready
-                ___PostLogicInitialization?.Invoke(); 
+                _PostLogicInitialization?.Invoke(); 
             }
 
             // Null when no asset is assigned.
@@ -331,6 +331,6 @@ namespace LogicToolkit
         /// <summary>
         /// Ready listeners, invoked each time a new copy is created and overridden.
         /// </summary>
-        [NonSerialized] Action ___PostLogicInitialization;
+        [NonSerialized] Action _PostLogicInitialization;
     }
 }
