@@ -57,7 +57,7 @@ namespace Connectors
         void ShowInspectorWindowShortcut(Vector2 position)
         {
             // A zero-size rect at the click position.
-            m_Layout.SetBounds(new Rect(position, Vector2.zero));
+            m_Layout.CreateItemAt(new Rect(position, Vector2.zero));
         }
 
         void Delegation(Vector2 obj)

@@ -7,7 +7,7 @@ namespace Controls
     /// </summary>
     internal interface IRectLayout
     {
-        void SetBounds(Rect bounds);
+        void CreateItemAt(Rect bounds);
         void Rebuild2();
         bool IsVisible();
     }

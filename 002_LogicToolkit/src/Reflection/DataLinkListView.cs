@@ -102,8 +102,7 @@ namespace Reflection
             {
                 tooltip = L10n.Tr(StringTable.GetString113()),
             };
-            // The button calls SetBounds, which is the add handler despite its name.
-            btnAdd.RegisterCallback<ClickEvent>((evt) => SetBounds(btnAdd.worldBound));
+            btnAdd.RegisterCallback<ClickEvent>((evt) => CreateItemAt(btnAdd.worldBound));
             btnAdd.AddToClassList(StringTable.GetString43());
 
             btnAdd.Add(new Image() { image = EditorGUIUtility.FindTexture(StringTable.GetString259()) });
@@ -152,7 +151,7 @@ namespace Reflection
         /// <summary>
         /// Handler for the add button, which adds a new data link.
         /// </summary>
-        public void SetBounds(Rect buttonRect)
+        public void CreateItemAt(Rect buttonRect)
         {
             // Pulls in external edits first so the names and array size are current.
             m_VariablesProperty.serializedObject.Update();

@@ -36,7 +36,7 @@ namespace Reflection
             hierarchy.Insert(0, header);
 
             var addFunctionButton = new TextButton { tooltip = L10n.Tr(StringTable.GetString113()) };
-            addFunctionButton.RegisterCallback<ClickEvent>(evt => SetBounds(addFunctionButton.worldBound));
+            addFunctionButton.RegisterCallback<ClickEvent>(evt => CreateItemAt(addFunctionButton.worldBound));
             addFunctionButton.AddToClassList(StringTable.GetString42());
             addFunctionButton.AddToClassList(StringTable.GetString43());
             header.Add(addFunctionButton);
@@ -363,7 +363,7 @@ namespace Reflection
                 dragHoverBar.style.visibility = Visibility.Hidden;
         }
 
-        public void SetBounds(Rect rect)
+        public void CreateItemAt(Rect rect)
         {
             var menu = new AdvancedMenu();
             menu.SetRootName(L10n.Tr(StringTable.GetString445()));
