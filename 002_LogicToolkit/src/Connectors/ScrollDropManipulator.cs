@@ -62,7 +62,7 @@ namespace Connectors
 
         void Delegation(Vector2 obj)
         {
-            m_Layout.Rebuild2();
+            m_Layout.RemoveSelectedItems();
         }
     }
 }

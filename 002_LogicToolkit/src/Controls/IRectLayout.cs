@@ -8,7 +8,7 @@ namespace Controls
     internal interface IRectLayout
     {
         void CreateItemAt(Rect bounds);
-        void Rebuild2();
+        void RemoveSelectedItems();
         bool IsVisible();
     }
 }

@@ -183,7 +183,7 @@ namespace Reflection
         /// <summary>
         /// Removes the selected links and selects a neighbouring one.
         /// </summary>
-        public void Rebuild2()
+        public void RemoveSelectedItems()
         {
             ResetViews();
             m_VariableDetails.Clear();

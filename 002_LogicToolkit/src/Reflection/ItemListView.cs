@@ -375,7 +375,7 @@ namespace Reflection
 
         public bool IsVisible() => true;
 
-        public void Rebuild2()
+        public void RemoveSelectedItems()
         {
             int index = listView.selectedIndex;
             if (index < 0)
