@@ -37,7 +37,7 @@ namespace Connectors
                 DropdownMenuAction.Status.Normal, DropdownMenuAction.Status.Disabled, true);
             AddMenuAction(
                 StringTable.GetString125(),
-                Delegation, m_Layout.IsVisible, StringTable.GetString125(), null,
+                Delegation, m_Layout.CanRemoveSelected, StringTable.GetString125(), null,
                 DropdownMenuAction.Status.Normal, DropdownMenuAction.Status.Disabled, true);
         }
 

@@ -3,12 +3,12 @@ using UnityEngine;
 namespace Controls
 {
     /// <summary>
-    /// Layout that receives bounds, rebuilds itself and reports whether it is visible.
+    /// List that creates an item at a position, removes its selected items and tells whether that removal is possible.
     /// </summary>
     internal interface IRectLayout
     {
         void CreateItemAt(Rect bounds);
         void RemoveSelectedItems();
-        bool IsVisible();
+        bool CanRemoveSelected();
     }
 }

@@ -146,7 +146,7 @@ namespace Reflection
         /// <summary>
         /// True while at least one link is selected.
         /// </summary>
-        public bool IsVisible() => m_VariablesListView.selectedIndices.Count() > 0;
+        public bool CanRemoveSelected() => m_VariablesListView.selectedIndices.Count() > 0;
 
         /// <summary>
         /// Handler for the add button, which adds a new data link.

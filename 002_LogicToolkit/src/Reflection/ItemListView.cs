@@ -373,7 +373,7 @@ namespace Reflection
             menu.Show(rect, OnToolbarMenuSelected);
         }
 
-        public bool IsVisible() => true;
+        public bool CanRemoveSelected() => true;
 
         public void RemoveSelectedItems()
         {
