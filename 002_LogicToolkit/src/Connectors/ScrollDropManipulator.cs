@@ -33,11 +33,11 @@ namespace Connectors
              */
             AddMenuAction(
                 StringTable.GetString113(),
-                ShowInspectorWindowShortcut, null, null, StringTable.GetString737(),
+                OnCreateItem, null, null, StringTable.GetString737(),
                 DropdownMenuAction.Status.Normal, DropdownMenuAction.Status.Disabled, true);
             AddMenuAction(
                 StringTable.GetString125(),
-                Delegation, m_Layout.CanRemoveSelected, StringTable.GetString125(), null,
+                OnRemoveSelected, m_Layout.CanRemoveSelected, StringTable.GetString125(), null,
                 DropdownMenuAction.Status.Normal, DropdownMenuAction.Status.Disabled, true);
         }
 
@@ -46,7 +46,7 @@ namespace Connectors
         /// ScrollDropManipulator is the active context.
         /// </summary>
         [Shortcut(CreateShortcutPath, typeof(ScrollDropManipulator), KeyCode.N, ShortcutModifiers.Action | ShortcutModifiers.Shift)]
-        static void DisplayFindShortcut(ShortcutArguments args)
+        static void OnCreateShortcut(ShortcutArguments args)
         {
             var context = args.context as ScrollDropManipulator;
             // This runs the item registered under the same string table entry that the first
@@ -54,13 +54,13 @@ namespace Connectors
             context.ExecuteItemByKey(StringTable.GetString737());
         }
 
-        void ShowInspectorWindowShortcut(Vector2 position)
+        void OnCreateItem(Vector2 position)
         {
             // A zero-size rect at the click position.
             m_Layout.CreateItemAt(new Rect(position, Vector2.zero));
         }
 
-        void Delegation(Vector2 obj)
+        void OnRemoveSelected(Vector2 position)
         {
             m_Layout.RemoveSelectedItems();
         }
