@@ -98,7 +98,7 @@ namespace Metadata
 
             VisualElementExtensions.AddManipulator(this, new ContextualMenuManipulator(ShowContextMenu));
 
-            var getTool = new PanelAttachManipulator(ComponentsProperty, RemoveTypeGraphListItem);
+            var getTool = new PanelAttachManipulator(ComponentsProperty, OnComponentsChanged);
             VisualElementExtensions.AddManipulator(this, getTool);
 
             RefreshList();
@@ -407,7 +407,7 @@ namespace Metadata
         /// This property-level callback rebuilds the whole list, including pruning of stale
         /// selectors.
         /// </summary>
-        void RemoveTypeGraphListItem(SerializedProperty arg0)
+        void OnComponentsChanged(SerializedProperty property)
         {
             RefreshList();
         }
