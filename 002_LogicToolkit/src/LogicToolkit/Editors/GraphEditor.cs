@@ -1516,9 +1516,9 @@ namespace LogicToolkit.Editors
         {
             foreach (NodeEditor otherNode in m_nodeIdToNodeEditor.Values)
             {
-                // Each node's ports are indexed from zero up to GetSortOrder(); the first node
+                // Each node's ports are indexed from zero up to GetPortCount(); the first node
                 // holding the wire id on the given side is returned.
-                for (int i = 0; i < otherNode.GetSortOrder(); i++)
+                for (int i = 0; i < otherNode.GetPortCount(); i++)
                 {
                     PortConnector portEdge = otherNode.GetPortConnector(i);
                     if (portEdge.ContainsWire(portType, id))
@@ -1573,7 +1573,7 @@ namespace LogicToolkit.Editors
                 while (openNodes.Count > 0)
                 {
                     NodeEditor closeNode = openNodes.Pop();
-                    for (int i = 0; i < closeNode.GetSortOrder(); i++)
+                    for (int i = 0; i < closeNode.GetPortCount(); i++)
                     {
                         PortConnector portEdge = closeNode.GetPortConnector(i);
                         if (portEdge.PortType != PortType.Reroute && portEdge.PortType != portType) continue;

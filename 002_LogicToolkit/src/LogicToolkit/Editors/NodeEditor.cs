@@ -93,10 +93,7 @@ namespace LogicToolkit.Editors
         internal string GetBaseClassName() => ussClassName;
         private void SetBaseClassName(string value) => ussClassName = value;
 
-        /// <summary>
-        /// The sort order reported here is the view's port count, not the sortOrder field.
-        /// </summary>
-        internal int GetSortOrder() => view.GetPortCount();
+        internal int GetPortCount() => view.GetPortCount();
         internal PortConnector GetPortConnector(int index) => view.GetPort(index).PortConnector;
 
         public long Id { get; private set; }
