@@ -472,11 +472,11 @@ namespace LogicToolkit.Editors
         {
             yield break;
         }
-        internal void SetDimmed(bool isValid)
+        internal void SetDimmed(bool isHighlighted)
         {
-            // Any invalid node is drawn at half opacity; ResetOpacity clears the inline value so
+            // Nodes not highlighted get half opacity; ResetOpacity clears the inline value so
             // the stylesheet takes over again.
-            GetNodeView().style.opacity = isValid ? 1f : 0.5f;
+            GetNodeView().style.opacity = isHighlighted ? 1f : 0.5f;
         }
         internal void ResetOpacity()
         {
