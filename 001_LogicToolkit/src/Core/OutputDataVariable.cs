@@ -30,7 +30,7 @@ namespace Core
 
         public bool SetDefault()
         {
-            if (((IValueSetter)Port).SetDefault())
+            if (Port.SetDefault())
             {
                 ValueChanged?.Invoke();
                 return true;

@@ -95,12 +95,12 @@ namespace LogicToolkit
         {
             if (_FunctionCancelNode != null)
             {
-                SafeInvokeExtensions.SafeInvoke((IPauseReceiver)_FunctionCancelNode, paused);
+                SafeInvokeExtensions.SafeInvoke(_FunctionCancelNode, paused);
             }
 
             if (_FunctionStartNode != null)
             {
-                SafeInvokeExtensions.SafeInvoke((IPauseReceiver)_FunctionStartNode, paused);
+                SafeInvokeExtensions.SafeInvoke(_FunctionStartNode, paused);
             }
         }
 
@@ -117,12 +117,12 @@ namespace LogicToolkit
 
             if (_FunctionCancelNode != null)
             {
-                SafeInvokeExtensions.SafeInvoke((IUpdateReceiver)_FunctionCancelNode);
+                SafeInvokeExtensions.SafeInvoke(_FunctionCancelNode);
             }
 
             if (_FunctionStartNode != null)
             {
-                SafeInvokeExtensions.SafeInvoke((IUpdateReceiver)_FunctionStartNode);
+                SafeInvokeExtensions.SafeInvoke(_FunctionStartNode);
             }
         }
 

@@ -24,7 +24,7 @@ namespace LogicToolkit
                 return;
             }
 
-            SafeInvokeExtensions.SafeInvoke((IActionHandler)source1);
+            SafeInvokeExtensions.SafeInvoke(source1);
         }
 
         protected override void OnActivated()

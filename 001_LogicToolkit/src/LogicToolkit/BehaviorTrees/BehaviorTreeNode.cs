@@ -268,7 +268,7 @@ namespace LogicToolkit.BehaviorTrees
                 if ((abortable.Check() & other) != other)
                     continue;
 
-                if (@return.Accumulate((IOperationEvaluator)abortable))
+                if (@return.Accumulate(abortable))
                     break;
             }
 

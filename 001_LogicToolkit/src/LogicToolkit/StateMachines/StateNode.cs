@@ -80,7 +80,7 @@ namespace LogicToolkit.StateMachines
                             continue;
                         }
                         using var __pooledStack2 = StackPool<IOutputPort>.RentPooled(out var outputPortStack);
-                        outputPortStack.Push((IOutputPort)outputPort);
+                        outputPortStack.Push(outputPort);
                         if (visitedOutputPorts.Add(outputPort))
                         {
                             _OutputPorts.Add(outputPort);
