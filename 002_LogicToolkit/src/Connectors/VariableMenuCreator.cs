@@ -436,15 +436,14 @@ namespace Connectors
                 if (PrefabUtility.IsPartOfPrefabAsset(localLogicGraph))
                 {
                     GameObject rootLogicGraph = localLogicGraph.transform.root.gameObject;
-                    // This cast throws if the LogicBehavior is not a LogicPlayerBase.
-                    AddComponentMenu(rootLogicGraph, (LogicPlayerBase)logicBehavior);
+                    AddComponentMenu(rootLogicGraph, logicBehavior);
                 }
                 else
                 {
                     GameObject[] gameObjects = localLogicGraph.scene.GetRootGameObjects();
                     foreach (GameObject gameObject in gameObjects)
                     {
-                        AddComponentMenu(gameObject, (LogicPlayerBase)logicBehavior);
+                        AddComponentMenu(gameObject, logicBehavior);
                     }
                 }
             }

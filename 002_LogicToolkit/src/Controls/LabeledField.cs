@@ -120,7 +120,7 @@ namespace Controls
         {
             m_HasLabel = false;
             m_IsAligned = true;
-            ((Focusable)this).focusable = true;
+            this.focusable = true;
             base.tabIndex = 0;
             base.delegatesFocus = true;
             AddToClassList(BaseUssClass);

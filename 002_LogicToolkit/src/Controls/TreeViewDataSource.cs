@@ -219,7 +219,7 @@ namespace Controls
             List<TreeItemModel> items = new();
             // Match results are built through MakePath, so every entry in the search list is a
             // wrapper carrying highlighted name and path text.
-            SearchUtility.FilterAndSort<TreeItemModel>(references, searchText, items, (Func<TreeItemModel, MatchInfo>) CreateMatchInfo, (Comparison<TreeItemModel>)null, (a, b) => MakePath(a, b), cancellationToken, false, SearchOptions);
+            SearchUtility.FilterAndSort<TreeItemModel>(references, searchText, items, CreateMatchInfo, null, (a, b) => MakePath(a, b), cancellationToken, false, SearchOptions);
 
             List<TreeViewItemData<TreeItemModel>> treeViewItemData = new List<TreeViewItemData<TreeItemModel>>();
             int itemId = 0;

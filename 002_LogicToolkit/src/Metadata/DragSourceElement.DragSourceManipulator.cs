@@ -49,7 +49,7 @@ namespace Metadata
 				// OnMouseUp.
 				if(Vector2.Distance(mouseDownPosition, evt.localMousePosition) > dragThreshold)
 				{
-					var selector = ((VisualElement)base.target).GetFirstAncestorOfType<NodeComponentSelector>();
+					var selector = base.target.GetFirstAncestorOfType<NodeComponentSelector>();
 					NodeComponentElement component;
 					int index;
 					// Inside a selector, its component and selected index are dragged; otherwise
@@ -61,7 +61,7 @@ namespace Metadata
 					}
 					else
 					{
-						component = ((VisualElement)base.target).GetFirstAncestorOfType<NodeComponentElement>();
+						component = base.target.GetFirstAncestorOfType<NodeComponentElement>();
 						index = -1;
 					}
 					var source = (DragSourceElement)base.target;
@@ -69,7 +69,7 @@ namespace Metadata
 					// with the header title as its label.
 					DragAndDrop.PrepareStartDrag();
 					PendingJob.Queue(component, index);
-					DragAndDrop.StartDrag(((TextElement)source.titleLabel).text);
+					DragAndDrop.StartDrag(source.titleLabel.text);
 					// Capture is released once the drag begins, so later moves do not start
 					// another drag.
 					EndCapture();

@@ -36,7 +36,7 @@ namespace Metadata
 			{
 				// Adds the element's own layout position to the drag offset before it is converted
 				// to content space.
-				var position = evt.localMousePosition - mouseStart + ((VisualElement)base.target).layout.position;
+				var position = evt.localMousePosition - mouseStart + base.target.layout.position;
 				var editor = canvas.graphEditor;
 				var view = editor.GetGraphView();
 				position = canvas.ScreenPointToContent(position);

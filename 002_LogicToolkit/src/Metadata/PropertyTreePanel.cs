@@ -52,7 +52,7 @@ namespace Metadata {
             // through the controller's changed callback, writes into treeView.
             RebuildTree();
 
-            ScrollView scrollView = treeView.Q<ScrollView>() as ScrollView;
+            ScrollView scrollView = treeView.Q<ScrollView>();
             // Trickle-down registration stops the cancel navigation event at the scroll view
             // before any child or outer handler sees it.
             scrollView.RegisterCallback<NavigationCancelEvent>(evt => evt.StopPropagation(), TrickleDown.TrickleDown);

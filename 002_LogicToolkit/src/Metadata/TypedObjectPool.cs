@@ -59,7 +59,7 @@ namespace Metadata
             for (int i = last; !(i < 0); i--)
             {
                 T0 item = Items[i];
-                if (((object)item).GetType() == type)
+                if (item.GetType() == type)
                 {
                     // A match in the middle is swapped with the last item first, so removal stays
                     // O(1); idle order is not kept.
@@ -82,7 +82,7 @@ namespace Metadata
 
             // No idle item of that exact type: a new one is built with the parameterless
             // constructor. The "as T0" cast yields null if the type does not derive from T0.
-            if ((object)result == null)
+            if (result == null)
             {
                 result = global::System.Activator.CreateInstance(type) as T0;
                 int count = CountAll;

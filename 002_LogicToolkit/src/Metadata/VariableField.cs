@@ -564,7 +564,7 @@ namespace Metadata
                     {
                         var itemProperty = serializeReferencesProperty.GetArrayElementAtIndex(i);
                         var graphId = ManagedReferenceEditor<NameEditor>.GetId(itemProperty);
-                        if (((Core.ManagedReference<NodeGraph>)fg.graphData).Id == graphId)
+                        if (fg.graphData.Id == graphId)
                         {
                             result = itemProperty;
                             break;

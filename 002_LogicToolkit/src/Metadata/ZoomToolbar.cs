@@ -80,7 +80,7 @@ namespace Metadata
             var zoom = graphView.GetScale().x;
             // Snaps to the next tenth above: 1.23 floors to 12, plus one gives 1.3. An exact 1.2
             // goes to 1.3.
-            zoom = (float)(Mathf.FloorToInt(zoom * 10.0f) + 1) / 10.0f;
+            zoom = (Mathf.FloorToInt(zoom * 10.0f) + 1) / 10.0f;
             graphView.SetZoomAt(graphView.GetViewCenter(), zoom);
         }
 
@@ -88,7 +88,7 @@ namespace Metadata
         {
             var zoom = graphView.GetScale().x;
             // Snaps to the next tenth below: 1.23 ceils to 13, minus one gives 1.2.
-            zoom = (float)(Mathf.CeilToInt(zoom * 10.0f) - 1) / 10.0f;
+            zoom = (Mathf.CeilToInt(zoom * 10.0f) - 1) / 10.0f;
             graphView.SetZoomAt(graphView.GetViewCenter(), zoom);
         }
 

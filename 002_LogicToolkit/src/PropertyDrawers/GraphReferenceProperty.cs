@@ -34,7 +34,7 @@ namespace PropertyDrawers
 
 		public void Value2(Internal.FunctionGraphReference value)
 		{
-			m_AssetProp.objectReferenceValue = (UnityEngine.Object)value.Asset;
+			m_AssetProp.objectReferenceValue = value.Asset;
 			m_IdProp.longValue = value.GraphId;
 		}
 	}

@@ -111,7 +111,7 @@ namespace Reflection
 
         private double ClampMin(double value)
         {
-            return Math.Max((double)MinAttribute.Min, value);
+            return Math.Max(MinAttribute.Min, value);
         }
 
         private int ClampMin(int value)

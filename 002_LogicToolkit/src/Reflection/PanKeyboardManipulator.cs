@@ -148,7 +148,7 @@ namespace Reflection
             float interval = ((eventModifiers & EventModifiers.Shift) > 0) ? fastMoveInterval : moveInterval;
             // deltaTime is in milliseconds; at 500 px/s and a 16 ms tick the canvas moves 500 * 16
             // / 1000 = 8 px, and normalizing keeps diagonals at the same speed.
-            var delta = direction.normalized * interval * (float)state.deltaTime / 1000.0f;
+            var delta = direction.normalized * interval * state.deltaTime / 1000.0f;
             dropCallback?.Invoke(delta);
         }
     }

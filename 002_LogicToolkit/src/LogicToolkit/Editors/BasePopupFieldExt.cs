@@ -113,7 +113,7 @@ namespace LogicToolkit.Editors
 
         private void OnPointerDown<T0>(PointerEventBase<T0> evt) where T0 : PointerEventBase<T0>, new()
         {
-            if ((int) evt.button == 0)
+            if (evt.button == 0)
             {
                 ShowMenu();
                 evt.StopPropagation();

@@ -90,12 +90,12 @@ namespace LogicToolkit.Editors
             if (node.NodeGraph.Owner is SubGraphObject subGraph)
             {
                 instanceId = subGraph.GetOwnerComponent().Node.NodeGraph.Owner.GetInstanceID();
-                graphId = ((Core.ManagedReference<NodeComponent>)subGraph.GetOwnerComponent().componentData).Id;
+                graphId = subGraph.GetOwnerComponent().componentData.Id;
             }
             else
             {
                 instanceId = player.GetInstanceID();
-                graphId = ((Core.ManagedReference<NodeGraph>)node.NodeGraph.graphData).Id;
+                graphId = node.NodeGraph.graphData.Id;
             }
             // Example: a root graph node on a player with instance id 1234 in a graph with
             // component id 7 gives the key (1234, 7).
@@ -106,7 +106,7 @@ namespace LogicToolkit.Editors
             if (s_PendingGraphObject != null)
             {
                 s_PendingGraphObject = null;
-                window.SetGraphObject((IGraphObject)player);
+                window.SetGraphObject(player);
             }
             // Set again because SetGraphObject can rebuild the graph editor, and ShowGraphEditor
             // clears s_PendingNode once it has centred the view on it.
@@ -1302,7 +1302,7 @@ namespace LogicToolkit.Editors
                         // it.
                         player = Undo.AddComponent<LogicBehavior>(selected);
                     }
-                    m_Window.SetGraphObject((IGraphObject)player);
+                    m_Window.SetGraphObject(player);
                 }
             }
         }

@@ -391,7 +391,7 @@ namespace App.Blackboard.Data
             public void SetSelectedIndex(int index, bool autoScroll = true)
             {
                 // clamp the selection to ensure we always scroll to the item
-                if (((IList)m_List.itemsSource).Count <= index)
+                if (m_List.itemsSource.Count <= index)
                     index = -1;
 
                 // A shared one-element buffer avoids allocating an array on every selection
