@@ -21,7 +21,6 @@ namespace LogicToolkit.ScriptGenerator
             // The port wraps the target field's type: a TypeName of float gives
             // OutputDataPort<float>, defaulting to new OutputDataPort<float>().
             string outputFieldTypeString = $"OutputDataPort<{outputFieldTypeName}>";
-            string ms = Data.MethodOp;
 
             return new EvaluateMethodTemplate
             {
@@ -46,7 +45,7 @@ namespace LogicToolkit.ScriptGenerator
                     DefaultValue = $"new {outputFieldTypeString}()"
                 },
                 Parameters = ScriptGenerator.ToParameters(Data.Parameters),
-                Operator = ms,
+                Operator = Data.MethodOp,
             };
         }
     }

@@ -293,18 +293,14 @@ namespace LogicToolkit.ScriptGenerator
         }
 
         /// <summary>
-        /// Fills the fields shared by every generator; the member, isMoved and member2 locals are
-        /// read but not used in the result.
+        /// Fills the fields shared by every generator.
         /// </summary>
         protected T Create<T>() where T : ScriptGenerator, new()
         {
-            var member = Script.Member;
             var type = DeclaringTypeSymbol;
-            bool isMoved = IsMoved;
-            var member2 = MemberSymbol;
             string codingStyleName = GetCodingStyleName(type);
             TypeKind typeKind = CompilationContext.GetTypeKind(type);
-            string iconKind = GetMemberIconKind(Script, member2);
+            string iconKind = GetMemberIconKind(Script, MemberSymbol);
             T data = new T
             {
                 ScriptName = Script.ScriptName,
@@ -327,13 +323,10 @@ namespace LogicToolkit.ScriptGenerator
         /// </summary>
         protected T Create<T, TData>(TData data) where T : ScriptGenerator<TData>, new()
         {
-            var member = Script.Member;
             var type = DeclaringTypeSymbol;
-            bool isMoved = IsMoved;
-            var member2 = MemberSymbol;
             string codingStyleName = GetCodingStyleName(type);
             TypeKind typeKind = CompilationContext.GetTypeKind(type);
-            string iconKind = GetMemberIconKind(Script, member2);
+            string iconKind = GetMemberIconKind(Script, MemberSymbol);
             T ret = new T
             {
                 LocationInfo = LocationInfo,

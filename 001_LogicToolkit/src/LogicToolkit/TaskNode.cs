@@ -66,8 +66,7 @@ namespace LogicToolkit
                     }
                     if (component is ITaskExecutor task)
                     {
-                        var g = SafeInvokeExtensions.SafeInvoke(task);
-                        switch (g)
+                        switch (SafeInvokeExtensions.SafeInvoke(task))
                         {
                             case TaskStatus.Success:
                                 _Result.SetValue(true);

@@ -1138,8 +1138,7 @@ namespace Controls
             // what it calls must not use Unity APIs that are limited to the main thread. The
             // metadata is loaded first, on the caller's context, before the switch.
             await Awaitable.BackgroundThreadAsync();
-            ScriptKey[] iconDatas = CreateMemberCatalog(metadataCache);
-            return iconDatas;
+            return CreateMemberCatalog(metadataCache);
         }
 
         /// <summary>

@@ -340,8 +340,7 @@ namespace App.Blackboard.Data
             {
                 // Stores the clicked index as the page's Order, so keyboard navigation then starts
                 // from the clicked row.
-                var i = m_RawData.IndexOf(obj);
-                menuItem.Order = i;
+                menuItem.Order = m_RawData.IndexOf(obj);
                 m_Frame.OnSelected(obj);
             }
 
