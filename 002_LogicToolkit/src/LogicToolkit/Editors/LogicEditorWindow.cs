@@ -666,7 +666,7 @@ namespace LogicToolkit.Editors
                     m_GraphList.AddChangedListener(SetActiveSource);
                     graphListPane.Add(m_GraphList);
                     SerializedProperty rootGraphProperty = controllerProperty.FindPropertyRelative(LogicController.GetRootGraphPropertyPath());
-                    m_GraphTree = new PropertyTreePanel(rootGraphProperty, m_GraphList.GetItems(), SetActiveSource) { style = { minHeight = 100f } };
+                    m_GraphTree = new PropertyTreePanel(rootGraphProperty, m_GraphList.GetItems(), SetActiveSource) { style = { minHeight = MinGraphTreeHeight } };
                     m_GraphTree.ViewModel.Changed += OnTreeChanged;
                     m_GraphTree.RegisterCallback<GeometryChangedEvent>(evt => ScriptableSingleton<UserSettings>.instance.SetGraphTreePanelHeight(evt.newRect.height));
                     graphsSplitView.Add(m_GraphTree);
