@@ -12,14 +12,14 @@ namespace LogicToolkit
         protected override float EaseIn(float t)
         {
             // Dips below 0 before rising; the lowest value is about -0.1.
-            return (OVERSHOOT + 1) * t * t * t - OVERSHOOT * t * t;
+            return OVERSHOOT_PLUS_1 * t * t * t - OVERSHOOT * t * t;
         }
 
         protected override float EaseOut(float t)
         {
             --t;
             // Goes above 1 before settling at 1 when t=1.
-            return 1 + (OVERSHOOT + 1) * t * t * t + OVERSHOOT * t * t;
+            return 1 + OVERSHOOT_PLUS_1 * t * t * t + OVERSHOOT * t * t;
         }
     }
 }
