@@ -9,7 +9,7 @@ using Xunit;
 namespace LogicToolkit.Tests.Editor
 {
     /// <summary>
-    /// Issue 13 job 3: the asset inspectors, shown by the Inspector window ("Window/General/Inspector") for
+    /// The asset inspectors, shown by the Inspector window ("Window/General/Inspector") for
     /// the selection, as README's editor command runs it.
     /// </summary>
     [Collection(RuntimeCollection.Name)]

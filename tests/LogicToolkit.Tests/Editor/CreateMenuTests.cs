@@ -13,7 +13,7 @@ using Xunit;
 namespace LogicToolkit.Tests.Editor
 {
     /// <summary>
-    /// Issue 13 job 4: creating things from the menus, as README's editor command runs them.
+    /// Creating things from the menus, as README's editor command runs them.
     /// </summary>
     [Collection(RuntimeCollection.Name)]
     public class CreateMenuTests

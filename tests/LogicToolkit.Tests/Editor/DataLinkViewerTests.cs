@@ -14,7 +14,7 @@ using Xunit;
 namespace LogicToolkit.Tests.Editor
 {
     /// <summary>
-    /// Issue 13 job 1: the "Window/Logic Toolkit/Logic Data Link" viewer (BlackboardDataLinkViewer) over the
+    /// The "Window/Logic Toolkit/Logic Data Link" viewer (BlackboardDataLinkViewer) over the
     /// blackboard data links of a graph that plays in the editor's play mode.
     /// </summary>
     [Collection(RuntimeCollection.Name)]

@@ -12,7 +12,7 @@ using Xunit;
 namespace LogicToolkit.Tests.Editor
 {
     /// <summary>
-    /// Issue 12 job 5: what the editor changed in a graph asset is written to its file when the editor
+    /// What the editor changed in a graph asset is written to its file when the editor
     /// saves, and the player start plays the saved file as it played the original.
     /// </summary>
     [Collection(RuntimeCollection.Name)]

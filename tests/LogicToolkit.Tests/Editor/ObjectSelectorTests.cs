@@ -19,7 +19,7 @@ namespace LogicToolkit.Tests.Editor
     }
 
     /// <summary>
-    /// Issue 13 job 7: the object selector replacement (ObjectSelectorSearchEngine opening
+    /// The object selector replacement (ObjectSelectorSearchEngine opening
     /// AdvancedObjectSelectorWindow) and the type search window, opened from their fields.
     /// </summary>
     [Collection(RuntimeCollection.Name)]

@@ -24,7 +24,7 @@ namespace LogicToolkit.Tests.Editor
     public class OutputExecutePortHolder : ScriptableObject { public OutputExecutePort Field = new(); }
 
     /// <summary>
-    /// Issue 13 job 2, as far as the Inspector reaches it: the property drawers of the editor part, used
+    /// As far as the Inspector reaches it: the property drawers of the editor part, used
     /// by the Inspector window for a serialized field of their type. (The node inspector, NodeEditor and
     /// ComponentEditor, lives in the Logic Editor's graph view, which stops at a hidden property path.)
     /// </summary>

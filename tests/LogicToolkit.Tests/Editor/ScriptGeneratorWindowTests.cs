@@ -22,7 +22,7 @@ namespace LogicToolkit.Tests.Editor
         const string MenuPath = "Window/Logic Toolkit/Logic Script Generator";
 
         /// <summary>
-        /// Step 1 as far as it goes: the window opens beside its panes with no generator assembly (the
+        /// As far as it goes: the window opens beside its panes with no generator assembly (the
         /// analyzer is recognised by a hidden file name), so it offers to create one; the create popup
         /// checks the name (none, invalid characters, an assembly that exists) and, for a new name,
         /// selects the new assembly in the window's dropdown and shows the script pane. Rebuilding its

@@ -10,7 +10,7 @@ using Xunit;
 namespace LogicToolkit.Tests.Editor
 {
     /// <summary>
-    /// Issue 13 job 5: the project settings page and the user settings, kept across a restart of README's
+    /// The project settings page and the user settings, kept across a restart of README's
     /// editor start on the same project.
     /// </summary>
     [Collection(RuntimeCollection.Name)]

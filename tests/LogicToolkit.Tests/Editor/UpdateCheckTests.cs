@@ -8,7 +8,7 @@ using Xunit;
 namespace LogicToolkit.Tests.Editor
 {
     /// <summary>
-    /// Issue 13 job 6: "Window/Logic Toolkit/Check for Update", as README's editor command runs it.
+    /// "Window/Logic Toolkit/Check for Update", as README's editor command runs it.
     /// </summary>
     [Collection(RuntimeCollection.Name)]
     public class UpdateCheckTests
