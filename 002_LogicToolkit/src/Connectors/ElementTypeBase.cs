@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LogicToolkit.Editors;
 using Metadata;
 using Reflection;
-using JSerializable = UnityEngine.SerializeReference;
 
 namespace Connectors
 {
@@ -14,7 +13,7 @@ namespace Connectors
     [Serializable]
     abstract class ElementTypeBase : TypeModel, INameProvider
     {
-        [JSerializable] ReflectedType _ElementType;
+        [UnityEngine.SerializeReference] ReflectedType _ElementType;
         protected abstract void AppendSuffix(System.Text.StringBuilder builder);
 
         /// <summary>

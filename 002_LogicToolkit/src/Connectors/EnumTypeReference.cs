@@ -1,6 +1,5 @@
 using System;
 using Reflection;
-using JSerializable = UnityEngine.SerializeReference;
 
 namespace Connectors
 {
@@ -13,7 +12,7 @@ namespace Connectors
     {
         internal bool isEnumFlag;
         internal bool arrayFlag;
-        [JSerializable] internal ReflectedType _EnumUnderlyingType;
+        [UnityEngine.SerializeReference] internal ReflectedType _EnumUnderlyingType;
         internal bool genericDefinitionFlag;
 
         public override bool IsPointer() => isEnumFlag;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Diagnostics;
 using Reflection;
-using JSerializable = UnityEngine.SerializeReference;
 
 namespace Metadata
 {
@@ -20,9 +19,9 @@ namespace Metadata
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         ParameterAttributes _attrs;
 
-        [JSerializable] internal ReflectedType _ParameterType;
-        [JSerializable] internal MemberInfoBase _Member;
-        [JSerializable] internal CustomAttribute2[] _CustomAttributes;
+        [UnityEngine.SerializeReference] internal ReflectedType _ParameterType;
+        [UnityEngine.SerializeReference] internal MemberInfoBase _Member;
+        [UnityEngine.SerializeReference] internal CustomAttribute2[] _CustomAttributes;
 
         public string Name { get => _name; internal set => _name = value; }
 
