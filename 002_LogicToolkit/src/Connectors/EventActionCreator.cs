@@ -362,7 +362,7 @@ namespace Reflection
 
             SerializedUniqueId guidProp = new(
                 eventInfoProp.FindPropertyRelative(StringTable.GetString116()));
-            guidProp.Value2(EventId);
+            guidProp.SetValue(EventId);
 
             BindInvokeEvent(
                 Target,

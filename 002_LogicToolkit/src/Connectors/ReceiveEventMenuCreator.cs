@@ -173,7 +173,7 @@ namespace Connectors
 
                 SerializedUniqueId guidProp = new(
                     eventInfoProp.FindPropertyRelative(StringTable.GetString116()));
-                guidProp.Value2(EventId);
+                guidProp.SetValue(EventId);
 
                 BindReceiveEvent(
                     Target,

@@ -20,7 +20,7 @@ namespace Controls
 		/// The base binder is given the source's property, while reads and writes below go through
 		/// the source itself.
 		/// </summary>
-		public ForwardingBinding(TSource source, Action<T> onValueChanged) : base(source.Property2(), onValueChanged)
+		public ForwardingBinding(TSource source, Action<T> onValueChanged) : base(source.GetProperty(), onValueChanged)
 		{
 			this.source = source;
 		}
@@ -28,11 +28,11 @@ namespace Controls
 		{
 			// Reads are delegated to the source instead of the serialized property, so the source
 			// decides how the value is derived.
-			return source.Value3();
+			return source.GetValue();
 		}
 		protected override void WriteToProperty()
 		{
-			source.Value2(Value());
+			source.SetValue(Value());
 		}
 	}
 }

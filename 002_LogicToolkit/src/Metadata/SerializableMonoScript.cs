@@ -68,13 +68,13 @@ namespace Metadata
         private readonly SerializedProperty property;
         private readonly SerializedProperty instIdProp, refIdProp;
 
-        public SerializedProperty Property2() => property;
+        public SerializedProperty GetProperty() => property;
 
         /// <summary>
         /// Reads both child fields each call, so the result always reflects the latest serialized
         /// state.
         /// </summary>
-        public InstanceReference2 Value3()
+        public InstanceReference2 GetValue()
         {
             return new InstanceReference2(instIdProp.intValue, refIdProp.longValue);
         }
@@ -83,7 +83,7 @@ namespace Metadata
         /// Changes only the serialized properties; nothing is written until the owning
         /// SerializedObject applies them.
         /// </summary>
-        public void Value2(InstanceReference2 value)
+        public void SetValue(InstanceReference2 value)
         {
             instIdProp.intValue  = value.InstanceId;
             refIdProp.longValue = value.RefId;

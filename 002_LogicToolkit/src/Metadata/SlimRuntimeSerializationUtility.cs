@@ -15,13 +15,13 @@ namespace Metadata
 		private readonly SerializedProperty fieldId1;
 		private readonly SerializedProperty fieldId2;
 
-		SerializedProperty IValueProperty<LogicToolkit.UniqueId>.Property2() => Property;
+		SerializedProperty IValueProperty<LogicToolkit.UniqueId>.GetProperty() => Property;
 
 		/// <summary>
 		/// Builds the id from the two stored halves, so the result always reflects what the
 		/// serialized object currently holds.
 		/// </summary>
-		public LogicToolkit.UniqueId Value3()
+		public LogicToolkit.UniqueId GetValue()
 		{
 			var id = default(LogicToolkit.UniqueId);
 			id.SetParts(
@@ -33,7 +33,7 @@ namespace Metadata
 		/// Writes both halves, so a caller that applies modified properties afterwards stores the
 		/// whole id at once.
 		/// </summary>
-		public void Value2(LogicToolkit.UniqueId value)
+		public void SetValue(LogicToolkit.UniqueId value)
 		{
 			value.GetParts(out ulong fieldId1Value, out ulong fieldId2Value);
 			fieldId1.ulongValue = fieldId1Value;

@@ -439,7 +439,7 @@ namespace Metadata
                                     {
                                         var itemProperty2 = serializeReferences2.GetArrayElementAtIndex(j);
                                         var wrapper = ReferenceFieldBase<TypedPortDrawer>.CreateNodeReference(itemProperty2);
-                                        if (_state.UniqueId == wrapper.Value3())
+                                        if (_state.UniqueId == wrapper.GetValue())
                                         {
                                             _variable = itemProperty2;
                                             OnVariableChanged(_variable);

@@ -31,8 +31,8 @@ namespace Metadata
         }
         public UniqueId UniqueId
         {
-            get => uniqueIdProperty.Value3();
-            set => uniqueIdProperty.Value2(value);
+            get => uniqueIdProperty.GetValue();
+            set => uniqueIdProperty.SetValue(value);
         }
         public VariableSource VariableSource
         {

@@ -17,9 +17,9 @@ namespace PropertyDrawers
 
         public abstract void SetTargetType(Type type);
 
-        public UniqueId GetId() => _id.Value3();
+        public UniqueId GetId() => _id.GetValue();
 
-        public void SetId(UniqueId id) => _id.Value2(id);
+        public void SetId(UniqueId id) => _id.SetValue(id);
 
         /// <summary>
         /// The id wrapper is created only when the proxy is initialized, so GetId and SetId must

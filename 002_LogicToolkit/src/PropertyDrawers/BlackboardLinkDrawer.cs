@@ -17,7 +17,7 @@ namespace PropertyDrawers
         /// <summary>
         /// Goes through the serialized id wrapper, so changes land on the property.
         /// </summary>
-        public UniqueId LinkId { get => linkReference.Value3(); set => linkReference.Value2(value); }
+        public UniqueId LinkId { get => linkReference.GetValue(); set => linkReference.SetValue(value); }
         public SerializedProperty SourceProperty { get; private set; }
 
         protected override void Initialize()

@@ -24,15 +24,15 @@ namespace PropertyDrawers
 			m_IdProp = property.FindPropertyRelative(StringTable.GetString161());
 		}
 
-		public SerializedProperty Property2() => m_Property;
+		public SerializedProperty GetProperty() => m_Property;
 
-		public Internal.FunctionGraphReference Value3()
+		public Internal.FunctionGraphReference GetValue()
 		{
 			// An asset that is not a FunctionGraphAssetBase is read as null.
 			return new Internal.FunctionGraphReference(m_AssetProp.objectReferenceValue as FunctionGraphAssetBase, m_IdProp.longValue);
 		}
 
-		public void Value2(Internal.FunctionGraphReference value)
+		public void SetValue(Internal.FunctionGraphReference value)
 		{
 			m_AssetProp.objectReferenceValue = value.Asset;
 			m_IdProp.longValue = value.GraphId;

@@ -11,18 +11,18 @@ internal partial struct OwnerIdProperty : IValueProperty<Internal.OwnerIdKey>
     private readonly SerializedProperty ownerProperty;
     private readonly SerializedUniqueId idProperty;
 
-    public SerializedProperty Property2() => property;
+    public SerializedProperty GetProperty() => property;
 
     /// <summary>
     /// Pairs the referenced owner object with the stored id; the setter writes both halves back to
     /// their properties.
     /// </summary>
-    public Internal.OwnerIdKey Value3() => new(ownerProperty.objectReferenceValue, idProperty.Value3());
+    public Internal.OwnerIdKey GetValue() => new(ownerProperty.objectReferenceValue, idProperty.GetValue());
 
-    public void Value2(Internal.OwnerIdKey value)
+    public void SetValue(Internal.OwnerIdKey value)
     {
         ownerProperty.objectReferenceValue = value.Owner;
-        idProperty.Value2(value.Id);
+        idProperty.SetValue(value.Id);
     }
 
     public OwnerIdProperty(SerializedProperty source)

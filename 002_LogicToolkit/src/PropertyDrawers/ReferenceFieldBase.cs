@@ -30,16 +30,16 @@ namespace PropertyDrawers
         }
 
         /// <summary>
-        /// Reads through Value3 and writes through Value2 on the same SerializedUniqueId.
+        /// Reads through GetValue and writes through SetValue on the same SerializedUniqueId.
         /// </summary>
         public UniqueId GetUniqueId()
         {
-            return _mappingPropertyArray.Value3();
+            return _mappingPropertyArray.GetValue();
         }
 
         public void SetUniqueId(UniqueId enumOrId)
         {
-            _mappingPropertyArray.Value2(enumOrId);
+            _mappingPropertyArray.SetValue(enumOrId);
         }
 
         public string GetStringValue()

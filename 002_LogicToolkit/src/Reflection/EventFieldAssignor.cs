@@ -88,7 +88,7 @@ namespace Reflection
             SerializedProperty ownerProperty = eventProperty.FindPropertyRelative(StringTable.GetString115());
             ownerProperty.objectReferenceValue = target.Owner;
             SerializedUniqueId idProperty = new SerializedUniqueId(eventProperty.FindPropertyRelative(StringTable.GetString116()));
-            idProperty.Value2(target.Id);
+            idProperty.SetValue(target.Id);
             return true;
         }
     }

@@ -17,9 +17,9 @@ namespace LogicToolkit.Editors
         private static readonly string PropName_AssemblyName, PropName_Namespace, PropName_TypeName;
         private readonly SerializedProperty assemblyNameProp, namespaceProp, typeNameProp;
 
-        SerializedProperty IValueProperty<SerializableType>.Property2() => Property;
-        SerializableType IValueProperty<SerializableType>.Value3() => RawValue;
-        void IValueProperty<SerializableType>.Value2(SerializableType value) => RawValue = value;
+        SerializedProperty IValueProperty<SerializableType>.GetProperty() => Property;
+        SerializableType IValueProperty<SerializableType>.GetValue() => RawValue;
+        void IValueProperty<SerializableType>.SetValue(SerializableType value) => RawValue = value;
 
         public Type Value
         {

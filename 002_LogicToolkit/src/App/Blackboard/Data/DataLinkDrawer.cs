@@ -20,7 +20,7 @@ namespace App.Blackboard.Data
         /// <summary>
         /// Reads and writes go through the wrapped id property, not a cached copy.
         /// </summary>
-        public UniqueId LinkId { get => linkReference.Value3(); set => linkReference.Value2(value); }
+        public UniqueId LinkId { get => linkReference.GetValue(); set => linkReference.SetValue(value); }
         public string Name { get => NameProperty.stringValue; set => NameProperty.stringValue = value; }
 
         /// <summary>
