@@ -136,7 +136,7 @@ namespace Metadata
         /// <summary>
         /// 视图变换缓存键
         /// </summary>
-        private InstanceReference2 transformKey = default;
+        private InstanceReference transformKey = default;
 
         /// <summary>
         /// 节点将要移动。已选中的节点字典
@@ -2179,7 +2179,7 @@ namespace Metadata
             // The view is reset before the new graph's state is read. With no property the key
             // stays Empty and the tips stay cleared.
             ResetView();
-            transformKey = InstanceReference2.Empty;
+            transformKey = InstanceReference.Empty;
             if (property != null)
             {
                 transformKey = source.Target;

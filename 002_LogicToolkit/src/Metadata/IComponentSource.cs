@@ -5,7 +5,7 @@ namespace Metadata
     /// </summary>
     internal interface IComponentSource
     {
-        InstanceReference2 Target { get; }
+        InstanceReference Target { get; }
 
         Reflection.NameEditor GetGraphObject();
     }

@@ -135,17 +135,17 @@ namespace Metadata
             this.nextId = 0;
         }
 
-        public bool TryGetItem(InstanceReference2 key, out NodeTreeController.NodeTreeItem item)
+        public bool TryGetItem(InstanceReference key, out NodeTreeController.NodeTreeItem item)
         {
             return this.itemsByKey.TryGetValue(key, out item);
         }
 
-        public bool TryGetId(InstanceReference2 key, out int id)
+        public bool TryGetId(InstanceReference key, out int id)
         {
             return this.idsByKey.TryGetValue(key, out id);
         }
 
-        public bool TryGetKey(int id, out InstanceReference2 key)
+        public bool TryGetKey(int id, out InstanceReference key)
         {
             return this.keysById.TryGetValue(id, out key);
         }
@@ -259,11 +259,11 @@ namespace Metadata
 
         private readonly Dictionary<long, NodeTreeController.SerializedListBinder> editorsById = new Dictionary<long, NodeTreeController.SerializedListBinder>();
 
-        private readonly Dictionary<InstanceReference2, NodeTreeController.NodeTreeItem> itemsByKey = new Dictionary<InstanceReference2, NodeTreeController.NodeTreeItem>();
+        private readonly Dictionary<InstanceReference, NodeTreeController.NodeTreeItem> itemsByKey = new Dictionary<InstanceReference, NodeTreeController.NodeTreeItem>();
 
-        private readonly Dictionary<InstanceReference2, int> idsByKey = new Dictionary<InstanceReference2, int>();
+        private readonly Dictionary<InstanceReference, int> idsByKey = new Dictionary<InstanceReference, int>();
 
-        private readonly Dictionary<int, InstanceReference2> keysById = new Dictionary<int, InstanceReference2>();
+        private readonly Dictionary<int, InstanceReference> keysById = new Dictionary<int, InstanceReference>();
 
         /// <summary>
         /// These entries have neither a function graph nor a resolved file-id target yet. They wait
@@ -317,7 +317,7 @@ namespace Metadata
             /// item for the same target overwrites the old mapping instead of throwing. The old
             /// item is not released here.
             /// </summary>
-            public NodeTreeItem(InstanceReference2 key, NodeTreeController owner, NodeTreeController.NodeTreeItem parent)
+            public NodeTreeItem(InstanceReference key, NodeTreeController owner, NodeTreeController.NodeTreeItem parent)
             {
                 this.Id = owner.nextId++;
                 this.key = key;
@@ -331,7 +331,7 @@ namespace Metadata
                 owner.keysById.Add(this.Id, this.key);
             }
 
-            public InstanceReference2 Target => this.key;
+            public InstanceReference Target => this.key;
 
             /// <summary>
             /// Children are released recursively, so the whole subtree is dropped from the owner's
@@ -348,7 +348,7 @@ namespace Metadata
 
             public readonly int Id;
 
-            private readonly InstanceReference2 key;
+            private readonly InstanceReference key;
 
             public readonly NodeTreeController owner;
 
@@ -748,7 +748,7 @@ namespace Metadata
             /// The key combines the owning object's instance id with the managed reference id, so
             /// it is unique per serialized object and reference.
             /// </summary>
-            public GraphEntry(NodeTreeController owner, SerializedProperty property, SerializedProperty referenceProperty, NodeTreeController.NodeTreeItem parent) : base(new InstanceReference2(property.serializedObject.targetObject.GetInstanceID(), property.managedReferenceId), owner, parent)
+            public GraphEntry(NodeTreeController owner, SerializedProperty property, SerializedProperty referenceProperty, NodeTreeController.NodeTreeItem parent) : base(new InstanceReference(property.serializedObject.targetObject.GetInstanceID(), property.managedReferenceId), owner, parent)
             {
                 this.property = property;
                 SerializedProperty serializedProperty = referenceProperty.FindPropertyRelative(StringTable.GetString153());

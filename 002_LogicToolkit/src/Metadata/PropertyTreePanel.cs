@@ -65,13 +65,13 @@ namespace Metadata {
         /// <summary>
         /// Returns the root item's target, or the default key when there is no root item.
         /// </summary>
-        public InstanceReference2 GetSelectedKey() {
+        public InstanceReference GetSelectedKey() {
             return ViewModel
                 .RootItem()
-                ?.Target ?? default(InstanceReference2);
+                ?.Target ?? default(InstanceReference);
         }
 
-        public bool ContainsItem(InstanceReference2 key) {
+        public bool ContainsItem(InstanceReference key) {
             return ViewModel
                 .TryGetId(key, out int id);
         }
@@ -80,7 +80,7 @@ namespace Metadata {
         /// Returns false and leaves the selection as it is when the key has no id in the current
         /// tree.
         /// </summary>
-        public bool SelectItem(InstanceReference2 key) {
+        public bool SelectItem(InstanceReference key) {
             if (ViewModel
                     .TryGetId(key, out int id)) {
                 treeView.SetSelectionById(id);
@@ -316,7 +316,7 @@ namespace Metadata {
             // Expansion state is captured by target key rather than by id, because SetRootItems
             // and Rebuild may assign new ids; keys are mapped back to the new ids after the
             // rebuild.
-            HashSet<InstanceReference2> expanded = new HashSet<InstanceReference2>();
+            HashSet<InstanceReference> expanded = new HashSet<InstanceReference>();
             TreeViewController controller = treeView.viewController;
 
             if (controller != null) {
@@ -337,7 +337,7 @@ namespace Metadata {
 
             // Keys whose items vanished in the rebuild are skipped. Expanding passes false so only
             // that item opens, not its whole subtree.
-            foreach (InstanceReference2 key in expanded) {
+            foreach (InstanceReference key in expanded) {
                 if (treeController.TryGetId(key, out int itemId)) {
                     treeView.ExpandItem(itemId, false);
                 }

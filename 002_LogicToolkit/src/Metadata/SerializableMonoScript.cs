@@ -11,17 +11,17 @@ namespace Metadata
     /// Pairs a Unity instance id with a managed reference id; both must match for equality.
     /// </summary>
     [Serializable]
-    struct InstanceReference2 : IEquatable<InstanceReference2>
+    struct InstanceReference : IEquatable<InstanceReference>
     {
         /// <summary>
         /// Default value: InstanceId 0 and RefId 0.
         /// </summary>
-        public static readonly InstanceReference2 Empty = new InstanceReference2();
+        public static readonly InstanceReference Empty = new InstanceReference();
         
         public int  InstanceId;
         public long RefId;
 
-        public InstanceReference2(
+        public InstanceReference(
             int  instanceId,
             long refId)
         {
@@ -29,14 +29,14 @@ namespace Metadata
             RefId        = refId;
         }
 
-        public bool Equals(InstanceReference2 other)
+        public bool Equals(InstanceReference other)
         {
             return other.InstanceId == InstanceId && other.RefId == RefId;
         }
 
         public override bool Equals(object obj)
         {
-            return obj is InstanceReference2 other && Equals(other);
+            return obj is InstanceReference other && Equals(other);
         }
 
         public override int GetHashCode()
@@ -48,22 +48,22 @@ namespace Metadata
         /// <summary>
         /// Value equality, so two separately built references with the same ids compare equal.
         /// </summary>
-        public static bool operator ==(InstanceReference2 a, InstanceReference2 b)
+        public static bool operator ==(InstanceReference a, InstanceReference b)
         {
             return a.Equals(b);
         }
 
-        public static bool operator !=(InstanceReference2 a, InstanceReference2 b)
+        public static bool operator !=(InstanceReference a, InstanceReference b)
         {
             return !a.Equals(b);
         }
     }
 
     /// <summary>
-    /// Reads and writes an InstanceReference2 straight from two child serialized properties,
+    /// Reads and writes an InstanceReference straight from two child serialized properties,
     /// without boxing the struct.
     /// </summary>
-    internal struct InstanceReferenceProperty : IValueProperty<InstanceReference2>
+    internal struct InstanceReferenceProperty : IValueProperty<InstanceReference>
     {
         private readonly SerializedProperty property;
         private readonly SerializedProperty instIdProp, refIdProp;
@@ -74,16 +74,16 @@ namespace Metadata
         /// Reads both child fields each call, so the result always reflects the latest serialized
         /// state.
         /// </summary>
-        public InstanceReference2 GetValue()
+        public InstanceReference GetValue()
         {
-            return new InstanceReference2(instIdProp.intValue, refIdProp.longValue);
+            return new InstanceReference(instIdProp.intValue, refIdProp.longValue);
         }
 
         /// <summary>
         /// Changes only the serialized properties; nothing is written until the owning
         /// SerializedObject applies them.
         /// </summary>
-        public void SetValue(InstanceReference2 value)
+        public void SetValue(InstanceReference value)
         {
             instIdProp.intValue  = value.InstanceId;
             refIdProp.longValue = value.RefId;

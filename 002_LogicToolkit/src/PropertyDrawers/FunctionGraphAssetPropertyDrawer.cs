@@ -306,7 +306,7 @@ namespace Reflection
                 // the id. Otherwise the graph property and the stored UID are used.
                 SerializedProperty property = ManagedReferenceProperty ?? graphEditor.GetGraphProperty();
                 long id = ManagedReferenceProperty != null ? ManagedReferenceProperty.managedReferenceId : assetDragHandler.Value().GraphId;
-                editorWindow.TryRevealGraphItem(new InstanceReference2(property.serializedObject.targetObject.GetInstanceID(), id));
+                editorWindow.TryRevealGraphItem(new InstanceReference(property.serializedObject.targetObject.GetInstanceID(), id));
             }
         }
 

@@ -402,12 +402,12 @@ namespace Reflection
             listView.Focus();
         }
 
-        public bool ContainsItem(InstanceReference2 target)
+        public bool ContainsItem(InstanceReference target)
         {
             return TryGetPropertyItemIndex(target, out _);
         }
 
-        bool TryGetPropertyItemIndex(InstanceReference2 target, out int index)
+        bool TryGetPropertyItemIndex(InstanceReference target, out int index)
         {
             for (int i = 0; i < GetItems().Count; i++)
             {
@@ -422,7 +422,7 @@ namespace Reflection
             return false;
         }
 
-        public bool SelectItem(InstanceReference2 target)
+        public bool SelectItem(InstanceReference target)
         {
             if (TryGetPropertyItemIndex(target, out var index))
             {
@@ -455,7 +455,7 @@ namespace Reflection
             DestroyActionItem();
         }
 
-        public bool HighlightItem(InstanceReference2 target)
+        public bool HighlightItem(InstanceReference target)
         {
             DestroyActionItem();
             // The search is cleared before the lookup so that the index matches the full,

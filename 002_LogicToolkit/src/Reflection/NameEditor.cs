@@ -10,7 +10,7 @@ namespace Reflection
     /// </summary>
     internal class NameEditor : ManagedReferenceEditor<NameEditor>, IComponentSource
     {
-        InstanceReference2 m_Target;
+        InstanceReference m_Target;
 
         public SerializedProperty NameProperty { get; private set; }
 
@@ -29,7 +29,7 @@ namespace Reflection
 
         public NameEditor AsEditable => this;
 
-        public InstanceReference2 Target => m_Target;
+        public InstanceReference Target => m_Target;
 
         protected override void Initialize()
         {
@@ -48,7 +48,7 @@ namespace Reflection
 
         void UpdateTarget()
         {
-            m_Target = new InstanceReference2(Property.serializedObject.targetObject.GetInstanceID(), Id);
+            m_Target = new InstanceReference(Property.serializedObject.targetObject.GetInstanceID(), Id);
         }
     }
 }

@@ -72,7 +72,7 @@ namespace LogicToolkit.Editors
             return true;
         }
 
-        static InstanceReference2? s_PendingGraphItemKey = default;
+        static InstanceReference? s_PendingGraphItemKey = default;
         static Node s_PendingNode = null;
 
         internal static void OpenNode(Node node)
@@ -99,7 +99,7 @@ namespace LogicToolkit.Editors
             }
             // Example: a root graph node on a player with instance id 1234 in a graph with
             // component id 7 gives the key (1234, 7).
-            InstanceReference2 key = new InstanceReference2(instanceId, graphId);
+            InstanceReference key = new InstanceReference(instanceId, graphId);
             s_PendingGraphItemKey = key;
             s_PendingNode = node;
             LogicEditorWindow window = GetWindow<LogicEditorWindow>();
@@ -137,7 +137,7 @@ namespace LogicToolkit.Editors
         [SerializeField]
         private Object _GraphObj;
         [SerializeField]
-        private InstanceReference2 _SelectGraphItemKey;
+        private InstanceReference _SelectGraphItemKey;
 
         /// <summary>
         /// Awake runs inside GetWindow for a new window, before OpenGraphObject or OpenNode check
@@ -175,7 +175,7 @@ namespace LogicToolkit.Editors
         ItemListView m_GraphList;
         DataItemListView m_EventsView;
         SerializedPropertyBinding<Object> m_PlayerBinding;
-        ForwardingBinding<InstanceReference2, InstanceReferenceProperty> m_GraphItemKeyBinding;
+        ForwardingBinding<InstanceReference, InstanceReferenceProperty> m_GraphItemKeyBinding;
         ToggleItemList m_Breadcrumb;
         IComponentSource m_ActiveSource = null;
         TwoPaneSplitView m_MainSplitView;
@@ -391,7 +391,7 @@ namespace LogicToolkit.Editors
         void OnTreeChanged()
         {
             IComponentSource source = m_ActiveSource;
-            InstanceReference2 key;
+            InstanceReference key;
             while (source != null)
             {
                 if (m_GraphTree.ViewModel.TryGetItem(source.Target, out NodeTreeController.NodeTreeItem item)
@@ -608,7 +608,7 @@ namespace LogicToolkit.Editors
         /// While the key came from the binding, the serialized field is left as it is, so the value
         /// written back through the binding does not replace the stored selection.
         /// </summary>
-        void SetSelectedGraphItemKey(InstanceReference2 key)
+        void SetSelectedGraphItemKey(InstanceReference key)
         {
             if (!m_KeyFromBinding)
             {
@@ -695,7 +695,7 @@ namespace LogicToolkit.Editors
                     m_Breadcrumb.style.display = DisplayStyle.Flex;
                     // A stored key that no longer matches any item in the tree or the list is
                     // replaced by the tree's current selection.
-                    InstanceReference2 selectedKey = _SelectGraphItemKey;
+                    InstanceReference selectedKey = _SelectGraphItemKey;
                     if (!ContainsGraphItem(selectedKey))
                     {
                         SetSelectedGraphItemKey(m_GraphTree.GetSelectedKey());
@@ -720,7 +720,7 @@ namespace LogicToolkit.Editors
                     m_GraphTree = new PropertyTreePanel(graphProperty, null, SetActiveSource);
                     m_GraphTree.ViewModel.Changed += OnTreeChanged;
                     graphsContainer.Add(m_GraphTree);
-                    InstanceReference2 selectedKey = _SelectGraphItemKey;
+                    InstanceReference selectedKey = _SelectGraphItemKey;
                     if (!ContainsGraphItem(selectedKey))
                     {
                         SetSelectedGraphItemKey(m_GraphTree.GetSelectedKey());
@@ -839,7 +839,7 @@ namespace LogicToolkit.Editors
             }
         }
 
-        bool ContainsGraphItem(InstanceReference2 key)
+        bool ContainsGraphItem(InstanceReference key)
         {
             if (m_GraphTree != null)
             {
@@ -862,7 +862,7 @@ namespace LogicToolkit.Editors
         /// The tree is tried before the graph list; the first view that holds the key takes the
         /// selection.
         /// </summary>
-        internal bool TryRevealGraphItem(InstanceReference2 key)
+        internal bool TryRevealGraphItem(InstanceReference key)
         {
             if (m_GraphTree != null)
             {
@@ -901,7 +901,7 @@ namespace LogicToolkit.Editors
         /// <summary>
         /// Switches to the Graphs tab even when the key is not found.
         /// </summary>
-        internal bool TryShowGraph(InstanceReference2 key)
+        internal bool TryShowGraph(InstanceReference key)
         {
             if (m_GraphList != null)
             {
@@ -967,7 +967,7 @@ namespace LogicToolkit.Editors
         /// Marks the key as coming from the binding, so SetSelectedGraphItemKey stops writing the
         /// serialized field until the window is hidden.
         /// </summary>
-        void OnSelectedGraphItemKeyChanged(InstanceReference2 key)
+        void OnSelectedGraphItemKeyChanged(InstanceReference key)
         {
             m_KeyFromBinding = true;
             TryRevealGraphItem(key);
@@ -1098,7 +1098,7 @@ namespace LogicToolkit.Editors
             SerializedProperty e = m_WindowScope.SerializedObject.FindProperty(StringTable.GetString450());
             // Links the serialized selected-item key to OnSelectedGraphItemKeyChanged; it is
             // created before Bind below so the binding sees the window's serialized object.
-            m_GraphItemKeyBinding = new ForwardingBinding<InstanceReference2, InstanceReferenceProperty>(new InstanceReferenceProperty(e), OnSelectedGraphItemKeyChanged);
+            m_GraphItemKeyBinding = new ForwardingBinding<InstanceReference, InstanceReferenceProperty>(new InstanceReferenceProperty(e), OnSelectedGraphItemKeyChanged);
             targetContainer.AddManipulator(m_GraphItemKeyBinding);
             hearderContainer.Add(new ToolbarSpacer { flex = true });
             m_TabsRight = new VisualElement { style = { flexDirection = FlexDirection.Row } };

@@ -17,7 +17,7 @@ namespace LogicToolkit.Editors
         [SerializeField]
         private SerializableDictionary<ObjectReference, TransformState> _GlobalTransforms = new SerializableDictionary<ObjectReference, TransformState>();
         [SerializeField]
-        private SerializableDictionary<InstanceReference2, TransformState> _LocalTransforms = new SerializableDictionary<InstanceReference2, TransformState>();
+        private SerializableDictionary<InstanceReference, TransformState> _LocalTransforms = new SerializableDictionary<InstanceReference, TransformState>();
 
         private void OnEnable()
         {
@@ -35,7 +35,7 @@ namespace LogicToolkit.Editors
         /// </summary>
         private void OnSceneSaved(Scene scene)
         {
-            foreach (KeyValuePair<InstanceReference2, TransformState> localTransform in _LocalTransforms)
+            foreach (KeyValuePair<InstanceReference, TransformState> localTransform in _LocalTransforms)
             {
                 GlobalObjectId assetGUID = GlobalObjectId.GetGlobalObjectIdSlow(localTransform.Key.InstanceId);
                 // An identifier type of 0 or an empty asset GUID means the object has no
@@ -51,7 +51,7 @@ namespace LogicToolkit.Editors
         /// <summary>
         /// Must use the same key choice as SetTransform, or a stored entry would be missed.
         /// </summary>
-        public bool TryGetTransform(InstanceReference2 key, out TransformState value)
+        public bool TryGetTransform(InstanceReference key, out TransformState value)
         {
             GlobalObjectId assetGUID = GlobalObjectId.GetGlobalObjectIdSlow(key.InstanceId);
             if (assetGUID.identifierType == 0 || assetGUID.assetGUID.Empty())
@@ -65,7 +65,7 @@ namespace LogicToolkit.Editors
             }
         }
         
-        public void SetTransform(InstanceReference2 key, TransformState value)
+        public void SetTransform(InstanceReference key, TransformState value)
         {
             GlobalObjectId assetGUID = GlobalObjectId.GetGlobalObjectIdSlow(key.InstanceId);
             if (assetGUID.identifierType == 0 || assetGUID.assetGUID.Empty())
