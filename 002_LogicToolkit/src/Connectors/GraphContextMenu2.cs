@@ -10,11 +10,11 @@ namespace Connectors
   /// Context menu for the empty area of the node list's viewport. Each action's enable check is
   /// called to choose between the Normal and Disabled status.
   /// </summary>
-  internal class GraphContextMenu2 : ContextMenuManager
+  internal class NodeSearchContextMenu : ContextMenuManager
   {
     private NodeSearchView _nodeTreeView;
 
-    public GraphContextMenu2(NodeSearchView nodeTreeView)
+    public NodeSearchContextMenu(NodeSearchView nodeTreeView)
     {
       _nodeTreeView = nodeTreeView;
 

@@ -53,7 +53,7 @@ namespace Metadata
       _nodeList.style.flexGrow = 1f;
       _nodeList.selectionChanged += OnNodeSelectionChanged;
       ScrollView scrollView = _nodeList.Q<ScrollView>(className: BaseVerticalCollectionView.listScrollViewUssClassName);
-      scrollView.contentViewport.AddManipulator(new GraphContextMenu2(this));
+      scrollView.contentViewport.AddManipulator(new NodeSearchContextMenu(this));
       // Canvas selection changes are pushed into the list; OnNodeSelectionChanged detaches this
       // handler while it writes back, so the two never feed each other.
       _graphEditor.GetGraphView().AddSelectionChangedHandler(UpdateSelection);
