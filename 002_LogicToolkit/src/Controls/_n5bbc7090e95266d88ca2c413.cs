@@ -778,7 +778,7 @@ namespace Controls
             return assemblyPaths;
         }
     }
-    internal static class ManagedReferenceUtility2
+    internal static class ManagedReferenceEditorUtility
     {
         /// <summary>
         /// Returns default, not null, when the ID is absent, because ManagedReferenceMissingType is

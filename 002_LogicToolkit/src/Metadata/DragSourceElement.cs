@@ -323,7 +323,7 @@ namespace Metadata
                 // A null reference type means the serialized managed reference could not be
                 // resolved. The title is then built from the stored class name, with a localized
                 // marker and the warning icon.
-                var missingReference = ManagedReferenceUtility2.FindMissingReference(scriptComponentItem.Property.serializedObject.targetObject, scriptComponentItem.Id);
+                var missingReference = ManagedReferenceEditorUtility.FindMissingReference(scriptComponentItem.Property.serializedObject.targetObject, scriptComponentItem.Id);
                 displayName = $"{ObjectNames.NicifyVariableName(missingReference.className)}{StringTable.GetString199()}{L10n.Tr(StringTable.GetString122())}{StringTable.GetString200()}";
                 iconTexture = MemberIcons.WarningIcon;
             }
@@ -420,7 +420,7 @@ namespace Metadata
             // property are cleared after assignment.
             if(newComponent is ExtendedComponent)
             {
-                ManagedReferenceUtility2.ClearSerializedReferences(item.ReferenceProperty);
+                ManagedReferenceEditorUtility.ClearSerializedReferences(item.ReferenceProperty);
             }
 
             // The cast assumes the copied SerializableObjectRef converts back to a

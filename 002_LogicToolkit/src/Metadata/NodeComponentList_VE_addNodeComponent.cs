@@ -220,7 +220,7 @@ namespace Metadata
             switch (tempObj)
             {
                 case ExtendedComponent _:
-                    ManagedReferenceUtility2.ClearSerializedReferences(item.ReferenceProperty);
+                    ManagedReferenceEditorUtility.ClearSerializedReferences(item.ReferenceProperty);
                     break;
             }
 

@@ -44,7 +44,7 @@ namespace Metadata
             {
                 // A valid id with a null value means the serialized type could not be loaded. The
                 // assembly, namespace and class name are taken from the missing-reference record.
-                mrmType = Controls.ManagedReferenceUtility2.FindMissingReference(prop.serializedObject.targetObject, refId);
+                mrmType = Controls.ManagedReferenceEditorUtility.FindMissingReference(prop.serializedObject.targetObject, refId);
                 type = new SerializableType(mrmType.Value.assemblyName, mrmType.Value.namespaceName, mrmType.Value.className);
             }
             else

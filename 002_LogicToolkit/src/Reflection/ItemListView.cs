@@ -566,7 +566,7 @@ namespace Reflection
             name = ObjectNames.GetUniqueName(GetItemNames(null), name);
             property.Reference = Activator.CreateInstance(createItemType);
             property.Name = name;
-            ManagedReferenceUtility2.ClearSerializedReferences(property.ReferenceProperty);
+            ManagedReferenceEditorUtility.ClearSerializedReferences(property.ReferenceProperty);
         }
 
         protected override VisualElement MakeItem()

@@ -62,7 +62,7 @@ namespace LogicToolkit.Editors
                 // The default help box content is cleared so the missing type field can be built
                 // in its place.
                 helpBoxGroup.contentContainer.Clear();
-                ManagedReferenceMissingType managedRefMissingType = ManagedReferenceUtility2.FindMissingReference(TargetTypeProperty.Property.serializedObject.targetObject,
+                ManagedReferenceMissingType managedRefMissingType = ManagedReferenceEditorUtility.FindMissingReference(TargetTypeProperty.Property.serializedObject.targetObject,
                     TargetTypeProperty.Id);
                 TextField textField = helpBoxGroup.BuildMissingTypeField(managedRefMissingType);
                 // Keeps long type names from widening the node.

@@ -1335,7 +1335,7 @@ namespace LogicToolkit.Editors
                     // Copied fields can carry managed reference ids from the source; clearing them
                     // gives the pasted data its own references rather than sharing those of the
                     // copied node.
-                    ManagedReferenceUtility2.ClearSerializedReferences(nodeProperty);
+                    ManagedReferenceEditorUtility.ClearSerializedReferences(nodeProperty);
 
                     associatedNodeEditor.BuildNodeElement();
 
@@ -1355,7 +1355,7 @@ namespace LogicToolkit.Editors
                     nodeItem.LoadFrom(newNodeData);
                     // Same as above for newly appended nodes: references are cleared so the pasted
                     // node does not alias objects owned by the source node.
-                    ManagedReferenceUtility2.ClearSerializedReferences(nodeItem.ReferenceProperty);
+                    ManagedReferenceEditorUtility.ClearSerializedReferences(nodeItem.ReferenceProperty);
 
                     NodeEditor createNodeEditor = CreateNodeEditor(nextIndex, nodeItem);
                     NodeElement view = createNodeEditor.GetNodeView();

@@ -19,7 +19,7 @@ namespace LogicToolkit.Editors
             helpBoxGroup.SetMessageType(HelpBoxMessageType.Error);
 
             helpBoxGroup.contentContainer.Clear();
-            ManagedReferenceMissingType managedRefMissingType = ManagedReferenceUtility2.FindMissingReference(property.serializedObject.targetObject,
+            ManagedReferenceMissingType managedRefMissingType = ManagedReferenceEditorUtility.FindMissingReference(property.serializedObject.targetObject,
                 Component.Id);
             TextField textField = helpBoxGroup.BuildMissingTypeField(managedRefMissingType);
             // Keeps long type names from widening the node.

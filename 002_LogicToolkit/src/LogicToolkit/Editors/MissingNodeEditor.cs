@@ -18,7 +18,7 @@ namespace LogicToolkit.Editors {
             // The default help box content is cleared before the missing type field is built.
             helpBox.contentContainer.Clear();
 
-            ManagedReferenceMissingType missingType = Controls.ManagedReferenceUtility2.FindMissingReference(GetSerializedNode().Property.serializedObject.targetObject, Id);
+            ManagedReferenceMissingType missingType = Controls.ManagedReferenceEditorUtility.FindMissingReference(GetSerializedNode().Property.serializedObject.targetObject, Id);
 
             TextField typeName = helpBox.BuildMissingTypeField(missingType);
             // The width is capped at 300 so a long type name does not stretch the node.

@@ -322,7 +322,7 @@ namespace App.Blackboard.Data
                     newArrayItem.Name = variableNameCopy;
                     // Clears managed references carried over in the copied fields, so the new
                     // element doesn't keep pointing at the source's referenced objects.
-                    ManagedReferenceUtility2.ClearSerializedReferences(newArrayItem.ReferenceProperty);
+                    ManagedReferenceEditorUtility.ClearSerializedReferences(newArrayItem.ReferenceProperty);
                 }
             }
 

@@ -142,7 +142,7 @@ namespace App.Blackboard.Data
                     missingFieldMessage.SetText(HelpMessages.MissingTypeMessage);
                     missingFieldMessage.SetMessageType(HelpBoxMessageType.Error);
                     
-                    var missingType = ManagedReferenceUtility2.FindMissingReference(serializedProperty.serializedObject.targetObject, nativeId);
+                    var missingType = ManagedReferenceEditorUtility.FindMissingReference(serializedProperty.serializedObject.targetObject, nativeId);
                     missingFieldMessage.BuildMissingTypeField(missingType);
                     
                     _PropertyField = missingFieldMessage;
