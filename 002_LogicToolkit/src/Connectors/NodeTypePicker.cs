@@ -86,7 +86,7 @@ namespace Connectors
             // single choice leaves nothing to pick.
             if (Core.EnumHelper.CountFlags(allowedFilters) > 1)
             {
-                var enumField = new EnumFlagsField2<ScriptTypeFilters>(L10n.Tr(Localization.StringTable.GetString701()), allowedFilters);
+                var enumField = new FlagToggleField<ScriptTypeFilters>(L10n.Tr(Localization.StringTable.GetString701()), allowedFilters);
                 enumField.RegisterValueChangedCallback(HandleScriptChanged);
                 enumField.SetValueWithoutNotify(GetFilters());
                 typeOptions.Add(enumField);

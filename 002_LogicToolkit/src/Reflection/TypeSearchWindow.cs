@@ -59,7 +59,7 @@ namespace Reflection
             //asm
             if (AllowedSources.GetFlagsCount() > 1)
             {
-                var asmSourceField = new EnumFlagsField2<AssemblySources>(
+                var asmSourceField = new FlagToggleField<AssemblySources>(
                     L10n.Tr(L10nLTK.TypePicker_AssemblySources), AllowedSources);
                 // Every change re-runs the provider refresh so the listed tree reflects the new
                 // Sources before the next match.
@@ -85,7 +85,7 @@ namespace Reflection
                 });
 
 
-                var typeSourceField = new EnumFlagsField2<TypeFilters>(
+                var typeSourceField = new FlagToggleField<TypeFilters>(
                     L10n.Tr(L10nLTK.TypePicker_TypeFilters), AllowedFilters);
                 typeSourceField.RegisterValueChangedCallback(async evt =>
                 {
@@ -135,7 +135,7 @@ namespace Reflection
         /// Flags editor built from one toggle per named enum value inside shownFlags. The zero
         /// value is never given a toggle.
         /// </summary>
-        protected class EnumFlagsField2<T> : VisualElement, INotifyValueChanged<T> where T : struct, Enum
+        protected class FlagToggleField<T> : VisualElement, INotifyValueChanged<T> where T : struct, Enum
         {
             T currentValue;
             readonly List<Toggle> toggles = new List<Toggle>();
@@ -167,11 +167,11 @@ namespace Reflection
                 }
             }
 
-            public EnumFlagsField2() : this(null, default)
+            public FlagToggleField() : this(null, default)
             {
             }
 
-            public EnumFlagsField2(string label, T shownFlags)
+            public FlagToggleField(string label, T shownFlags)
             {
                 var header = new VisualElement { style = { flexDirection = FlexDirection.Row } };
                 Add(header);

@@ -192,7 +192,7 @@ namespace LogicToolkit.Editors.Generator
                     return;
                 }
 
-                var typeFilter = new EnumFlagsField2<ScriptTypeFilters>(L10n.Tr(StringTable.GetString701()), allowedScriptFilters);
+                var typeFilter = new FlagToggleField<ScriptTypeFilters>(L10n.Tr(StringTable.GetString701()), allowedScriptFilters);
                 typeFilter.RegisterValueChangedCallback(async evt =>
                 {
                     SelectedScriptFilters = evt.newValue;
