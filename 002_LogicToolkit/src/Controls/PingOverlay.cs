@@ -59,7 +59,7 @@ namespace Controls
             {
                 animation.Scale(1f, 100).OnCompleted(() =>
                 {
-                    schedule.Execute(() => VisualElementExtensions2.FadeOpacity(animation, 0f, 1500)
+                    schedule.Execute(() => TransitionAnimationExtensions.FadeOpacity(animation, 0f, 1500)
                         .OnCompleted(OnEffectShown)).ExecuteLater(2500 /* ms */);
                 });
             });

@@ -146,7 +146,7 @@ namespace Controls
         }
     }
 
-    internal static class VisualElementExtensions2
+    internal static class TransitionAnimationExtensions
     {
         /// <summary>
         /// Animates style opacity from its current resolved value to the target over durationMs
