@@ -99,7 +99,7 @@ namespace Reflection
             m_NodeView = target.GetFirstAncestorOfType<GraphView>();
         }
 
-        public bool IsActive2
+        public bool IsConvertPort
         {
             get => m_ConvertPort;
             private set
@@ -114,7 +114,7 @@ namespace Reflection
         /// when this is read.
         /// </summary>
         private bool IsConvertible =>
-            IsActive2 &&
+            IsConvertPort &&
             (m_CachePortFieldInTarget == null || m_CachePortFieldInTarget.IsExclusive(this)) &&
             m_ConvertWire.DeclaredValueType != null;
 
@@ -152,13 +152,13 @@ namespace Reflection
         /// </summary>
         private bool SetConvertPort(bool convertPort)
         {
-            if (IsActive2 == convertPort)
+            if (IsConvertPort == convertPort)
                 return false;
 
             if (m_ConvertPortIcon != null)
                 m_ConvertPortIcon.RemoveFromHierarchy();
 
-            IsActive2 = convertPort;
+            IsConvertPort = convertPort;
 
             Color portColor = m_PortField.PortConnector.PortColor;
 

@@ -378,11 +378,11 @@ namespace Reflection
         }
 
         /// <summary>
-        /// An inactive dragger is refused even if a target would accept it.
+        /// A dragger that is not in convert mode is refused even if a target would accept it.
         /// </summary>
         bool IPortPositionProvider.CanDrop(PortWireDragger aDragger)
         {
-            if (!aDragger.IsActive2)
+            if (!aDragger.IsConvertPort)
                 return false;
 
             return portTarget != null && portTarget.CanDrop(aDragger);
