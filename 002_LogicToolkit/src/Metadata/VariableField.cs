@@ -76,10 +76,10 @@ namespace Metadata
             _objectField = new LabeledField(label, null);
             _objectField.InitializeAlignment();
             Add(_objectField);
-            _objectField.AddToClassList(GraphAssetField.BaseUssClass2);
+            _objectField.AddToClassList(GraphAssetField.GraphAssetUssClass);
             _objectField.AddToClassList(ObjectField.ussClassName);
             _objectField.GetLabelElement().AddToClassList(GraphAssetField.ContentUssClass);
-            _objectField.GetInputElement().AddToClassList(GraphAssetField.InputUssClass2);
+            _objectField.GetInputElement().AddToClassList(GraphAssetField.GraphAssetInputUssClass);
             _objectField.GetInputElement().AddToClassList(ObjectField.inputUssClassName);
 
             _propertiesRoot = propertiesRoot;

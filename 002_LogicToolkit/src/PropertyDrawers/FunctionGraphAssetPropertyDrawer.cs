@@ -30,9 +30,9 @@ namespace Reflection
 {
     internal partial class GraphAssetField : LabeledField
     {
-        public static readonly string BaseUssClass2   = StringTable.GetString571();
-        public static readonly string ContentUssClass = BaseUssClass2 + StringTable.GetString56();
-        public static readonly string InputUssClass2  = BaseUssClass2 + StringTable.GetString572();
+        public static readonly string GraphAssetUssClass   = StringTable.GetString571();
+        public static readonly string ContentUssClass = GraphAssetUssClass + StringTable.GetString56();
+        public static readonly string GraphAssetInputUssClass  = GraphAssetUssClass + StringTable.GetString572();
 
         Image        m_Icon;
         TextElement  m_LabelText;
@@ -69,12 +69,12 @@ namespace Reflection
             m_IsDragPerforming = false;
             this.ManagedReferenceProperty = null;
             
-            AddToClassList(BaseUssClass2);
+            AddToClassList(GraphAssetUssClass);
             AddToClassList(ObjectField.ussClassName);
             
             GetLabelElement().AddToClassList(ContentUssClass);
             
-            GetInputElement().AddToClassList(InputUssClass2);
+            GetInputElement().AddToClassList(GraphAssetInputUssClass);
             GetInputElement().AddToClassList(ObjectField.inputUssClassName);
 
             // Value changes from drag and drop pass through DragAndDropFunction, which refreshes

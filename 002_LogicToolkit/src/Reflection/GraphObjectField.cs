@@ -44,10 +44,10 @@ namespace Reflection
         public GraphObjectField(string label, SerializedProperty property) : base(label, null)
         {
             isConnecting = false;
-            AddToClassList(GraphAssetField.BaseUssClass2);
+            AddToClassList(GraphAssetField.GraphAssetUssClass);
             AddToClassList(ObjectField.ussClassName);
             GetLabelElement().AddToClassList(GraphAssetField.ContentUssClass);
-            GetInputElement().AddToClassList(GraphAssetField.InputUssClass2);
+            GetInputElement().AddToClassList(GraphAssetField.GraphAssetInputUssClass);
             GetInputElement().AddToClassList(ObjectField.inputUssClassName);
 
             // The binding forwards target changes in the owner/id property to OnTargetChanged.
