@@ -75,14 +75,14 @@ namespace App.Blackboard.Data
             RegisterCallback<KeyDownEvent>(OnKeyDown, TrickleDown.TrickleDown);
         }
 
-        float m_TransTimeRatio2 = 1f;
+        float m_SlideRatio = 1f;
         /// <summary>
         /// While a slide is running (ratio below 1), further navigation is ignored so the page
         /// state stays consistent.
         /// </summary>
         void OnItemSelected(AdvancedMenuItem menuItem)
         {
-            if (m_TransTimeRatio2 != 1f)
+            if (m_SlideRatio != 1f)
                 return;
             m_PendingRoot = menuItem;
 
@@ -108,7 +108,7 @@ namespace App.Blackboard.Data
             // The new page is inserted first in the container, ahead of the old page, before the
             // slide starts.
             m_Container.Insert(0, m_NewPage);
-            m_TransTimeRatio2 = 0f;
+            m_SlideRatio = 0f;
             // One scheduled slide is reused; it stops once IsSlideDone is true and is resumed for
             // the next transition.
             if (m_Slide == null)
@@ -122,10 +122,10 @@ namespace App.Blackboard.Data
             var deltaTime = ts.deltaTime / 1000f;
             // The ratio rises by four per second, so a slide takes about 0.25 s; for example, a 16
             // ms frame adds 0.064.
-            m_TransTimeRatio2 = Mathf.MoveTowards(m_TransTimeRatio2, 1f, deltaTime * 4f);
-            if (m_TransTimeRatio2 >= 1f)
+            m_SlideRatio = Mathf.MoveTowards(m_SlideRatio, 1f, deltaTime * 4f);
+            if (m_SlideRatio >= 1f)
             {
-                m_TransTimeRatio2 = 1f;
+                m_SlideRatio = 1f;
                 // At the end the pending item becomes the active page, shown by the old column,
                 // and the container returns to zero.
                 m_ActiveRoot = m_PendingRoot;
@@ -136,7 +136,7 @@ namespace App.Blackboard.Data
             else
             {
                 // SmoothStep eases the motion at both ends of the slide.
-                var animState = Mathf.SmoothStep(0, 1, m_TransTimeRatio2);
+                var animState = Mathf.SmoothStep(0, 1, m_SlideRatio);
                 m_Container.transform.position = Vector3.Lerp(m_BeginPosition, m_EndPosition, animState);
             }
         }
@@ -259,7 +259,7 @@ namespace App.Blackboard.Data
             m_IsFiltered = searcher.SelectedItem != null;
             m_ActiveRoot = searcher.SelectedItem ?? searcher.RootItem;
             // Forcing the ratio to 1 ends the transition, so navigation works again right away.
-            m_TransTimeRatio2 = 1f;
+            m_SlideRatio = 1f;
             if(m_Slide != null)
                 m_Slide.Pause();
             m_OldPage.SetItem(m_ActiveRoot, m_IsFiltered);
@@ -270,7 +270,7 @@ namespace App.Blackboard.Data
 
         bool IsSlideDone()
         {
-            return m_TransTimeRatio2 >= 1f;
+            return m_SlideRatio >= 1f;
         }
 
         /// <summary>
