@@ -36,7 +36,7 @@ namespace Metadata
         /// Selectors are keyed by managed-reference id rather than array index, so an element keeps
         /// its selector when items are inserted before it or the array is reordered.
         /// </summary>
-        readonly Dictionary<long, NodeComponentSelector> serializedProperty_component_VE_pair;
+        readonly Dictionary<long, NodeComponentSelector> selectorsById;
         readonly Toolbar _toolbar;
         readonly VisualElement _elements;
         readonly DropSlotElement _dropSlot;
@@ -54,7 +54,7 @@ namespace Metadata
 
         public NodeComponentList(NodeEditor nodeEditor, SerializedProperty listProp, FieldInfo listfieldInfo, string displayName)
         {
-            serializedProperty_component_VE_pair = new Dictionary<long, NodeComponentSelector>();
+            selectorsById = new Dictionary<long, NodeComponentSelector>();
 
             AddToClassList(StringTable.GetString210());
             OwnerEditor = nodeEditor;
@@ -309,10 +309,10 @@ namespace Metadata
 
         void RemoveComponent(long uniqueId)
         {
-            if (!serializedProperty_component_VE_pair.TryGetValue(uniqueId, out var item))
+            if (!selectorsById.TryGetValue(uniqueId, out var item))
                 return;
             item.RemoveFromHierarchy();
-            serializedProperty_component_VE_pair.Remove(uniqueId);
+            selectorsById.Remove(uniqueId);
         }
 
         void RefreshList()
@@ -320,7 +320,7 @@ namespace Metadata
             // Ids are collected first because removing from the dictionary while enumerating it
             // throws.
             var removes = new List<long>();
-            foreach (var keyValuePair in serializedProperty_component_VE_pair)
+            foreach (var keyValuePair in selectorsById)
             {
                 var index = GetIndex(keyValuePair.Key);
                 if (index == -1)
@@ -351,10 +351,10 @@ namespace Metadata
 
                 // Rebinding happens only for a new selector or one whose index moved, since the
                 // bound property path depends on the index.
-                if (!serializedProperty_component_VE_pair.TryGetValue(id, out var item))
+                if (!selectorsById.TryGetValue(id, out var item))
                 {
                     item = new NodeComponentSelector(this, RemoveTypeGraphListItem);
-                    serializedProperty_component_VE_pair.Add(id, item);
+                    selectorsById.Add(id, item);
                     updateProp = true;
                 }
                 else if (item.SelectedIndex != i)
