@@ -242,12 +242,12 @@ namespace Metadata
                 {
                     // Entries are keyed by the parent type, so later they can be looked up by
                     // walking the port type's base chain and nested types, then any others.
-                    if (!interfaceItems.TryGetValue(parent, out List<ScriptKey>? interfaceItems__))
+                    if (!interfaceItems.TryGetValue(parent, out List<ScriptKey>? parentScripts))
                     {
-                        interfaceItems__ = new List<ScriptKey>();
-                        interfaceItems.Add(parent, interfaceItems__);
+                        parentScripts = new List<ScriptKey>();
+                        interfaceItems.Add(parent, parentScripts);
                     }
-                    interfaceItems__.Add(context);
+                    parentScripts.Add(context);
                 }
                 else
                 {
@@ -258,14 +258,14 @@ namespace Metadata
                     if (!items.TryGetValue(typeIdentifier, out TreeItemModel? parentTreeViewItemData))
                     {
                         string nameSpace = GeneratorUtility.GetDisplayNamespace(parent.Namespace());
-                        if (!nsItems.TryGetValue(nameSpace, out TreeItemModel? parentTreeViewItemData__))
+                        if (!nsItems.TryGetValue(nameSpace, out TreeItemModel? namespaceItem))
                         {
-                            parentTreeViewItemData__ = new DefaultIconItem(nameSpace);
+                            namespaceItem = new DefaultIconItem(nameSpace);
 
                             // Every tree item takes the next value of the shared index counter, so
                             // ids stay unique across namespace, type and member nodes.
-                            var nsTreeViewItemData = new TreeViewItemData<TreeItemModel>(index++, parentTreeViewItemData__, parentTreeViewItemData__.children);
-                            nsItems.Add(nameSpace, parentTreeViewItemData__);
+                            var nsTreeViewItemData = new TreeViewItemData<TreeItemModel>(index++, namespaceItem, namespaceItem.children);
+                            nsItems.Add(nameSpace, namespaceItem);
                             source.Add(nsTreeViewItemData);
                         }
 
@@ -279,7 +279,7 @@ namespace Metadata
                         items.Add(typeIdentifier, parentTreeViewItemData);
                         // The type node is added under its namespace node only when first created.
                         // Later members are appended to the same node.
-                        parentTreeViewItemData__.AddChild(parentData);
+                        namespaceItem.AddChild(parentData);
                     }
 
                     string displayName = GeneratorHelper.GetScriptSignature(member, context.ScriptKind);
@@ -289,8 +289,8 @@ namespace Metadata
                         targetType = member
                     };
                     nodeInfoItemData.Path = GeneratorHelper.GetDisplayTypeName(parent);
-                    var treeViewItemData__ = new TreeViewItemData<TreeItemModel>(index++, nodeInfoItemData, nodeInfoItemData.children);
-                    parentTreeViewItemData.AddChild(treeViewItemData__);
+                    var memberItemData = new TreeViewItemData<TreeItemModel>(index++, nodeInfoItemData, nodeInfoItemData.children);
+                    parentTreeViewItemData.AddChild(memberItemData);
                 }
 
                 // Only affects search
@@ -301,7 +301,7 @@ namespace Metadata
             }
 
             // Members that extend the port's data type are listed first
-            var items__ = new List<TreeViewItemData<TreeItemModel>>();
+            var extensionGroups = new List<TreeViewItemData<TreeItemModel>>();
             if (portType != null)
             {
                 // The walk runs from the port type up through its base types, so groups for the
@@ -312,7 +312,7 @@ namespace Metadata
                     {
                         // Extension groups have no namespace node and take ids from the same
                         // counter as the rest of the tree.
-                        items__.Add(CreateExtensionGroup(baseType, outputSources, ref index));
+                        extensionGroups.Add(CreateExtensionGroup(baseType, outputSources, ref index));
                     }
                 }
 
@@ -324,21 +324,21 @@ namespace Metadata
                     ReflectedType nestedType = nestedTypes[i];
                     if (interfaceItems.Remove(nestedType, out List<ScriptKey>? outputSources))
                     {
-                        items__.Add(CreateExtensionGroup(nestedType, outputSources, ref index));
+                        extensionGroups.Add(CreateExtensionGroup(nestedType, outputSources, ref index));
                     }
                 }
 
                 // Remaining groups, such as interfaces that a base type implements, follow.
                 foreach (KeyValuePair<ReflectedType, List<ScriptKey>> remaining in interfaceItems)
                 {
-                    items__.Add(CreateExtensionGroup(remaining.Key, remaining.Value, ref index));
+                    extensionGroups.Add(CreateExtensionGroup(remaining.Key, remaining.Value, ref index));
                 }
             }
 
             // Only the namespace tree is sorted. The port-first groups are inserted at the front
             // afterwards, so sorting cannot move them.
             TreeItemSorter.SortTreeItems(source);
-            source.InsertRange(0, items__);
+            source.InsertRange(0, extensionGroups);
 
             var filterField = new ScriptTypeFilterField(totalFilterFlags, usedAssemblyFlags, availableScriptTypeFilters);
 
@@ -373,8 +373,8 @@ namespace Metadata
                     targetType = member
                 };
                 nodeInfoItemData.Path = displayName;
-                var treeViewItemData__ = new TreeViewItemData<TreeItemModel>(index++, nodeInfoItemData, nodeInfoItemData.children);
-                parentTreeViewItemData.AddChild(treeViewItemData__);
+                var memberItemData = new TreeViewItemData<TreeItemModel>(index++, nodeInfoItemData, nodeInfoItemData.children);
+                parentTreeViewItemData.AddChild(memberItemData);
             }
 
             TreeItemSorter.SortTreeItems(parentTreeViewItemData.children);
