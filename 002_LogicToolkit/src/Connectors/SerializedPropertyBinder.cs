@@ -15,7 +15,7 @@ namespace Connectors
     /// Two-way link between a serialized property and the element it manipulates. With no callback
     /// the target element is kept in sync; with a callback only the callback sees changes.
     /// </summary>
-    internal abstract class SerializedPropertyBinder<__T> : Manipulator, ISerializedObjectHost
+    internal abstract class SerializedPropertyBinder<T> : Manipulator, ISerializedObjectHost
     {
         #region Public fields
 
@@ -25,9 +25,9 @@ namespace Connectors
 
         #region Private fields
 
-        private readonly Action<__T> m_OnValueChanged;
+        private readonly Action<T> m_OnValueChanged;
         private readonly bool m_SyncTarget;
-        private __T m_CurrentValue;
+        private T m_CurrentValue;
         private BindingContainer m_BindingContainer;
 
         private bool m_RegisteredToUpdates = false;
@@ -38,9 +38,9 @@ namespace Connectors
 
         public SerializedObject TargetObject() => this.property.serializedObject;
 
-        public __T Value() => this.m_CurrentValue;
+        public T Value() => this.m_CurrentValue;
 
-        public void SetValue(__T value)
+        public void SetValue(T value)
         {
             this.UpdateValue(value, true, true);
         }
@@ -49,11 +49,11 @@ namespace Connectors
 
         #region Public methods
 
-        public SerializedPropertyBinder(SerializedProperty property) : this(property, (Action<__T>)null)
+        public SerializedPropertyBinder(SerializedProperty property) : this(property, (Action<T>)null)
         {
         }
 
-        public SerializedPropertyBinder(SerializedProperty property, Action<__T> onValueChanged)
+        public SerializedPropertyBinder(SerializedProperty property, Action<T> onValueChanged)
         {
             this.property = property;
             this.m_OnValueChanged = onValueChanged;
@@ -66,9 +66,9 @@ namespace Connectors
         /// Does nothing when the value is equal to the cached one, which stops a write to the
         /// element from echoing back as a second property write.
         /// </summary>
-        private void UpdateValue(__T newValue, bool applyToProperty, bool updateTarget)
+        private void UpdateValue(T newValue, bool applyToProperty, bool updateTarget)
         {
-            if (!EqualityComparer<__T>.Default.Equals(this.m_CurrentValue, newValue))
+            if (!EqualityComparer<T>.Default.Equals(this.m_CurrentValue, newValue))
             {
                 this.m_CurrentValue = newValue;
 
@@ -79,7 +79,7 @@ namespace Connectors
 
                 // updateTarget is false for changes that came from the element itself, so its
                 // value is not set again.
-                if (this.m_SyncTarget && updateTarget && base.target is INotifyValueChanged<__T> notify)
+                if (this.m_SyncTarget && updateTarget && base.target is INotifyValueChanged<T> notify)
                 {
                     notify.value = this.m_CurrentValue;
                 }
@@ -95,10 +95,10 @@ namespace Connectors
         /// Replaces the cached value without writing the property or raising the callback, and
         /// updates the element without a change event.
         /// </summary>
-        public void WriteValue(__T newValue)
+        public void WriteValue(T newValue)
         {
             this.m_CurrentValue = newValue;
-            if (this.m_SyncTarget && base.target is INotifyValueChanged<__T> notify)
+            if (this.m_SyncTarget && base.target is INotifyValueChanged<T> notify)
             {
                 notify.SetValueWithoutNotify(newValue);
             }
@@ -116,7 +116,7 @@ namespace Connectors
 
         #region Private/Protected methods
 
-        protected abstract __T ReadValue();
+        protected abstract T ReadValue();
         protected abstract void WriteToProperty();
 
         protected override void RegisterCallbacksOnTarget()
@@ -124,9 +124,9 @@ namespace Connectors
             this.target.RegisterCallback<AttachToPanelEvent>(this.OnAttachToPanel);
             this.target.RegisterCallback<DetachFromPanelEvent>(this.OnDetachFromPanel);
 
-            if (this.m_SyncTarget && this.target is INotifyValueChanged<__T>)
+            if (this.m_SyncTarget && this.target is INotifyValueChanged<T>)
             {
-                this.target.RegisterCallback<ChangeEvent<__T>>(this.OnTargetValueChanged);
+                this.target.RegisterCallback<ChangeEvent<T>>(this.OnTargetValueChanged);
             }
 
             // An element already on a panel raises no attach event, so attach right away.
@@ -136,7 +136,7 @@ namespace Connectors
             }
         }
 
-        private void OnTargetValueChanged(ChangeEvent<__T> evt)
+        private void OnTargetValueChanged(ChangeEvent<T> evt)
         {
             this.UpdateValue(evt.newValue, true, false);
         }
@@ -147,7 +147,7 @@ namespace Connectors
             this.target.UnregisterCallback<DetachFromPanelEvent>(this.OnDetachFromPanel);
             // Unregistered in every mode; removing a callback that was never registered is
             // harmless here.
-            this.target.UnregisterCallback<ChangeEvent<__T>>(this.OnTargetValueChanged);
+            this.target.UnregisterCallback<ChangeEvent<T>>(this.OnTargetValueChanged);
 
             if (this.m_BindingContainer != null)
             {
@@ -249,7 +249,7 @@ namespace Connectors
 
         private void NotifyValueChanged()
         {
-            __T currentValue = this.ReadValue();
+            T currentValue = this.ReadValue();
             // A value read from the property is not written back to it.
             this.UpdateValue(currentValue, false, true);
         }

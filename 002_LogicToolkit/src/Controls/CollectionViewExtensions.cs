@@ -18,9 +18,9 @@ namespace Controls
         }
 
         /// <summary>
-        /// Returns the first selected item whose id resolves to a __T, or null when none does.
+        /// Returns the first selected item whose id resolves to a T, or null when none does.
         /// </summary>
-        public static __T FindItemOrFirst<__T>(this BaseVerticalCollectionView view, IEnumerable<object> selectedItems) where __T : class
+        public static T FindItemOrFirst<T>(this BaseVerticalCollectionView view, IEnumerable<object> selectedItems) where T : class
         {
             IEnumerable<int> selectedIds = null;
 
@@ -31,19 +31,19 @@ namespace Controls
             else
             {
                 // Without the id property, fall back to the first entry of the given selection,
-                // cast to __T or null.
-                return System.Linq.Enumerable.FirstOrDefault(selectedItems) as __T;
+                // cast to T or null.
+                return System.Linq.Enumerable.FirstOrDefault(selectedItems) as T;
             }
 
             // take first available selected item...
             foreach (int id in selectedIds)
             {
                 // Ids that resolve to no item, or to an item of another type, are skipped.
-                __T item = view.viewController.GetItemForId(id) as __T;
+                T item = view.viewController.GetItemForId(id) as T;
                 if (item != null) return item;
             }
 
-            return default(__T);
+            return default(T);
         }
     }
 }

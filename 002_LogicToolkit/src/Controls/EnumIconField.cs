@@ -12,7 +12,7 @@ namespace Controls
     /// <summary>
     /// Enum field showing an icon in place of the value text.
     /// </summary>
-    internal class EnumIconField<_TEnum> : EnumField where _TEnum : Enum
+    internal class EnumIconField<TEnum> : EnumField where TEnum : Enum
     {
         private Image m_Icon;
 
@@ -39,10 +39,10 @@ namespace Controls
 
         private void OnValueChanged(ChangeEvent<string> evt)
         {
-            // Values not of _TEnum leave the icon and tooltip unchanged.
-            if (!(this.value is _TEnum e))
+            // Values not of TEnum leave the icon and tooltip unchanged.
+            if (!(this.value is TEnum e))
                 return;
-            this.m_Icon.image = (Texture)EnumIconCache<_TEnum>.GetIcon(e);
+            this.m_Icon.image = (Texture)EnumIconCache<TEnum>.GetIcon(e);
             this.tooltip = ObjectNames.NicifyVariableName(e.ToString());
         }
     }
