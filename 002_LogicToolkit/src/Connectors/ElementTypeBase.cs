@@ -24,54 +24,54 @@ namespace Connectors
 
         public override string Name()
         {
-                switch (__shortSpellingState)
+                switch (_nameCacheState)
                 {
                     case CacheState.Unset:
                         using (StringBuilderPool.Get(out var sb))
                         {
                             sb.Append(_ElementType.Name());
                             AppendSuffix(sb);
-                            __shortSpellingValue = sb.ToString();
-                            __shortSpellingState = CacheState.Setted;
+                            _nameCacheValue = sb.ToString();
+                            _nameCacheState = CacheState.Setted;
                         }
                         break;
                     case CacheState.Null:
-                        __shortSpellingValue = null;
+                        _nameCacheValue = null;
                         break;
                 }
-                return __shortSpellingValue;
+                return _nameCacheValue;
         }
 
         public override string FullName()
         {
                 // Unlike the other caches, this one records Null. If the element type's FullName
                 // is null, this FullName stays null from then on and is never recomputed.
-                switch (__cachedElementTypeFullNameState)
+                switch (_fullNameCacheState)
                 {
                     case CacheState.Unset:
                         if (_ElementType.FullName() == null)
                         {
-                            __cachedElementTypeFullNameValue = null;
+                            _fullNameCacheValue = null;
                         }
                         else
                         {
                             // Otherwise the result is the same as Label, which is the element's
                             // label or full name followed by the suffix.
-                            __cachedElementTypeFullNameValue = ((INameProvider)this).Label();
+                            _fullNameCacheValue = ((INameProvider)this).Label();
                         }
-                        __cachedElementTypeFullNameState =
-                            __cachedElementTypeFullNameValue == null ? CacheState.Null : CacheState.Setted;
+                        _fullNameCacheState =
+                            _fullNameCacheValue == null ? CacheState.Null : CacheState.Setted;
                         break;
                     case CacheState.Null:
-                        __cachedElementTypeFullNameValue = null;
+                        _fullNameCacheValue = null;
                         break;
                 }
-                return __cachedElementTypeFullNameValue;
+                return _fullNameCacheValue;
         }
 
         string INameProvider.Label()
         {
-                switch (__assemblyOfFullNameSpellingState)
+                switch (_labelCacheState)
                 {
                     case CacheState.Unset:
 
@@ -89,15 +89,15 @@ namespace Connectors
                             }
                             AppendSuffix(sb);
 
-                            __assemblyOfFullNameSpellingValue = sb.ToString();
-                            __assemblyOfFullNameSpellingState = CacheState.Setted;
+                            _labelCacheValue = sb.ToString();
+                            _labelCacheState = CacheState.Setted;
                         }
                         break;
                     case CacheState.Null:
-                        __assemblyOfFullNameSpellingValue = null;
+                        _labelCacheValue = null;
                         break;
                 }
-                return __assemblyOfFullNameSpellingValue;
+                return _labelCacheValue;
         }
 
         public override bool IsGenericDefinition() => _ElementType.IsGenericDefinition();
@@ -107,14 +107,14 @@ namespace Connectors
             return _ElementType;
         }
 
-        private CacheState __shortSpellingState = CacheState.Unset;
-        private string __shortSpellingValue = null;
+        private CacheState _nameCacheState = CacheState.Unset;
+        private string _nameCacheValue = null;
 
-        private CacheState __cachedElementTypeFullNameState = CacheState.Unset;
-        private string __cachedElementTypeFullNameValue = null;
+        private CacheState _fullNameCacheState = CacheState.Unset;
+        private string _fullNameCacheValue = null;
 
-        private CacheState __assemblyOfFullNameSpellingState = CacheState.Unset;
-        private string __assemblyOfFullNameSpellingValue = null;
+        private CacheState _labelCacheState = CacheState.Unset;
+        private string _labelCacheValue = null;
         public ElementTypeBase(ReflectedType elementType)
         {
             this._ElementType = elementType;
