@@ -46,26 +46,26 @@ namespace Metadata
             add
             {
                 System.Action action = this.changed;
-                System.Action action2;
+                System.Action expected;
                 do
                 {
-                    action2 = action;
-                    System.Action value2 = (System.Action)System.Delegate.Combine(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.changed, value2, action2);
+                    expected = action;
+                    System.Action updated = (System.Action)System.Delegate.Combine(expected, value);
+                    action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.changed, updated, expected);
                 }
-                while (action != action2);
+                while (action != expected);
             }
             remove
             {
                 System.Action action = this.changed;
-                System.Action action2;
+                System.Action expected;
                 do
                 {
-                    action2 = action;
-                    System.Action value2 = (System.Action)System.Delegate.Remove(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.changed, value2, action2);
+                    expected = action;
+                    System.Action updated = (System.Action)System.Delegate.Remove(expected, value);
+                    action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.changed, updated, expected);
                 }
-                while (action != action2);
+                while (action != expected);
             }
         }
 
@@ -78,26 +78,26 @@ namespace Metadata
             add
             {
                 System.Action action = this.refreshed;
-                System.Action action2;
+                System.Action expected;
                 do
                 {
-                    action2 = action;
-                    System.Action value2 = (System.Action)System.Delegate.Combine(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.refreshed, value2, action2);
+                    expected = action;
+                    System.Action updated = (System.Action)System.Delegate.Combine(expected, value);
+                    action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.refreshed, updated, expected);
                 }
-                while (action != action2);
+                while (action != expected);
             }
             remove
             {
                 System.Action action = this.refreshed;
-                System.Action action2;
+                System.Action expected;
                 do
                 {
-                    action2 = action;
-                    System.Action value2 = (System.Action)System.Delegate.Remove(action2, value);
-                    action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.refreshed, value2, action2);
+                    expected = action;
+                    System.Action updated = (System.Action)System.Delegate.Remove(expected, value);
+                    action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.refreshed, updated, expected);
                 }
-                while (action != action2);
+                while (action != expected);
             }
         }
 
@@ -554,9 +554,9 @@ namespace Metadata
                 }
                 for (int k = count; k < arraySize; k++)
                 {
-                    SerializedProperty arrayElementAtIndex2 = this.listProperty.GetArrayElementAtIndex(k);
+                    SerializedProperty arrayElementAtIndex = this.listProperty.GetArrayElementAtIndex(k);
                     NodeTreeController.ComponentBinding binding = new NodeTreeController.ComponentBinding(this.listBinder);
-                    binding.Bind(arrayElementAtIndex2);
+                    binding.Bind(arrayElementAtIndex);
                     this.elements.Add(binding);
                 }
             }
@@ -641,7 +641,7 @@ namespace Metadata
                 {
                     list.Add(item);
                 }
-                List<NodeTreeController.SerializedFieldRef> list2 = new List<NodeTreeController.SerializedFieldRef>();
+                List<NodeTreeController.SerializedFieldRef> fieldRefs = new List<NodeTreeController.SerializedFieldRef>();
                 foreach (string fieldName in list)
                 {
                     FieldInfo field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -657,14 +657,14 @@ namespace Metadata
                     // without notice.
                     if (fieldType == typeof(Internal.NodeComponentData))
                     {
-                        list2.Add(new NodeTreeController.SerializedFieldRef(false, fieldName));
+                        fieldRefs.Add(new NodeTreeController.SerializedFieldRef(false, fieldName));
                     }
                     else if (fieldType == typeof(List<Internal.NodeComponentData>))
                     {
-                        list2.Add(new NodeTreeController.SerializedFieldRef(true, fieldName));
+                        fieldRefs.Add(new NodeTreeController.SerializedFieldRef(true, fieldName));
                     }
                 }
-                this.Fields = list2.ToArray();
+                this.Fields = fieldRefs.ToArray();
             }
 
             public readonly NodeTreeController.SerializedFieldRef[] Fields;
@@ -751,19 +751,19 @@ namespace Metadata
             public GraphEntry(NodeTreeController owner, SerializedProperty property, SerializedProperty referenceProperty, NodeTreeController.NodeTreeItem parent) : base(new InstanceReference(property.serializedObject.targetObject.GetInstanceID(), property.managedReferenceId), owner, parent)
             {
                 this.property = property;
-                SerializedProperty serializedProperty = referenceProperty.FindPropertyRelative(StringTable.GetString153());
-                SerializedProperty serializedProperty2 = referenceProperty.FindPropertyRelative(StringTable.GetString161());
-                this.graphBinding = new SerializedPropertyBinding<Object>(serializedProperty, new Action<Object>(this.OnGraphAssetChanged));
+                SerializedProperty assetProperty = referenceProperty.FindPropertyRelative(StringTable.GetString153());
+                SerializedProperty fileIdProperty = referenceProperty.FindPropertyRelative(StringTable.GetString161());
+                this.graphBinding = new SerializedPropertyBinding<Object>(assetProperty, new Action<Object>(this.OnGraphAssetChanged));
                 this.owner.rootElement.AddManipulator(this.graphBinding);
-                this.fileIdBinding = new SerializedPropertyBinding<long>(serializedProperty2, new Action<long>(this.OnFileIdChanged));
+                this.fileIdBinding = new SerializedPropertyBinding<long>(fileIdProperty, new Action<long>(this.OnFileIdChanged));
                 this.owner.rootElement.AddManipulator(this.fileIdBinding);
                 // The subscriptions are set up before applying state, because ApplyGraph and
                 // ApplyFileId both compare against the current value. The graph is applied before
                 // the file id.
                 this.BindNode(this.property.managedReferenceValue as Internal.IValueProvider);
                 this.SetSubGraph(this.node?.GetProvidedValue().SubGraph);
-                this.ApplyGraph(serializedProperty.objectReferenceValue as FunctionGraphAssetBase);
-                this.ApplyFileId(serializedProperty2.longValue);
+                this.ApplyGraph(assetProperty.objectReferenceValue as FunctionGraphAssetBase);
+                this.ApplyFileId(fileIdProperty.longValue);
                 EditorApplication.playModeStateChanged += new Action<PlayModeStateChange>(this.OnPlayModeChanged);
             }
 
@@ -966,26 +966,26 @@ namespace Metadata
                 add
                 {
                     System.Action action = this.scopeDisposed;
-                    System.Action action2;
+                    System.Action expected;
                     do
                     {
-                        action2 = action;
-                        System.Action value2 = (System.Action)System.Delegate.Combine(action2, value);
-                        action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.scopeDisposed, value2, action2);
+                        expected = action;
+                        System.Action updated = (System.Action)System.Delegate.Combine(expected, value);
+                        action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.scopeDisposed, updated, expected);
                     }
-                    while (action != action2);
+                    while (action != expected);
                 }
                 remove
                 {
                     System.Action action = this.scopeDisposed;
-                    System.Action action2;
+                    System.Action expected;
                     do
                     {
-                        action2 = action;
-                        System.Action value2 = (System.Action)System.Delegate.Remove(action2, value);
-                        action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.scopeDisposed, value2, action2);
+                        expected = action;
+                        System.Action updated = (System.Action)System.Delegate.Remove(expected, value);
+                        action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.scopeDisposed, updated, expected);
                     }
-                    while (action != action2);
+                    while (action != expected);
                 }
             }
 
@@ -994,26 +994,26 @@ namespace Metadata
                 add
                 {
                     System.Action action = this.subGraphChanged;
-                    System.Action action2;
+                    System.Action expected;
                     do
                     {
-                        action2 = action;
-                        System.Action value2 = (System.Action)System.Delegate.Combine(action2, value);
-                        action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.subGraphChanged, value2, action2);
+                        expected = action;
+                        System.Action updated = (System.Action)System.Delegate.Combine(expected, value);
+                        action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.subGraphChanged, updated, expected);
                     }
-                    while (action != action2);
+                    while (action != expected);
                 }
                 remove
                 {
                     System.Action action = this.subGraphChanged;
-                    System.Action action2;
+                    System.Action expected;
                     do
                     {
-                        action2 = action;
-                        System.Action value2 = (System.Action)System.Delegate.Remove(action2, value);
-                        action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.subGraphChanged, value2, action2);
+                        expected = action;
+                        System.Action updated = (System.Action)System.Delegate.Remove(expected, value);
+                        action = System.Threading.Interlocked.CompareExchange<System.Action>(ref this.subGraphChanged, updated, expected);
                     }
-                    while (action != action2);
+                    while (action != expected);
                 }
             }
 
@@ -1037,12 +1037,12 @@ namespace Metadata
                     this.subGraphScope = SerializedObjectCache.Acquire(newSubGraph);
                     SerializedProperty serializedProperty = this.subGraphScope.SerializedObject.FindProperty(SubGraphObject.GetStringKey());
                     this.subGraphEditor = PooledPropertyEditor<NameEditor>.Get(serializedProperty);
-                    foreach (SerializedProperty serializedProperty2 in SerializedPropertyExtensions.EnumerateAssignableProperties(this.subGraphEditor.ReferenceProperty, typeof(Internal.IValueProvider), false))
+                    foreach (SerializedProperty providerProperty in SerializedPropertyExtensions.EnumerateAssignableProperties(this.subGraphEditor.ReferenceProperty, typeof(Internal.IValueProvider), false))
                     {
-                        Type type = serializedProperty2.managedReferenceValue.GetType();
+                        Type type = providerProperty.managedReferenceValue.GetType();
                         string fieldName = DerivedTypeRegistry.GetTargetFieldName(type);
-                        SerializedProperty serializedProperty3 = serializedProperty2.FindPropertyRelative(fieldName + StringTable.GetString576());
-                        NodeTreeController.GraphEntry childEntry = new NodeTreeController.GraphEntry(this.owner, serializedProperty2, serializedProperty3, this);
+                        SerializedProperty referenceProperty = providerProperty.FindPropertyRelative(fieldName + StringTable.GetString576());
+                        NodeTreeController.GraphEntry childEntry = new NodeTreeController.GraphEntry(this.owner, providerProperty, referenceProperty, this);
                         if (!childEntry.HasContent())
                         {
                             this.owner.pendingEntries.Add(childEntry);
