@@ -21,14 +21,14 @@ namespace Controls
         /// </summary>
         public void AddActiveChangedHandler(Action<bool> value)
         {
-            Action<bool> handler2;
+            Action<bool> expected;
             Action<bool> current = this.m_OnActiveChange;
             do
             {
-                handler2 = current;
-                Action<bool> handler3 = (Action<bool>)Delegate.Combine(handler2, value);
-                current = System.Threading.Interlocked.CompareExchange(ref this.m_OnActiveChange, handler3, handler2);
-            } while ((object)current != (object)handler2);
+                expected = current;
+                Action<bool> updated = (Action<bool>)Delegate.Combine(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref this.m_OnActiveChange, updated, expected);
+            } while ((object)current != (object)expected);
         }
 
         /// <summary>
@@ -36,14 +36,14 @@ namespace Controls
         /// </summary>
         public void RemoveActiveChangedHandler(Action<bool> value)
         {
-            Action<bool> handler2;
+            Action<bool> expected;
             Action<bool> current = this.m_OnActiveChange;
             do
             {
-                handler2 = current;
-                Action<bool> handler3 = (Action<bool>)Delegate.Remove(handler2, value);
-                current = System.Threading.Interlocked.CompareExchange(ref this.m_OnActiveChange, handler3, handler2);
-            } while ((object)current != (object)handler2);
+                expected = current;
+                Action<bool> updated = (Action<bool>)Delegate.Remove(expected, value);
+                current = System.Threading.Interlocked.CompareExchange(ref this.m_OnActiveChange, updated, expected);
+            } while ((object)current != (object)expected);
         }
 
         #endregion Public Events
