@@ -39,83 +39,83 @@ namespace Metadata
             if (ReferenceEquals(b, null))
                 return false;
 
-            var metadataType = a.MetadataType;
-            var metadataType2 = b.MetadataType;
+            var aMetadataType = a.MetadataType;
+            var bMetadataType = b.MetadataType;
 
             // Each compound kind is handled when either side has that kind; a kind mismatch is
             // unequal, and only matching kinds are cast.
-            if (metadataType == MetadataType.GenericInstance || metadataType2 == MetadataType.GenericInstance)
+            if (aMetadataType == MetadataType.GenericInstance || bMetadataType == MetadataType.GenericInstance)
             {
-                if (metadataType != metadataType2)
+                if (aMetadataType != bMetadataType)
                     return false;
                 return AreGenericInstancesEqual((GenericInstanceType)a, (GenericInstanceType)b);
             }
 
-            if (metadataType == MetadataType.Array || metadataType2 == MetadataType.Array)
+            if (aMetadataType == MetadataType.Array || bMetadataType == MetadataType.Array)
             {
-                if (metadataType != metadataType2)
+                if (aMetadataType != bMetadataType)
                     return false;
-                var array = (ArrayType)a;
-                var array2 = (ArrayType)b;
+                var aArray = (ArrayType)a;
+                var bArray = (ArrayType)b;
 
-                if (array.Rank != array2.Rank)
+                if (aArray.Rank != bArray.Rank)
                     return false;
 
-                return AreEqual(array.ElementType, array2.ElementType);
+                return AreEqual(aArray.ElementType, bArray.ElementType);
             }
 
-            if (metadataType is MetadataType.Var or MetadataType.MVar || metadataType2 is MetadataType.Var or MetadataType.MVar)
+            if (aMetadataType is MetadataType.Var or MetadataType.MVar || bMetadataType is MetadataType.Var or MetadataType.MVar)
             {
-                if (metadataType != metadataType2)
+                if (aMetadataType != bMetadataType)
                     return false;
 
                 return AreGenericParametersEqual((GenericParameter)a, (GenericParameter)b);
             }
 
-            if (metadataType == MetadataType.ByReference || metadataType2 == MetadataType.ByReference)
+            if (aMetadataType == MetadataType.ByReference || bMetadataType == MetadataType.ByReference)
             {
-                if (metadataType != metadataType2)
+                if (aMetadataType != bMetadataType)
                     return false;
                 return AreEqual(((ByReferenceType)a).ElementType, ((ByReferenceType)b).ElementType);
             }
 
-            if (metadataType == MetadataType.Pointer || metadataType2 == MetadataType.Pointer)
+            if (aMetadataType == MetadataType.Pointer || bMetadataType == MetadataType.Pointer)
             {
-                if (metadataType != metadataType2)
+                if (aMetadataType != bMetadataType)
                     return false;
                 return AreEqual(((PointerType)a).ElementType, ((PointerType)b).ElementType);
             }
 
-            if (metadataType == MetadataType.RequiredModifier || metadataType2 == MetadataType.RequiredModifier)
+            if (aMetadataType == MetadataType.RequiredModifier || bMetadataType == MetadataType.RequiredModifier)
             {
-                if (metadataType != metadataType2)
+                if (aMetadataType != bMetadataType)
                     return false;
-                var requiredModifierType = (RequiredModifierType)a;
-                var requiredModifierType2 = (RequiredModifierType)b;
-                return AreEqual(requiredModifierType.ModifierType, requiredModifierType2.ModifierType)
-                       && AreEqual(requiredModifierType.ElementType, requiredModifierType2.ElementType);
+                var aModifier = (RequiredModifierType)a;
+                var bModifier = (RequiredModifierType)b;
+                return AreEqual(aModifier.ModifierType, bModifier.ModifierType)
+                       && AreEqual(aModifier.ElementType, bModifier.ElementType);
             }
 
-            if (metadataType == MetadataType.OptionalModifier || metadataType2 == MetadataType.OptionalModifier)
+            if (aMetadataType == MetadataType.OptionalModifier || bMetadataType == MetadataType.OptionalModifier)
             {
-                if (metadataType != metadataType2)
+                if (aMetadataType != bMetadataType)
                     return false;
-                var optionalModifierType = (OptionalModifierType)a;
-                var optionalModifierType2 = (OptionalModifierType)b;
-                return AreEqual(optionalModifierType.ModifierType, optionalModifierType2.ModifierType)
-                       && AreEqual(optionalModifierType.ElementType, optionalModifierType2.ElementType);
+                var aModifier = (OptionalModifierType)a;
+                var bModifier = (OptionalModifierType)b;
+                return AreEqual(aModifier.ModifierType, bModifier.ModifierType)
+                       && AreEqual(aModifier.ElementType, bModifier.ElementType);
             }
 
-            if (metadataType == MetadataType.Pinned || metadataType2 == MetadataType.Pinned)
+            if (aMetadataType == MetadataType.Pinned || bMetadataType == MetadataType.Pinned)
             {
-                if (metadataType != metadataType2)
+                if (aMetadataType != bMetadataType)
                     return false;
                 return AreEqual(((PinnedType)a).ElementType, ((PinnedType)b).ElementType);
             }
 
-            if (metadataType == MetadataType.Sentinel || metadataType2 == MetadataType.Sentinel)
+            if (aMetadataType == MetadataType.Sentinel || bMetadataType == MetadataType.Sentinel)
             {
-                if (metadataType != metadataType2)
+                if (aMetadataType != bMetadataType)
                     return false;
                 return AreEqual(((SentinelType)a).ElementType, ((SentinelType)b).ElementType);
             }
@@ -126,10 +126,10 @@ namespace Metadata
             if (!a.Name.Equals(b.Name) || !a.Namespace.Equals(b.Namespace))
                 return false;
 
-            var r = a.Resolve();
-            var r2 = b.Resolve();
+            var aDefinition = a.Resolve();
+            var bDefinition = b.Resolve();
 
-            return r == r2;
+            return aDefinition == bDefinition;
         }
 
         private static bool AreGenericParametersEqual(GenericParameter a, GenericParameter b)
@@ -143,10 +143,10 @@ namespace Metadata
 
             // Parameters at the same position and of the same kind are equal only if their owning
             // types or methods are equal.
-            if (a.Owner is TypeReference owner && AreEqual(owner, b.Owner as TypeReference))
+            if (a.Owner is TypeReference ownerType && AreEqual(ownerType, b.Owner as TypeReference))
                 return true;
 
-            if (a.Owner is MethodReference owner2 && MethodReferenceComparer.AreEqual(owner2, b.Owner as MethodReference))
+            if (a.Owner is MethodReference ownerMethod && MethodReferenceComparer.AreEqual(ownerMethod, b.Owner as MethodReference))
                 return true;
             
             return false;
@@ -188,12 +188,12 @@ namespace Metadata
                 case MetadataType.GenericInstance:
                 {
                     var genericInstanceType = (GenericInstanceType)a;
-                    var num = ComputeHash(genericInstanceType.ElementType) * 486187739 + 31;
+                    var hash = ComputeHash(genericInstanceType.ElementType) * 486187739 + 31;
 
                     for (var i = 0; i < genericInstanceType.GenericArguments.Count; i++)
-                        num = num * 486187739 + ComputeHash(genericInstanceType.GenericArguments[i]);
+                        hash = hash * 486187739 + ComputeHash(genericInstanceType.GenericArguments[i]);
 
-                    return num;
+                    return hash;
                 }
 
                 case MetadataType.Array:
@@ -207,13 +207,13 @@ namespace Metadata
                 case MetadataType.MVar:
                 {
                     var genericParameter = (GenericParameter)a;
-                    var num2 = genericParameter.Position.GetHashCode() * 486187739 +
+                    var hash = genericParameter.Position.GetHashCode() * 486187739 +
                                ((int)metadataType).GetHashCode();
-                    if (genericParameter.Owner is TypeReference owner)
-                        return num2 * 486187739 + ComputeHash(owner);
+                    if (genericParameter.Owner is TypeReference ownerType)
+                        return hash * 486187739 + ComputeHash(ownerType);
 
-                    if (genericParameter.Owner is MethodReference owner2)
-                        return num2 * 486187739 + MethodReferenceComparer.ComputeHash(owner2);
+                    if (genericParameter.Owner is MethodReference ownerMethod)
+                        return hash * 486187739 + MethodReferenceComparer.ComputeHash(ownerMethod);
 
                     // A generic parameter whose owner is neither a type nor a method cannot be
                     // hashed.
@@ -235,17 +235,17 @@ namespace Metadata
                 case MetadataType.RequiredModifier:
                 {
                     var casted = (RequiredModifierType)a;
-                    var num3 = ComputeHash(casted.ElementType) * 43;
-                    num3 = num3 * 486187739 + ComputeHash(casted.ModifierType);
-                    return num3;
+                    var hash = ComputeHash(casted.ElementType) * 43;
+                    hash = hash * 486187739 + ComputeHash(casted.ModifierType);
+                    return hash;
                 }
 
                 case MetadataType.OptionalModifier:
                 {
                     var casted = (OptionalModifierType)a;
-                    var num4 = ComputeHash(casted.ElementType) * 47;
-                    num4 = num4 * 486187739 + ComputeHash(casted.ModifierType);
-                    return num4;
+                    var hash = ComputeHash(casted.ElementType) * 47;
+                    hash = hash * 486187739 + ComputeHash(casted.ModifierType);
+                    return hash;
                 }
 
                 case MetadataType.Pinned:
