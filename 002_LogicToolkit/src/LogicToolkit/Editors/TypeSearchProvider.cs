@@ -718,20 +718,20 @@ namespace Metadata
 			if (!TypeReferenceComparer.AreEqual(a.DeclaringType, b.DeclaringType))
 				return false;
 
-			var genericInstanceMethod = a as GenericInstanceMethod;
-			var genericInstanceMethod2 = b as GenericInstanceMethod;
+			var aGenericInstance = a as GenericInstanceMethod;
+			var bGenericInstance = b as GenericInstanceMethod;
 			// A generic instance can equal only another generic instance with pairwise equal type
 			// arguments.
-			if (genericInstanceMethod != null || genericInstanceMethod2 != null)
+			if (aGenericInstance != null || bGenericInstance != null)
 			{
-				if (genericInstanceMethod == null || genericInstanceMethod2 == null)
+				if (aGenericInstance == null || bGenericInstance == null)
 					return false;
 
-				if (genericInstanceMethod.GenericArguments.Count != genericInstanceMethod2.GenericArguments.Count)
+				if (aGenericInstance.GenericArguments.Count != bGenericInstance.GenericArguments.Count)
 					return false;
 
-				for (var i = 0; i < genericInstanceMethod.GenericArguments.Count; i++)
-					if (!TypeReferenceComparer.AreEqual(genericInstanceMethod.GenericArguments[i], genericInstanceMethod2.GenericArguments[i]))
+				for (var i = 0; i < aGenericInstance.GenericArguments.Count; i++)
+					if (!TypeReferenceComparer.AreEqual(aGenericInstance.GenericArguments[i], bGenericInstance.GenericArguments[i]))
 						return false;
 			}
 
