@@ -287,7 +287,7 @@ namespace Connectors
                     }
                 }
 
-                string menuPath1 = Combine(menuRoot, string.Concat(exposedVariableModel.Name, StringTable.GetString697(), GetMenuTitle(Type), StringTable.GetString500()));
+                string menuPath = Combine(menuRoot, string.Concat(exposedVariableModel.Name, StringTable.GetString697(), GetMenuTitle(Type), StringTable.GetString500()));
                 VariableReferenceAssignor assignor = new VariableReferenceAssignor()
                 {
                     SourceKind = VariableSource.FunctionParameter,
@@ -299,9 +299,9 @@ namespace Connectors
                     Player = null
                 };
                 AssignorMenuContext context = new AssignorMenuContext() { variableAssignor = assignor, fieldAssignor = FieldAssignor };
-                AdvancedMenuItem item1 = AddMenuItem(menuPath1, context);
-                item1.Icon = MemberIcons.IconForTypeKind(variableType);
-                item1.Subtitle = TypeDisplayUtility.GetTypeName(variableType, false);
+                AdvancedMenuItem item = AddMenuItem(menuPath, context);
+                item.Icon = MemberIcons.IconForTypeKind(variableType);
+                item.Subtitle = TypeDisplayUtility.GetTypeName(variableType, false);
             }
         }
 
@@ -406,9 +406,9 @@ namespace Connectors
                             return true;
                         }
 
-                        string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
-                        menuPath1 = Combine(menuPath1, graphFieldAssignor.Obj.name);
-                        AddMenuItem(menuPath1, BlackboardSource.External, UniqueId.Empty, graphAsset.LogicController.Blackboard, obj, obj as LogicPlayerBase);
+                        string menuPath = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
+                        menuPath = Combine(menuPath, graphFieldAssignor.Obj.name);
+                        AddMenuItem(menuPath, BlackboardSource.External, UniqueId.Empty, graphAsset.LogicController.Blackboard, obj, obj as LogicPlayerBase);
 
                         return true;
                     }
@@ -420,9 +420,9 @@ namespace Connectors
             // Every LogicAsset found in the project is listed under ProvideObject.
             foreach (LogicAsset logicAsset in AssetUtility.FindAssets<LogicAsset>(false))
             {
-                string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
-                menuPath1 = Combine(menuPath1, logicAsset.name);
-                AddMenuItem(menuPath1, BlackboardSource.External, UniqueId.Empty, logicAsset.LogicController.Blackboard, logicAsset, null);
+                string menuPath = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
+                menuPath = Combine(menuPath, logicAsset.name);
+                AddMenuItem(menuPath, BlackboardSource.External, UniqueId.Empty, logicAsset.LogicController.Blackboard, logicAsset, null);
             }
 
             Object localLogicGraphAsset = GraphEditor.GetGraphProperty().serializedObject.targetObject;
@@ -494,9 +494,9 @@ namespace Connectors
                     asset = logicAsset;
                 }
 
-                string menuPath1 = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
-                menuPath1 = Combine(menuPath1, logicPlayerBase.name);
-                AddMenuItem(menuPath1, BlackboardSource.External, UniqueId.Empty, asset.LogicController.Blackboard, logicProvideAsset, logicPlayerBase);
+                string menuPath = Combine(variablesMenuRoot, BlackboardSource.External.ToString());
+                menuPath = Combine(menuPath, logicPlayerBase.name);
+                AddMenuItem(menuPath, BlackboardSource.External, UniqueId.Empty, asset.LogicController.Blackboard, logicProvideAsset, logicPlayerBase);
             }
         }
     }
