@@ -400,13 +400,13 @@ namespace Controls
             }
             else if (typeIdentifier.EndsWith('&'))
             {
-                string typeIdentifier2 = typeIdentifier.Substring(0, typeIdentifier.Length - 1);
-                return ToCodeString(@namespace, typeIdentifier2) + StringTable.GetString472();
+                string elementIdentifier = typeIdentifier.Substring(0, typeIdentifier.Length - 1);
+                return ToCodeString(@namespace, elementIdentifier) + StringTable.GetString472();
             }
             else if (typeIdentifier.EndsWith('*'))
             {
-                string typeIdentifier2 = typeIdentifier.Substring(0, typeIdentifier.Length - 1);
-                return ToCodeString(@namespace, typeIdentifier2) + StringTable.GetString473();
+                string elementIdentifier = typeIdentifier.Substring(0, typeIdentifier.Length - 1);
+                return ToCodeString(@namespace, elementIdentifier) + StringTable.GetString473();
             }
             else if (typeIdentifier.EndsWith(StringTable.GetString474(), StringComparison.Ordinal))
             {
@@ -485,8 +485,8 @@ namespace Controls
                 // the element type followed by "[,]". Jagged arrays recurse once per rank, from
                 // the outside in.
                 int dimLeftOrNonGeneric = typeIdentifier.LastIndexOf('[');
-                string typeIdentifier2 = typeIdentifier.Substring(0, dimLeftOrNonGeneric);
-                return ToCodeString(@namespace, typeIdentifier2) + typeIdentifier.Substring(dimLeftOrNonGeneric, typeIdentifier.Length - dimLeftOrNonGeneric);
+                string elementIdentifier = typeIdentifier.Substring(0, dimLeftOrNonGeneric);
+                return ToCodeString(@namespace, elementIdentifier) + typeIdentifier.Substring(dimLeftOrNonGeneric, typeIdentifier.Length - dimLeftOrNonGeneric);
             }
             else
             {
@@ -544,24 +544,24 @@ namespace Controls
                         stringBuilder.Append(bridgedMember.GetName());
                     }
                 }
-                if (bridgedMember is MethodModelBase bridgedMethodInfo2)
+                if (bridgedMember is MethodModelBase bridgedMethodInfo)
                 {
                     stringBuilder.Append('(');
                     int firstParameter = 0;
                     // When IsVisible() is true and the method carries ExtensionAttribute, the
                     // first parameter (the extended instance) is left out of the list. The
                     // separator is placed by comparing against firstParameter, not zero.
-                    if (bridgedMethodInfo2.IsVisible() && bridgedMethodInfo2.HasCustomAttribute(typeof(ExtensionAttribute), false))
+                    if (bridgedMethodInfo.IsVisible() && bridgedMethodInfo.HasCustomAttribute(typeof(ExtensionAttribute), false))
                     {
                         firstParameter = 1;
                     }
-                    for (int i = firstParameter; i < bridgedMethodInfo2.GetParameters().Count; i++)
+                    for (int i = firstParameter; i < bridgedMethodInfo.GetParameters().Count; i++)
                     {
                         if (i != firstParameter)
                         {
                             stringBuilder.Append(StringTable.GetString11());
                         }
-                        ParameterModel bridgedParameter = bridgedMethodInfo2.GetParameters()[i];
+                        ParameterModel bridgedParameter = bridgedMethodInfo.GetParameters()[i];
                         ParameterModifier parameterModifier = GetParameterModifier(bridgedParameter);
                         AppendParameterModifier(stringBuilder, parameterModifier);
                         string typeName = TypeDisplayUtility.GetTypeName(bridgedParameter.ParameterType, false);
@@ -1326,9 +1326,9 @@ namespace Controls
                     continue;
                 }
                 // set candidates
-                bool setLegal = bridgedProperty.CanWrite() && bridgedProperty.GetSetMethod() is PropertyAccessor bridgedMethodInfo && !bridgedMethodInfo.HasCustomAttribute(typeof(ObsoleteAttribute), false);
+                bool setLegal = bridgedProperty.CanWrite() && bridgedProperty.GetSetMethod() is PropertyAccessor setMethod && !setMethod.HasCustomAttribute(typeof(ObsoleteAttribute), false);
                 // get candidates
-                bool getLegal = bridgedProperty.CanRead() && bridgedProperty.GetGetMethod() is PropertyAccessor bridgedMethodInfo2 && !bridgedMethodInfo2.HasCustomAttribute(typeof(ObsoleteAttribute), false);
+                bool getLegal = bridgedProperty.CanRead() && bridgedProperty.GetGetMethod() is PropertyAccessor getMethod && !getMethod.HasCustomAttribute(typeof(ObsoleteAttribute), false);
 
                 var propertyEventType = GetEventDelegateType(bridgedProperty.GetPropertyType());
                 if (propertyEventType != null)
@@ -1383,22 +1383,22 @@ namespace Controls
                 }
             }
             // method candidates
-            foreach (PropertyAccessor bridgedMethod2 in bridgedType.GetMethods())
+            foreach (PropertyAccessor bridgedMethod in bridgedType.GetMethods())
             {
-                if (bridgedMethod2.IsPartial() || bridgedMethod2.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedMethod2.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
-                !IsLegalSignature(bridgedMethod2))
+                if (bridgedMethod.IsPartial() || bridgedMethod.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedMethod.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
+                !IsLegalSignature(bridgedMethod))
                 {
                     continue;
                 }
                 // Among special-name methods only recognised operators are kept, so property and
                 // event accessors are not listed a second time as methods.
-                if (bridgedMethod2.IsSpecialName() && !GeneratorUtility.TryGetOperator(bridgedMethod2.GetName(), out _))
+                if (bridgedMethod.IsSpecialName() && !GeneratorUtility.TryGetOperator(bridgedMethod.GetName(), out _))
                 {
                     continue;
                 }
                 // A method is offered either as Await or as Invoke, never as both.
-                ScriptType scriptType = IsAsyncMethod(bridgedMethod2) ? ScriptType.Await : ScriptType.Invoke;
-                ret.Add(new(bridgedMethod2, scriptType));
+                ScriptType scriptType = IsAsyncMethod(bridgedMethod) ? ScriptType.Await : ScriptType.Invoke;
+                ret.Add(new(bridgedMethod, scriptType));
             }
             // event candidates
             foreach (EventRecord bridgedEvent in bridgedType.GetEvents())
@@ -1407,8 +1407,8 @@ namespace Controls
                 {
                     continue;
                 }
-                var bridgedType2 = bridgedEvent.EventHandlerType;
-                if (IsSimpleVoidDelegate(bridgedType2))
+                var eventHandlerType = bridgedEvent.EventHandlerType;
+                if (IsSimpleVoidDelegate(eventHandlerType))
                 {
                     ret.Add(new(bridgedEvent, ScriptType.Event));
                 }
@@ -1802,8 +1802,8 @@ namespace Controls
                     // Only the parameter list is hashed here. Overloads that share a name get
                     // distinct keys from their full parameter type names and modifiers, while the
                     // readable type and member prefix is kept.
-                    string arguments2 = ChecksumArguments(arguments);
-                    suggestName = suggestName + StringTable.GetString494() + arguments2;
+                    string argumentsChecksum = ChecksumArguments(arguments);
+                    suggestName = suggestName + StringTable.GetString494() + argumentsChecksum;
                 }
             }
 
