@@ -916,12 +916,12 @@ namespace Metadata
             Vector3 scale = Vector3.one;
             if (isScale)
             {
-                var v2 = max - min;
+                var extent = max - min;
                 // The fit is limited to 1, so framing never zooms in past natural size. For
                 // example, a 2000x500 selection in an 800x600 view gives min(0.4, 1.2, 1) = 0.4,
                 // and then ClampZoom applies.
-                var x = layout.width / v2.x;
-                var y = layout.height / v2.y;
+                var x = layout.width / extent.x;
+                var y = layout.height / extent.y;
                 var s = ClampZoom(Mathf.Min(Mathf.Min(x, y), 1f));
                 scale.x = s;
                 scale.y = s;
@@ -974,9 +974,9 @@ namespace Metadata
             Vector3 scale = Vector3.one;
             if (isScale)
             {
-                var v2 = max - min;
-                var x = layout.width / v2.x;
-                var y = layout.height / v2.y;
+                var extent = max - min;
+                var x = layout.width / extent.x;
+                var y = layout.height / extent.y;
                 var s = ClampZoom(Mathf.Min(Mathf.Min(x, y), 1f));
                 scale.x = s;
                 scale.y = s;
@@ -1227,17 +1227,17 @@ namespace Metadata
         private void UpdateMovementLimit()
         {
             var size = LocalToContent(this, layout).size;
-            Rect boundingBox1 = default;
+            Rect movementLimit = default;
             // The movable area is the content bounds grown by one view size on each side, and it
             // never extends past ContentLimits. For example, bounds [0, 500] with a 400-wide view
             // give [-400, 900].
-            boundingBox1.min = Vector2.Max(boundingBox.min - size, ContentLimits.min);
-            boundingBox1.max = Vector2.Min(boundingBox.max + size, ContentLimits.max);
+            movementLimit.min = Vector2.Max(boundingBox.min - size, ContentLimits.min);
+            movementLimit.max = Vector2.Min(boundingBox.max + size, ContentLimits.max);
 
             // 如果与当前范围不相同
-            if (boundingBoxMovementLimit != boundingBox1)
+            if (boundingBoxMovementLimit != movementLimit)
             {
-                boundingBoxMovementLimit = boundingBox1;
+                boundingBoxMovementLimit = movementLimit;
 
                 // A graph opened without a saved transform is centered on its content the first
                 // time the limits are known. After that the position is only clamped.
