@@ -86,51 +86,51 @@ namespace LogicToolkit.Editors
         }
 
         /// <summary>
-        /// Returns true when obj2 is a persistent asset, whatever obj1 is. A scene object and an
+        /// Returns true when target is a persistent asset, whatever owner is. A scene object and an
         /// asset never count as sharing a scene in the other order.
         /// </summary>
-        internal static bool AreInSameScene(Object obj1, Object obj2)
+        internal static bool AreInSameScene(Object owner, Object target)
         {
-            if (obj1 == null || obj2 == null)
+            if (owner == null || target == null)
             {
                 return false;
             }
 
-            if (EditorUtility.IsPersistent(obj2))
+            if (EditorUtility.IsPersistent(target))
             {
                 return true;
             }
 
-            if (EditorUtility.IsPersistent(obj1))
+            if (EditorUtility.IsPersistent(owner))
             {
                 return false;
             }
 
-            var gameObject1 = obj1 as GameObject;
-            var component = obj1 as Component;
-            if (gameObject1 == null && component != null)
+            var ownerGameObject = owner as GameObject;
+            var component = owner as Component;
+            if (ownerGameObject == null && component != null)
             {
-                gameObject1 = component.gameObject;
+                ownerGameObject = component.gameObject;
             }
             // A component resolves to its GameObject. Any other non-persistent object, or one
             // outside a valid scene, never shares a scene.
-            if (gameObject1 == null || !gameObject1.scene.IsValid())
+            if (ownerGameObject == null || !ownerGameObject.scene.IsValid())
             {
                 return false;
             }
 
-            var gameObject2 = obj2 as GameObject;
-            component = obj2 as Component;
-            if (gameObject2 == null && component != null)
+            var targetGameObject = target as GameObject;
+            component = target as Component;
+            if (targetGameObject == null && component != null)
             {
-                gameObject2 = component.gameObject;
+                targetGameObject = component.gameObject;
             }
-            if (gameObject2 == null || !gameObject2.scene.IsValid())
+            if (targetGameObject == null || !targetGameObject.scene.IsValid())
             {
                 return false;
             }
 
-            return gameObject1.scene == gameObject2.scene;
+            return ownerGameObject.scene == targetGameObject.scene;
         }
     }
 }
