@@ -183,19 +183,19 @@ namespace Controls
                 // Up and Down wrap around. With 5 rows, Down from index 4 goes to 0 and Up from 0
                 // goes to 4. With no selection, index -1 plus 1 selects the first row.
                 case KeyCode.DownArrow:
-                    int selectedIndex1 = m_TreeView.selectedIndex + 1;
-                    if (selectedIndex1 >= m_TreeView.viewController.itemsSource.Count) selectedIndex1 = 0;
+                    int nextIndex = m_TreeView.selectedIndex + 1;
+                    if (nextIndex >= m_TreeView.viewController.itemsSource.Count) nextIndex = 0;
 
-                    SelectWithoutNotify(selectedIndex1);
-                    m_TreeView.ScrollToItem(selectedIndex1);
+                    SelectWithoutNotify(nextIndex);
+                    m_TreeView.ScrollToItem(nextIndex);
                     evt.StopPropagation();
                     break;
                 case KeyCode.UpArrow:
-                    int selectedIndex2 = m_TreeView.selectedIndex - 1;
-                    if (selectedIndex2 < 0) selectedIndex2 = m_TreeView.viewController.itemsSource.Count - 1;
+                    int previousIndex = m_TreeView.selectedIndex - 1;
+                    if (previousIndex < 0) previousIndex = m_TreeView.viewController.itemsSource.Count - 1;
 
-                    SelectWithoutNotify(selectedIndex2);
-                    m_TreeView.ScrollToItem(selectedIndex2);
+                    SelectWithoutNotify(previousIndex);
+                    m_TreeView.ScrollToItem(previousIndex);
                     evt.StopPropagation();
                     break;
                 case KeyCode.KeypadEnter:
