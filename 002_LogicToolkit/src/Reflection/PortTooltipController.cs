@@ -287,7 +287,7 @@ namespace Reflection
 
 		private void DisconnectPort_UpdateTooltipPos(Vector2 pos)
 		{
-			Vector2 pos2;
+			Vector2 tooltipPos;
 			// Candidate tooltips sit at the midpoint of the wire's handles rather than at the
 			// mouse, because the mouse is over the dragged port and not over this wire.
 			if (_tooltipMode == TooltipMode.DisconnectCandiate)
@@ -301,18 +301,18 @@ namespace Reflection
 				pos = _connectItem.ToConnectorSpace(pos);
 			}
 
-			pos2 = _connectItem.ChangeCoordinatesTo(_tooltip.parent, pos);
-			_tooltip.style.left = pos2.x - _tooltip.resolvedStyle.width / 2;
+			tooltipPos = _connectItem.ChangeCoordinatesTo(_tooltip.parent, pos);
+			_tooltip.style.left = tooltipPos.x - _tooltip.resolvedStyle.width / 2;
 			// The tooltip is centred on the point and raised 16 units so it does not cover the
 			// cursor or the wire.
-			_tooltip.style.top = pos2.y - _tooltip.resolvedStyle.height / 2 - 16;
+			_tooltip.style.top = tooltipPos.y - _tooltip.resolvedStyle.height / 2 - 16;
 
 			if (_tooltipMode == TooltipMode.Reroute
 				&& _rerouteTooltip.parent != null)
 			{
-				var pos3 = _connectItem.ChangeCoordinatesTo(_rerouteTooltip.parent, pos);
-				_rerouteTooltip.style.left = pos3.x - _rerouteTooltip.resolvedStyle.width / 2;
-				_rerouteTooltip.style.top = pos3.y - _rerouteTooltip.resolvedStyle.height / 2;
+				var reroutePos = _connectItem.ChangeCoordinatesTo(_rerouteTooltip.parent, pos);
+				_rerouteTooltip.style.left = reroutePos.x - _rerouteTooltip.resolvedStyle.width / 2;
+				_rerouteTooltip.style.top = reroutePos.y - _rerouteTooltip.resolvedStyle.height / 2;
 			}
 		}
 
