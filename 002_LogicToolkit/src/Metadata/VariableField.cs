@@ -429,19 +429,19 @@ namespace Metadata
                                 {
                                     var parameters =
                                         nodeProperty.FindPropertyRelative(nameof(FunctionStartNode._Parameters));
-                                    var serializeReferences2 =
+                                    var parameterList =
                                         parameters.FindPropertyRelative(Internal.IdentifiedList<UniqueId,
                                             Core.OutputDataVariable>.Label());
                                     // All parameters are scanned without breaking, so if ids were
                                     // duplicated the last match wins and OnVariableChanged runs
                                     // once per match.
-                                    for (int j = 0; j < serializeReferences2.arraySize; j++)
+                                    for (int j = 0; j < parameterList.arraySize; j++)
                                     {
-                                        var itemProperty2 = serializeReferences2.GetArrayElementAtIndex(j);
-                                        var wrapper = ReferenceFieldBase<TypedPortDrawer>.CreateNodeReference(itemProperty2);
+                                        var parameterProperty = parameterList.GetArrayElementAtIndex(j);
+                                        var wrapper = ReferenceFieldBase<TypedPortDrawer>.CreateNodeReference(parameterProperty);
                                         if (_state.UniqueId == wrapper.GetValue())
                                         {
-                                            _variable = itemProperty2;
+                                            _variable = parameterProperty;
                                             OnVariableChanged(_variable);
                                         }
                                     }
