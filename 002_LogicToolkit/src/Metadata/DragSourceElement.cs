@@ -457,15 +457,15 @@ namespace Metadata
             // Both sides are reduced to their base component before comparing, so pasting is
             // allowed whenever the underlying types are equal. An empty clipboard or a null
             // component disables it.
-            if(copiedComponent is ExtendedComponent extendedComponent)
+            if(copiedComponent is ExtendedComponent extendedCopy)
             {
-                copiedComponent = extendedComponent.GetComponent();
+                copiedComponent = extendedCopy.GetComponent();
             }
             
             NodeComponent component = componentItem.Component;
-            if(component is ExtendedComponent extendedComponent2)
+            if(component is ExtendedComponent extendedCurrent)
             {
-                component = extendedComponent2.GetComponent();
+                component = extendedCurrent.GetComponent();
             }
 
             if (copiedComponent is null || component is null)
@@ -515,10 +515,10 @@ namespace Metadata
 
                 if (editorType is not null)
                 {
-                    if (MonoScriptUtility.TryGetScript(editorType, out MonoScript monoScript2))
+                    if (MonoScriptUtility.TryGetScript(editorType, out MonoScript editorScript))
                     {
-                        menu.AppendAction(L10n.Tr(StringTable.GetString204()), OpenAsset, DropdownMenuAction.AlwaysEnabled, monoScript2);
-                        menu.AppendAction(L10n.Tr(StringTable.GetString205()), SelectAsset, DropdownMenuAction.AlwaysEnabled, monoScript2);
+                        menu.AppendAction(L10n.Tr(StringTable.GetString204()), OpenAsset, DropdownMenuAction.AlwaysEnabled, editorScript);
+                        menu.AppendAction(L10n.Tr(StringTable.GetString205()), SelectAsset, DropdownMenuAction.AlwaysEnabled, editorScript);
                     }
                 }
 
