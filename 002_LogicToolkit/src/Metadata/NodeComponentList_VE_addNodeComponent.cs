@@ -191,9 +191,9 @@ namespace Metadata
             // directly.
             if (!ComponentFilter.HasComponentType(type))
             {
-                if (component is ExtendedComponent extendedComponent1)
+                if (component is ExtendedComponent extendedComponent)
                 {
-                    component = extendedComponent1.GetComponent();
+                    component = extendedComponent.GetComponent();
                     type = component.GetType();
                 }
 
