@@ -96,8 +96,8 @@ namespace Controls
         {
             foreach (var script in Scripts)
             {
-                var scriptType2 = GeneratorHelper.GetScriptType(script);
-                if (scriptType2 == scriptType && script.Member == memberIdentifier)
+                var candidateType = GeneratorHelper.GetScriptType(script);
+                if (candidateType == scriptType && script.Member == memberIdentifier)
                 {
                     return script;
                 }
