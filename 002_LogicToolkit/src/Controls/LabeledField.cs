@@ -202,24 +202,24 @@ namespace Controls
 
         private void OnCustomResolved(CustomStyleResolvedEvent e)
         {
-            if (e.customStyle.TryGetValue(s_LabelWidthRatioProperty, out float value))
+            if (e.customStyle.TryGetValue(s_LabelWidthRatioProperty, out float widthRatio))
             {
-                m_LabelWidthRatio = value;
+                m_LabelWidthRatio = widthRatio;
             }
 
-            if (e.customStyle.TryGetValue(s_LabelExtraPaddingProperty, out float value2))
+            if (e.customStyle.TryGetValue(s_LabelExtraPaddingProperty, out float extraPadding))
             {
-                m_LabelExtraPadding = value2;
+                m_LabelExtraPadding = extraPadding;
             }
 
-            if (e.customStyle.TryGetValue(s_LabelBaseWidthProperty, out float value3))
+            if (e.customStyle.TryGetValue(s_LabelBaseWidthProperty, out float baseMinWidth))
             {
-                m_LabelBaseMinWidth = value3;
+                m_LabelBaseMinWidth = baseMinWidth;
             }
 
-            if (e.customStyle.TryGetValue(s_ExtraContextWidthProperty, out float value4))
+            if (e.customStyle.TryGetValue(s_ExtraContextWidthProperty, out float extraContextWidth))
             {
-                m_ExtraContextWidth = value4;
+                m_ExtraContextWidth = extraContextWidth;
             }
 
             AdjustLabelWidth();
