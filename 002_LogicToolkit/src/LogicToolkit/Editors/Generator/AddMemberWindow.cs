@@ -311,8 +311,8 @@ namespace LogicToolkit.Editors.Generator
                     namespaceItem.data.AddChild(typeItem);
                 }
 
-                var name2 = handle.Key;
-                var element = new MemberDropdownItem(name2, handle.ScriptKind)
+                var memberName = handle.Key;
+                var element = new MemberDropdownItem(memberName, handle.ScriptKind)
                 {
                     OwnerType = me,
                     Member = handle.Target,
