@@ -154,10 +154,10 @@ namespace LogicToolkit.Editors
                 // after the instance is replaced.
                 var id = GetEventId(casePortProp);
                 caseIds.Add(id);
-                var portProp1 = casePropertyProp.FindPropertyRelative(nameof(Internal.ValuePair<InputField<int>, OutputExecutePort>.When));
+                var whenProp = casePropertyProp.FindPropertyRelative(nameof(Internal.ValuePair<InputField<int>, OutputExecutePort>.When));
                 // Each case's input field takes the old value type, so its wire is dropped as
                 // well.
-                GetNodeView().GetEditor().GraphEditor.DeleteWireFromConnectionProperty(portProp1);
+                GetNodeView().GetEditor().GraphEditor.DeleteWireFromConnectionProperty(whenProp);
             }
 
             var defaultPortProp = m_CasePropertiesProperty.FindPropertyRelative(Internal.SwitchTable<int,
