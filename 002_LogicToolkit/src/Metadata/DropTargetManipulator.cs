@@ -70,12 +70,12 @@ namespace Metadata
 			{
 				if (source.GetGraphObject() == null)
 					return;
-				var _obj1 = source.GetGraphObject().Property.serializedObject.targetObject;
+				var sourceObject = source.GetGraphObject().Property.serializedObject.targetObject;
 				//The dragged object must be in the current target editor.
-				var _obj2 = _graphEditor?.GetGraphProperty().serializedObject.targetObject;
+				var editorObject = _graphEditor?.GetGraphProperty().serializedObject.targetObject;
 				// Entries from a different serialized object are rejected, and so is a null target
 				// object, so the drag is never accepted.
-				if (_obj1 == null || _obj1 != _obj2)
+				if (sourceObject == null || sourceObject != editorObject)
 					return;
 				_objectsBeingDragged = new Internal.FunctionGraphReference(source.GetGraphObject().Id);
 				_graphType = source.GetGraphObject().ReferenceType;
