@@ -745,9 +745,9 @@ namespace Metadata
                 return GetTypeReference(type.Module, typeof(object));
             }
 
-            if (type is GenericInstanceType git2)
+            if (type is GenericInstanceType genericInstance)
             {
-                return ResolveDefinition(git2.ElementType).BaseType;
+                return ResolveDefinition(genericInstance.ElementType).BaseType;
             }
 
             return null;
@@ -838,9 +838,9 @@ namespace Metadata
             if (type is GenericParameter gp)
             {
                 // Only type-level parameters are replaced. Method-level parameters stay open.
-                if (declaringType is GenericInstanceType genTypeRef2 && gp.Owner.GenericParameterType == GenericParameterType.Type)
+                if (declaringType is GenericInstanceType declaringInstance && gp.Owner.GenericParameterType == GenericParameterType.Type)
                 {
-                    var argType = genTypeRef2.GenericArguments[gp.Position];
+                    var argType = declaringInstance.GenericArguments[gp.Position];
                     return NormalizeTypeReference(argType);
                 }
                 return type;
