@@ -4,23 +4,23 @@ using UnityEngine.UIElements;
 namespace Metadata
 { 
     /// <summary>
-    /// Stores drag payloads under the full name of T0, so each payload type has its own slot and
+    /// Stores drag payloads under the full name of T, so each payload type has its own slot and
     /// payload types cannot clash.
     /// </summary>
-    internal class DragDataHelper<T0> : SingletonBase<T0>
-        where T0 : SingletonBase<T0>, new()
+    internal class DragDataHelper<T> : SingletonBase<T>
+        where T : SingletonBase<T>, new()
     {
         private static readonly string DataKey;
 
         static DragDataHelper()
         {
-            DataKey = typeof(T0).FullName;
+            DataKey = typeof(T).FullName;
         }
 
         /// <summary>
         /// Startup a drag adventure!
         /// </summary> 
-        public static void SetDragData(ref StartDragArgs a, T0 b)
+        public static void SetDragData(ref StartDragArgs a, T b)
         {
             a.SetGenericData(DataKey, b);
         }
@@ -28,7 +28,7 @@ namespace Metadata
         /// <summary>
         /// Startup a drag adventure!
         /// </summary>
-        public static void SetDragData(T0 a)
+        public static void SetDragData(T a)
         {
             UnityEditor.DragAndDrop.SetGenericData(DataKey, a);
         }
@@ -36,19 +36,19 @@ namespace Metadata
         /// <summary>
         /// Get data of the current drag and drop operation
         /// </summary>
-        public static T0 GetDragData() => UnityEditor.DragAndDrop.GetGenericData(DataKey) as T0;
+        public static T GetDragData() => UnityEditor.DragAndDrop.GetGenericData(DataKey) as T;
     }
 
     /// <summary>
     /// Lazy singleton without locking; it is meant for main-thread editor use.
     /// </summary>
-    internal class SingletonBase<T0> where T0 : SingletonBase<T0>, new()
+    internal class SingletonBase<T> where T : SingletonBase<T>, new()
     {
-        private static T0 _instance;
+        private static T _instance;
 
-        public static T0 Instance()
+        public static T Instance()
         {
-            if (_instance == null) _instance = new T0();
+            if (_instance == null) _instance = new T();
             return _instance;
         }
     }

@@ -11,9 +11,9 @@ namespace Metadata
 {
     /// <summary>
     /// Pooled wrapper around a SerializedProperty. Get binds the instance to a property, and
-    /// Dispose or Release returns it to the shared pool for T0.
+    /// Dispose or Release returns it to the shared pool for T.
     /// </summary>
-    internal abstract class PooledPropertyEditor<T0> : IDisposable where T0 : PooledPropertyEditor<T0>, new()
+    internal abstract class PooledPropertyEditor<T> : IDisposable where T : PooledPropertyEditor<T>, new()
     {
         public SerializedProperty Property { get; private set; }
 
@@ -34,28 +34,28 @@ namespace Metadata
         public void Dispose()
         {
             // Returns this instance to the pool. Do not use it after Dispose.
-            Release(this as T0);
+            Release(this as T);
         }
 
         protected virtual void OnBind()
         {
         }
 
-        public static T0 Get(SerializedProperty property)
+        public static T Get(SerializedProperty property)
         {
-            T0 editor = pool.Get();
+            T editor = pool.Get();
             editor.Bind(property);
             return editor;
         }
 
-        public static PooledObject<T0> Get(SerializedProperty property, out T0 editor)
+        public static PooledObject<T> Get(SerializedProperty property, out T editor)
         {
-            PooledObject<T0> pooledObject = pool.Get(out editor);
+            PooledObject<T> pooledObject = pool.Get(out editor);
             editor.Bind(property);
             return pooledObject;
         }
 
-        public static void Release(T0 editor)
+        public static void Release(T editor)
         {
             // OnBind runs as a reset hook just before the instance goes back to the pool.
             editor.OnBind();
@@ -63,10 +63,10 @@ namespace Metadata
         }
 
         /// <summary>
-        /// One static pool per closed T0, with Unity's default collection check and size limit.
+        /// One static pool per closed T, with Unity's default collection check and size limit.
         /// </summary>
-        private static ObjectPool<T0> pool = new ObjectPool<T0>(
-            () => new T0(),
+        private static ObjectPool<T> pool = new ObjectPool<T>(
+            () => new T(),
             null,
             null,
             null

@@ -49,7 +49,7 @@ namespace Metadata
     /// Pooled editor over a property that holds an id field next to a managed-reference value
     /// field.
     /// </summary>
-    internal abstract class ManagedReferenceEditor<T0> : PooledPropertyEditor<T0> where T0 : PooledPropertyEditor<T0>, new()
+    internal abstract class ManagedReferenceEditor<T> : PooledPropertyEditor<T> where T : PooledPropertyEditor<T>, new()
     {
         public SerializedProperty IdProperty { get; private set; }
 

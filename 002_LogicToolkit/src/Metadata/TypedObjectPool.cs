@@ -4,16 +4,16 @@ namespace Metadata
     /// Pool keyed by exact runtime type: Get(type) only returns an idle item whose GetType() equals
     /// the requested type, otherwise it creates a new one.
     /// </summary>
-    internal class TypedObjectPool<T0> : global::System.IDisposable where T0 : class
+    internal class TypedObjectPool<T> : global::System.IDisposable where T : class
     {
         /// <summary>
         /// Holds the idle items, despite CountActive reading its count; Get removes from it and
         /// Release adds to it.
         /// </summary>
-        internal readonly global::System.Collections.Generic.List<T0> Items;
-        private readonly global::System.Action<T0> actionOnGet;
-        private readonly global::System.Action<T0> actionOnRelease;
-        private readonly global::System.Action<T0> actionOnDestroy;
+        internal readonly global::System.Collections.Generic.List<T> Items;
+        private readonly global::System.Action<T> actionOnGet;
+        private readonly global::System.Action<T> actionOnRelease;
+        private readonly global::System.Action<T> actionOnDestroy;
         private readonly int maxSize;
         internal bool CollectionCheck;
         /// <summary>
@@ -38,11 +38,11 @@ namespace Metadata
             }
         }
 
-        public TypedObjectPool(global::System.Action<T0> actionOnGet = null, global::System.Action<T0> actionOnRelease = null, global::System.Action<T0> actionOnDestroy = null, bool collectionCheck = true, int defaultCapacity = 10, int maxSize = 10000)
+        public TypedObjectPool(global::System.Action<T> actionOnGet = null, global::System.Action<T> actionOnRelease = null, global::System.Action<T> actionOnDestroy = null, bool collectionCheck = true, int defaultCapacity = 10, int maxSize = 10000)
         {
             // maxSize must be positive, otherwise Release could never keep an item.
             if (!(maxSize > 0)) throw new global::System.ArgumentException(Localization.StringTable.GetString313(), Localization.StringTable.GetString314());
-            Items = new global::System.Collections.Generic.List<T0>(defaultCapacity);
+            Items = new global::System.Collections.Generic.List<T>(defaultCapacity);
             this.maxSize = maxSize;
             this.actionOnGet = actionOnGet;
             this.actionOnRelease = actionOnRelease;
@@ -50,22 +50,22 @@ namespace Metadata
             CollectionCheck = collectionCheck;
         }
 
-        public T0 Get(global::System.Type type)
+        public T Get(global::System.Type type)
         {
-            T0 result;
-            result = default(T0);
+            T result;
+            result = default(T);
             int last = Items.Count - 1;
             // Scans from the end so a hit on the last slot is a plain RemoveAt with no shifting.
             for (int i = last; !(i < 0); i--)
             {
-                T0 item = Items[i];
+                T item = Items[i];
                 if (item.GetType() == type)
                 {
                     // A match in the middle is swapped with the last item first, so removal stays
                     // O(1); idle order is not kept.
                     if (!(i == last))
                     {
-                        T0 lastItem = Items[last];
+                        T lastItem = Items[last];
                         Items[i] = lastItem;
                         Items[last] = item;
                         Items.RemoveAt(last);
@@ -81,10 +81,10 @@ namespace Metadata
             }
 
             // No idle item of that exact type: a new one is built with the parameterless
-            // constructor. The "as T0" cast yields null if the type does not derive from T0.
+            // constructor. The "as T" cast yields null if the type does not derive from T.
             if (result == null)
             {
-                result = global::System.Activator.CreateInstance(type) as T0;
+                result = global::System.Activator.CreateInstance(type) as T;
                 int count = CountAll;
                 CountAll = count + 1;
             }
@@ -93,15 +93,15 @@ namespace Metadata
             return result;
         }
 
-        public global::LogicToolkit.Editors.PooledObject<T0> Get(global::System.Type type, out T0 item)
+        public global::LogicToolkit.Editors.PooledObject<T> Get(global::System.Type type, out T item)
         {
-            T0 instance;
+            T instance;
             item = instance = Get(type);
             // Disposing the returned handle calls Release with this same instance.
-            return new global::LogicToolkit.Editors.PooledObject<T0>(instance, new global::System.Action<T0>(Release));
+            return new global::LogicToolkit.Editors.PooledObject<T>(instance, new global::System.Action<T>(Release));
         }
 
-        public void Release(T0 item)
+        public void Release(T item)
         {
             // Double-release check is a linear scan by reference, O(n) per release; set
             // CollectionCheck false to skip it.
@@ -132,7 +132,7 @@ namespace Metadata
             // touched.
             if ((object)actionOnDestroy != null)
             {
-                global::System.Collections.Generic.List<T0>.Enumerator enumerator = Items.GetEnumerator();
+                global::System.Collections.Generic.List<T>.Enumerator enumerator = Items.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
                     actionOnDestroy(enumerator.Current);

@@ -7,11 +7,11 @@ namespace Metadata
     /// Releases under a lock on the pool, matching StringBuilderPool, so a handle and direct calls
     /// serialize on the same monitor.
     /// </summary>
-    internal struct PooledHandle<T0> : IDisposable where T0 : class
+    internal struct PooledHandle<T> : IDisposable where T : class
     {
-        private readonly T0 value;
-        private readonly IObjectPool<T0> pool;
-        public PooledHandle(T0 value, IObjectPool<T0> pool)
+        private readonly T value;
+        private readonly IObjectPool<T> pool;
+        public PooledHandle(T value, IObjectPool<T> pool)
         {
             this.value = value;
             this.pool = pool;

@@ -9,9 +9,9 @@ namespace PropertyDrawers
     /// Base for pooled proxies over a single argument entry, with the id kept in a serialized
     /// UniqueId child.
     /// </summary>
-    internal abstract class ArgumentBase<T0> :
-        PooledPropertyEditor<T0>
-        where T0 : PooledPropertyEditor<T0>, new()
+    internal abstract class ArgumentBase<T> :
+        PooledPropertyEditor<T>
+        where T : PooledPropertyEditor<T>, new()
     {
         private SerializedUniqueId _id;
 

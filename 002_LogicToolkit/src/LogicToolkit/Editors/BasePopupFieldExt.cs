@@ -111,7 +111,7 @@ namespace LogicToolkit.Editors
                 OnPointerDown(evt);
         }
 
-        private void OnPointerDown<T0>(PointerEventBase<T0> evt) where T0 : PointerEventBase<T0>, new()
+        private void OnPointerDown<T>(PointerEventBase<T> evt) where T : PointerEventBase<T>, new()
         {
             if (evt.button == 0)
             {

@@ -69,20 +69,20 @@ namespace App.Blackboard.Data
     /// One UpdateSlot per key; subscribes the source once and releases the slot when its last
     /// handler leaves.
     /// </summary>
-    internal class KeyedUpdateDispatcher<T0>
+    internal class KeyedUpdateDispatcher<TKey>
     {
-        Dictionary<T0, UpdateSlot> m_EvenDataDics;
-        System.Action<T0, System.Action> m_Subscribe;
-        System.Action<T0, System.Action> m_Unsubscribe;
+        Dictionary<TKey, UpdateSlot> m_EvenDataDics;
+        System.Action<TKey, System.Action> m_Subscribe;
+        System.Action<TKey, System.Action> m_Unsubscribe;
 
-        public KeyedUpdateDispatcher(System.Action<T0, System.Action> subscribe, System.Action<T0, System.Action> unsubscribe, IEqualityComparer<T0> comparer = null)
+        public KeyedUpdateDispatcher(System.Action<TKey, System.Action> subscribe, System.Action<TKey, System.Action> unsubscribe, IEqualityComparer<TKey> comparer = null)
         {
             m_Subscribe = subscribe;
             m_Unsubscribe = unsubscribe;
             m_EvenDataDics = new(comparer);
         }
 
-        public void Subscribe(T0 obj, System.Action handler)
+        public void Subscribe(TKey obj, System.Action handler)
         {
             if (!m_EvenDataDics.TryGetValue(obj, out UpdateSlot eventData))
             {
@@ -94,7 +94,7 @@ namespace App.Blackboard.Data
             eventData.ActionList.Add(handler);
         }
 
-        public void Unsubscribe(T0 obj, System.Action handler)
+        public void Unsubscribe(TKey obj, System.Action handler)
         {
             if (m_EvenDataDics.TryGetValue(obj, out UpdateSlot eventData))
             {
