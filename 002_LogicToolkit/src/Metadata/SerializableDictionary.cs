@@ -12,13 +12,13 @@ namespace Metadata
     /// Dictionary that Unity can serialize by flattening it into a pair array.
     /// </summary>
     [Serializable]
-    internal class SerializableDictionary<T0, T1> : Dictionary<T0, T1>, ISerializationCallbackReceiver
+    internal class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, ISerializationCallbackReceiver
     {
         [Serializable]
         private class SerializedPair
         {
-            public T0 Key;
-            public T1 Value;
+            public TKey Key;
+            public TValue Value;
         }
 
         [SerializeField]
@@ -41,7 +41,7 @@ namespace Metadata
             // save.
             _Items = new SerializedPair[Count];
             var idx = 0;
-            foreach (KeyValuePair<T0, T1> kvp in this)
+            foreach (KeyValuePair<TKey, TValue> kvp in this)
             {
                 _Items[idx] = new SerializedPair
                               {
@@ -57,13 +57,13 @@ namespace Metadata
     /// Same flatten-and-rebuild scheme as SerializableDictionary, with its own pair type.
     /// </summary>
     [Serializable]
-    internal class SerializableLookup<T0, T1> : Dictionary<T0, T1>, ISerializationCallbackReceiver
+    internal class SerializableLookup<TKey, TValue> : Dictionary<TKey, TValue>, ISerializationCallbackReceiver
     {
         [Serializable]
         private class SerializedLookupPair
         {
-            public T0 Key;
-            public T1 Value;
+            public TKey Key;
+            public TValue Value;
         }
 
         [SerializeField]
@@ -83,7 +83,7 @@ namespace Metadata
         {
             _Items = new SerializedLookupPair[Count];
             var idx = 0;
-            foreach (KeyValuePair<T0, T1> kvp in this)
+            foreach (KeyValuePair<TKey, TValue> kvp in this)
             {
                 _Items[idx] = new SerializedLookupPair
                               {

@@ -9,20 +9,20 @@ using UnityEngine.UIElements;
 
 namespace PropertyDrawers
 {
-    internal abstract partial class ArgumentElement<T0, T1> :
+    internal abstract partial class ArgumentElement<TEntry, TPort> :
         VisualElement 
-        where T0 : ArgumentBase<T0>, new()
-        where T1 : DataPortWithType
+        where TEntry : ArgumentBase<TEntry>, new()
+        where TPort : DataPortWithType
     {
         public const String BaseClassName = "base-argument-element";
         public const String ErrorClassName = "base-argument-element__error";
-        private Action<ArgumentElement<T0, T1>> _cancelMenuRequested;
-        private Func<Internal.ArgumentBase, (Int32, T0)> _createElementRequest;
+        private Action<ArgumentElement<TEntry, TPort>> _cancelMenuRequested;
+        private Func<Internal.ArgumentBase, (Int32, TEntry)> _createElementRequest;
         private Internal.ArgumentBase _parameter;
         private VisualElement _valueElement;
 
-        protected abstract Type GetTargetType(T0 entryData);
-        protected abstract VisualElement CreateValueElement(T0 entryData, String name);
+        protected abstract Type GetTargetType(TEntry entryData);
+        protected abstract VisualElement CreateValueElement(TEntry entryData, String name);
 
         public Int32 Index { get; private set; }
 
@@ -30,13 +30,13 @@ namespace PropertyDrawers
         /// The provider makes a new entry for a parameter and returns its index along with the
         /// entry, or a null entry when nothing was made.
         /// </summary>
-        public void AddValueProvider(Func<Internal.ArgumentBase, (Int32, T0)> value) => _createElementRequest += value;
+        public void AddValueProvider(Func<Internal.ArgumentBase, (Int32, TEntry)> value) => _createElementRequest += value;
 
-        public void RemoveValueProvider(Func<Internal.ArgumentBase, (Int32, T0)> value) => _createElementRequest -= value;
+        public void RemoveValueProvider(Func<Internal.ArgumentBase, (Int32, TEntry)> value) => _createElementRequest -= value;
 
-        public void AddChangedHandler(Action<ArgumentElement<T0, T1>> value) => _cancelMenuRequested += value;
+        public void AddChangedHandler(Action<ArgumentElement<TEntry, TPort>> value) => _cancelMenuRequested += value;
 
-        public void RemoveChangedHandler(Action<ArgumentElement<T0, T1>> value) => _cancelMenuRequested -= value;
+        public void RemoveChangedHandler(Action<ArgumentElement<TEntry, TPort>> value) => _cancelMenuRequested -= value;
 
         public VisualElement ValueElement => _valueElement;
 
@@ -44,7 +44,7 @@ namespace PropertyDrawers
         /// A null entry shows a placeholder for a parameter that has no stored argument; a null
         /// parameter means the stored argument no longer matches any parameter.
         /// </summary>
-        public ArgumentElement(Int32 index, T0 entryData, Internal.ArgumentBase parameter)
+        public ArgumentElement(Int32 index, TEntry entryData, Internal.ArgumentBase parameter)
         {
             Index = index;
             this.AddToClassList(StringTable.GetString120());
@@ -83,7 +83,7 @@ namespace PropertyDrawers
                 // otherwise it stays as is.
                 if (_createElementRequest != null)
                 {
-                    (Int32, T0) result = _createElementRequest.Invoke(_parameter);
+                    (Int32, TEntry) result = _createElementRequest.Invoke(_parameter);
                     Index = result.Item1;
                     if (result.Item2 != null)
                     {
@@ -96,7 +96,7 @@ namespace PropertyDrawers
             }
         }
 
-        private void InitializeReferencedUnityObjectView(T0 entryData)
+        private void InitializeReferencedUnityObjectView(TEntry entryData)
         {
             Type originalType = _parameter?.ValueType;
             String displayName = _parameter != null ? _parameter.Name : L10n.Tr(StringTable.GetString122());

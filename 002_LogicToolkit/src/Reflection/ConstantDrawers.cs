@@ -82,10 +82,10 @@ namespace Reflection
         /// Builds a delayed text input, so the value is committed on Enter or loss of focus rather
         /// than on every keystroke.
         /// </summary>
-        static T1 ActivatorCreateDelayedField<T0, T1>(string label, string tooltip)
-            where T1 : TextInputBaseField<T0>, new()
+        static TField ActivatorCreateDelayedField<TValue, TField>(string label, string tooltip)
+            where TField : TextInputBaseField<TValue>, new()
         {
-            T1 textInputField = new T1();
+            TField textInputField = new TField();
             textInputField.label = label;
             textInputField.labelElement.tooltip = tooltip;
             textInputField.isDelayed = true;

@@ -9,10 +9,10 @@ namespace App.Blackboard.Data
     /// When doing debounce processing(every editor update), list data cannot allocate memory every update.
     /// Instead, it has to be eliminated after one round of processing to prevent memory allocation to the extreme. 
     /// </summary>
-    internal class ListBatcher<T0>
+    internal class ListBatcher<T>
     {
-        static ObjectPool<ListBatcher<T0>> Pool = new(
-            createFunc: () => new ListBatcher<T0>(),
+        static ObjectPool<ListBatcher<T>> Pool = new(
+            createFunc: () => new ListBatcher<T>(),
 
             actionOnGet: eventData =>
             {
@@ -24,22 +24,22 @@ namespace App.Blackboard.Data
                 EditorApplication.update -= eventData.Update;
             });
 
-        public static ListBatcher<T0> Get()
+        public static ListBatcher<T> Get()
         {
             return Pool.Get();
         }
 
-        public static void Release(ListBatcher<T0> value)
+        public static void Release(ListBatcher<T> value)
         {
             Pool.Release(value);
         }
 
-        public List<System.Action<List<T0>>> Listeners = new();
+        public List<System.Action<List<T>>> Listeners = new();
         /// <summary>
         /// Reused across rounds and cleared after dispatch; listeners must copy anything they keep,
         /// because the list is emptied right after they return.
         /// </summary>
-        List<T0> DispatchData = new();
+        List<T> DispatchData = new();
         bool Dirty = false;
 
         ListBatcher()
@@ -51,7 +51,7 @@ namespace App.Blackboard.Data
         /// Values pile up until the next editor update; three calls in one frame reach listeners as
         /// one list of three.
         /// </summary>
-        public void Add(T0 value)
+        public void Add(T value)
         {
             Dirty = true;
             DispatchData.Add(value);
@@ -65,7 +65,7 @@ namespace App.Blackboard.Data
                 return;
             }
 
-            foreach (System.Action<List<T0>> action in Listeners)
+            foreach (System.Action<List<T>> action in Listeners)
             {
                 action?.Invoke(DispatchData);
             }
@@ -80,23 +80,23 @@ namespace App.Blackboard.Data
     /// Shares one pooled batcher among all handlers of a single source; the source is subscribed
     /// once on the first handler and released when the last one leaves.
     /// </summary>
-    internal class BatchedListRegistry<T0>
+    internal class BatchedListRegistry<T>
     {
-        ListBatcher<T0> m_EvenData;
-        System.Action<System.Action<T0>> m_Subscribe;
-        System.Action<System.Action<T0>> m_Unsubscribe;
+        ListBatcher<T> m_EvenData;
+        System.Action<System.Action<T>> m_Subscribe;
+        System.Action<System.Action<T>> m_Unsubscribe;
 
-        public BatchedListRegistry(System.Action<System.Action<T0>> subscribe, System.Action<System.Action<T0>> unsubscribe)
+        public BatchedListRegistry(System.Action<System.Action<T>> subscribe, System.Action<System.Action<T>> unsubscribe)
         {
             m_Subscribe = subscribe;
             m_Unsubscribe = unsubscribe;
         }
 
-        public void Subscribe(System.Action<List<T0>> handler)
+        public void Subscribe(System.Action<List<T>> handler)
         {
             if (m_EvenData == null)
             {
-                m_EvenData = ListBatcher<T0>.Get();
+                m_EvenData = ListBatcher<T>.Get();
                 // The batcher's Add is passed as the delegate, and the same method group is passed
                 // on unsubscribe so the source can match it.
                 m_Subscribe?.Invoke(m_EvenData.Add);
@@ -105,7 +105,7 @@ namespace App.Blackboard.Data
             m_EvenData.Listeners.Add(handler);
         }
 
-        public void Unsubscribe(System.Action<List<T0>> handler)
+        public void Unsubscribe(System.Action<List<T>> handler)
         {
             if (m_EvenData != null)
             {
@@ -115,7 +115,7 @@ namespace App.Blackboard.Data
                 if (m_EvenData.Listeners.Count == 0)
                 {
                     m_Unsubscribe?.Invoke(m_EvenData.Add);
-                    ListBatcher<T0>.Release(m_EvenData);
+                    ListBatcher<T>.Release(m_EvenData);
                     m_EvenData = null;
                 }
             }
@@ -126,26 +126,26 @@ namespace App.Blackboard.Data
     /// When doing debounce processing(every editor update), list data cannot allocate memory every update.
     /// Instead, it has to be eliminated after one round of processing to prevent memory allocation to the extreme. 
     /// </summary>
-    internal class KeyedBatchRegistry<T0, T1>
+    internal class KeyedBatchRegistry<TKey, TValue>
     {
-        Dictionary<T0, ListBatcher<T1>> m_EvenDataDics;
-        System.Action<T0, System.Action<T1>> m_Subscribe;
-        System.Action<T0, System.Action<T1>> m_Unsubscribe;
+        Dictionary<TKey, ListBatcher<TValue>> m_EvenDataDics;
+        System.Action<TKey, System.Action<TValue>> m_Subscribe;
+        System.Action<TKey, System.Action<TValue>> m_Unsubscribe;
 
-        public KeyedBatchRegistry(System.Action<T0, System.Action<T1>> subscribe, System.Action<T0, System.Action<T1>> unsubscribe, IEqualityComparer<T0> comparer = null)
+        public KeyedBatchRegistry(System.Action<TKey, System.Action<TValue>> subscribe, System.Action<TKey, System.Action<TValue>> unsubscribe, IEqualityComparer<TKey> comparer = null)
         {
             m_Subscribe = subscribe;
             m_Unsubscribe = unsubscribe;
             m_EvenDataDics = new(comparer);
         }
 
-        public void Subscribe(T0 obj, System.Action<List<T1>> handler)
+        public void Subscribe(TKey obj, System.Action<List<TValue>> handler)
         {
             // Keys compare with the comparer given at construction; the registries below pass an
             // identity comparer so distinct objects that compare equal keep separate batches.
-            if (!m_EvenDataDics.TryGetValue(obj, out ListBatcher<T1> dataStruct))
+            if (!m_EvenDataDics.TryGetValue(obj, out ListBatcher<TValue> dataStruct))
             {
-                dataStruct = ListBatcher<T1>.Get();
+                dataStruct = ListBatcher<TValue>.Get();
                 m_Subscribe?.Invoke(obj, dataStruct.Add);
                 m_EvenDataDics.Add(obj, dataStruct);
             }
@@ -153,16 +153,16 @@ namespace App.Blackboard.Data
             dataStruct.Listeners.Add(handler);
         }
 
-        public void Unsubscribe(T0 obj, System.Action<List<T1>> handler)
+        public void Unsubscribe(TKey obj, System.Action<List<TValue>> handler)
         {
-            if (m_EvenDataDics.TryGetValue(obj, out ListBatcher<T1> evenData))
+            if (m_EvenDataDics.TryGetValue(obj, out ListBatcher<TValue> evenData))
             {
                 evenData.Listeners.Remove(handler);
                 if (evenData.Listeners.Count == 0)
                 {
                     m_Unsubscribe?.Invoke(obj, evenData.Add);
                     m_EvenDataDics.Remove(obj);
-                    ListBatcher<T1>.Release(evenData);
+                    ListBatcher<TValue>.Release(evenData);
                 }
             }
         }
@@ -173,22 +173,22 @@ namespace App.Blackboard.Data
     /// GetHashCode; this stays consistent as long as that hash does not change while the object is
     /// a key.
     /// </summary>
-    internal class IdentityComparer<T0> : IEqualityComparer<T0>
+    internal class IdentityComparer<T> : IEqualityComparer<T>
     {
-        private static IdentityComparer<T0> instance;
+        private static IdentityComparer<T> instance;
 
-        public static IdentityComparer<T0> Instance()
+        public static IdentityComparer<T> Instance()
         {
-            instance ??= new IdentityComparer<T0>();
+            instance ??= new IdentityComparer<T>();
             return instance;
         }
 
-        public bool Equals(T0 x, T0 y)
+        public bool Equals(T x, T y)
         {
             return ReferenceEquals(x, y);
         }
 
-        public int GetHashCode(T0 obj)
+        public int GetHashCode(T obj)
         {
             // Throws for a null key, as Dictionary does anyway.
             return obj.GetHashCode();
