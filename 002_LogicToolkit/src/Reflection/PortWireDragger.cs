@@ -414,8 +414,8 @@ namespace Reflection
 
             Vector2 pos = m_NodeView.WorldToContent(screenMousePosition);
 
-            Vector2 c1;
-            Vector2 c2;
+            Vector2 endPoint;
+            Vector2 endDirection;
 
             // Over a target, the loose end snaps to the target's port position and uses its
             // offset. Otherwise it follows the mouse, with no tangent in convert or reroute mode.
@@ -424,18 +424,18 @@ namespace Reflection
                 VisualElement targetCachePortFieldInTarget = m_CachePortFieldInTarget as VisualElement;
                 Vector2 cachePortFieldInTargetPos = m_NodeView.ContentToLocal(targetCachePortFieldInTarget, pos);
 
-                c1 = m_NodeView.LocalToContent(targetCachePortFieldInTarget, 
+                endPoint = m_NodeView.LocalToContent(targetCachePortFieldInTarget, 
                 m_CachePortFieldInTarget.GetPortPosition(cachePortFieldInTargetPos, PortType));
 
-                c2 = m_CachePortFieldInTarget.GetDefaultOffset();
+                endDirection = m_CachePortFieldInTarget.GetDefaultOffset();
             }
             else
             {
                 PortConnector pc = m_PortField.PortConnector;
 
-                c1 = pos;
+                endPoint = pos;
 
-                c2 = IsConvertible || pc.PortType == PortType.Reroute ?
+                endDirection = IsConvertible || pc.PortType == PortType.Reroute ?
                     Vector2.zero : PortConnector.RightDirection;
             }
 
@@ -444,13 +444,13 @@ namespace Reflection
             switch (PortType)
             {
                 case PortType.Output:
-                    ghostWire.StartPoint = c1;
-                    ghostWire.StartDirection = c2;
+                    ghostWire.StartPoint = endPoint;
+                    ghostWire.StartDirection = endDirection;
                     break;
                 case PortType.Input:
                 case PortType.Reroute:
-                    ghostWire.EndPoint = c1;
-                    ghostWire.EndDirection = c2;
+                    ghostWire.EndPoint = endPoint;
+                    ghostWire.EndDirection = endDirection;
                     break;
             }
 
@@ -459,7 +459,7 @@ namespace Reflection
             //更新轉換圖示的位置
             if (IsConvertible)
             {
-                Vector2 convertIconPos = m_NodeView.ContentToLocal(m_ConvertPortIcon.parent, c1);
+                Vector2 convertIconPos = m_NodeView.ContentToLocal(m_ConvertPortIcon.parent, endPoint);
                 // Centers the icon on the loose end, using its width and height from the last
                 // layout.
                 m_ConvertPortIcon.style.left = convertIconPos.x - m_ConvertPortIcon.resolvedStyle.width / 2;
