@@ -142,13 +142,13 @@ namespace Metadata
         /// </summary>
         static Matrix4x4 ComputeFitMatrix(Rect screenRect, Rect windowRect)
         {
-            float num = screenRect.width / windowRect.width;
-            float num2 = screenRect.height / windowRect.height;
-            float num3 = Mathf.Min(num, num2);
-            float width = windowRect.width * num3;
-            float height = windowRect.height * num3;
+            float scaleX = screenRect.width / windowRect.width;
+            float scaleY = screenRect.height / windowRect.height;
+            float fitScale = Mathf.Min(scaleX, scaleY);
+            float width = windowRect.width * fitScale;
+            float height = windowRect.height * fitScale;
             Rect rect = new Rect(screenRect.center.x - width * 0.5f, screenRect.center.y - height * 0.5f, width, height);
-            Vector3 scale = new Vector3(num3, num3, 1f);
+            Vector3 scale = new Vector3(fitScale, fitScale, 1f);
             // Applied right to left: first move the window origin to zero, then scale and offset
             // to the fitted rect.
             return Matrix4x4.TRS(rect.position, Quaternion.identity, scale) * Matrix4x4.TRS(-windowRect.position, Quaternion.identity, Vector3.one);
