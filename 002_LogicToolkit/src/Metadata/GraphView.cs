@@ -682,7 +682,7 @@ namespace Metadata
                 // (zero or positive).
                 var underflowTranslation = Vector2.Min(
                     (Vector2)boundRect.min - e.min, Vector2.zero);
-                var overflowTranslation1 = Vector2.Max(
+                var nodeOverflowTranslation = Vector2.Max(
                     (Vector2)boundRect.max - e.max, Vector2.zero);
                 // Only the side the nodes are moving toward is followed. Across all moving nodes
                 // the furthest overshoot wins, so the view scrolls just enough to keep the leading
@@ -696,7 +696,7 @@ namespace Metadata
                 else if (moveDirection.x > 0)
                 {
                     overflowTranslation.x = Mathf.Max(
-                        overflowTranslation1.x,
+                        nodeOverflowTranslation.x,
                         overflowTranslation.x);
                 }
 
@@ -709,7 +709,7 @@ namespace Metadata
                 else if (moveDirection.y > 0)
                 {
                     overflowTranslation.y = Mathf.Max(
-                        overflowTranslation1.y,
+                        nodeOverflowTranslation.y,
                         overflowTranslation.y);
                 }
             }
