@@ -12,8 +12,8 @@ namespace Metadata
 	internal struct SerializedUniqueId : IValueProperty<LogicToolkit.UniqueId>
 	{
 		public readonly SerializedProperty Property;
-		private readonly SerializedProperty fieldId1;
-		private readonly SerializedProperty fieldId2;
+		private readonly SerializedProperty lowProperty;
+		private readonly SerializedProperty highProperty;
 
 		SerializedProperty IValueProperty<LogicToolkit.UniqueId>.GetProperty() => Property;
 
@@ -25,7 +25,7 @@ namespace Metadata
 		{
 			var id = default(LogicToolkit.UniqueId);
 			id.SetParts(
-				fieldId1.ulongValue, fieldId2.ulongValue);
+				lowProperty.ulongValue, highProperty.ulongValue);
 			return id;
 		}
 
@@ -35,9 +35,9 @@ namespace Metadata
 		/// </summary>
 		public void SetValue(LogicToolkit.UniqueId value)
 		{
-			value.GetParts(out ulong fieldId1Value, out ulong fieldId2Value);
-			fieldId1.ulongValue = fieldId1Value;
-			fieldId2.ulongValue = fieldId2Value;
+			value.GetParts(out ulong lowValue, out ulong highValue);
+			lowProperty.ulongValue = lowValue;
+			highProperty.ulongValue = highValue;
 		}
 
 		/// <summary>
@@ -47,8 +47,8 @@ namespace Metadata
 		public SerializedUniqueId(SerializedProperty obj)
 	  {
 		  Property = obj;
-		  fieldId1 = obj.FindPropertyRelative(LogicToolkit.UniqueId.LowFieldName());
-			fieldId2 = obj.FindPropertyRelative(LogicToolkit.UniqueId.HighFieldName());
+		  lowProperty = obj.FindPropertyRelative(LogicToolkit.UniqueId.LowFieldName());
+			highProperty = obj.FindPropertyRelative(LogicToolkit.UniqueId.HighFieldName());
 	  }
   }
 
