@@ -42,7 +42,7 @@ namespace Controls
             // Values not of TEnum leave the icon and tooltip unchanged.
             if (!(this.value is TEnum e))
                 return;
-            this.m_Icon.image = (Texture)EnumIconCache<TEnum>.GetIcon(e);
+            this.m_Icon.image = EnumIconCache<TEnum>.GetIcon(e);
             this.tooltip = ObjectNames.NicifyVariableName(e.ToString());
         }
     }
