@@ -51,9 +51,9 @@ namespace Connectors
         [SpecialName]
         public override string Namespace() 
         {
-            // A parameter with no declaring type, or one declared on an interface, has no
-            // namespace, which keeps it in line with how SubstitutedType names interfaces.
-            if (DeclaringType() == null || DeclaringType().IsInterface())
+            // A parameter with no declaring type, or one declared on a nested type, has no
+            // namespace, which keeps it in line with how SubstitutedType names nested types.
+            if (DeclaringType() == null || DeclaringType().IsNested())
                 return null;
             else
                 return DeclaringType().Namespace();

@@ -19,9 +19,9 @@ namespace Connectors
 
         public override string Namespace()
         {
-                // When IsInterface is set, the namespace comes from the declaring type. _namespace
+                // When IsNested is set, the namespace comes from the declaring type. _namespace
                 // is then ignored.
-                if (IsInterface())
+                if (IsNested())
                     return _DeclaringType.Namespace();
 
                 return _namespace;
@@ -37,7 +37,7 @@ namespace Connectors
                     case CacheState.Unset:
                         using (StringBuilderPool.Get(out var sb))
                         {
-                            if (IsInterface())
+                            if (IsNested())
                             {
                                 sb.Append(DeclaringType().FullName());
                                 sb.Append('+');

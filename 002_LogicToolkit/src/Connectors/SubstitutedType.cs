@@ -106,10 +106,10 @@ namespace Connectors
                     {
                         using var scope = StringBuilderPool.Get(out var b);
                         
-                        // Interfaces are written as a nested name, declaring type then '+', and
+                        // Nested types are written as a nested name, declaring type then '+', and
                         // the namespace is left off; other types use namespace and '.' when a
                         // namespace exists.
-                        if (_GenericTypeDefinition.IsInterface())
+                        if (_GenericTypeDefinition.IsNested())
                         {
                             b.Append(_GenericTypeDefinition.DeclaringType().FullName());
                             b.Append('+');

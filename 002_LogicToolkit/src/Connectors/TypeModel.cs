@@ -61,7 +61,7 @@ namespace Connectors
 
         public override bool IsConstructedGenericType() => false;
 
-        public override bool IsInterface() => nestedFlag;
+        public override bool IsNested() => nestedFlag;
 
         public override bool IsAbstract() => false;
 

@@ -348,7 +348,7 @@ namespace Controls
                 {
                     if (qualified == true)
                     {
-                        if (type.IsInterface() == true)
+                        if (type.IsNested() == true)
                         {
                             builder.Append(GetTypeName(type.DeclaringType(), qualified));
                             builder.Append(Localization.StringTable.GetString298());
@@ -543,7 +543,7 @@ namespace Controls
         {
             using (Metadata.StringBuilderPool.Get(out var builder))
             {
-                if (type.IsInterface() == true)
+                if (type.IsNested() == true)
                 {
                     if (type.IsNestedPublic() == true)
                     {

@@ -47,7 +47,7 @@ namespace Reflection {
 
         public abstract bool IsClass();
 
-        public abstract bool IsInterface();
+        public abstract bool IsNested();
 
         public abstract bool IsAbstract();
 

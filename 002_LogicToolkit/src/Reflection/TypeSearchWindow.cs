@@ -255,7 +255,7 @@ namespace Reflection
 
 
     /// <summary>
-    /// Tree entry for one type. The path is namespace, then any enclosing interfaces, outermost
+    /// Tree entry for one type. The path is namespace, then any enclosing types, outermost
     /// first, joined by the localized separator.
     /// </summary>
     internal class TypeEntry : TreeItemModel
@@ -270,7 +270,7 @@ namespace Reflection
             FilterKind = GetFilterKind(type);
 
             string displayName = null;
-            if (type.IsInterface())
+            if (type.IsNested())
             {
                 var declaringType = type.DeclaringType();
                 while (declaringType != null)
@@ -284,7 +284,7 @@ namespace Reflection
                         displayName = TypeDisplayUtility.GetTypeName(declaringType, false) + L10nLTK.TypeSearchWindow_PathSeparator + displayName;
                     }
 
-                    if (declaringType.IsInterface())
+                    if (declaringType.IsNested())
                     {
                         declaringType = declaringType.DeclaringType();
                     }
@@ -296,7 +296,7 @@ namespace Reflection
             }
 
             // The namespace is always prefixed last, so it becomes the leftmost path segment; a
-            // type with no namespace and no interface container gets a null path.
+            // type with no namespace and no enclosing type gets a null path.
             if (!string.IsNullOrEmpty(type.Namespace()))
             {
                 if (string.IsNullOrEmpty(displayName))

@@ -801,8 +801,8 @@ namespace Connectors
 		public override string Namespace()
 		{
 			var baseElementType = ModifierType();
-			// Arrays of closed interface types report no namespace.
-			if (!baseElementType.IsOpenGeneric() && baseElementType.IsInterface())
+			// Arrays of closed nested types report no namespace.
+			if (!baseElementType.IsOpenGeneric() && baseElementType.IsNested())
 			{
 				return null;
 			}
