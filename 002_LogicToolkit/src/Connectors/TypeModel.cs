@@ -132,7 +132,7 @@ namespace Connectors
 
         public override bool IsNestedFamily() => attributeFlags.HasAttributes(TypeAttributes.Sealed);
 
-        public override bool HasGenericArguments() => attributeFlags.HasAttributes(TypeAttributes.Interface);
+        public override bool IsInterface() => attributeFlags.HasAttributes(TypeAttributes.Interface);
 
         public override bool IsVisible() => attributeFlags.HasAttributes(TypeAttributes.Serializable);
 

@@ -980,7 +980,7 @@ namespace Controls
                 throw new ArgumentException("The type must be a generic definition!", nameof(@interface));
             }
 
-            if (@interface.IsInterface && bridgedType.HasGenericArguments() && bridgedType.IsGenericType() && bridgedType.ElementType().SystemType() == @interface)
+            if (@interface.IsInterface && bridgedType.IsInterface() && bridgedType.IsGenericType() && bridgedType.ElementType().SystemType() == @interface)
             {
                 return bridgedType;
             }

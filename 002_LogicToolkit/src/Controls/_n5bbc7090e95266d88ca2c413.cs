@@ -588,7 +588,7 @@ namespace Controls
                 {
                     builder.Append(Localization.StringTable.GetString413());
                 }
-                else if (type.IsNestedPrivate() == true && type.HasGenericArguments() == false)
+                else if (type.IsNestedPrivate() == true && type.IsInterface() == false)
                 {
                     builder.Append(Localization.StringTable.GetString414());
                 }
@@ -600,7 +600,7 @@ namespace Controls
                 {
                     builder.Append(Localization.StringTable.GetString416());
                 }
-                else if (type.HasGenericArguments() == true)
+                else if (type.IsInterface() == true)
                 {
                     builder.Append(Localization.StringTable.GetString417());
                 }

@@ -289,7 +289,7 @@ namespace Metadata
                 return FallbackIcon;
             }
 
-            if (type.HasGenericArguments())
+            if (type.IsInterface())
                 return InterfaceIcon;
 
             if (type.IsClass())

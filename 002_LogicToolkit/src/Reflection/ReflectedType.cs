@@ -85,7 +85,7 @@ namespace Reflection {
 
         public abstract bool IsNestedFamily();
 
-        public abstract bool HasGenericArguments();
+        public abstract bool IsInterface();
 
         public abstract bool IsVisible();
 
@@ -303,7 +303,7 @@ namespace Reflection {
         }
 
         /// <summary>
-        /// Checks in order: equality, inheritance, nesting for generic types, then the constraints
+        /// Checks in order: equality, inheritance, nesting for interfaces, then the constraints
         /// of open generic parameters. An open parameter with no constraints accepts any non-null
         /// type.
         /// </summary>
@@ -320,8 +320,8 @@ namespace Reflection {
                 return true;
             }
 
-            // Generic types return here, so they never reach the constraint check below.
-            if (HasGenericArguments()) {
+            // Interfaces return here, so they never reach the constraint check below.
+            if (IsInterface()) {
                 return a.ContainsNestedType(this);
             }
 
@@ -355,7 +355,7 @@ namespace Reflection {
                 return true;
             }
 
-            if (HasGenericArguments()) {
+            if (IsInterface()) {
                 return TypeExtensions.ImplementsInterface(a, this);
             }
 

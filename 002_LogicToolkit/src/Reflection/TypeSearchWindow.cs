@@ -350,7 +350,7 @@ namespace Reflection
                 return TypeFilters.Class;
             }
 
-            if (type.HasGenericArguments())
+            if (type.IsInterface())
             {
                 return TypeFilters.Interface;
             }

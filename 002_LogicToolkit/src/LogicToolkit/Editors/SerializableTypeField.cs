@@ -577,9 +577,9 @@ namespace LogicToolkit.Editors
             }
             else
             {
-                if (type.HasGenericArguments())
+                if (type.IsInterface())
                 {
-                    // For generic types, a constraint attribute on the type or a nested type
+                    // For interfaces, a constraint attribute on the type or a nested type
                     // decides the match by its first argument.
                     var cg = FindTypeWithAttribute<LogicToolkit.ValueTypeAttribute>(type);
                     if (cg != null)

@@ -220,7 +220,7 @@ namespace App.Blackboard.Data
                 {
                     // Skip things we shouldn't use
                     if (typeModel.IsGenericType() ||
-                        typeModel.HasGenericArguments() ||
+                        typeModel.IsInterface() ||
                         typeModel.IsMarshalByRef() ||
                         typeModel.ContainsMember(typeof(HideInVariableMenuAttribute), true) ||
                         !(typeModel.IsVisible() || typeModel.IsSerializableVariable()) ||
