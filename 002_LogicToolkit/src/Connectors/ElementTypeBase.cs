@@ -120,8 +120,8 @@ namespace Connectors
             this._ElementType = elementType;
         }
         /// <summary>
-        /// Fields, properties, methods, events and interfaces are always empty. Constructors,
-        /// nested types and constraints still come from TypeModel's stored arrays.
+        /// Fields, properties, methods, events and nested types are always empty. Constructors,
+        /// interfaces and constraints still come from TypeModel's stored arrays.
         /// </summary>
         public override IReadOnlyList<FieldRecord> GetFields()
         {
@@ -148,7 +148,7 @@ namespace Connectors
             return _ElementType.GenericArguments();
         }
 
-        public override IReadOnlyList<ReflectedType> Interfaces()
+        public override IReadOnlyList<ReflectedType> NestedTypes()
         {
             return Array.Empty<ReflectedType>();
         }

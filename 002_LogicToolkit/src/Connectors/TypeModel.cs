@@ -198,15 +198,15 @@ namespace Connectors
         }
 
         /// <summary>
-        /// NestedTypes returns _Interfaces and Interfaces returns _NestedTypes. Keep the pairing
-        /// exactly as it is, because callers depend on it.
+        /// Interfaces and NestedTypes return the arrays the builder filled, each as it was
+        /// stored.
         /// </summary>
-        public override IReadOnlyList<ReflectedType> NestedTypes()
+        public override IReadOnlyList<ReflectedType> Interfaces()
         {
             return _Interfaces;
         }
 
-        public override IReadOnlyList<ReflectedType> Interfaces()
+        public override IReadOnlyList<ReflectedType> NestedTypes()
         {
             return _NestedTypes;
         }

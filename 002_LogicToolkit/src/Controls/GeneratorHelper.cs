@@ -990,7 +990,7 @@ namespace Controls
                 {
                     if (@interface.IsInterface)
                     {
-                        foreach (ReflectedType interfaceType in bridgedType.NestedTypes())
+                        foreach (ReflectedType interfaceType in bridgedType.Interfaces())
                         {
                             if (interfaceType.IsGenericType() && interfaceType.ElementType().SystemType() == @interface)
                             {
@@ -1413,9 +1413,9 @@ namespace Controls
                     ret.Add(new(bridgedEvent, ScriptType.Event));
                 }
             }
-            // Members of each entry from Interfaces() are collected in turn, with the same
+            // Members of each entry from NestedTypes() are collected in turn, with the same
             // filters.
-            foreach (ReflectedType nestedBridgedType in bridgedType.Interfaces())
+            foreach (ReflectedType nestedBridgedType in bridgedType.NestedTypes())
             {
                 CollectMembers(nestedBridgedType, ret);
             }

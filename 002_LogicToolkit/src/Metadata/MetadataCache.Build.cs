@@ -444,7 +444,7 @@ namespace Metadata
                     }
                 }
             }
-            foreach (ReflectedType nestedType in type.Interfaces())
+            foreach (ReflectedType nestedType in type.NestedTypes())
             {
                 CollectExtensionMethods(nestedType, extensionMethods);
             }
@@ -1543,7 +1543,7 @@ namespace Metadata
                 movedFromContext.MovedFromTypes[key] = assemblyTypeNode;
             }
 
-            foreach (ReflectedType member in assemblyTypeNode.Interfaces())
+            foreach (ReflectedType member in assemblyTypeNode.NestedTypes())
             {
                 SearchForMovedFromAttribute(member, ref movedFromContext);
             }

@@ -241,7 +241,7 @@ namespace Metadata
                     member is not MemberRecord && parent.IsAssignableFrom(portType))
                 {
                     // Entries are keyed by the parent type, so later they can be looked up by
-                    // walking the port type's base chain and nested types, then any others.
+                    // walking the port type's base chain and interfaces, then any others.
                     if (!interfaceItems.TryGetValue(parent, out List<ScriptKey>? parentScripts))
                     {
                         parentScripts = new List<ScriptKey>();
@@ -316,15 +316,15 @@ namespace Metadata
                     }
                 }
 
-                // After the base chain, groups for types nested in the port type are added in the
-                // order NestedTypes returns them.
-                IReadOnlyList<ReflectedType> nestedTypes = portType.NestedTypes();
-                for (int i = 0; i < nestedTypes.Count; i++)
+                // After the base chain, groups for the interfaces the port type declares are added
+                // in the order Interfaces returns them.
+                IReadOnlyList<ReflectedType> interfaces = portType.Interfaces();
+                for (int i = 0; i < interfaces.Count; i++)
                 {
-                    ReflectedType nestedType = nestedTypes[i];
-                    if (interfaceItems.Remove(nestedType, out List<ScriptKey>? outputSources))
+                    ReflectedType interfaceType = interfaces[i];
+                    if (interfaceItems.Remove(interfaceType, out List<ScriptKey>? outputSources))
                     {
-                        extensionGroups.Add(CreateExtensionGroup(nestedType, outputSources, ref index));
+                        extensionGroups.Add(CreateExtensionGroup(interfaceType, outputSources, ref index));
                     }
                 }
 

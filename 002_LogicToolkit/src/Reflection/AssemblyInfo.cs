@@ -81,7 +81,7 @@ namespace Reflection
 
                 if (name.StartsWith(type.FullName() + StringTable.GetString622(), StringComparison.Ordinal))
                 {
-                    var nestedTypes = type.Interfaces();
+                    var nestedTypes = type.NestedTypes();
                     if (nestedTypes != null)
                         return FindType(name, nestedTypes);
 

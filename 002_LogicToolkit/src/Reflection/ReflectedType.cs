@@ -110,8 +110,8 @@ namespace Reflection {
         public abstract ReflectedType ModifierType();
 
         public abstract IReadOnlyList<ReflectedType> GenericArguments();
-        public abstract IReadOnlyList<ReflectedType> NestedTypes();
         public abstract IReadOnlyList<ReflectedType> Interfaces();
+        public abstract IReadOnlyList<ReflectedType> NestedTypes();
         public abstract IReadOnlyList<CustomAttribute2> Members();
         public abstract IReadOnlyList<ReflectedType> Constraints();
         public abstract IReadOnlyList<FieldRecord> GetFields();
@@ -272,7 +272,7 @@ namespace Reflection {
         /// </summary>
         internal bool ContainsNestedType(ReflectedType a) {
             for (var @base = this; @base != null; @base = @base.BaseType()) {
-                var nestedTypes = @base.NestedTypes();
+                var nestedTypes = @base.Interfaces();
 
                 if (nestedTypes != null) {
                     for (var i = 0; i < nestedTypes.Count; i++) {
@@ -288,7 +288,7 @@ namespace Reflection {
 
         internal bool ContainsNestedType(Type a) {
             for (var @base = this; @base != null; @base = @base.BaseType()) {
-                var nestedTypes = @base.NestedTypes();
+                var nestedTypes = @base.Interfaces();
 
                 if (nestedTypes != null) {
                     for (var i = 0; i < nestedTypes.Count; i++) {

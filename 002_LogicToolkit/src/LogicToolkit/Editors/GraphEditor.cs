@@ -649,7 +649,7 @@ namespace LogicToolkit.Editors
                 if (sourceType != null)
                 {
                     // Source type groups are added from the data type up through its bases, then
-                    // its nested types, and placed before the sorted namespace groups.
+                    // its interfaces, and placed before the sorted namespace groups.
                     for (ReflectedType type = sourceType; type != null; type = type.BaseType())
                     {
                         if (sourceTypeToKeysTable.TryGetValue(type, out List<ScriptKey> keys))
@@ -658,13 +658,13 @@ namespace LogicToolkit.Editors
                         }
                     }
 
-                    IReadOnlyList<ReflectedType> nestedTypes = sourceType.NestedTypes();
-                    for (int i = 0; i < nestedTypes.Count; i++)
+                    IReadOnlyList<ReflectedType> interfaces = sourceType.Interfaces();
+                    for (int i = 0; i < interfaces.Count; i++)
                     {
-                        ReflectedType nestedType = nestedTypes[i];
-                        if (sourceTypeToKeysTable.TryGetValue(nestedType, out List<ScriptKey> keys))
+                        ReflectedType interfaceType = interfaces[i];
+                        if (sourceTypeToKeysTable.TryGetValue(interfaceType, out List<ScriptKey> keys))
                         {
-                            AddSourceTypeItem(nestedType, keys);
+                            AddSourceTypeItem(interfaceType, keys);
                         }
                     }
                 }

@@ -385,9 +385,9 @@ namespace LogicToolkit.Editors
                 var item = new TreeViewItemData<TreeItemModel>(nextId++, entry, entry.children);
                 parent.AddChild(item);
 
-                // Child entries come from type.Interfaces, filtered by the same availability and
+                // Child entries come from type.NestedTypes, filtered by the same availability and
                 // kind rules as top-level types.
-                foreach (var nestType in type.Interfaces())
+                foreach (var nestType in type.NestedTypes())
                 {
                     if (!IsTypeAvailable(nestType, baseType))
                     {
@@ -506,7 +506,7 @@ namespace LogicToolkit.Editors
 
         internal static CustomAttribute2 FindTypeWithAttribute<T>(ReflectedType type) where T : Attribute
         {
-            // Searches the type itself first, then its nested types depth-first, and returns the
+            // Searches the type itself first, then its interfaces depth-first, and returns the
             // first match.
             CustomAttribute2 attribute = type.FindMember(typeof(T), false);
             if (attribute != null)
@@ -514,9 +514,9 @@ namespace LogicToolkit.Editors
                 return attribute;
             }
 
-            foreach (var nestType in type.NestedTypes())
+            foreach (var interfaceType in type.Interfaces())
             {
-                attribute = FindTypeWithAttribute<T>(nestType);
+                attribute = FindTypeWithAttribute<T>(interfaceType);
                 if (attribute != null)
                 {
                     return attribute;
@@ -579,7 +579,7 @@ namespace LogicToolkit.Editors
             {
                 if (type.IsInterface())
                 {
-                    // For interfaces, a constraint attribute on the type or a nested type
+                    // For interfaces, a constraint attribute on the type or one of its interfaces
                     // decides the match by its first argument.
                     var cg = FindTypeWithAttribute<LogicToolkit.ValueTypeAttribute>(type);
                     if (cg != null)

@@ -337,8 +337,8 @@ namespace LogicToolkit.Editors
 				this.AddGenericType(match);
 				substitutedType._DeclaringType = this.SubstituteGenerics(genericType.DeclaringType(), genericTypes);
 				substitutedType._BaseType = this.SubstituteGenerics(genericType.BaseType(), genericTypes);
-				substitutedType._Interfaces = this.SubstituteAll(genericType.NestedTypes(), genericTypes);
-				substitutedType._NestedTypes = this.SubstituteAll(genericType.Interfaces(), genericTypes);
+				substitutedType._Interfaces = this.SubstituteAll(genericType.Interfaces(), genericTypes);
+				substitutedType._NestedTypes = this.SubstituteAll(genericType.NestedTypes(), genericTypes);
 				substitutedType._CustomAttributes = genericType.Members().ToArray();
 			}
 			return match;
