@@ -268,15 +268,15 @@ namespace Reflection {
         }
 
         /// <summary>
-        /// Searches nested types recursively, including those declared on every base type.
+        /// Searches interfaces recursively, including those declared on every base type.
         /// </summary>
-        internal bool ContainsNestedType(ReflectedType a) {
+        internal bool ImplementsInterface(ReflectedType a) {
             for (var @base = this; @base != null; @base = @base.BaseType()) {
-                var nestedTypes = @base.Interfaces();
+                var interfaces = @base.Interfaces();
 
-                if (nestedTypes != null) {
-                    for (var i = 0; i < nestedTypes.Count; i++) {
-                        if (nestedTypes[i] == a || nestedTypes[i] != null && nestedTypes[i].ContainsNestedType(a)) {
+                if (interfaces != null) {
+                    for (var i = 0; i < interfaces.Count; i++) {
+                        if (interfaces[i] == a || interfaces[i] != null && interfaces[i].ImplementsInterface(a)) {
                             return true;
                         }
                     }
@@ -286,13 +286,13 @@ namespace Reflection {
             return false;
         }
 
-        internal bool ContainsNestedType(Type a) {
+        internal bool ImplementsInterface(Type a) {
             for (var @base = this; @base != null; @base = @base.BaseType()) {
-                var nestedTypes = @base.Interfaces();
+                var interfaces = @base.Interfaces();
 
-                if (nestedTypes != null) {
-                    for (var i = 0; i < nestedTypes.Count; i++) {
-                        if (IsSameType(nestedTypes[i], a) || (nestedTypes[i] != null && nestedTypes[i].ContainsNestedType(a))) {
+                if (interfaces != null) {
+                    for (var i = 0; i < interfaces.Count; i++) {
+                        if (IsSameType(interfaces[i], a) || (interfaces[i] != null && interfaces[i].ImplementsInterface(a))) {
                             return true;
                         }
                     }
@@ -303,7 +303,7 @@ namespace Reflection {
         }
 
         /// <summary>
-        /// Checks in order: equality, inheritance, nesting for interfaces, then the constraints
+        /// Checks in order: equality, inheritance, implemented interfaces, then the constraints
         /// of open generic parameters. An open parameter with no constraints accepts any non-null
         /// type.
         /// </summary>
@@ -322,7 +322,7 @@ namespace Reflection {
 
             // Interfaces return here, so they never reach the constraint check below.
             if (IsInterface()) {
-                return a.ContainsNestedType(this);
+                return a.ImplementsInterface(this);
             }
 
             if (IsOpenGeneric()) {

@@ -588,7 +588,7 @@ namespace Metadata
 			if (otherType.IsDerivedFrom(type)) return true; // base class
 			// An interface is matched by checking whether the model contains it, not by walking a
 			// class hierarchy.
-			if (type.IsInterface) return otherType.ContainsNestedType(type);
+			if (type.IsInterface) return otherType.ImplementsInterface(type);
 			// A generic parameter matches only when every one of its constraints matches the
 			// model. With no constraints, any non-null model matches.
 			if (type.IsGenericParameter)
