@@ -549,7 +549,7 @@ namespace Controls
                     {
                         builder.Append(Localization.StringTable.GetString406());
                     }
-                    else if (type.IsNotPublic() == true)
+                    else if (type.IsNestedAssembly() == true)
                     {
                         builder.Append(Localization.StringTable.GetString407());
                     }

@@ -71,7 +71,7 @@ namespace Reflection {
 
         public abstract bool IsPublic();
 
-        public abstract bool IsNotPublic();
+        public abstract bool IsNestedAssembly();
 
         public abstract bool IsEnum();
 
