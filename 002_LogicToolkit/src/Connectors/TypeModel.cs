@@ -114,7 +114,7 @@ namespace Connectors
         /// most one of these is true. Several of them map to a visibility value unlike their own
         /// name; keep the pairings when editing.
         /// </summary>
-        public override bool IsGenericParameter() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NotPublic);
+        public override bool IsNotPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NotPublic);
         public override bool IsPublicType() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.Public);
         public override bool IsNestedPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPublic);
         public override bool IsPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPrivate);

@@ -574,7 +574,7 @@ namespace Controls
                 {
                     builder.Append(Localization.StringTable.GetString406());
                 }
-                else if (type.IsGenericParameter() == true)
+                else if (type.IsNotPublic() == true)
                 {
                     builder.Append(Localization.StringTable.GetString407());
                 }

@@ -63,7 +63,7 @@ namespace Reflection {
 
         public abstract ReflectedType DeclaringType();
 
-        public abstract bool IsGenericParameter();
+        public abstract bool IsNotPublic();
 
         public abstract bool IsPublicType();
 
