@@ -130,7 +130,7 @@ namespace Connectors
 
         public override bool IsNestedPrivate() => attributeFlags.HasAttributes(TypeAttributes.Abstract);
 
-        public override bool IsNestedFamily() => attributeFlags.HasAttributes(TypeAttributes.Sealed);
+        public override bool IsSealed() => attributeFlags.HasAttributes(TypeAttributes.Sealed);
 
         public override bool IsInterface() => attributeFlags.HasAttributes(TypeAttributes.Interface);
 

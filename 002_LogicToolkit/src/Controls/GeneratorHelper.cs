@@ -54,7 +54,7 @@ namespace Controls
                     TypeName = tn,
                     Namespace = ns,
                     IsValueType = bridgedType.IsByRef(),
-                    IsStatic = bridgedType.IsNestedPrivate() && !bridgedType.IsNestedFamily()
+                    IsStatic = bridgedType.IsNestedPrivate() && !bridgedType.IsSealed()
                 };
                 typeIdentifiers.Add(bridgedType, typeIdentifier);
             }

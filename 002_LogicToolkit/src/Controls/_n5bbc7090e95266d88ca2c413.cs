@@ -584,7 +584,7 @@ namespace Controls
                     builder.Append(GetTypeName(type, true));
                     return builder.ToString();
                 }
-                if (type.IsNestedPrivate() == true && type.IsNestedFamily() == true)
+                if (type.IsNestedPrivate() == true && type.IsSealed() == true)
                 {
                     builder.Append(Localization.StringTable.GetString413());
                 }
@@ -592,7 +592,7 @@ namespace Controls
                 {
                     builder.Append(Localization.StringTable.GetString414());
                 }
-                else if (type.IsNestedFamily() == true && type.IsByRef() == false)
+                else if (type.IsSealed() == true && type.IsByRef() == false)
                 {
                     builder.Append(Localization.StringTable.GetString415());
                 }

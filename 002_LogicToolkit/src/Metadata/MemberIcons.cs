@@ -297,7 +297,7 @@ namespace Metadata
                 if (TypeExtensions.MatchesModel(typeof(System.Delegate), type))
                     return DelegateIcon;
 
-                if (type.IsNestedPrivate() && type.IsNestedFamily())
+                if (type.IsNestedPrivate() && type.IsSealed())
                     return StaticClassIcon;
 
                 return ClassIcon;

@@ -83,7 +83,7 @@ namespace Reflection {
 
         public abstract bool IsNestedPrivate();
 
-        public abstract bool IsNestedFamily();
+        public abstract bool IsSealed();
 
         public abstract bool IsInterface();
 
