@@ -553,7 +553,7 @@ namespace Controls
                     {
                         builder.Append(Localization.StringTable.GetString407());
                     }
-                    else if (type.IsEnum() == true)
+                    else if (type.IsNestedFamily() == true)
                     {
                         builder.Append(Localization.StringTable.GetString408());
                     }

@@ -73,7 +73,7 @@ namespace Reflection {
 
         public abstract bool IsNestedAssembly();
 
-        public abstract bool IsEnum();
+        public abstract bool IsNestedFamily();
 
         public abstract bool IsNestedFamilyOrAssembly();
 
