@@ -11,13 +11,13 @@ namespace Connectors
     internal class EnumTypeReference : ReferencedType
     {
         internal bool isEnumFlag;
-        internal bool arrayFlag;
+        internal bool enumFlag;
         [UnityEngine.SerializeReference] internal ReflectedType _EnumUnderlyingType;
         internal bool genericDefinitionFlag;
 
         public override bool IsPointer() => isEnumFlag;
 
-        public override bool IsAbstract() => arrayFlag;
+        public override bool IsEnum() => enumFlag;
 
         public override ReflectedType ReturnType()
         {

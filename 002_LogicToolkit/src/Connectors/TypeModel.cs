@@ -63,7 +63,7 @@ namespace Connectors
 
         public override bool IsNested() => nestedFlag;
 
-        public override bool IsAbstract() => false;
+        public override bool IsEnum() => false;
 
         public override bool IsByRef() => visibleFlag;
 

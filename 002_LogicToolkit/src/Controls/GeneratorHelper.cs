@@ -1273,7 +1273,7 @@ namespace Controls
         private static void CollectMembers(ReflectedType bridgedType, List<ScriptKey> ret)
         {
             if (bridgedType.IsGenericType() ||
-                bridgedType.IsAbstract() ||
+                bridgedType.IsEnum() ||
                 bridgedType.ContainsMember(typeof(ObsoleteAttribute), false) ||
                 bridgedType.ContainsMember(typeof(IgnoreGeneratorAttribute), true) ||
                 Metadata.TypeExtensions.MatchesModel(typeof(Delegate), bridgedType) ||

@@ -604,7 +604,7 @@ namespace Controls
                 {
                     builder.Append(Localization.StringTable.GetString417());
                 }
-                else if (type.IsAbstract() == true)
+                else if (type.IsEnum() == true)
                 {
                     builder.Append(Localization.StringTable.GetString418());
                 }

@@ -303,7 +303,7 @@ namespace Metadata
                 return ClassIcon;
             }
 
-            if (type.IsAbstract())
+            if (type.IsEnum())
                 return EnumIcon;
 
             if (type.IsByRef())

@@ -584,7 +584,7 @@ namespace Metadata
                 var definitionModel = new EnumTypeReference(typeReference.Name, typeNamespace);
                 definitionModel.SetMetadataCache(metadataCache);
                 definitionModel.isEnumFlag = typeReference.IsPrimitive;
-                definitionModel.arrayFlag = typeDefinition.IsEnum;
+                definitionModel.enumFlag = typeDefinition.IsEnum;
                 definitionModel.genericDefinitionFlag = typeReference.HasGenericParameters;
                 definitionModel.attributeFlags = attributes;
                 typeModel = definitionModel;
@@ -1060,7 +1060,7 @@ namespace Metadata
             // definition-based sections below give empty arrays for them.
             var typeDefinition = !(typeReference.IsArray || typeReference.IsByReference || typeReference.IsPointer) ? ResolveDefinition(typeReference) : null;
 
-            if (typeModel.IsAbstract() && typeModel is EnumTypeReference enumType)
+            if (typeModel.IsEnum() && typeModel is EnumTypeReference enumType)
             {
                 var underlyingType = NormalizeTypeReference(typeDefinition.GetEnumUnderlyingType());
                 if (underlyingType != null)

@@ -49,7 +49,7 @@ namespace Reflection {
 
         public abstract bool IsNested();
 
-        public abstract bool IsAbstract();
+        public abstract bool IsEnum();
 
         public abstract string Name();
 

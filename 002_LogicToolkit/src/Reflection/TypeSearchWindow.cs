@@ -355,7 +355,7 @@ namespace Reflection
                 return TypeFilters.Interface;
             }
 
-            if (type.IsAbstract())
+            if (type.IsEnum())
             {
                 return TypeFilters.Enum;
             }

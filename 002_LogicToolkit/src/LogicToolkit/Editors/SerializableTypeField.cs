@@ -553,8 +553,8 @@ namespace LogicToolkit.Editors
             // Enumは一括で表示する場合
             if (baseType == typeof(Enum))
             {
-                // With an Enum base, only types that report IsAbstract are accepted.
-                if (type.IsAbstract())
+                // With an Enum base, only types that report IsEnum are accepted.
+                if (type.IsEnum())
                 {
                     // 64ビットはドロップダウンで設定できないため除外する
                     if (type.ContainsMember(typeof(FlagsAttribute), false))
