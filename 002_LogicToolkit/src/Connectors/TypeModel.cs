@@ -128,7 +128,7 @@ namespace Connectors
         /// </summary>
         public override bool IsClass() => ((attributeFlags & TypeAttributes.Interface) == 0) && IsByRef() == false;
 
-        public override bool IsNestedPrivate() => attributeFlags.HasAttributes(TypeAttributes.Abstract);
+        public override bool IsAbstract() => attributeFlags.HasAttributes(TypeAttributes.Abstract);
 
         public override bool IsSealed() => attributeFlags.HasAttributes(TypeAttributes.Sealed);
 

@@ -54,7 +54,7 @@ namespace Controls
                     TypeName = tn,
                     Namespace = ns,
                     IsValueType = bridgedType.IsByRef(),
-                    IsStatic = bridgedType.IsNestedPrivate() && !bridgedType.IsSealed()
+                    IsStatic = bridgedType.IsAbstract() && !bridgedType.IsSealed()
                 };
                 typeIdentifiers.Add(bridgedType, typeIdentifier);
             }
@@ -1057,9 +1057,9 @@ namespace Controls
                     for (int i = 0; i < assemblyBridgedTypes.Count; i++)
                     {
                         var bridgedType = assemblyBridgedTypes[i];
-                        // Types with IsNestedPrivate() or ObsoleteAttribute are never offered as
+                        // Types with IsAbstract() or ObsoleteAttribute are never offered as
                         // interpolators.
-                        if (bridgedType.IsNestedPrivate() || bridgedType.ContainsMember(typeof(ObsoleteAttribute), false))
+                        if (bridgedType.IsAbstract() || bridgedType.ContainsMember(typeof(ObsoleteAttribute), false))
                         {
                             continue;
                         }
@@ -1367,7 +1367,7 @@ namespace Controls
                 }
             }
             // constructor candidates
-            if (!bridgedType.IsNestedPrivate() && !bridgedType.Equals(typeof(UnityEngine.Object)) &&
+            if (!bridgedType.IsAbstract() && !bridgedType.Equals(typeof(UnityEngine.Object)) &&
                 !Metadata.TypeExtensions.MatchesModel(typeof(Component), bridgedType) && !Metadata.TypeExtensions.MatchesModel(typeof(ScriptableObject), bridgedType) &&
                 !bridgedType.IsPointer())
             {

@@ -584,11 +584,11 @@ namespace Controls
                     builder.Append(GetTypeName(type, true));
                     return builder.ToString();
                 }
-                if (type.IsNestedPrivate() == true && type.IsSealed() == true)
+                if (type.IsAbstract() == true && type.IsSealed() == true)
                 {
                     builder.Append(Localization.StringTable.GetString413());
                 }
-                else if (type.IsNestedPrivate() == true && type.IsInterface() == false)
+                else if (type.IsAbstract() == true && type.IsInterface() == false)
                 {
                     builder.Append(Localization.StringTable.GetString414());
                 }

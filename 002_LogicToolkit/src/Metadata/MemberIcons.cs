@@ -297,7 +297,7 @@ namespace Metadata
                 if (TypeExtensions.MatchesModel(typeof(System.Delegate), type))
                     return DelegateIcon;
 
-                if (type.IsNestedPrivate() && type.IsSealed())
+                if (type.IsAbstract() && type.IsSealed())
                     return StaticClassIcon;
 
                 return ClassIcon;

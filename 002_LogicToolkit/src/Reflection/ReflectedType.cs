@@ -81,7 +81,7 @@ namespace Reflection {
 
         public abstract bool IsNestedPublic();
 
-        public abstract bool IsNestedPrivate();
+        public abstract bool IsAbstract();
 
         public abstract bool IsSealed();
 

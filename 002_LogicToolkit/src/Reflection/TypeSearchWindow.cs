@@ -324,7 +324,7 @@ namespace Reflection
         /// </summary>
         internal static TypeFilters GetFilterKind(ReflectedType type)
         {
-            if (type.IsClass() && type.IsNestedPrivate() && type.IsSealed())
+            if (type.IsClass() && type.IsAbstract() && type.IsSealed())
             {
                 //static type
                 return TypeFilters.Static;
