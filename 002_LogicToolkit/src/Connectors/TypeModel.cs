@@ -117,7 +117,7 @@ namespace Connectors
         public override bool IsNotPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NotPublic);
         public override bool IsPublicType() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.Public);
         public override bool IsNestedPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPublic);
-        public override bool IsPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPrivate);
+        public override bool IsNestedPrivate() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedPrivate);
         public override bool IsNestedAssembly() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedAssembly);
         public override bool IsNestedFamily() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamily);
         public override bool IsNestedFamilyOrAssembly() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamORAssem);

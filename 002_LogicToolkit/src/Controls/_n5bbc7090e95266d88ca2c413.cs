@@ -565,7 +565,7 @@ namespace Controls
                     {
                         builder.Append(Localization.StringTable.GetString410());
                     }
-                    else if (type.IsPublic() == true)
+                    else if (type.IsNestedPrivate() == true)
                     {
                         builder.Append(Localization.StringTable.GetString411());
                     }

@@ -69,7 +69,7 @@ namespace Reflection {
 
         public abstract bool IsConstructedGenericType();
 
-        public abstract bool IsPublic();
+        public abstract bool IsNestedPrivate();
 
         public abstract bool IsNestedAssembly();
 
