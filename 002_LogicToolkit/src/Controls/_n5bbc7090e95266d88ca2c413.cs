@@ -570,7 +570,7 @@ namespace Controls
                         builder.Append(Localization.StringTable.GetString411());
                     }
                 }
-                else if (type.IsPublicType() == true)
+                else if (type.IsPublic() == true)
                 {
                     builder.Append(Localization.StringTable.GetString406());
                 }

@@ -65,7 +65,7 @@ namespace Reflection {
 
         public abstract bool IsNotPublic();
 
-        public abstract bool IsPublicType();
+        public abstract bool IsPublic();
 
         public abstract bool IsConstructedGenericType();
 
