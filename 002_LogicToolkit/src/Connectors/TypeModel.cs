@@ -111,8 +111,7 @@ namespace Connectors
 
         /// <summary>
         /// Each check masks out the visibility bits and compares them with one exact value, so at
-        /// most one of these is true. Several of them map to a visibility value unlike their own
-        /// name; keep the pairings when editing.
+        /// most one of these is true.
         /// </summary>
         public override bool IsNotPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NotPublic);
         public override bool IsPublic() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.Public);
@@ -121,7 +120,7 @@ namespace Connectors
         public override bool IsNestedAssembly() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedAssembly);
         public override bool IsNestedFamily() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamily);
         public override bool IsNestedFamilyOrAssembly() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamORAssem);
-        public override bool IsPrimitive() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamANDAssem);
+        public override bool IsNestedFamilyAndAssembly() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamANDAssem);
 
         /// <summary>
         /// A type counts as a class only when the Interface bit is clear and IsByRef is false.

@@ -561,7 +561,7 @@ namespace Controls
                     {
                         builder.Append(Localization.StringTable.GetString409());
                     }
-                    else if (type.IsPrimitive() == true)
+                    else if (type.IsNestedFamilyAndAssembly() == true)
                     {
                         builder.Append(Localization.StringTable.GetString410());
                     }

@@ -77,7 +77,7 @@ namespace Reflection {
 
         public abstract bool IsNestedFamilyOrAssembly();
 
-        public abstract bool IsPrimitive();
+        public abstract bool IsNestedFamilyAndAssembly();
 
         public abstract bool IsNestedPublic();
 
