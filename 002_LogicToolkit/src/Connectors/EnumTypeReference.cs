@@ -10,12 +10,12 @@ namespace Connectors
     [Serializable]
     internal class EnumTypeReference : ReferencedType
     {
-        internal bool isEnumFlag;
+        internal bool primitiveFlag;
         internal bool enumFlag;
         [UnityEngine.SerializeReference] internal ReflectedType _EnumUnderlyingType;
         internal bool genericDefinitionFlag;
 
-        public override bool IsPointer() => isEnumFlag;
+        public override bool IsPrimitive() => primitiveFlag;
 
         public override bool IsEnum() => enumFlag;
 

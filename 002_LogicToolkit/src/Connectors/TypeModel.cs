@@ -69,7 +69,7 @@ namespace Connectors
 
         public override bool IsByReference() => false;
 
-        public override bool IsPointer() => false;
+        public override bool IsPrimitive() => false;
 
         public override ReflectedType BaseType() => _BaseType;
 

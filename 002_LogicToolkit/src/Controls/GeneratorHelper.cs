@@ -1369,7 +1369,7 @@ namespace Controls
             // constructor candidates
             if (!bridgedType.IsAbstract() && !bridgedType.Equals(typeof(UnityEngine.Object)) &&
                 !Metadata.TypeExtensions.MatchesModel(typeof(Component), bridgedType) && !Metadata.TypeExtensions.MatchesModel(typeof(ScriptableObject), bridgedType) &&
-                !bridgedType.IsPointer())
+                !bridgedType.IsPrimitive())
             {
                 foreach (MemberRecord bridgedConstructor in bridgedType.GetConstructors())
                 {

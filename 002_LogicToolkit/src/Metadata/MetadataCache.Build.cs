@@ -583,7 +583,7 @@ namespace Metadata
                 }
                 var definitionModel = new EnumTypeReference(typeReference.Name, typeNamespace);
                 definitionModel.SetMetadataCache(metadataCache);
-                definitionModel.isEnumFlag = typeReference.IsPrimitive;
+                definitionModel.primitiveFlag = typeReference.IsPrimitive;
                 definitionModel.enumFlag = typeDefinition.IsEnum;
                 definitionModel.genericDefinitionFlag = typeReference.HasGenericParameters;
                 definitionModel.attributeFlags = attributes;

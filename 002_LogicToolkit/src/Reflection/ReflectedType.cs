@@ -37,7 +37,7 @@ namespace Reflection {
 
         public abstract bool IsByReference();
 
-        public abstract bool IsPointer();
+        public abstract bool IsPrimitive();
 
         public abstract bool IsArray();
 

@@ -360,7 +360,7 @@ namespace Reflection
                 return TypeFilters.Enum;
             }
 
-            if (type.IsPointer())
+            if (type.IsPrimitive())
             {
                 return TypeFilters.Primitive;
             }
