@@ -11,7 +11,7 @@ namespace Connectors
     [Serializable]
     class PointerType2 : ElementTypeBase
     {
-        public override bool IsSystemType() => true;
+        public override bool IsPointer() => true;
 
         public PointerType2(ReflectedType elementType) : base(elementType)
         {

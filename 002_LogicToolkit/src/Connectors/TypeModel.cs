@@ -142,7 +142,7 @@ namespace Connectors
         /// </summary>
         public override int Rank() => throw new ArgumentException(StringTable.GetString731());
 
-        public override bool IsSystemType() => false;
+        public override bool IsPointer() => false;
 
         public override bool IsGenericTypeParameter() => containsGenericParamsFlag;
 

@@ -1041,7 +1041,7 @@ namespace Controls
         /// </summary>
         public static IReadOnlyList<ReflectedType> GetInterpolatorTypes(ReflectedType type)
         {
-            if (type == null || type.IsSystemType())
+            if (type == null || type.IsPointer())
             {
                 return Array.Empty<ReflectedType>();
             }
@@ -1234,11 +1234,11 @@ namespace Controls
 
         /// <summary>
         /// Same by-ref-like rejection as IsLegalDeclaringType, plus any type for which
-        /// IsSystemType() is true. This is used for value, parameter and return types.
+        /// IsPointer() is true. This is used for value, parameter and return types.
         /// </summary>
         private static bool IsLegalType(ReflectedType bridgedType)
         {
-            if (bridgedType.IsSystemType() ||
+            if (bridgedType.IsPointer() ||
                 (bridgedType.IsByRef() && bridgedType.ContainsMember(typeof(IsByRefLikeAttribute), false)))
             {
                 return false;

@@ -327,7 +327,7 @@ namespace Controls
                     }
                     builder.Append(']');
                 }
-                else if (type.IsSystemType())
+                else if (type.IsPointer())
                 {
                     var elementType = type.ModifierType();
                     builder.Append(GetTypeName(elementType, qualified));

@@ -317,7 +317,7 @@ namespace Metadata
                         {
                             metadataCache.AddArrayType(type);
                         }
-                        else if (type.IsSystemType())
+                        else if (type.IsPointer())
                         {
                             metadataCache.AddPointerType(type);
                         }

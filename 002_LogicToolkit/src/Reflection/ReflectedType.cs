@@ -93,7 +93,7 @@ namespace Reflection {
 
         public abstract int Rank();
 
-        public abstract bool IsSystemType();
+        public abstract bool IsPointer();
 
         public abstract bool IsGenericTypeParameter();
 

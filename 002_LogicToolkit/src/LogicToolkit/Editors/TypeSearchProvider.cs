@@ -493,7 +493,7 @@ namespace LogicToolkit.Editors
 					return this.MakeArrayType(elementType, rank);
 				}
 
-				if (type.IsSystemType())
+				if (type.IsPointer())
 				{
 					var elementType = this.SubstituteGenerics(type.ModifierType(), genericParameters);
 					return this.MakePointerType(elementType);
