@@ -16,7 +16,7 @@ namespace Connectors
         internal TypeAttributes attributeFlags;
         internal int hashCodeValue;
         internal bool nestedFlag;
-        internal bool visibleFlag;
+        internal bool valueTypeFlag;
 
         [JSerializable] internal ReflectedType _BaseType;
         [JSerializable] internal ReflectedType _DeclaringType;
@@ -65,7 +65,7 @@ namespace Connectors
 
         public override bool IsEnum() => false;
 
-        public override bool IsByRef() => visibleFlag;
+        public override bool IsValueType() => valueTypeFlag;
 
         public override bool IsByReference() => false;
 
@@ -123,9 +123,9 @@ namespace Connectors
         public override bool IsNestedFamilyAndAssembly() => attributeFlags.HasMaskedAttributes(TypeAttributes.VisibilityMask, TypeAttributes.NestedFamANDAssem);
 
         /// <summary>
-        /// A type counts as a class only when the Interface bit is clear and IsByRef is false.
+        /// A type counts as a class only when the Interface bit is clear and IsValueType is false.
         /// </summary>
-        public override bool IsClass() => ((attributeFlags & TypeAttributes.Interface) == 0) && IsByRef() == false;
+        public override bool IsClass() => ((attributeFlags & TypeAttributes.Interface) == 0) && IsValueType() == false;
 
         public override bool IsAbstract() => attributeFlags.HasAttributes(TypeAttributes.Abstract);
 

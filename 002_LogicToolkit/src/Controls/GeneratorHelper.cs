@@ -53,7 +53,7 @@ namespace Controls
                     AssemblyName = bridgedType.Module().GetName(),
                     TypeName = tn,
                     Namespace = ns,
-                    IsValueType = bridgedType.IsByRef(),
+                    IsValueType = bridgedType.IsValueType(),
                     IsStatic = bridgedType.IsAbstract() && !bridgedType.IsSealed()
                 };
                 typeIdentifiers.Add(bridgedType, typeIdentifier);
@@ -190,14 +190,14 @@ namespace Controls
 
         /// <summary>
         /// Reports whether the generated script has to work by reference. This applies to a member
-        /// for which IsVisible() is false on a declaring type for which IsByRef() is true. For
+        /// for which IsVisible() is false on a declaring type for which IsValueType() is true. For
         /// methods it also applies to any non-void return, or to any out or ref parameter.
         /// </summary>
         public static bool NeedsByRefScript(MemberInfoBase bridgedMember)
         {
             if (bridgedMember is PropertyAccessor bridgedMethod)
             {
-                if (!bridgedMethod.IsVisible() && bridgedMethod.GetDeclaringType().IsByRef())
+                if (!bridgedMethod.IsVisible() && bridgedMethod.GetDeclaringType().IsValueType())
                 {
                     return true;
                 }
@@ -216,11 +216,11 @@ namespace Controls
             }
             else if (bridgedMember is FieldRecord bridgedField)
             {
-                return !bridgedField.IsVisible() && bridgedField.GetDeclaringType().IsByRef();
+                return !bridgedField.IsVisible() && bridgedField.GetDeclaringType().IsValueType();
             }
             else if (bridgedMember is PropertyDescriptor bridgedProperty)
             {
-                return !bridgedProperty.IsVisible() && bridgedProperty.GetDeclaringType().IsByRef();
+                return !bridgedProperty.IsVisible() && bridgedProperty.GetDeclaringType().IsValueType();
             }
             return false;
         }
@@ -1219,13 +1219,13 @@ namespace Controls
         }
 
         /// <summary>
-        /// Rejects void and by-ref-like types, for which IsByRef() and IsByRefLikeAttribute are
+        /// Rejects void and by-ref-like types, for which IsValueType() and IsByRefLikeAttribute are
         /// both present, as declaring types.
         /// </summary>
         private static bool IsLegalDeclaringType(ReflectedType bridgedType)
         {
             if (bridgedType.FullName() == typeof(void).FullName ||
-                (bridgedType.IsByRef() && bridgedType.ContainsMember(typeof(IsByRefLikeAttribute), false)))
+                (bridgedType.IsValueType() && bridgedType.ContainsMember(typeof(IsByRefLikeAttribute), false)))
             {
                 return false;
             }
@@ -1239,7 +1239,7 @@ namespace Controls
         private static bool IsLegalType(ReflectedType bridgedType)
         {
             if (bridgedType.IsPointer() ||
-                (bridgedType.IsByRef() && bridgedType.ContainsMember(typeof(IsByRefLikeAttribute), false)))
+                (bridgedType.IsValueType() && bridgedType.ContainsMember(typeof(IsByRefLikeAttribute), false)))
             {
                 return false;
             }
@@ -1310,7 +1310,7 @@ namespace Controls
                         // Tween also needs the declaring type to be a value type or the member to
                         // report IsVisible(), and the value type must have at least one
                         // interpolator.
-                        if ((bridgedType.IsByRef() || bridgedField.IsVisible()) && HasInterpolators(bridgedField.FieldType))
+                        if ((bridgedType.IsValueType() || bridgedField.IsVisible()) && HasInterpolators(bridgedField.FieldType))
                         {
                             ret.Add(new(bridgedField, ScriptType.Tween));
                         }
@@ -1359,7 +1359,7 @@ namespace Controls
                     // since the tween reads the start value and writes each step.
                     if (setLegal && getLegal)
                     {
-                        if ((bridgedType.IsByRef() || bridgedProperty.IsVisible()) && HasInterpolators(bridgedProperty.GetPropertyType()))
+                        if ((bridgedType.IsValueType() || bridgedProperty.IsVisible()) && HasInterpolators(bridgedProperty.GetPropertyType()))
                         {
                             ret.Add(new(bridgedProperty, ScriptType.Tween));
                         }
@@ -1637,14 +1637,14 @@ namespace Controls
                     {
                         if (bridgedMember is FieldRecord bridgedField)
                         {
-                            if (!bridgedField.IsVisible() && bridgedField.GetDeclaringType().IsByRef() && type.IsAssignableFrom(bridgedField.GetDeclaringType().SystemType()))
+                            if (!bridgedField.IsVisible() && bridgedField.GetDeclaringType().IsValueType() && type.IsAssignableFrom(bridgedField.GetDeclaringType().SystemType()))
                             {
                                 return true;
                             }
                         }
                         else if (bridgedMember is PropertyDescriptor bridgedProperty)
                         {
-                            if (!bridgedProperty.IsVisible() && bridgedProperty.GetDeclaringType().IsByRef() && type.IsAssignableFrom(bridgedProperty.GetDeclaringType().SystemType()))
+                            if (!bridgedProperty.IsVisible() && bridgedProperty.GetDeclaringType().IsValueType() && type.IsAssignableFrom(bridgedProperty.GetDeclaringType().SystemType()))
                             {
                                 return true;
                             }
@@ -1680,7 +1680,7 @@ namespace Controls
                     {
                         if (bridgedMember is PropertyAccessor bridgedMethod)
                         {
-                            if (!bridgedMethod.IsVisible() && bridgedMethod.GetDeclaringType().IsByRef() && type.IsAssignableFrom(bridgedMethod.GetDeclaringType().SystemType()))
+                            if (!bridgedMethod.IsVisible() && bridgedMethod.GetDeclaringType().IsValueType() && type.IsAssignableFrom(bridgedMethod.GetDeclaringType().SystemType()))
                             {
                                 return true;
                             }

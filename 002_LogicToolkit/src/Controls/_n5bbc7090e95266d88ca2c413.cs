@@ -592,7 +592,7 @@ namespace Controls
                 {
                     builder.Append(Localization.StringTable.GetString414());
                 }
-                else if (type.IsSealed() == true && type.IsByRef() == false)
+                else if (type.IsSealed() == true && type.IsValueType() == false)
                 {
                     builder.Append(Localization.StringTable.GetString415());
                 }
@@ -608,7 +608,7 @@ namespace Controls
                 {
                     builder.Append(Localization.StringTable.GetString418());
                 }
-                else if (type.IsByRef() == true)
+                else if (type.IsValueType() == true)
                 {
                     builder.Append(Localization.StringTable.GetString419());
                 }

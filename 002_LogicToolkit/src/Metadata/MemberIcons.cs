@@ -306,7 +306,7 @@ namespace Metadata
             if (type.IsEnum())
                 return EnumIcon;
 
-            if (type.IsByRef())
+            if (type.IsValueType())
                 return StructIcon;
 
             return null;

@@ -321,7 +321,7 @@ namespace Metadata
                         {
                             metadataCache.AddPointerType(type);
                         }
-                        else if (type.IsByRef())
+                        else if (type.IsValueType())
                         {
                             metadataCache.AddByRefType(type);
                         }
@@ -628,7 +628,7 @@ namespace Metadata
             symbolCache.Add(typeReference, typeModel);
             pendingTypeModels.Add(typeReference, typeModel);
             typeModel._Assembly = assembly;
-            typeModel.visibleFlag = IsValueType(typeReference);
+            typeModel.valueTypeFlag = IsValueType(typeReference);
             typeModel.nestedFlag = typeReference.IsNested;
             // The hash comes from the metadata token, so two types in different modules can share
             // a value.

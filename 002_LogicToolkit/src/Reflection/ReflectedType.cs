@@ -33,7 +33,7 @@ namespace Reflection {
 
         public abstract TypeAttributes Attributes();
 
-        public abstract bool IsByRef();
+        public abstract bool IsValueType();
 
         public abstract bool IsByReference();
 

@@ -365,7 +365,7 @@ namespace Reflection
                 return TypeFilters.Primitive;
             }
 
-            if (type.IsByRef())
+            if (type.IsValueType())
             {
                 return TypeFilters.Struct;
             }

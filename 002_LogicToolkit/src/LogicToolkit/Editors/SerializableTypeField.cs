@@ -529,7 +529,7 @@ namespace LogicToolkit.Editors
         {
             // Only classes and value types are listed. Interfaces are excluded, and so are nested
             // types, which only appear through their parent.
-            if (!type.IsClass() && !type.IsByRef())
+            if (!type.IsClass() && !type.IsValueType())
             {
                 return false;
             }

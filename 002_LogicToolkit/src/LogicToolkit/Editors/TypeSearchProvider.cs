@@ -257,14 +257,14 @@ namespace LogicToolkit.Editors
 			// constraints and every type constraint.
 			if (extensionType.IsOpenGeneric())
 			{
-				// The class and struct constraint flags are tested against IsByRef on the
+				// The class and struct constraint flags are tested against IsValueType on the
 				// candidate, and each failing flag rejects the candidate before the constraint
 				// list is read.
 				var parameterAttributes = extensionType.GenericParameterFlags();
 				if ((parameterAttributes & GenericParameterAttributes.ReferenceTypeConstraint) != 0
-					&& type.IsByRef()) return false;
+					&& type.IsValueType()) return false;
 				if ((parameterAttributes & GenericParameterAttributes.NotNullableValueTypeConstraint) != 0
-					&& !type.IsByRef()) return false;
+					&& !type.IsValueType()) return false;
 
 				{
 					var constraints = extensionType.Constraints();
