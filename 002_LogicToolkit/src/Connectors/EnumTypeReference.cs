@@ -4,8 +4,8 @@ using Reflection;
 namespace Connectors
 {
     /// <summary>
-    /// These properties read their own flags instead of the ones on TypeModel. IsArray is always
-    /// true here.
+    /// These properties read their own flags instead of the ones on TypeModel. IsTypeDefinition
+    /// is always true here.
     /// </summary>
     [Serializable]
     internal class EnumTypeReference : ReferencedType
@@ -24,7 +24,7 @@ namespace Connectors
             return _EnumUnderlyingType;
         }
 
-        public override bool IsArray() => true;
+        public override bool IsTypeDefinition() => true;
 
         public override bool IsNestedType() => genericDefinitionFlag;
         public override bool IsGenericType() => IsNestedType();

@@ -51,7 +51,7 @@ namespace Connectors
 
         public override TypeAttributes Attributes() => attributeFlags;
 
-        public override bool IsArray() => false;
+        public override bool IsTypeDefinition() => false;
 
         public override bool IsNestedType() => false;
 

@@ -39,7 +39,7 @@ namespace Reflection {
 
         public abstract bool IsPrimitive();
 
-        public abstract bool IsArray();
+        public abstract bool IsTypeDefinition();
 
         public abstract bool IsGenericType();
 
