@@ -178,9 +178,9 @@ namespace Connectors
                         foreach (var genericArgument in GenericArguments())
                         {
                             var genericArgumentType = genericArgument;
-                            // A marshal-by-ref argument is looked at through its modifier type, so
-                            // a ref-wrapped open parameter still counts as open.
-                            if (genericArgumentType.IsMarshalByRef())
+                            // An array argument is looked at through its modifier type, so an
+                            // array of an open parameter still counts as open.
+                            if (genericArgumentType.IsArray())
                             {
                                 genericArgumentType = genericArgumentType.ModifierType();
                             }

@@ -135,7 +135,7 @@ namespace Connectors
 
         public override bool IsVisible() => attributeFlags.HasAttributes(TypeAttributes.Serializable);
 
-        public override bool IsMarshalByRef() => false;
+        public override bool IsArray() => false;
 
         /// <summary>
         /// There is never a rank here, so reading Rank always throws.

@@ -316,7 +316,7 @@ namespace Controls
                     var elementType = type.ModifierType();
                     builder.Append(GetTypeName(elementType, qualified));
                 }
-                else if (type.IsMarshalByRef())
+                else if (type.IsArray())
                 {
                     var elementType = type.ModifierType();
                     builder.Append(GetTypeName(elementType, qualified));

@@ -313,7 +313,7 @@ namespace Metadata
                     foreach (var type in assembly.GetTypes())
                     {
                         SearchForMovedFromAttribute(type, ref movedFromContext);
-                        if (type.IsMarshalByRef())
+                        if (type.IsArray())
                         {
                             metadataCache.AddArrayType(type);
                         }

@@ -89,7 +89,7 @@ namespace Reflection {
 
         public abstract bool IsVisible();
 
-        public abstract bool IsMarshalByRef();
+        public abstract bool IsArray();
 
         public abstract int Rank();
 

@@ -486,7 +486,7 @@ namespace LogicToolkit.Editors
 			// instance is keyed on already-substituted parts.
 			if (type.IsGenericDefinition())
 			{
-				if (type.IsMarshalByRef())
+				if (type.IsArray())
 				{
 					var elementType = this.SubstituteGenerics(type.ModifierType(), genericParameters);
 					var rank = type.Rank();
@@ -796,7 +796,7 @@ namespace Connectors
 	internal class ArrayTypeModel : ElementTypeBase
 	{
 		private int _Rank;
-		public override bool IsMarshalByRef() => true;
+		public override bool IsArray() => true;
 		public override int Rank() => _Rank;
 		public override string Namespace()
 		{

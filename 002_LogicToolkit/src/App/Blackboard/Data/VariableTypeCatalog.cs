@@ -221,7 +221,7 @@ namespace App.Blackboard.Data
                     // Skip things we shouldn't use
                     if (typeModel.IsGenericType() ||
                         typeModel.IsInterface() ||
-                        typeModel.IsMarshalByRef() ||
+                        typeModel.IsArray() ||
                         typeModel.ContainsMember(typeof(HideInVariableMenuAttribute), true) ||
                         !(typeModel.IsVisible() || typeModel.IsSerializableVariable()) ||
                         Metadata.TypeExtensions.MatchesModel(typeof(Delegate), typeModel) ||
