@@ -30,10 +30,10 @@ namespace Connectors
         public override bool IsGenericType() => IsNestedType();
 
         /// <summary>
-        /// When genericDefinitionFlag is set, the element type is this same instance. A caller that
-        /// walks element types must stop here, or it will loop forever.
+        /// When genericDefinitionFlag is set, the generic type definition is this same instance. A
+        /// caller that walks generic type definitions must stop here, or it will loop forever.
         /// </summary>
-        public override ReflectedType ElementType() => genericDefinitionFlag ? this : null;
+        public override ReflectedType GenericTypeDefinition() => genericDefinitionFlag ? this : null;
         public override bool IsGenericDefinition() => genericDefinitionFlag;
 
         public EnumTypeReference(string name, string space) : base(name, space)

@@ -36,7 +36,7 @@ namespace Connectors
         {
             _GenericTypeDefinition = gtd;
         }
-        public override ReflectedType ElementType()
+        public override ReflectedType GenericTypeDefinition()
         {
             return _GenericTypeDefinition;
         }

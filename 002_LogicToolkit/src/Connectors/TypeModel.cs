@@ -191,7 +191,7 @@ namespace Connectors
             return _GenericArguments;
         }
 
-        public override ReflectedType ElementType()
+        public override ReflectedType GenericTypeDefinition()
         {
             return null;
         }

@@ -973,14 +973,14 @@ namespace Controls
             {
                 throw new ArgumentNullException(nameof(@interface));
             }
-            // A closed generic type here would never equal the ElementType() of a constructed
-            // type, so it is rejected up front.
+            // A closed generic type here would never equal the GenericTypeDefinition() of a
+            // constructed type, so it is rejected up front.
             if (!@interface.IsGenericTypeDefinition)
             {
                 throw new ArgumentException("The type must be a generic definition!", nameof(@interface));
             }
 
-            if (@interface.IsInterface && bridgedType.IsInterface() && bridgedType.IsGenericType() && bridgedType.ElementType().SystemType() == @interface)
+            if (@interface.IsInterface && bridgedType.IsInterface() && bridgedType.IsGenericType() && bridgedType.GenericTypeDefinition().SystemType() == @interface)
             {
                 return bridgedType;
             }
@@ -992,7 +992,7 @@ namespace Controls
                     {
                         foreach (ReflectedType interfaceType in bridgedType.Interfaces())
                         {
-                            if (interfaceType.IsGenericType() && interfaceType.ElementType().SystemType() == @interface)
+                            if (interfaceType.IsGenericType() && interfaceType.GenericTypeDefinition().SystemType() == @interface)
                             {
                                 return interfaceType;
                             }
@@ -1000,7 +1000,7 @@ namespace Controls
                     }
                     else
                     {
-                        if (bt.IsGenericType() && bt.ElementType().SystemType() == @interface)
+                        if (bt.IsGenericType() && bt.GenericTypeDefinition().SystemType() == @interface)
                         {
                             return bt;
                         }

@@ -333,7 +333,7 @@ namespace Controls
                     builder.Append(GetTypeName(elementType, qualified));
                     builder.Append('*');
                 }
-                else if (type.IsGenericType() && type.ElementType().Equals(typeof(Nullable<>)))
+                else if (type.IsGenericType() && type.GenericTypeDefinition().Equals(typeof(Nullable<>)))
                 {
                     var argument = type.GenericArguments()[0];
                     builder.Append(GetTypeName(argument, qualified));

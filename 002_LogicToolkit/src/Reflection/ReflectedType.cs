@@ -105,7 +105,7 @@ namespace Reflection {
 
         public abstract GenericParameterAttributes GenericParameterFlags();
 
-        public abstract ReflectedType ElementType();
+        public abstract ReflectedType GenericTypeDefinition();
         public abstract ReflectedType ReturnType();
         public abstract ReflectedType ModifierType();
 

@@ -216,7 +216,7 @@ namespace LogicToolkit.Editors
 
 			if (extensionType.IsGenericType() && type.IsGenericType())
 			{
-				var extensionDefinition = extensionType.ElementType();
+				var extensionDefinition = extensionType.GenericTypeDefinition();
 				var tempType = type;
 				var flag = false;
 				// Walks the candidate's base chain to find a generic type built from the same
@@ -224,7 +224,7 @@ namespace LogicToolkit.Editors
 				// constructed generic base can match an extension written for that base.
 				while (tempType != null)
 				{
-					if (tempType.IsGenericType() && tempType.ElementType() == extensionDefinition)
+					if (tempType.IsGenericType() && tempType.GenericTypeDefinition() == extensionDefinition)
 					{
 						flag = true;
 						break;
@@ -284,7 +284,7 @@ namespace LogicToolkit.Editors
 			for (int i = 0; i < _GenericTypes.Count; i++)
 			{
 				var genericType = _GenericTypes[i];
-				if (genericType.ElementType() != baseType) continue;
+				if (genericType.GenericTypeDefinition() != baseType) continue;
 				var genericParams = genericType.GenericArguments();
 				// Arguments are compared by reference, which relies on every argument itself
 				// having been interned through this cache.
@@ -508,8 +508,8 @@ namespace LogicToolkit.Editors
 				if (type.IsGenericType())
 				{
 					var genericTypesArray = this.SubstituteAll(type.GenericArguments(), genericParameters);
-					// A generic type with no element type is treated as its own definition.
-					var baseType = type.ElementType() ?? type;
+					// A generic type with no generic type definition is treated as its own definition.
+					var baseType = type.GenericTypeDefinition() ?? type;
 					return this.MakeGenericType(baseType, genericTypesArray);
 				}
 			}
