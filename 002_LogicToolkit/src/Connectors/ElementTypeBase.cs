@@ -102,7 +102,7 @@ namespace Connectors
 
         public override bool IsGenericDefinition() => _ElementType.IsGenericDefinition();
 
-        public override ReflectedType ModifierType()
+        public override ReflectedType ElementType()
         {
             return _ElementType;
         }

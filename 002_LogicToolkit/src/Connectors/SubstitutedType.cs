@@ -178,11 +178,11 @@ namespace Connectors
                         foreach (var genericArgument in GenericArguments())
                         {
                             var genericArgumentType = genericArgument;
-                            // An array argument is looked at through its modifier type, so an
+                            // An array argument is looked at through its element type, so an
                             // array of an open parameter still counts as open.
                             if (genericArgumentType.IsArray())
                             {
-                                genericArgumentType = genericArgumentType.ModifierType();
+                                genericArgumentType = genericArgumentType.ElementType();
                             }
                             // One open argument is enough to make the whole type a definition, so
                             // the scan stops at the first one.

@@ -181,7 +181,7 @@ namespace Connectors
             return null;
         }
 
-        public override ReflectedType ModifierType()
+        public override ReflectedType ElementType()
         {
             return null;
         }

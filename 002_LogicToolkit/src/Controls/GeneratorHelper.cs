@@ -75,7 +75,7 @@ namespace Controls
             // IsByRef. The type identifier therefore never carries a '&' form.
             if (returnIsByRef)
             {
-                returnBridgedType = returnBridgedType.ModifierType();
+                returnBridgedType = returnBridgedType.ElementType();
             }
             return new ReturnIdentifier
             {
@@ -93,7 +93,7 @@ namespace Controls
             // Modifier field instead.
             if (parameterBridgedType.IsByReference())
             {
-                parameterBridgedType = parameterBridgedType.ModifierType();
+                parameterBridgedType = parameterBridgedType.ElementType();
             }
             return new ParameterIdentifier
             {

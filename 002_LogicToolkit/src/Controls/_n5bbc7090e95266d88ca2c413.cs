@@ -313,12 +313,12 @@ namespace Controls
                 }
                 if (type.IsByReference())
                 {
-                    var elementType = type.ModifierType();
+                    var elementType = type.ElementType();
                     builder.Append(GetTypeName(elementType, qualified));
                 }
                 else if (type.IsArray())
                 {
-                    var elementType = type.ModifierType();
+                    var elementType = type.ElementType();
                     builder.Append(GetTypeName(elementType, qualified));
                     builder.Append('[');
                     for (int dimension = 0; dimension < type.Rank() - 1; dimension++)
@@ -329,7 +329,7 @@ namespace Controls
                 }
                 else if (type.IsPointer())
                 {
-                    var elementType = type.ModifierType();
+                    var elementType = type.ElementType();
                     builder.Append(GetTypeName(elementType, qualified));
                     builder.Append('*');
                 }

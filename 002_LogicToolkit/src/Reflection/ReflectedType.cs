@@ -107,7 +107,7 @@ namespace Reflection {
 
         public abstract ReflectedType GenericTypeDefinition();
         public abstract ReflectedType ReturnType();
-        public abstract ReflectedType ModifierType();
+        public abstract ReflectedType ElementType();
 
         public abstract IReadOnlyList<ReflectedType> GenericArguments();
         public abstract IReadOnlyList<ReflectedType> Interfaces();

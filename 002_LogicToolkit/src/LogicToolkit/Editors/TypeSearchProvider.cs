@@ -351,7 +351,7 @@ namespace LogicToolkit.Editors
 			for (int i = 0; i < count; i++)
 			{
 				var arrayType = _ArrayTypes[i];
-				if (arrayType.ModifierType() == elementType && arrayType.Rank() == rank)
+				if (arrayType.ElementType() == elementType && arrayType.Rank() == rank)
 				{
 					match = arrayType;
 					return true;
@@ -395,7 +395,7 @@ namespace LogicToolkit.Editors
 			for (int i = 0; i < count; i++)
 			{
 				var pointerType = _PointerTypes[i];
-				if (pointerType.ModifierType() == elementType)
+				if (pointerType.ElementType() == elementType)
 				{
 					match = pointerType;
 					return true;
@@ -437,7 +437,7 @@ namespace LogicToolkit.Editors
 			for (int i = 0; i < count; i++)
 			{
 				var byRefType = _ByRefTypes[i];
-				if (byRefType.ModifierType() == elementType)
+				if (byRefType.ElementType() == elementType)
 				{
 					match = byRefType;
 					return true;
@@ -488,20 +488,20 @@ namespace LogicToolkit.Editors
 			{
 				if (type.IsArray())
 				{
-					var elementType = this.SubstituteGenerics(type.ModifierType(), genericParameters);
+					var elementType = this.SubstituteGenerics(type.ElementType(), genericParameters);
 					var rank = type.Rank();
 					return this.MakeArrayType(elementType, rank);
 				}
 
 				if (type.IsPointer())
 				{
-					var elementType = this.SubstituteGenerics(type.ModifierType(), genericParameters);
+					var elementType = this.SubstituteGenerics(type.ElementType(), genericParameters);
 					return this.MakePointerType(elementType);
 				}
 
 				if (type.IsByReference())
 				{
-					var elementType = this.SubstituteGenerics(type.ModifierType(), genericParameters);
+					var elementType = this.SubstituteGenerics(type.ElementType(), genericParameters);
 					return this.MakeByRefType(elementType);
 				}
 
@@ -800,7 +800,7 @@ namespace Connectors
 		public override int Rank() => _Rank;
 		public override string Namespace()
 		{
-			var baseElementType = ModifierType();
+			var baseElementType = ElementType();
 			// Arrays of closed nested types report no namespace.
 			if (!baseElementType.IsOpenGeneric() && baseElementType.IsNested())
 			{
@@ -838,7 +838,7 @@ namespace Connectors
 		public override bool IsByReference() => true;
 		public override string AssemblyQualifiedName()
 		{
-			var type = ModifierType();
+			var type = ElementType();
 			// A by-ref to an open generic parameter has no assembly-qualified name.
 			if (type.IsOpenGeneric())
 			{

@@ -842,11 +842,11 @@ namespace LogicToolkit.Editors.Generator
                 }
 
                 var cachedParameterType = cachedParameter.ParameterType;
-                // Modified parameter types are compared by their underlying type, so the stored
-                // identifier does not need to record the modifier.
-                if (cachedParameterType.ModifierType() != null)
+                // Parameter types with an element type, such as by-ref ones, are compared by their
+                // element type, so the stored identifier does not need to record the modifier.
+                if (cachedParameterType.ElementType() != null)
                 {
-                    cachedParameterType = cachedParameterType.ModifierType();
+                    cachedParameterType = cachedParameterType.ElementType();
                 }
 
                 if (!MatchesType(cachedParameterType, parameter.ParameterType))
