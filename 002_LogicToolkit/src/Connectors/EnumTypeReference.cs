@@ -19,7 +19,7 @@ namespace Connectors
 
         public override bool IsEnum() => enumFlag;
 
-        public override ReflectedType ReturnType()
+        public override ReflectedType EnumUnderlyingType()
         {
             return _EnumUnderlyingType;
         }

@@ -176,7 +176,7 @@ namespace Connectors
         {
         }
 
-        public override ReflectedType ReturnType()
+        public override ReflectedType EnumUnderlyingType()
         {
             return null;
         }

@@ -106,7 +106,7 @@ namespace Reflection {
         public abstract GenericParameterAttributes GenericParameterFlags();
 
         public abstract ReflectedType GenericTypeDefinition();
-        public abstract ReflectedType ReturnType();
+        public abstract ReflectedType EnumUnderlyingType();
         public abstract ReflectedType ElementType();
 
         public abstract IReadOnlyList<ReflectedType> GenericArguments();

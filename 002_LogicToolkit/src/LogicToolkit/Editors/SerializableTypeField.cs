@@ -559,7 +559,7 @@ namespace LogicToolkit.Editors
                     // 64ビットはドロップダウンで設定できないため除外する
                     if (type.ContainsMember(typeof(FlagsAttribute), false))
                     {
-                        ReflectedType t = type.ReturnType();
+                        ReflectedType t = type.EnumUnderlyingType();
                         return !t.Equals(typeof(long)) && !t.Equals(typeof(ulong));
                     }
                     else
