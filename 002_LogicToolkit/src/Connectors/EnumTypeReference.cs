@@ -26,8 +26,8 @@ namespace Connectors
 
         public override bool IsTypeDefinition() => true;
 
-        public override bool IsNestedType() => genericDefinitionFlag;
-        public override bool IsGenericType() => IsNestedType();
+        public override bool IsGenericTypeDefinition() => genericDefinitionFlag;
+        public override bool IsGenericType() => IsGenericTypeDefinition();
 
         /// <summary>
         /// When genericDefinitionFlag is set, the generic type definition is this same instance. A

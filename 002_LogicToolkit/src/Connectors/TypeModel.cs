@@ -53,7 +53,7 @@ namespace Connectors
 
         public override bool IsTypeDefinition() => false;
 
-        public override bool IsNestedType() => false;
+        public override bool IsGenericTypeDefinition() => false;
 
         public override bool IsGenericType() => false;
 

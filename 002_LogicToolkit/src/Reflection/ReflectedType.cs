@@ -43,7 +43,7 @@ namespace Reflection {
 
         public abstract bool IsGenericType();
 
-        public abstract bool IsNestedType();
+        public abstract bool IsGenericTypeDefinition();
 
         public abstract bool IsClass();
 

@@ -527,14 +527,14 @@ namespace LogicToolkit.Editors
 
         private static bool IsTypeAvailable(ReflectedType type, Type baseType)
         {
-            // Only classes and value types are listed. Interfaces are excluded, and so are nested
-            // types, which only appear through their parent.
+            // Only classes and value types are listed. Interfaces are excluded, and so are generic
+            // type definitions.
             if (!type.IsClass() && !type.IsValueType())
             {
                 return false;
             }
 
-            if (type.IsNestedType())
+            if (type.IsGenericTypeDefinition())
             {
                 return false;
             }
