@@ -100,7 +100,7 @@ namespace Connectors
                 return _labelCacheValue;
         }
 
-        public override bool IsGenericDefinition() => _ElementType.IsGenericDefinition();
+        public override bool ContainsGenericParameters() => _ElementType.ContainsGenericParameters();
 
         public override ReflectedType ElementType()
         {

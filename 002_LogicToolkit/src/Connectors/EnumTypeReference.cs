@@ -34,7 +34,7 @@ namespace Connectors
         /// caller that walks generic type definitions must stop here, or it will loop forever.
         /// </summary>
         public override ReflectedType GenericTypeDefinition() => genericDefinitionFlag ? this : null;
-        public override bool IsGenericDefinition() => genericDefinitionFlag;
+        public override bool ContainsGenericParameters() => genericDefinitionFlag;
 
         public EnumTypeReference(string name, string space) : base(name, space)
         {

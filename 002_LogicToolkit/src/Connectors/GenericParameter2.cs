@@ -8,7 +8,7 @@ namespace Connectors
 {
     /// <summary>
     /// Models an open generic parameter. It has a name and a position but no full or
-    /// assembly-qualified name, and it always counts as a generic definition.
+    /// assembly-qualified name, and it always counts as containing generic parameters.
     /// </summary>
     [Serializable]
     internal class GenericParameter2 : TypeModel, INameProvider
@@ -47,7 +47,7 @@ namespace Connectors
         public override bool IsGenericArgument() => parameterKind == GenericParameterType.Method;
 
         [SpecialName]
-        public override bool IsGenericDefinition() => true;
+        public override bool ContainsGenericParameters() => true;
         [SpecialName]
         public override string Namespace() 
         {

@@ -68,7 +68,7 @@ namespace Connectors
                     {
                         // A type whose arguments are still open has no full name, matching
                         // reflection, where FullName is null for partly open generics.
-                        if (IsGenericDefinition())
+                        if (ContainsGenericParameters())
                         {
                             _CachedQualifiedName = null;
                         }
@@ -164,17 +164,17 @@ namespace Connectors
             return _CachedImplicitName;
         }
 
-        private bool _CachedHaveGenericArguments;
-        private CacheState _HaveGenericArgumentsStatus;
+        private bool _CachedContainsGenericParameters;
+        private CacheState _ContainsGenericParametersStatus;
         [SpecialName]
-        public override bool IsGenericDefinition()
+        public override bool ContainsGenericParameters()
         {
             // The answer is cached after the first scan; only Unset and Setted are used.
-            switch (_HaveGenericArgumentsStatus)
+            switch (_ContainsGenericParametersStatus)
             {
                 case CacheState.Unset:
                     {
-                        _CachedHaveGenericArguments = false;
+                        _CachedContainsGenericParameters = false;
                         foreach (var genericArgument in GenericArguments())
                         {
                             var genericArgumentType = genericArgument;
@@ -184,22 +184,22 @@ namespace Connectors
                             {
                                 genericArgumentType = genericArgumentType.ElementType();
                             }
-                            // One open argument is enough to make the whole type a definition, so
-                            // the scan stops at the first one.
-                            if (genericArgumentType.IsGenericDefinition())
+                            // One open argument is enough for the whole type to contain generic
+                            // parameters, so the scan stops at the first one.
+                            if (genericArgumentType.ContainsGenericParameters())
                             {
-                                _CachedHaveGenericArguments = true;
+                                _CachedContainsGenericParameters = true;
                                 break;
                             }
                         }
 
-                        _HaveGenericArgumentsStatus = CacheState.Setted;
+                        _ContainsGenericParametersStatus = CacheState.Setted;
                         break;
                     }
                 case CacheState.Setted:
                 default: break;
             }
-            return _CachedHaveGenericArguments;
+            return _CachedContainsGenericParameters;
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace Connectors
 
         public override bool IsGenericType() => false;
 
-        public override bool IsGenericDefinition() => false;
+        public override bool ContainsGenericParameters() => false;
 
         public override bool IsConstructedGenericType() => false;
 

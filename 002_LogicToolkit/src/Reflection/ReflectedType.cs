@@ -99,7 +99,7 @@ namespace Reflection {
 
         public abstract bool IsGenericArgument();
 
-        public abstract bool IsGenericDefinition();
+        public abstract bool ContainsGenericParameters();
 
         public abstract int GenericParameterPosition();
 

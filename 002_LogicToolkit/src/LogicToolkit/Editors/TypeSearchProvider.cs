@@ -210,9 +210,9 @@ namespace LogicToolkit.Editors
 		private static bool AssignableTo(ReflectedType extensionType, ReflectedType type)
 		{
 			if (extensionType.IsAssignableFrom(type)) return true;
-			// A generic definition has unbound arguments, so nothing past direct assignability can
-			// be proven for it.
-			if (type.IsGenericDefinition()) return false;
+			// A type that contains generic parameters has unbound arguments, so nothing past direct
+			// assignability can be proven for it.
+			if (type.ContainsGenericParameters()) return false;
 
 			if (extensionType.IsGenericType() && type.IsGenericType())
 			{
@@ -484,7 +484,7 @@ namespace LogicToolkit.Editors
 			// Only composed types (arrays, pointers, by-refs and constructed generics) are
 			// rebuilt. Their element or argument types are substituted first, so the cached
 			// instance is keyed on already-substituted parts.
-			if (type.IsGenericDefinition())
+			if (type.ContainsGenericParameters())
 			{
 				if (type.IsArray())
 				{
