@@ -40,11 +40,11 @@ namespace Connectors
         public override bool IsGenericTypeParameter() => parameterKind == GenericParameterType.Type;
         
         /// <summary>
-        /// Method-level parameters report through IsGenericArgument, type-level ones through
-        /// IsGenericTypeParameter; any other kind answers false to both.
+        /// Method-level parameters report through IsGenericMethodParameter, type-level ones
+        /// through IsGenericTypeParameter; any other kind answers false to both.
         /// </summary>
         [SpecialName]
-        public override bool IsGenericArgument() => parameterKind == GenericParameterType.Method;
+        public override bool IsGenericMethodParameter() => parameterKind == GenericParameterType.Method;
 
         [SpecialName]
         public override bool ContainsGenericParameters() => true;

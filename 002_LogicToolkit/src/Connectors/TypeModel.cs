@@ -146,7 +146,7 @@ namespace Connectors
 
         public override bool IsGenericTypeParameter() => containsGenericParamsFlag;
 
-        public override bool IsGenericArgument() => genericMethodParamFlag;
+        public override bool IsGenericMethodParameter() => genericMethodParamFlag;
 
         public override int GenericParameterPosition()
         {

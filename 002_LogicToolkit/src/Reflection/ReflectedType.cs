@@ -97,7 +97,7 @@ namespace Reflection {
 
         public abstract bool IsGenericTypeParameter();
 
-        public abstract bool IsGenericArgument();
+        public abstract bool IsGenericMethodParameter();
 
         public abstract bool ContainsGenericParameters();
 
@@ -122,7 +122,7 @@ namespace Reflection {
 
         public abstract bool Equals(Type other);
 
-        public bool IsOpenGeneric() => IsGenericTypeParameter() || IsGenericArgument();
+        public bool IsOpenGeneric() => IsGenericTypeParameter() || IsGenericMethodParameter();
 
         public bool IsSerializableVariable() => (Attributes() & TypeAttributes.Serializable) != 0;
 
