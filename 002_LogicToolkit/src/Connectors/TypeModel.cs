@@ -36,7 +36,7 @@ namespace Connectors
 
         System.Type _Type;
         string _fullNameSpellingValue;
-        internal bool containsGenericParamsFlag;
+        internal bool genericTypeParamFlag;
         internal bool genericMethodParamFlag;
         internal int genericParamPosition;
         internal GenericParameterAttributes genericParamAttributes;
@@ -144,7 +144,7 @@ namespace Connectors
 
         public override bool IsPointer() => false;
 
-        public override bool IsGenericTypeParameter() => containsGenericParamsFlag;
+        public override bool IsGenericTypeParameter() => genericTypeParamFlag;
 
         public override bool IsGenericMethodParameter() => genericMethodParamFlag;
 

@@ -1029,7 +1029,7 @@ namespace Metadata
             if (typeReference is GenericParameter genericParameter)
             {
                 typeModel.genericMethodParamFlag = genericParameter.Owner.GenericParameterType == GenericParameterType.Method;
-                typeModel.containsGenericParamsFlag = genericParameter.Owner.GenericParameterType == GenericParameterType.Type;
+                typeModel.genericTypeParamFlag = genericParameter.Owner.GenericParameterType == GenericParameterType.Type;
                 typeModel.genericParamAttributes = (System.Reflection.GenericParameterAttributes)genericParameter.Attributes;
                 if (genericParameter.HasConstraints)
                 {
