@@ -137,7 +137,7 @@ namespace Connectors
                             }
                             // An open parameter has no assembly-qualified name, so only its bare
                             // name goes in, without inner brackets.
-                            if (genericArgumentType.IsOpenGeneric())
+                            if (genericArgumentType.IsGenericParameter())
                             {
                                 b.Append(genericArgumentType.Name());
                             }

@@ -150,9 +150,9 @@ namespace Connectors
 
         public override int GenericParameterPosition()
         {
-                // Both generic-parameter getters throw unless IsOpenGeneric() is true, so check it
-                // before reading them.
-                if (!IsOpenGeneric())
+                // Both generic-parameter getters throw unless IsGenericParameter() is true, so check
+                // it before reading them.
+                if (!IsGenericParameter())
                 {
                     throw new InvalidOperationException(StringTable.GetString732());
                 }
@@ -162,7 +162,7 @@ namespace Connectors
 
         public override GenericParameterAttributes GenericParameterFlags()
         {
-                if (!IsOpenGeneric())
+                if (!IsGenericParameter())
                 {
                     throw new InvalidOperationException(StringTable.GetString732());
                 }

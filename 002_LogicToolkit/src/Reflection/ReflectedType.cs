@@ -122,7 +122,7 @@ namespace Reflection {
 
         public abstract bool Equals(Type other);
 
-        public bool IsOpenGeneric() => IsGenericTypeParameter() || IsGenericMethodParameter();
+        public bool IsGenericParameter() => IsGenericTypeParameter() || IsGenericMethodParameter();
 
         public bool IsSerializableVariable() => (Attributes() & TypeAttributes.Serializable) != 0;
 
@@ -325,7 +325,7 @@ namespace Reflection {
                 return a.ImplementsInterface(this);
             }
 
-            if (IsOpenGeneric()) {
+            if (IsGenericParameter()) {
                 var constraints = Constraints();
 
                 for (var i = 0; i < constraints.Count; i++) {
@@ -359,7 +359,7 @@ namespace Reflection {
                 return TypeExtensions.ImplementsInterface(a, this);
             }
 
-            if (IsOpenGeneric()) {
+            if (IsGenericParameter()) {
                 var constraints = Constraints();
 
                 for (var i = 0; i < constraints.Count; i++) {

@@ -255,7 +255,7 @@ namespace LogicToolkit.Editors
 
 			// An open generic parameter matches when the candidate satisfies its special
 			// constraints and every type constraint.
-			if (extensionType.IsOpenGeneric())
+			if (extensionType.IsGenericParameter())
 			{
 				// The class and struct constraint flags are tested against IsValueType on the
 				// candidate, and each failing flag rejects the candidate before the constraint
@@ -474,7 +474,7 @@ namespace LogicToolkit.Editors
 		internal ReflectedType SubstituteGenerics(ReflectedType type, IReadOnlyList<ReflectedType> genericParameters)
 		{
 			if (type == null) return null;
-			if (type.IsOpenGeneric())
+			if (type.IsGenericParameter())
 			{
 				// An open generic parameter is replaced by the argument at its declared position,
 				// so genericParameters must be at least as long as the highest position plus one.
@@ -802,7 +802,7 @@ namespace Connectors
 		{
 			var baseElementType = ElementType();
 			// Arrays of closed nested types report no namespace.
-			if (!baseElementType.IsOpenGeneric() && baseElementType.IsNested())
+			if (!baseElementType.IsGenericParameter() && baseElementType.IsNested())
 			{
 				return null;
 			}
@@ -840,7 +840,7 @@ namespace Connectors
 		{
 			var type = ElementType();
 			// A by-ref to an open generic parameter has no assembly-qualified name.
-			if (type.IsOpenGeneric())
+			if (type.IsGenericParameter())
 			{
 				return null;
 			}
