@@ -210,7 +210,7 @@ namespace Connectors
             return _NestedTypes;
         }
 
-        public override IReadOnlyList<CustomAttribute2> Members()
+        public override IReadOnlyList<CustomAttribute2> GetCustomAttributes()
         {
             return _CustomAttributes;
         }

@@ -112,7 +112,7 @@ namespace Reflection {
         public abstract IReadOnlyList<ReflectedType> GenericArguments();
         public abstract IReadOnlyList<ReflectedType> Interfaces();
         public abstract IReadOnlyList<ReflectedType> NestedTypes();
-        public abstract IReadOnlyList<CustomAttribute2> Members();
+        public abstract IReadOnlyList<CustomAttribute2> GetCustomAttributes();
         public abstract IReadOnlyList<ReflectedType> Constraints();
         public abstract IReadOnlyList<FieldRecord> GetFields();
         public abstract IReadOnlyList<PropertyDescriptor> GetProperties();
@@ -205,7 +205,7 @@ namespace Reflection {
         public virtual CustomAttribute2 FindMember(Type a, bool b) {
             var name = a.FullName;
 
-            foreach (var param in Members()) {
+            foreach (var param in GetCustomAttributes()) {
                 if (param.GetAttributeType().FullName() == name) {
                     return param;
                 }

@@ -339,7 +339,7 @@ namespace LogicToolkit.Editors
 				substitutedType._BaseType = this.SubstituteGenerics(genericType.BaseType(), genericTypes);
 				substitutedType._Interfaces = this.SubstituteAll(genericType.Interfaces(), genericTypes);
 				substitutedType._NestedTypes = this.SubstituteAll(genericType.NestedTypes(), genericTypes);
-				substitutedType._CustomAttributes = genericType.Members().ToArray();
+				substitutedType._CustomAttributes = genericType.GetCustomAttributes().ToArray();
 			}
 			return match;
 		}
