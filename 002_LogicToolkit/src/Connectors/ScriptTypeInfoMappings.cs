@@ -277,7 +277,7 @@ namespace Connectors
                 {
                     // The icon is computed on first read and cached, so a later change to ShowInfo
                     // or the type does not update it.
-                    if (ReflectedType.ContainsMember(typeof(ObsoleteAttribute), false))
+                    if (ReflectedType.HasCustomAttribute(typeof(ObsoleteAttribute), false))
                         base.Icon = MemberIcons.WarningIcon;
                     else
                         base.Icon = MemberIcons.IconForTypeReference(ReflectedType);

@@ -734,7 +734,7 @@ namespace Controls
         /// </summary>
         public static bool TryGetObsoleteInfo(ReflectedType bridgedType, out string message, out bool isError)
         {
-            var obsoleteAttribute = bridgedType.FindMember(typeof(ObsoleteAttribute), false);
+            var obsoleteAttribute = bridgedType.GetCustomAttribute(typeof(ObsoleteAttribute), false);
             if (obsoleteAttribute is null)
             {
                 message = null;
@@ -1059,7 +1059,7 @@ namespace Controls
                         var bridgedType = assemblyBridgedTypes[i];
                         // Types with IsAbstract() or ObsoleteAttribute are never offered as
                         // interpolators.
-                        if (bridgedType.IsAbstract() || bridgedType.ContainsMember(typeof(ObsoleteAttribute), false))
+                        if (bridgedType.IsAbstract() || bridgedType.HasCustomAttribute(typeof(ObsoleteAttribute), false))
                         {
                             continue;
                         }
@@ -1225,7 +1225,7 @@ namespace Controls
         private static bool IsLegalDeclaringType(ReflectedType bridgedType)
         {
             if (bridgedType.FullName() == typeof(void).FullName ||
-                (bridgedType.IsValueType() && bridgedType.ContainsMember(typeof(IsByRefLikeAttribute), false)))
+                (bridgedType.IsValueType() && bridgedType.HasCustomAttribute(typeof(IsByRefLikeAttribute), false)))
             {
                 return false;
             }
@@ -1239,7 +1239,7 @@ namespace Controls
         private static bool IsLegalType(ReflectedType bridgedType)
         {
             if (bridgedType.IsPointer() ||
-                (bridgedType.IsValueType() && bridgedType.ContainsMember(typeof(IsByRefLikeAttribute), false)))
+                (bridgedType.IsValueType() && bridgedType.HasCustomAttribute(typeof(IsByRefLikeAttribute), false)))
             {
                 return false;
             }
@@ -1274,8 +1274,8 @@ namespace Controls
         {
             if (bridgedType.IsGenericType() ||
                 bridgedType.IsEnum() ||
-                bridgedType.ContainsMember(typeof(ObsoleteAttribute), false) ||
-                bridgedType.ContainsMember(typeof(IgnoreGeneratorAttribute), true) ||
+                bridgedType.HasCustomAttribute(typeof(ObsoleteAttribute), false) ||
+                bridgedType.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), true) ||
                 Metadata.TypeExtensions.MatchesModel(typeof(Delegate), bridgedType) ||
                 !IsLegalDeclaringType(bridgedType))
             {

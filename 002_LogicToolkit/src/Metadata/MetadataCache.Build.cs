@@ -1521,7 +1521,7 @@ namespace Metadata
         /// </summary>
         private static void SearchForMovedFromAttribute(ReflectedType assemblyTypeNode, ref MovedFromContext movedFromContext)
         {
-            var val = assemblyTypeNode.FindMember(typeof(MovedFromAttribute), false);
+            var val = assemblyTypeNode.GetCustomAttribute(typeof(MovedFromAttribute), false);
             if (val != null)
             {
                 string oldNamespace;

@@ -199,31 +199,31 @@ namespace Reflection {
 
         /// <summary>
         /// Matches attributes by full name only, so types with the same full name from different
-        /// assemblies match. When b is true the search walks the base type chain, and the first
-        /// match wins.
+        /// assemblies match. When inherit is true the search walks the base type chain, and the
+        /// first match wins.
         /// </summary>
-        public virtual CustomAttribute2 FindMember(Type a, bool b) {
-            var name = a.FullName;
+        public virtual CustomAttribute2 GetCustomAttribute(Type attributeType, bool inherit) {
+            var name = attributeType.FullName;
 
-            foreach (var param in GetCustomAttributes()) {
-                if (param.GetAttributeType().FullName() == name) {
-                    return param;
+            foreach (var attribute in GetCustomAttributes()) {
+                if (attribute.GetAttributeType().FullName() == name) {
+                    return attribute;
                 }
             }
 
-            if (b) {
+            if (inherit) {
                 var baseT = BaseType();
 
                 if (baseT != null) {
-                    return baseT.FindMember(a, b);
+                    return baseT.GetCustomAttribute(attributeType, inherit);
                 }
             }
 
             return null;
         }
 
-        public virtual bool ContainsMember(Type a, bool b) {
-            return FindMember(a, b) != null;
+        public virtual bool HasCustomAttribute(Type attributeType, bool inherit) {
+            return GetCustomAttribute(attributeType, inherit) != null;
         }
 
         /// <summary>

@@ -508,7 +508,7 @@ namespace LogicToolkit.Editors
         {
             // Searches the type itself first, then its interfaces depth-first, and returns the
             // first match.
-            CustomAttribute2 attribute = type.FindMember(typeof(T), false);
+            CustomAttribute2 attribute = type.GetCustomAttribute(typeof(T), false);
             if (attribute != null)
             {
                 return attribute;
@@ -539,7 +539,7 @@ namespace LogicToolkit.Editors
                 return false;
             }
 
-            if (type.ContainsMember(typeof(HideInTypePopupAttribute), true))
+            if (type.HasCustomAttribute(typeof(HideInTypePopupAttribute), true))
             {
                 return false;
             }
@@ -557,7 +557,7 @@ namespace LogicToolkit.Editors
                 if (type.IsEnum())
                 {
                     // 64ビットはドロップダウンで設定できないため除外する
-                    if (type.ContainsMember(typeof(FlagsAttribute), false))
+                    if (type.HasCustomAttribute(typeof(FlagsAttribute), false))
                     {
                         ReflectedType t = type.EnumUnderlyingType();
                         return !t.Equals(typeof(long)) && !t.Equals(typeof(ulong));

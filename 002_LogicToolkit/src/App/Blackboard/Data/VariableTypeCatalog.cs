@@ -222,7 +222,7 @@ namespace App.Blackboard.Data
                     if (typeModel.IsGenericType() ||
                         typeModel.IsInterface() ||
                         typeModel.IsArray() ||
-                        typeModel.ContainsMember(typeof(HideInVariableMenuAttribute), true) ||
+                        typeModel.HasCustomAttribute(typeof(HideInVariableMenuAttribute), true) ||
                         !(typeModel.IsVisible() || typeModel.IsSerializableVariable()) ||
                         Metadata.TypeExtensions.MatchesModel(typeof(Delegate), typeModel) ||
                         Metadata.TypeExtensions.MatchesModel(typeof(System.Exception), typeModel) ||
