@@ -133,7 +133,7 @@ namespace Connectors
 
         public override bool IsInterface() => attributeFlags.HasAttributes(TypeAttributes.Interface);
 
-        public override bool IsVisible() => attributeFlags.HasAttributes(TypeAttributes.Serializable);
+        public override bool IsSerializable() => attributeFlags.HasAttributes(TypeAttributes.Serializable);
 
         public override bool IsArray() => false;
 

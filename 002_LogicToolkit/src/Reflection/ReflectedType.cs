@@ -87,7 +87,7 @@ namespace Reflection {
 
         public abstract bool IsInterface();
 
-        public abstract bool IsVisible();
+        public abstract bool IsSerializable();
 
         public abstract bool IsArray();
 

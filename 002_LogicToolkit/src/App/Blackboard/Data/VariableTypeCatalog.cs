@@ -223,7 +223,7 @@ namespace App.Blackboard.Data
                         typeModel.IsInterface() ||
                         typeModel.IsArray() ||
                         typeModel.HasCustomAttribute(typeof(HideInVariableMenuAttribute), true) ||
-                        !(typeModel.IsVisible() || typeModel.IsSerializableVariable()) ||
+                        !(typeModel.IsSerializable() || typeModel.IsSerializableVariable()) ||
                         Metadata.TypeExtensions.MatchesModel(typeof(Delegate), typeModel) ||
                         Metadata.TypeExtensions.MatchesModel(typeof(System.Exception), typeModel) ||
                         Metadata.TypeExtensions.MatchesModel(typeof(Attribute), typeModel))
