@@ -105,7 +105,7 @@ namespace Connectors
                 // An item passes only if its assembly source, type filter kind and script kind all
                 // overlap the current selection. The script kind is an enum ordinal turned into a
                 // bit, so kind 2 is tested against mask 4.
-                return (valuePort.Module().GetSources() & Sources) != 0 &&
+                return (valuePort.Assembly().GetSources() & Sources) != 0 &&
                         (TypeEntry.GetFilterKind(valuePort) & Filters) != 0 &&
                         ((1 << ((int)scriptType.scriptKind)) & (int)GetFilters()) != 0;
             }

@@ -47,7 +47,7 @@ namespace Connectors
         /// </summary>
         public override System.Type SystemType() => _Type ??= System.Type.GetType(AssemblyQualifiedName());
 
-        public override AssemblyInfo Module() => _Assembly;
+        public override AssemblyInfo Assembly() => _Assembly;
 
         public override TypeAttributes Attributes() => attributeFlags;
 
@@ -80,7 +80,7 @@ namespace Connectors
                 switch (_fullNameSpellingState)
                 {
                     case CacheState.Unset:
-                        // Built as full name, a separator from the string table, then the module's
+                        // Built as full name, a separator from the string table, then the assembly's
                         // full name. Element types provide their name through INameProvider.Label,
                         // because their FullName can be null.
                         using (StringBuilderPool.Get(out var sb))
@@ -95,7 +95,7 @@ namespace Connectors
                             }
 
                             sb.Append(StringTable.GetString11());
-                            sb.Append(Module().GetFullName());
+                            sb.Append(Assembly().GetFullName());
                             _fullNameSpellingValue = sb.ToString();
                             _fullNameSpellingState = CacheState.Setted;
                         }

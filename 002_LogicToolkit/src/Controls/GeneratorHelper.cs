@@ -50,7 +50,7 @@ namespace Controls
                 }
                 typeIdentifier = new TypeIdentifier
                 {
-                    AssemblyName = bridgedType.Module().GetName(),
+                    AssemblyName = bridgedType.Assembly().GetName(),
                     TypeName = tn,
                     Namespace = ns,
                     IsValueType = bridgedType.IsValueType(),
@@ -1107,7 +1107,7 @@ namespace Controls
                 // A null namespace is replaced by the empty-string entry so the lookup gets a
                 // non-null key.
                 bridgedType = metadataCache.FindType(typeIdentifier.AssemblyName, typeIdentifier.Namespace ?? StringTable.GetString0(), typeIdentifier.TypeName);
-                if (bridgedType != null && IsSkippedAssembly(bridgedType.Module().GetName()))
+                if (bridgedType != null && IsSkippedAssembly(bridgedType.Assembly().GetName()))
                 {
                     bridgedType = null;
                 }

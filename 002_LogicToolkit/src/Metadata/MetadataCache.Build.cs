@@ -1530,13 +1530,13 @@ namespace Metadata
                 if (val.GetArguments().Count == 1)
                 {
                     oldNamespace = (string)val.GetArguments()[0].GetValue() ?? assemblyTypeNode.Namespace() ?? StringTable.GetString0();
-                    oldAssembly = assemblyTypeNode.Module().GetName();
+                    oldAssembly = assemblyTypeNode.Assembly().GetName();
                     oldType = assemblyTypeNode.GetRelativeName();
                 }
                 else
                 {
                     oldNamespace = (string)val.GetArguments()[1].GetValue() ?? assemblyTypeNode.Namespace() ?? StringTable.GetString0();
-                    oldAssembly = (string)val.GetArguments()[2].GetValue() ?? assemblyTypeNode.Module().GetName();
+                    oldAssembly = (string)val.GetArguments()[2].GetValue() ?? assemblyTypeNode.Assembly().GetName();
                     oldType = (string)val.GetArguments()[3].GetValue() ?? assemblyTypeNode.GetRelativeName();
                 }
                 var key = new Core.TypeIdentity(oldAssembly, oldNamespace, oldType);

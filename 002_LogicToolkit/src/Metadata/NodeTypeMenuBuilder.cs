@@ -295,7 +295,7 @@ namespace Metadata
 
                 // Only affects search
                 totalFilterFlags |= TypeEntry.GetFilterKind(parent);
-                usedAssemblyFlags |= parent.Module().GetSources();
+                usedAssemblyFlags |= parent.Assembly().GetSources();
                 // Each script kind maps to one bit. For example, kind 3 sets the value 8.
                 availableScriptTypeFilters |= (ScriptTypeFilters)(1 << (int)context.ScriptKind);
             }

@@ -29,7 +29,7 @@ namespace Reflection {
         internal ReflectedType _AwaiterType;
         public abstract Type SystemType();
 
-        public abstract AssemblyInfo Module();
+        public abstract AssemblyInfo Assembly();
 
         public abstract TypeAttributes Attributes();
 
@@ -402,7 +402,7 @@ namespace Reflection {
         }
 
         public SerializableType ToSerializableType() {
-            return new SerializableType(Module().GetName(), Namespace() ?? string.Empty, GetRelativeName());
+            return new SerializableType(Assembly().GetName(), Namespace() ?? string.Empty, GetRelativeName());
         }
 
         public static bool IsSameType(ReflectedType instance, Type other) {

@@ -640,7 +640,7 @@ namespace LogicToolkit.Editors
                     }
 
                     typeFilters |= TypeEntry.GetFilterKind(declaringType);
-                    assemblySources |= declaringType.Module().GetSources();
+                    assemblySources |= declaringType.Assembly().GetSources();
                     // Each script kind sets its own bit, so the filter offers only kinds that
                     // occur. Kind 3 sets bit 8.
                     scriptTypeFilters = (Generator.ScriptTypeFilters)((int)scriptTypeFilters | 1 << (int)scriptKey.ScriptKind);

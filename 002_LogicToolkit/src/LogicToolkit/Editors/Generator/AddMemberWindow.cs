@@ -211,7 +211,7 @@ namespace LogicToolkit.Editors.Generator
                     // A row passes only if its owner's assembly source, its type kind and its
                     // script-kind bit are all still selected. For example, scriptType 2 tests bit
                     // 1 << 2 = 4. Non-member rows always pass.
-                    return (ownerType.Module().GetSources() & Sources) != 0 && (TypeEntry.GetFilterKind(ownerType) & Filters) != 0 && ((1 << (int)memberElement.scriptType) & (int)SelectedScriptFilters) != 0;
+                    return (ownerType.Assembly().GetSources() & Sources) != 0 && (TypeEntry.GetFilterKind(ownerType) & Filters) != 0 && ((1 << (int)memberElement.scriptType) & (int)SelectedScriptFilters) != 0;
                 }
 
                 return true;
@@ -324,7 +324,7 @@ namespace LogicToolkit.Editors.Generator
                 // These accumulate only the kinds, sources and script kinds that actually occur.
                 // The filter UI then offers just those.
                 typeFilter |= TypeEntry.GetFilterKind(me);
-                assemblySource |= me.Module().GetSources();
+                assemblySource |= me.Assembly().GetSources();
                 filter |= (ScriptTypeFilters)(1 << (int)handle.ScriptKind);
             }
 
