@@ -71,7 +71,7 @@ namespace Connectors
 
         string INameProvider.Label()
         {
-                switch (_labelCacheState)
+                switch (__labelSpellingState)
                 {
                     case CacheState.Unset:
 
@@ -89,15 +89,15 @@ namespace Connectors
                             }
                             AppendSuffix(sb);
 
-                            _labelCacheValue = sb.ToString();
-                            _labelCacheState = CacheState.Setted;
+                            __labelSpellingValue = sb.ToString();
+                            __labelSpellingState = CacheState.Setted;
                         }
                         break;
                     case CacheState.Null:
-                        _labelCacheValue = null;
+                        __labelSpellingValue = null;
                         break;
                 }
-                return _labelCacheValue;
+                return __labelSpellingValue;
         }
 
         public override bool ContainsGenericParameters() => _ElementType.ContainsGenericParameters();
@@ -113,8 +113,8 @@ namespace Connectors
         private CacheState _fullNameCacheState = CacheState.Unset;
         private string _fullNameCacheValue = null;
 
-        private CacheState _labelCacheState = CacheState.Unset;
-        private string _labelCacheValue = null;
+        private CacheState __labelSpellingState = CacheState.Unset;
+        private string __labelSpellingValue = null;
         public ElementTypeBase(ReflectedType elementType)
         {
             this._ElementType = elementType;

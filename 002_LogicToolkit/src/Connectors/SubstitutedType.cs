@@ -30,7 +30,7 @@ namespace Connectors
         /// FullName starts Unset and caches either a string (Setted) or the knowledge that it is
         /// null (Null), so the work runs only once.
         /// </summary>
-        private CacheState _QualifiedNameStatus = CacheState.Unset;
+        private CacheState _FullNameStatus = CacheState.Unset;
         
         public SubstitutedType(ReflectedType gtd)
         {
@@ -56,13 +56,13 @@ namespace Connectors
             return _GenericTypeDefinition.Namespace();
         }
 
-        private string _CachedQualifiedName;
+        private string _CachedFullName;
         [SpecialName]
         public override string FullName()
         {
             // Null is kept apart from Unset so a type that has no full name does not rebuild the
             // label on every call.
-            switch (_QualifiedNameStatus)
+            switch (_FullNameStatus)
             {
                 case CacheState.Unset:
                     {
@@ -70,37 +70,37 @@ namespace Connectors
                         // reflection, where FullName is null for partly open generics.
                         if (ContainsGenericParameters())
                         {
-                            _CachedQualifiedName = null;
+                            _CachedFullName = null;
                         }
                         else
                         {
-                            _CachedQualifiedName = ((INameProvider)this).Label();
+                            _CachedFullName = ((INameProvider)this).Label();
                         }
                         // An empty label still counts as Setted; only a null result is stored as
                         // Null.
-                        _QualifiedNameStatus = _CachedQualifiedName != null ? CacheState.Setted : CacheState.Null;
+                        _FullNameStatus = _CachedFullName != null ? CacheState.Setted : CacheState.Null;
 
                         break;
                     }
                 case CacheState.Null:
                     {
-                        _CachedQualifiedName = null;
+                        _CachedFullName = null;
                         break;
                     }
                 case CacheState.Setted:
                 default: break;
             }
-            return _CachedQualifiedName;
+            return _CachedFullName;
         }
 
-        private string _CachedImplicitName;
-        private CacheState _ImplicitNameStatus;
+        private string _CachedLabel;
+        private CacheState _LabelStatus;
         [SpecialName]
         string INameProvider.Label()
         {
-            // Nothing here ever sets _ImplicitNameStatus to Null, so in practice this either
+            // Nothing here ever sets _LabelStatus to Null, so in practice this either
             // builds the label once or returns the cached one.
-            switch (_ImplicitNameStatus)
+            switch (_LabelStatus)
             {
                 case CacheState.Unset:
                     {
@@ -149,19 +149,19 @@ namespace Connectors
                             }
                         }
                         b.Append(']');
-                        _CachedImplicitName = b.ToString();
-                        _ImplicitNameStatus = CacheState.Setted;
+                        _CachedLabel = b.ToString();
+                        _LabelStatus = CacheState.Setted;
                         break;
                     }
                 case CacheState.Null:
                     {
-                        _CachedImplicitName = null;
+                        _CachedLabel = null;
                         break;
                     }
                 case CacheState.Setted:
                 default: break;
             }
-            return _CachedImplicitName;
+            return _CachedLabel;
         }
 
         private bool _CachedContainsGenericParameters;

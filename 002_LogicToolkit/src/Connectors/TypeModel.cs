@@ -35,7 +35,7 @@ namespace Connectors
         [JSerializable] internal EventRecord[] _Events;
 
         System.Type _Type;
-        string _fullNameSpellingValue;
+        string _assemblyQualifiedNameValue;
         internal bool genericTypeParamFlag;
         internal bool genericMethodParamFlag;
         internal int genericParamPosition;
@@ -77,7 +77,7 @@ namespace Connectors
 
         public override string AssemblyQualifiedName()
         {
-                switch (_fullNameSpellingState)
+                switch (_assemblyQualifiedNameState)
                 {
                     case CacheState.Unset:
                         // Built as full name, a separator from the string table, then the assembly's
@@ -96,17 +96,17 @@ namespace Connectors
 
                             sb.Append(StringTable.GetString11());
                             sb.Append(Assembly().GetFullName());
-                            _fullNameSpellingValue = sb.ToString();
-                            _fullNameSpellingState = CacheState.Setted;
+                            _assemblyQualifiedNameValue = sb.ToString();
+                            _assemblyQualifiedNameState = CacheState.Setted;
                         }
 
                         break;
                     case CacheState.Null:
-                        _fullNameSpellingValue = null;
+                        _assemblyQualifiedNameValue = null;
                         break;
                 }
 
-                return _fullNameSpellingValue;
+                return _assemblyQualifiedNameValue;
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace Connectors
                 return genericParamAttributes;
         }
 
-        CacheState _fullNameSpellingState = CacheState.Unset;
+        CacheState _assemblyQualifiedNameState = CacheState.Unset;
 
         internal TypeModel()
         {
