@@ -18,7 +18,7 @@ namespace Connectors
     {
         private EventAttributes _Attributes;
         internal ReflectedType _EventHandlerType;
-        internal bool _IsEventEnabled;
+        internal bool _IsStatic;
 
         public EventAttributes EventAttributes
         {
@@ -28,7 +28,7 @@ namespace Connectors
 
         public ReflectedType EventHandlerType => _EventHandlerType;
 
-        public override bool IsVisible() => _IsEventEnabled;
+        public override bool IsStatic() => _IsStatic;
     }
 
     /// <summary>
@@ -68,7 +68,7 @@ namespace Connectors
         /// <summary>
         /// The remaining members test single flag bits, so any other bits set do not affect them.
         /// </summary>
-        public override bool IsVisible() => (FieldAttributes & FieldAttributes.Static) != 0;
+        public override bool IsStatic() => (FieldAttributes & FieldAttributes.Static) != 0;
 
         public bool IsInitOnly => (FieldAttributes & FieldAttributes.InitOnly) != 0;
 

@@ -44,9 +44,9 @@ namespace Connectors
 		internal void SetCanWrite( bool value ) => _CanWrite = value;
 
 		/// <summary>
-		/// Reports the stored flag only; no default value itself is kept here.
+		/// Reports the stored flag, set when the getter or setter is static.
 		/// </summary>
-		public override bool IsVisible() => _HasDefaultValue;
+		public override bool IsStatic() => _HasDefaultValue;
 
 	}
 }

@@ -396,7 +396,7 @@ namespace Connectors
                         // The handler type is substituted like a field type, so an event on an
                         // open delegate gets the concrete delegate.
                         newevent._EventHandlerType = GetMetadataCache().SubstituteGenerics(origevent.EventHandlerType, _GenericArguments);
-                        newevent._IsEventEnabled = origevent.IsVisible();
+                        newevent._IsStatic = origevent.IsStatic();
                         _Events[i] = newevent;
                     }
                 }
@@ -449,7 +449,7 @@ namespace Connectors
                         newproperty.SetCanWrite(origproperty.CanWrite());
                         newproperty._GetMethod = newget;
                         newproperty._SetMethod = newset;
-                        newproperty._HasDefaultValue = origproperty.IsVisible();
+                        newproperty._HasDefaultValue = origproperty.IsStatic();
                         _Properties[i] = newproperty;
                     }
                 }

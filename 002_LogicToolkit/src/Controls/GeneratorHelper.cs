@@ -115,7 +115,7 @@ namespace Controls
                 return new FieldIdentifier
                 {
                     DeclaringType = declaringType,
-                    IsStatic = bridgedField.IsVisible(),
+                    IsStatic = bridgedField.IsStatic(),
                     Name = bridgedField.GetName()
                 };
             }
@@ -124,7 +124,7 @@ namespace Controls
                 return new PropertyIdentifier
                 {
                     DeclaringType = declaringType,
-                    IsStatic = bridgedProperty.IsVisible(),
+                    IsStatic = bridgedProperty.IsStatic(),
                     Name = bridgedProperty.GetName()
                 };
             }
@@ -140,7 +140,7 @@ namespace Controls
                 return new ConstructorIdentifier
                 {
                     DeclaringType = declaringType,
-                    IsStatic = bridgedConstructor.IsVisible(),
+                    IsStatic = bridgedConstructor.IsStatic(),
                     Name = bridgedConstructor.GetName(),
                     Parameters = parameters
                 };
@@ -155,7 +155,7 @@ namespace Controls
                 return new MethodIdentifier
                 {
                     DeclaringType = declaringType,
-                    IsStatic = bridgedMethod.IsVisible(),
+                    IsStatic = bridgedMethod.IsStatic(),
                     IsSpecialName = bridgedMethod.IsSpecialName(),
                     Name = bridgedMethod.GetName(),
                     Return = ToReturnIdentifier(bridgedMethod.GetHandle()),
@@ -167,7 +167,7 @@ namespace Controls
                 return new EventIdentifier
                 {
                     DeclaringType = declaringType,
-                    IsStatic = bridgedEvent.IsVisible(),
+                    IsStatic = bridgedEvent.IsStatic(),
                     Name = bridgedEvent.GetName()
                 };
             }
@@ -190,14 +190,14 @@ namespace Controls
 
         /// <summary>
         /// Reports whether the generated script has to work by reference. This applies to a member
-        /// for which IsVisible() is false on a declaring type for which IsValueType() is true. For
+        /// for which IsStatic() is false on a declaring type for which IsValueType() is true. For
         /// methods it also applies to any non-void return, or to any out or ref parameter.
         /// </summary>
         public static bool NeedsByRefScript(MemberInfoBase bridgedMember)
         {
             if (bridgedMember is PropertyAccessor bridgedMethod)
             {
-                if (!bridgedMethod.IsVisible() && bridgedMethod.GetDeclaringType().IsValueType())
+                if (!bridgedMethod.IsStatic() && bridgedMethod.GetDeclaringType().IsValueType())
                 {
                     return true;
                 }
@@ -216,11 +216,11 @@ namespace Controls
             }
             else if (bridgedMember is FieldRecord bridgedField)
             {
-                return !bridgedField.IsVisible() && bridgedField.GetDeclaringType().IsValueType();
+                return !bridgedField.IsStatic() && bridgedField.GetDeclaringType().IsValueType();
             }
             else if (bridgedMember is PropertyDescriptor bridgedProperty)
             {
-                return !bridgedProperty.IsVisible() && bridgedProperty.GetDeclaringType().IsValueType();
+                return !bridgedProperty.IsStatic() && bridgedProperty.GetDeclaringType().IsValueType();
             }
             return false;
         }
@@ -548,10 +548,10 @@ namespace Controls
                 {
                     stringBuilder.Append('(');
                     int firstParameter = 0;
-                    // When IsVisible() is true and the method carries ExtensionAttribute, the
+                    // When IsStatic() is true and the method carries ExtensionAttribute, the
                     // first parameter (the extended instance) is left out of the list. The
                     // separator is placed by comparing against firstParameter, not zero.
-                    if (bridgedMethodInfo.IsVisible() && bridgedMethodInfo.HasCustomAttribute(typeof(ExtensionAttribute), false))
+                    if (bridgedMethodInfo2.IsStatic() && bridgedMethodInfo2.HasCustomAttribute(typeof(ExtensionAttribute), false))
                     {
                         firstParameter = 1;
                     }
@@ -794,8 +794,8 @@ namespace Controls
         }
 
         /// <summary>
-        /// Icons depend on member kind and IsVisible(). Fields and properties used as events share
-        /// the event icons. Extension methods get their own icon whatever IsVisible() returns. An
+        /// Icons depend on member kind and IsStatic(). Fields and properties used as events share
+        /// the event icons. Extension methods get their own icon whatever IsStatic() returns. An
         /// unknown member kind returns null.
         /// </summary>
         public static Texture2D GetScriptIcon(MemberInfoBase bridgedMember, ScriptType scriptType)
@@ -808,22 +808,22 @@ namespace Controls
             {
                 if (scriptType == ScriptType.Event)
                 {
-                    return bridgedField.IsVisible() ? MemberIcons.MemberKindSevenIcon : MemberIcons.MemberKindThreeIcon;
+                    return bridgedField.IsStatic() ? MemberIcons.MemberKindSevenIcon : MemberIcons.MemberKindThreeIcon;
                 }
                 else
                 {
-                    return bridgedField.IsVisible() ? MemberIcons.MemberKindFiveIcon : MemberIcons.MemberKindOneIcon;
+                    return bridgedField.IsStatic() ? MemberIcons.MemberKindFiveIcon : MemberIcons.MemberKindOneIcon;
                 }
             }
             else if (bridgedMember is PropertyDescriptor bridgedProperty)
             {
                 if (scriptType == ScriptType.Event)
                 {
-                    return bridgedProperty.IsVisible() ? MemberIcons.MemberKindSevenIcon : MemberIcons.MemberKindThreeIcon;
+                    return bridgedProperty.IsStatic() ? MemberIcons.MemberKindSevenIcon : MemberIcons.MemberKindThreeIcon;
                 }
                 else
                 {
-                    return bridgedProperty.IsVisible() ? MemberIcons.MemberKindSixIcon : MemberIcons.MemberKindTwoIcon;
+                    return bridgedProperty.IsStatic() ? MemberIcons.MemberKindSixIcon : MemberIcons.MemberKindTwoIcon;
                 }
             }
             else if (bridgedMember is MethodModelBase bridgedMethod)
@@ -832,11 +832,11 @@ namespace Controls
                 {
                     return MemberIcons.MemberKindEightIcon;
                 }
-                return bridgedMethod.IsVisible() ? MemberIcons.MemberKindFourIcon : MemberIcons.MemberKindZeroIcon;
+                return bridgedMethod.IsStatic() ? MemberIcons.MemberKindFourIcon : MemberIcons.MemberKindZeroIcon;
             }
             else if (bridgedMember is EventRecord bridgedEvent)
             {
-                return bridgedEvent.IsVisible() ? MemberIcons.MemberKindSevenIcon : MemberIcons.MemberKindThreeIcon;
+                return bridgedEvent.IsStatic() ? MemberIcons.MemberKindSevenIcon : MemberIcons.MemberKindThreeIcon;
             }
             return null;
         }
@@ -1308,9 +1308,9 @@ namespace Controls
                     {
                         ret.Add(new(bridgedField, ScriptType.Set));
                         // Tween also needs the declaring type to be a value type or the member to
-                        // report IsVisible(), and the value type must have at least one
+                        // report IsStatic(), and the value type must have at least one
                         // interpolator.
-                        if ((bridgedType.IsValueType() || bridgedField.IsVisible()) && HasInterpolators(bridgedField.FieldType))
+                        if ((bridgedType.IsValueType() || bridgedField.IsStatic()) && HasInterpolators(bridgedField.FieldType))
                         {
                             ret.Add(new(bridgedField, ScriptType.Tween));
                         }
@@ -1359,7 +1359,7 @@ namespace Controls
                     // since the tween reads the start value and writes each step.
                     if (setLegal && getLegal)
                     {
-                        if ((bridgedType.IsValueType() || bridgedProperty.IsVisible()) && HasInterpolators(bridgedProperty.GetPropertyType()))
+                        if ((bridgedType.IsValueType() || bridgedProperty.IsStatic()) && HasInterpolators(bridgedProperty.GetPropertyType()))
                         {
                             ret.Add(new(bridgedProperty, ScriptType.Tween));
                         }
@@ -1373,8 +1373,8 @@ namespace Controls
             {
                 foreach (MemberRecord bridgedConstructor in bridgedType.GetConstructors())
                 {
-                    // Constructors for which IsVisible() is true are skipped.
-                    if (bridgedConstructor.IsVisible() || bridgedConstructor.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedConstructor.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
+                    // Constructors for which IsStatic() is true are skipped.
+                    if (bridgedConstructor.IsStatic() || bridgedConstructor.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedConstructor.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
                         !IsLegalSignature(bridgedConstructor))
                     {
                         continue;
@@ -1507,7 +1507,7 @@ namespace Controls
         /// <summary>
         /// Checks whether a value of targetType can feed the member: as the assigned value for Set
         /// and Tween, or as a non-out parameter for method-like members. When the member is not
-        /// static per IsVisible(), the value may instead be the instance itself. When
+        /// static per IsStatic(), the value may instead be the instance itself. When
         /// constraintType is given, the receiving type must also be assignable to it.
         /// </summary>
         public static bool IsCompatibleWithType(MemberInfoBase bridgedMember, ScriptType scriptType, Type targetType, Type constraintType = null)
@@ -1519,11 +1519,11 @@ namespace Controls
                     {
                         if (bridgedMember is FieldRecord bridgedField)
                         {
-                            isStatic = bridgedField.IsVisible();
+                            isStatic = bridgedField.IsStatic();
                         }
                         else if (bridgedMember is PropertyDescriptor bridgedProperty)
                         {
-                            isStatic = bridgedProperty.IsVisible();
+                            isStatic = bridgedProperty.IsStatic();
                         }
                         break;
                     }
@@ -1533,12 +1533,12 @@ namespace Controls
                         ReflectedType valueType = null;
                         if (bridgedMember is FieldRecord bridgedField)
                         {
-                            isStatic = bridgedField.IsVisible();
+                            isStatic = bridgedField.IsStatic();
                             valueType = bridgedField.FieldType;
                         }
                         else if (bridgedMember is PropertyDescriptor bridgedProperty)
                         {
-                            isStatic = bridgedProperty.IsVisible();
+                            isStatic = bridgedProperty.IsStatic();
                             valueType = bridgedProperty.GetPropertyType();
                         }
                         if (valueType != null)
@@ -1557,7 +1557,7 @@ namespace Controls
                     {
                         if (bridgedMember is MethodModelBase bridgedMethod)
                         {
-                            isStatic = bridgedMethod.IsVisible();
+                            isStatic = bridgedMethod.IsStatic();
                             foreach (ParameterModel parameter in bridgedMethod.GetParameters())
                             {
                                 // out parameters only produce values, so they are never inputs to
@@ -1579,15 +1579,15 @@ namespace Controls
                     {
                         if (bridgedMember is FieldRecord bridgedField)
                         {
-                            isStatic = bridgedField.IsVisible();
+                            isStatic = bridgedField.IsStatic();
                         }
                         else if (bridgedMember is PropertyDescriptor bridgedProperty)
                         {
-                            isStatic = bridgedProperty.IsVisible();
+                            isStatic = bridgedProperty.IsStatic();
                         }
                         else if (bridgedMember is EventRecord bridgedEvent)
                         {
-                            isStatic = bridgedEvent.IsVisible();
+                            isStatic = bridgedEvent.IsStatic();
                         }
                         break;
                     }
@@ -1637,14 +1637,14 @@ namespace Controls
                     {
                         if (bridgedMember is FieldRecord bridgedField)
                         {
-                            if (!bridgedField.IsVisible() && bridgedField.GetDeclaringType().IsValueType() && type.IsAssignableFrom(bridgedField.GetDeclaringType().SystemType()))
+                            if (!bridgedField.IsStatic() && bridgedField.GetDeclaringType().IsValueType() && type.IsAssignableFrom(bridgedField.GetDeclaringType().SystemType()))
                             {
                                 return true;
                             }
                         }
                         else if (bridgedMember is PropertyDescriptor bridgedProperty)
                         {
-                            if (!bridgedProperty.IsVisible() && bridgedProperty.GetDeclaringType().IsValueType() && type.IsAssignableFrom(bridgedProperty.GetDeclaringType().SystemType()))
+                            if (!bridgedProperty.IsStatic() && bridgedProperty.GetDeclaringType().IsValueType() && type.IsAssignableFrom(bridgedProperty.GetDeclaringType().SystemType()))
                             {
                                 return true;
                             }
@@ -1655,7 +1655,7 @@ namespace Controls
                     {
                         if (bridgedMember is MemberRecord bridgedConstructor)
                         {
-                            if (!bridgedConstructor.IsVisible() && type.IsAssignableFrom(bridgedConstructor.GetDeclaringType().SystemType()))
+                            if (!bridgedConstructor.IsStatic() && type.IsAssignableFrom(bridgedConstructor.GetDeclaringType().SystemType()))
                             {
                                 return true;
                             }
@@ -1680,7 +1680,7 @@ namespace Controls
                     {
                         if (bridgedMember is PropertyAccessor bridgedMethod)
                         {
-                            if (!bridgedMethod.IsVisible() && bridgedMethod.GetDeclaringType().IsValueType() && type.IsAssignableFrom(bridgedMethod.GetDeclaringType().SystemType()))
+                            if (!bridgedMethod.IsStatic() && bridgedMethod.GetDeclaringType().IsValueType() && type.IsAssignableFrom(bridgedMethod.GetDeclaringType().SystemType()))
                             {
                                 return true;
                             }

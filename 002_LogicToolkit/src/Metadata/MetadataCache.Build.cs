@@ -419,7 +419,7 @@ namespace Metadata
 
                 var possibleAwaiterType = methodInfo.GetDeclaringType();
                 var isExtension = false;
-                if (methodInfo.IsVisible() && methodInfo.HasCustomAttribute(typeof(ExtensionAttribute), false) && methodInfo.GetParameters().Count == 1)
+                if (methodInfo.IsStatic() && methodInfo.HasCustomAttribute(typeof(ExtensionAttribute), false) && methodInfo.GetParameters().Count == 1)
                 {
                     possibleAwaiterType = methodInfo.GetParameters()[0].ParameterType;
                     isExtension = true;
@@ -1327,7 +1327,7 @@ namespace Metadata
                         eventRecord._CustomAttributes = CreateCustomAttributes(eventDefinition.CustomAttributes);
                         eventRecord.EventAttributes = (System.Reflection.EventAttributes)eventDefinition.Attributes;
                         eventRecord._EventHandlerType = GetSymbol(eventType);
-                        eventRecord._IsEventEnabled = isStatic;
+                        eventRecord._IsStatic = isStatic;
                         events ??= new List<EventRecord>();
                         events.Add(eventRecord);
                     }

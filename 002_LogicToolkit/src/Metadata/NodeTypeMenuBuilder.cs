@@ -226,7 +226,7 @@ namespace Metadata
                 bool isElementOf = false;
                 // An extension method counts as belonging to the type of its first parameter, not
                 // its declaring static class. This lets it be grouped under the type it extends.
-                if (member is PropertyAccessor extensionMember && extensionMember.IsVisible()
+                if (member is PropertyAccessor extensionMember && extensionMember.IsStatic()
                     && extensionMember.HasCustomAttribute(typeof(ExtensionAttribute), false)
                     && extensionMember.GetParameters().Count >= 1)
                 {
@@ -237,7 +237,7 @@ namespace Metadata
                 // Members go to the port-first groups only when the port's type can be assigned to
                 // their parent. MemberRecord entries are always kept out and stay in the namespace
                 // tree.
-                if (portType != null && (isElementOf || !member.IsVisible()) &&
+                if (portType != null && (isElementOf || !member.IsStatic()) &&
                     member is not MemberRecord && parent.IsAssignableFrom(portType))
                 {
                     // Entries are keyed by the parent type, so later they can be looked up by

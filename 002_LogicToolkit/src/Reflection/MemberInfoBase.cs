@@ -17,7 +17,7 @@ namespace Reflection
         [SerializeReference]
         internal CustomAttribute2[] _CustomAttributes;
 
-        public abstract bool IsVisible();
+        public abstract bool IsStatic();
 
         public string GetName() => _Name;
 

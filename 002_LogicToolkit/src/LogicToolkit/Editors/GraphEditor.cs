@@ -595,16 +595,16 @@ namespace LogicToolkit.Editors
 
                     ReflectedType declaringType = target.GetDeclaringType();
                     bool isExtension = false;
-                    if (target is PropertyAccessor accessor && accessor.IsVisible() && accessor.HasCustomAttribute(typeof(System.Runtime.CompilerServices.ExtensionAttribute), false) && accessor.GetParameters().Count >= 1)
+                    if (target is PropertyAccessor accessor && accessor.IsStatic() && accessor.HasCustomAttribute(typeof(System.Runtime.CompilerServices.ExtensionAttribute), false) && accessor.GetParameters().Count >= 1)
                     {
                         declaringType = accessor.GetParameters()[0].ParameterType;
                         isExtension = true;
                     }
 
-                    // Members that are extensions or not visible, whose declaring type is a base
+                    // Members that are extensions or not static, whose declaring type is a base
                     // of the port's data type, are collected apart so they can be listed first
                     // under that type.
-                    if (sourceType != null && (isExtension || !target.IsVisible()) && !(target is MemberRecord) && declaringType.IsAssignableFrom(sourceType))
+                    if (sourceType != null && (isExtension || !target.IsStatic()) && !(target is MemberRecord) && declaringType.IsAssignableFrom(sourceType))
                     {
                         if (!sourceTypeToKeysTable.TryGetValue(declaringType, out List<ScriptKey> keys))
                         {

@@ -657,7 +657,7 @@ namespace Connectors
 
 		public IReadOnlyList<ParameterModel> GetParameters() => parameters;
 
-		public override bool IsVisible() => (GetAttributes() & MethodAttributes.Static) != 0;
+		public override bool IsStatic() => (GetAttributes() & MethodAttributes.Static) != 0;
 		public bool IsSpecialName() => (GetAttributes() & MethodAttributes.SpecialName) != 0;
 		public bool IsPartial() => _IsPartial;
 		internal void SetPartial(bool value) => _IsPartial = value;

@@ -286,7 +286,7 @@ namespace LogicToolkit.Editors.Generator
                 var me = handle.Target.GetDeclaringType();
                 // Visible extension members with a first parameter are grouped under that
                 // parameter's type rather than the static class that declares them.
-                if (handle.Target is PropertyAccessor mh && mh.IsVisible() && mh.HasCustomAttribute(typeof(ExtensionAttribute), false) && mh.GetParameters().Count >= 1)
+                if (handle.Target is PropertyAccessor mh && mh.IsStatic() && mh.HasCustomAttribute(typeof(ExtensionAttribute), false) && mh.GetParameters().Count >= 1)
                 {
                     me = mh.GetParameters()[0].ParameterType;
                 }

@@ -395,7 +395,7 @@ namespace LogicToolkit.Editors.Generator
                 var cache = member.GetMetadataCache();
                 var declaringType = member.GetDeclaringType();
                 if (member is PropertyAccessor method &&
-                    method.IsVisible() &&
+                    method.IsStatic() &&
                     method.HasCustomAttribute(typeof(ExtensionAttribute), false) &&
                     method.GetParameters().Count >= 1)
                 {
@@ -658,7 +658,7 @@ namespace LogicToolkit.Editors.Generator
                     // instead of the static class that declares them. The parameter count check
                     // guards the index below.
                     if (cachedMember is PropertyAccessor cachedExtensionMethod &&
-                        cachedExtensionMethod.IsVisible() &&
+                        cachedExtensionMethod.IsStatic() &&
                         cachedExtensionMethod.HasCustomAttribute(typeof(ExtensionAttribute), false) &&
                         cachedExtensionMethod.GetParameters().Count >= 1)
                     {
@@ -819,7 +819,7 @@ namespace LogicToolkit.Editors.Generator
         private static bool MatchesMethod(MethodModelBase method, MethodIdentifierBase methodIdentifier)
         {
             if (method.GetName() != methodIdentifier.Name ||
-                method.IsVisible() != methodIdentifier.IsStatic)
+                method.IsStatic() != methodIdentifier.IsStatic)
             {
                 return false;
             }
