@@ -53,7 +53,7 @@ namespace Connectors
         /// The access members compare against FieldAccessMask, because the access levels are
         /// enumerated values, not separate bits.
         /// </summary>
-        public bool IsLiteral => (FieldAttributes & FieldAttributes.FieldAccessMask) == FieldAttributes.Public;
+        public bool IsPublic => (FieldAttributes & FieldAttributes.FieldAccessMask) == FieldAttributes.Public;
 
         public bool IsPrivate => (FieldAttributes & FieldAttributes.FieldAccessMask) == FieldAttributes.Private;
 
