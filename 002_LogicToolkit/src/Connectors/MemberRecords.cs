@@ -72,7 +72,7 @@ namespace Connectors
 
         public bool IsInitOnly => (FieldAttributes & FieldAttributes.InitOnly) != 0;
 
-        public bool HasDefault => (FieldAttributes & FieldAttributes.Literal) != 0;
+        public bool IsLiteral => (FieldAttributes & FieldAttributes.Literal) != 0;
 
         public bool IsNotSerialized => (FieldAttributes & FieldAttributes.NotSerialized) != 0;
 

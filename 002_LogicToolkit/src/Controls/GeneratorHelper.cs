@@ -1304,7 +1304,7 @@ namespace Controls
                         continue;
                     }
                     // set candidates
-                    if (!bridgedField.IsInitOnly && !bridgedField.HasDefault)
+                    if (!bridgedField.IsInitOnly && !bridgedField.IsLiteral)
                     {
                         ret.Add(new(bridgedField, ScriptType.Set));
                         // Tween also needs the declaring type to be a value type or the member to

@@ -168,8 +168,8 @@ namespace Controls
                                 foreach (FieldRecord field in ownerType.GetFields())
                                 {
                                     // Get needs a readable member, Set a writable one; readonly
-                                    // fields and fields with HasDefault are left out.
-                                    if (IsPlainValue(field, field.FieldType) && IsAvailable(field, selected) && !field.IsInitOnly && !field.HasDefault)
+                                    // fields and constant (literal) fields are left out.
+                                    if (IsPlainValue(field, field.FieldType) && IsAvailable(field, selected) && !field.IsInitOnly && !field.IsLiteral)
                                         candidates.Add(field);
                                 }
                                 foreach (PropertyDescriptor property in ownerType.GetProperties())
@@ -206,7 +206,7 @@ namespace Controls
                                     var delegateType = GeneratorHelper.GetEventDelegateType(field.FieldType);
                                     if (delegateType == null || !GeneratorHelper.IsSimpleVoidDelegate(delegateType))
                                         continue;
-                                    if (IsAvailable(field, selected) && !field.IsInitOnly && !field.HasDefault)
+                                    if (IsAvailable(field, selected) && !field.IsInitOnly && !field.IsLiteral)
                                         candidates.Add(field);
                                 }
                                 foreach (PropertyDescriptor property in ownerType.GetProperties())
@@ -241,7 +241,7 @@ namespace Controls
                                 foreach (FieldRecord field in ownerType.GetFields())
                                 {
                                     if (IsPlainValue(field, field.FieldType) && IsAvailable(field, selected)
-                                        && !field.IsInitOnly && !field.HasDefault && GeneratorHelper.HasInterpolators(field.FieldType))
+                                        && !field.IsInitOnly && !field.IsLiteral && GeneratorHelper.HasInterpolators(field.FieldType))
                                         candidates.Add(field);
                                 }
                                 foreach (PropertyDescriptor property in ownerType.GetProperties())
