@@ -32,8 +32,8 @@ namespace Connectors
     }
 
     /// <summary>
-    /// Serializable snapshot of a reflected field. The Is and Has flags are computed from the
-    /// stored FieldAttributes.
+    /// Serializable snapshot of a reflected field. The Is flags are computed from the stored
+    /// FieldAttributes.
     /// </summary>
     [Serializable]
     internal class FieldRecord : MemberInfoBase
@@ -78,6 +78,6 @@ namespace Connectors
 
         public bool IsSpecialName => (FieldAttributes & FieldAttributes.SpecialName) != 0;
 
-        public bool HasFieldMarshal => (FieldAttributes & FieldAttributes.PinvokeImpl) != 0;
+        public bool IsPinvokeImpl => (FieldAttributes & FieldAttributes.PinvokeImpl) != 0;
     }
 }
