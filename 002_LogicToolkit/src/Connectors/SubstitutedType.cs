@@ -244,7 +244,7 @@ namespace Connectors
             tm._DeclaringType = this;
             tm._CustomAttributes = method._CustomAttributes;
             tm.SetAttributes(method.GetAttributes());
-            tm.SetPartial(method.IsPartial());
+            tm.SetHasGenericParameters(method.HasGenericParameters());
             if (ret != null)
             {
                 var newret = GetMetadataCache().SubstituteGenerics(ret.ParameterType, _GenericArguments);
@@ -341,7 +341,7 @@ namespace Connectors
                         tc._DeclaringType = this;
                         tc._CustomAttributes = origconst._CustomAttributes;
                         tc.SetAttributes(origconst.GetAttributes());
-                        tc.SetPartial(origconst.IsPartial());
+                        tc.SetHasGenericParameters(origconst.HasGenericParameters());
                         tc.parameters = ResolveArgumentsFields(tc, origconst.GetParameters());
                         _Constructors[i] = tc;
                     }

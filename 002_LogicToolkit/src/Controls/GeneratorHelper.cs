@@ -1385,8 +1385,8 @@ namespace Controls
             // method candidates
             foreach (PropertyAccessor bridgedMethod in bridgedType.GetMethods())
             {
-                if (bridgedMethod.IsPartial() || bridgedMethod.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedMethod.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
-                !IsLegalSignature(bridgedMethod))
+                if (bridgedMethod2.HasGenericParameters() || bridgedMethod2.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedMethod2.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
+                !IsLegalSignature(bridgedMethod2))
                 {
                     continue;
                 }

@@ -193,7 +193,7 @@ namespace Controls
                             case ScriptType.Invoke:
                                 foreach (PropertyAccessor method in ownerType.GetMethods())
                                 {
-                                    if (!method.IsPartial() && !IsObsolete(method) && IsAvailable(method, bound.boundMember))
+                                    if (!method.HasGenericParameters() && !IsObsolete(method) && IsAvailable(method, bound.boundMember))
                                         candidates.Add(method);
                                 }
                                 break;
@@ -257,7 +257,7 @@ namespace Controls
                             case ScriptType.Await:
                                 foreach (PropertyAccessor method in ownerType.GetMethods())
                                 {
-                                    if (!method.IsPartial() && !IsObsolete(method) && GeneratorHelper.IsAsyncMethod(method)
+                                    if (!method.HasGenericParameters() && !IsObsolete(method) && GeneratorHelper.IsAsyncMethod(method)
                                         && IsAvailable(method, bound.boundMember))
                                         candidates.Add(method);
                                 }

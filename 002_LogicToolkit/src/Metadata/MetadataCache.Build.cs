@@ -1371,7 +1371,7 @@ namespace Metadata
                         constructorRecord._DeclaringType = typeModel;
                         constructorRecord._CustomAttributes = CreateCustomAttributes(constructor.CustomAttributes);
                         constructorRecord.SetAttributes((System.Reflection.MethodAttributes)constructor.Attributes);
-                        constructorRecord.SetPartial(constructor.HasGenericParameters);
+                        constructorRecord.SetHasGenericParameters(constructor.HasGenericParameters);
                         InitializeParameters(constructor, typeReference, constructorRecord);
                         if (constructorRecord.GetParameters().Count == 0)
                         {
@@ -1398,7 +1398,7 @@ namespace Metadata
                         defaultConstructor._DeclaringType = typeModel;
                         defaultConstructor._CustomAttributes = Array.Empty<CustomAttribute2>();
                         defaultConstructor.SetAttributes(System.Reflection.MethodAttributes.Public);
-                        defaultConstructor.SetPartial(typeReference.HasGenericParameters);
+                        defaultConstructor.SetHasGenericParameters(typeReference.HasGenericParameters);
                         defaultConstructor.parameters = Array.Empty<ParameterModel>();
                         constructors ??= new List<MemberRecord>();
                         constructors.Add(defaultConstructor);
@@ -1466,7 +1466,7 @@ namespace Metadata
             methodModel._DeclaringType = owner;
             methodModel._CustomAttributes = CreateCustomAttributes(method.CustomAttributes);
             methodModel.SetAttributes((System.Reflection.MethodAttributes)method.Attributes);
-            methodModel.SetPartial(method.HasGenericParameters);
+            methodModel.SetHasGenericParameters(method.HasGenericParameters);
             if (method.MethodReturnType != null)
             {
                 var methodReturnType = method.MethodReturnType;

@@ -649,7 +649,7 @@ namespace Connectors
 	{
 		private MethodAttributes _Attributes;
 		internal ParameterModel[] parameters;
-		private bool _IsPartial;
+		private bool _HasGenericParameters;
 
 		public MethodAttributes GetAttributes() => _Attributes;
 
@@ -659,8 +659,8 @@ namespace Connectors
 
 		public override bool IsStatic() => (GetAttributes() & MethodAttributes.Static) != 0;
 		public bool IsSpecialName() => (GetAttributes() & MethodAttributes.SpecialName) != 0;
-		public bool IsPartial() => _IsPartial;
-		internal void SetPartial(bool value) => _IsPartial = value;
+		public bool HasGenericParameters() => _HasGenericParameters;
+		internal void SetHasGenericParameters(bool value) => _HasGenericParameters = value;
 
 		protected MethodModelBase()
 		{
