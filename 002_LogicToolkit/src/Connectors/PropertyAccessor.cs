@@ -4,16 +4,16 @@ using Metadata;
 namespace Connectors
 {
 	/// <summary>
-	/// Describes one getter or setter of a property, adding the handle parameter to the base method
-	/// model.
+	/// Describes a method, such as a getter or setter of a property, adding the return parameter to
+	/// the base method model.
 	/// </summary>
 	[Serializable]
 	internal class PropertyAccessor : MethodModelBase
 	{
 		public ParameterModel _Handle;
 
-		public ParameterModel GetHandle() => _Handle;
+		public ParameterModel GetReturnParameter() => _Handle;
 
-		internal void SetHandle( ParameterModel handle ) => _Handle = handle;
+		internal void SetReturnParameter( ParameterModel returnParameter ) => _Handle = returnParameter;
 	}
 }

@@ -232,12 +232,12 @@ namespace Connectors
             }
         }
         /// <summary>
-        /// Builds a copy of an accessor or method declared on this type. The return slot from
-        /// GetHandle is substituted when there is one, and the parameters always are.
+        /// Builds a copy of an accessor or method declared on this type. The return parameter from
+        /// GetReturnParameter is substituted when there is one, and the parameters always are.
         /// </summary>
         private PropertyAccessor ResolveGenericType(PropertyAccessor method)
         {
-            var ret = method.GetHandle();
+            var ret = method.GetReturnParameter();
             PropertyAccessor tm = new PropertyAccessor();
             tm.SetMetadataCache(GetMetadataCache());
             tm.SetName(method.GetName());
@@ -254,7 +254,7 @@ namespace Connectors
                 pn._ParameterType = newret;
                 pn._Member = tm;
                 pn._CustomAttributes = ret._CustomAttributes;
-                tm.SetHandle(pn);
+                tm.SetReturnParameter(pn);
             }
             // Parameters are resolved after tm is complete because each one stores tm as its
             // member.

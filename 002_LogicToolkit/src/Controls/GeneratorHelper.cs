@@ -158,7 +158,7 @@ namespace Controls
                     IsStatic = bridgedMethod.IsStatic(),
                     IsSpecialName = bridgedMethod.IsSpecialName(),
                     Name = bridgedMethod.GetName(),
-                    Return = ToReturnIdentifier(bridgedMethod.GetHandle()),
+                    Return = ToReturnIdentifier(bridgedMethod.GetReturnParameter()),
                     Parameters = parameters
                 };
             }
@@ -201,7 +201,7 @@ namespace Controls
                 {
                     return true;
                 }
-                if (bridgedMethod.GetHandle().ParameterType.FullName() != typeof(void).FullName)
+                if (bridgedMethod.GetReturnParameter().ParameterType.FullName() != typeof(void).FullName)
                 {
                     return true;
                 }
@@ -230,7 +230,7 @@ namespace Controls
             ReflectedType bridgedType = null;
             if (bridgedMember is PropertyAccessor bridgedMethod)
             {
-                bridgedType = bridgedMethod.GetHandle()?.ParameterType;
+                bridgedType = bridgedMethod.GetReturnParameter()?.ParameterType;
             }
             else if (bridgedMember is FieldRecord bridgedField)
             {
@@ -913,7 +913,7 @@ namespace Controls
             {
                 return false;
             }
-            else if (delMethodInfo.GetHandle() is not null && delMethodInfo.GetHandle().ParameterType.FullName() != typeof(void).FullName)
+            else if (delMethodInfo.GetReturnParameter() is not null && delMethodInfo.GetReturnParameter().ParameterType.FullName() != typeof(void).FullName)
             {
                 return false;
             }
@@ -1148,7 +1148,7 @@ namespace Controls
         /// </summary>
         public static bool IsAsyncMethod(PropertyAccessor bridgedMethod)
         {
-            ReflectedType returnType = bridgedMethod.GetHandle()?.ParameterType;
+            ReflectedType returnType = bridgedMethod.GetReturnParameter()?.ParameterType;
             if (TryGetAwaitResultType(returnType, out _))
             {
                 return true;
@@ -1257,7 +1257,7 @@ namespace Controls
             }
             if (bridgedMethod is PropertyAccessor accessor)
             {
-                if (accessor.GetHandle() != null && !IsLegalType(accessor.GetHandle().ParameterType))
+                if (accessor.GetReturnParameter() != null && !IsLegalType(accessor.GetReturnParameter().ParameterType))
                 {
                     return false;
                 }
@@ -1684,7 +1684,7 @@ namespace Controls
                             {
                                 return true;
                             }
-                            ReflectedType returnType = bridgedMethod.GetHandle()?.ParameterType;
+                            ReflectedType returnType = bridgedMethod.GetReturnParameter()?.ParameterType;
                             if (returnType != null)
                             {
                                 Type resultType = null;

@@ -412,7 +412,7 @@ namespace Metadata
                 {
                     continue;
                 }
-                if (methodInfo.GetHandle() == null)
+                if (methodInfo.GetReturnParameter() == null)
                 {
                     continue;
                 }
@@ -431,7 +431,7 @@ namespace Metadata
 
                 // The handle holds the return parameter, so this is the return type, which must
                 // itself be an awaiter.
-                var awaiterType = methodInfo.GetHandle().ParameterType;
+                var awaiterType = methodInfo.GetReturnParameter().ParameterType;
                 if (awaiterType.IsAwaiter())
                 {
                     if (isExtension)
@@ -1482,7 +1482,7 @@ namespace Metadata
                 returnParameter._ParameterType = GetSymbol(returnType);
                 returnParameter._CustomAttributes = CreateCustomAttributes(methodReturnType.CustomAttributes);
                 returnParameter._Member = methodModel;
-                methodModel.SetHandle(returnParameter);
+                methodModel.SetReturnParameter(returnParameter);
             }
             InitializeParameters(method, declaringType, methodModel);
             return methodModel;

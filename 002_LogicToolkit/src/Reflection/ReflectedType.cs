@@ -192,8 +192,8 @@ namespace Reflection {
                 return false;
             }
 
-            var genericParam = methodinfo.GetHandle();
-            b = genericParam.ParameterType;
+            var returnParameter = methodinfo.GetReturnParameter();
+            b = returnParameter.ParameterType;
             return true;
         }
 

@@ -198,7 +198,7 @@ namespace LogicToolkit.Editors
 				var extensionType = awaitableExtension.GetParameters()[0].ParameterType;
 				if (AssignableTo(extensionType, type))
 				{
-					methodType = awaitableExtension.GetHandle().ParameterType.GetAwaiterResultType();
+					methodType = awaitableExtension.GetReturnParameter().ParameterType.GetAwaiterResultType();
 					return true;
 				}
 			}
