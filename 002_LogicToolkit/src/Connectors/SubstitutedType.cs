@@ -12,8 +12,8 @@ namespace Connectors
 {
     /// <summary>
     /// Models a constructed generic type: names come from the definition plus its arguments, and
-    /// members are copied from the definition lazily with each type passed through VisitGenericType
-    /// against _GenericArguments.
+    /// members are copied from the definition lazily with each type passed through
+    /// SubstituteGenerics against _GenericArguments.
     /// </summary>
     [Serializable]
     internal class SubstitutedType : TypeModel, 
@@ -203,11 +203,11 @@ namespace Connectors
         }
 
         /// <summary>
-        /// Copies each parameter with its type substituted and points it at the new member deang.
+        /// Copies each parameter with its type substituted and points it at the new member.
         /// Name, attributes and custom attributes come from the source; the custom attributes array
         /// is shared, not cloned.
         /// </summary>
-        private ParameterModel[] ResolveArgumentsFields(MemberInfoBase deang, IReadOnlyList<ParameterModel> plist)
+        private ParameterModel[] SubstituteParameters(MemberInfoBase member, IReadOnlyList<ParameterModel> plist)
         {
             // An empty list returns the shared empty array so no allocation is made.
             if (plist.Count > 0)
@@ -221,7 +221,7 @@ namespace Connectors
                     pn.Attributes = p.Attributes;
                     pn._ParameterType = GetMetadataCache().SubstituteGenerics(p.ParameterType, _GenericArguments);
                     pn._CustomAttributes = p._CustomAttributes;
-                    pn._Member = deang;
+                    pn._Member = member;
                     arr[i] = pn;
                 }
                 return arr;
@@ -235,7 +235,7 @@ namespace Connectors
         /// Builds a copy of an accessor or method declared on this type. The return parameter from
         /// GetReturnParameter is substituted when there is one, and the parameters always are.
         /// </summary>
-        private PropertyAccessor ResolveGenericType(PropertyAccessor method)
+        private PropertyAccessor SubstituteMethod(PropertyAccessor method)
         {
             var ret = method.GetReturnParameter();
             PropertyAccessor tm = new PropertyAccessor();
@@ -258,7 +258,7 @@ namespace Connectors
             }
             // Parameters are resolved after tm is complete because each one stores tm as its
             // member.
-            tm.parameters = ResolveArgumentsFields(tm, method.GetParameters());
+            tm.parameters = SubstituteParameters(tm, method.GetParameters());
             return tm;
         }
 
@@ -342,7 +342,7 @@ namespace Connectors
                         tc._CustomAttributes = origconst._CustomAttributes;
                         tc.SetAttributes(origconst.GetAttributes());
                         tc.SetHasGenericParameters(origconst.HasGenericParameters());
-                        tc.parameters = ResolveArgumentsFields(tc, origconst.GetParameters());
+                        tc.parameters = SubstituteParameters(tc, origconst.GetParameters());
                         _Constructors[i] = tc;
                     }
                 }
@@ -365,7 +365,7 @@ namespace Connectors
                     for (int i = 0; i < origmethods.Count; i++)
                     {
                         var origmethod = origmethods[i];
-                        _Methods[i] = ResolveGenericType(origmethod);
+                        _Methods[i] = SubstituteMethod(origmethod);
                     }
                 }
                 else
@@ -430,11 +430,11 @@ namespace Connectors
                         // _Methods.
                         if (origproperty.GetGetMethod() != null)
                         {
-                            newget = ResolveGenericType(origproperty.GetGetMethod());
+                            newget = SubstituteMethod(origproperty.GetGetMethod());
                         }
                         if (origproperty.GetSetMethod() != null)
                         {
-                            newset = ResolveGenericType(origproperty.GetSetMethod());
+                            newset = SubstituteMethod(origproperty.GetSetMethod());
                         }
                         var newproperty = new PropertyDescriptor();
                         newproperty.SetMetadataCache(GetMetadataCache());
