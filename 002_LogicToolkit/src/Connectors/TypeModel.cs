@@ -24,7 +24,7 @@ namespace Connectors
         [JSerializable] internal ReflectedType[] _NestedTypes;
         [JSerializable] internal ReflectedType[] _GenericArguments;
 
-        [JSerializable] internal CustomAttribute2[] _CustomAttributes;
+        [JSerializable] internal CustomAttributeRecord[] _CustomAttributes;
 
         [JSerializable] internal ReflectedType[] _GenericParameterConstraints;
 
@@ -210,7 +210,7 @@ namespace Connectors
             return _NestedTypes;
         }
 
-        public override IReadOnlyList<CustomAttribute2> GetCustomAttributes()
+        public override IReadOnlyList<CustomAttributeRecord> GetCustomAttributes()
         {
             return _CustomAttributes;
         }

@@ -8,7 +8,7 @@ namespace Metadata
     /// Serializable form of an applied custom attribute: its type record and argument values.
     /// </summary>
     [Serializable]
-    abstract class CustomAttribute2
+    abstract class CustomAttributeRecord
     {
         public abstract ReflectedType GetAttributeType();
 

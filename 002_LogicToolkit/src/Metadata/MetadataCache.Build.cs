@@ -1113,7 +1113,7 @@ namespace Metadata
 
             if (typeDefinition != null)
             {
-                List<CustomAttribute2> customAttributes = null;
+                List<CustomAttributeRecord> customAttributes = null;
                 var hasSerializableAttribute = false;
                 if (typeDefinition.HasCustomAttributes)
                 {
@@ -1131,7 +1131,7 @@ namespace Metadata
                             {
                                 hasSerializableAttribute = true;
                             }
-                            customAttributes ??= new List<CustomAttribute2>();
+                            customAttributes ??= new List<CustomAttributeRecord>();
                             customAttributes.Add(new CustomAttributeModel(this, customAttribute));
                         }
                         catch (Exception exception)
@@ -1149,7 +1149,7 @@ namespace Metadata
                     try
                     {
                         var serializableType = GetTypeReference(typeDefinition.Module, typeof(SerializableAttribute));
-                        customAttributes ??= new List<CustomAttribute2>();
+                        customAttributes ??= new List<CustomAttributeRecord>();
                         customAttributes.Add(new CustomAttributeModel(this, serializableType, (IList<CustomAttributeArgument>)null));
                     }
                     catch (Exception exception)
@@ -1158,11 +1158,11 @@ namespace Metadata
                         Debug.LogWarning(string.Concat(StringTable.GetString303(), typeof(SerializableAttribute).FullName, StringTable.GetString304(), typeReference.FullName));
                     }
                 }
-                typeModel._CustomAttributes = customAttributes != null ? customAttributes.ToArray() : Array.Empty<CustomAttribute2>();
+                typeModel._CustomAttributes = customAttributes != null ? customAttributes.ToArray() : Array.Empty<CustomAttributeRecord>();
             }
             else
             {
-                typeModel._CustomAttributes = Array.Empty<CustomAttribute2>();
+                typeModel._CustomAttributes = Array.Empty<CustomAttributeRecord>();
             }
 
             // Element-type wrappers and substituted generics end here, keeping empty member arrays
@@ -1396,7 +1396,7 @@ namespace Metadata
                         defaultConstructor.SetMetadataCache(metadataCache);
                         defaultConstructor.SetName(StringTable.GetString309());
                         defaultConstructor._DeclaringType = typeModel;
-                        defaultConstructor._CustomAttributes = Array.Empty<CustomAttribute2>();
+                        defaultConstructor._CustomAttributes = Array.Empty<CustomAttributeRecord>();
                         defaultConstructor.SetAttributes(System.Reflection.MethodAttributes.Public);
                         defaultConstructor.SetHasGenericParameters(typeReference.HasGenericParameters);
                         defaultConstructor.parameters = Array.Empty<ParameterModel>();
@@ -1492,13 +1492,13 @@ namespace Metadata
         /// Returns a shared empty array when no attribute survives. Attribute types that cannot be
         /// resolved are kept.
         /// </summary>
-        private CustomAttribute2[] CreateCustomAttributes(Mono.Collections.Generic.Collection<CustomAttribute> customAttributes)
+        private CustomAttributeRecord[] CreateCustomAttributes(Mono.Collections.Generic.Collection<CustomAttribute> customAttributes)
         {
             if (customAttributes.Count == 0)
             {
-                return Array.Empty<CustomAttribute2>();
+                return Array.Empty<CustomAttributeRecord>();
             }
-            List<CustomAttribute2> result = null;
+            List<CustomAttributeRecord> result = null;
             foreach (var customAttribute in customAttributes)
             {
                 var attributeType = NormalizeTypeReference(customAttribute.AttributeType);
@@ -1507,10 +1507,10 @@ namespace Metadata
                 {
                     continue;
                 }
-                result ??= new List<CustomAttribute2>();
+                result ??= new List<CustomAttributeRecord>();
                 result.Add(new CustomAttributeModel(this, customAttribute));
             }
-            return result == null ? Array.Empty<CustomAttribute2>() : result.ToArray();
+            return result == null ? Array.Empty<CustomAttributeRecord>() : result.ToArray();
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Metadata
 
         [UnityEngine.SerializeReference] internal ReflectedType _ParameterType;
         [UnityEngine.SerializeReference] internal MemberInfoBase _Member;
-        [UnityEngine.SerializeReference] internal CustomAttribute2[] _CustomAttributes;
+        [UnityEngine.SerializeReference] internal CustomAttributeRecord[] _CustomAttributes;
 
         public string Name { get => _name; internal set => _name = value; }
 
@@ -31,7 +31,7 @@ namespace Metadata
 
         public MemberInfoBase Member => _Member;
         
-        public IReadOnlyList<CustomAttribute2> CustomAttributes => _CustomAttributes;
+        public IReadOnlyList<CustomAttributeRecord> CustomAttributes => _CustomAttributes;
 
         public bool IsIn => (Attributes & ParameterAttributes.In) != 0;
 
@@ -44,7 +44,7 @@ namespace Metadata
         /// Matches on the attribute's full name only. inherit is ignored, and the first match is
         /// returned. If CustomAttributes is null, the loop throws.
         /// </summary>
-        public virtual CustomAttribute2 GetCustomAttribute(System.Type attributeType, bool inherit)
+        public virtual CustomAttributeRecord GetCustomAttribute(System.Type attributeType, bool inherit)
         {
             var attrName = attributeType.FullName;
             foreach (var attrInfo in CustomAttributes)

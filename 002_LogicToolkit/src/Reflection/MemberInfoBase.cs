@@ -15,7 +15,7 @@ namespace Reflection
         internal ReflectedType _DeclaringType;
 
         [SerializeReference]
-        internal CustomAttribute2[] _CustomAttributes;
+        internal CustomAttributeRecord[] _CustomAttributes;
 
         public abstract bool IsStatic();
 
@@ -25,17 +25,17 @@ namespace Reflection
 
         public ReflectedType GetDeclaringType() => _DeclaringType;
 
-        public System.Collections.Generic.IReadOnlyList<CustomAttribute2> GetCustomAttributes() => _CustomAttributes;
+        public System.Collections.Generic.IReadOnlyList<CustomAttributeRecord> GetCustomAttributes() => _CustomAttributes;
 
         /// <summary>
         /// Matches by exact full name only; inherit is not used, so a derived attribute type does
         /// not match, and the first match is returned.
         /// </summary>
-        public virtual CustomAttribute2 GetCustomAttribute(System.Type type, bool inherit)
+        public virtual CustomAttributeRecord GetCustomAttribute(System.Type type, bool inherit)
         {
             string name = type.FullName;
 
-            foreach (CustomAttribute2 attribute in GetCustomAttributes())
+            foreach (CustomAttributeRecord attribute in GetCustomAttributes())
             {
                 if (attribute.GetAttributeType().FullName() == name)
                     return attribute;

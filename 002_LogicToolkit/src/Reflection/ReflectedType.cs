@@ -112,7 +112,7 @@ namespace Reflection {
         public abstract IReadOnlyList<ReflectedType> GenericArguments();
         public abstract IReadOnlyList<ReflectedType> Interfaces();
         public abstract IReadOnlyList<ReflectedType> NestedTypes();
-        public abstract IReadOnlyList<CustomAttribute2> GetCustomAttributes();
+        public abstract IReadOnlyList<CustomAttributeRecord> GetCustomAttributes();
         public abstract IReadOnlyList<ReflectedType> Constraints();
         public abstract IReadOnlyList<FieldRecord> GetFields();
         public abstract IReadOnlyList<PropertyDescriptor> GetProperties();
@@ -202,7 +202,7 @@ namespace Reflection {
         /// assemblies match. When inherit is true the search walks the base type chain, and the
         /// first match wins.
         /// </summary>
-        public virtual CustomAttribute2 GetCustomAttribute(Type attributeType, bool inherit) {
+        public virtual CustomAttributeRecord GetCustomAttribute(Type attributeType, bool inherit) {
             var name = attributeType.FullName;
 
             foreach (var attribute in GetCustomAttributes()) {

@@ -504,11 +504,11 @@ namespace LogicToolkit.Editors
             };
         }
 
-        internal static CustomAttribute2 FindTypeWithAttribute<T>(ReflectedType type) where T : Attribute
+        internal static CustomAttributeRecord FindTypeWithAttribute<T>(ReflectedType type) where T : Attribute
         {
             // Searches the type itself first, then its interfaces depth-first, and returns the
             // first match.
-            CustomAttribute2 attribute = type.GetCustomAttribute(typeof(T), false);
+            CustomAttributeRecord attribute = type.GetCustomAttribute(typeof(T), false);
             if (attribute != null)
             {
                 return attribute;

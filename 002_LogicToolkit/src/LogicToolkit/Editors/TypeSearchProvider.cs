@@ -381,7 +381,7 @@ namespace LogicToolkit.Editors
 				arrayType._BaseType = _SystemArrayType;
 				arrayType._Interfaces = Array.Empty<ReflectedType>();
 				arrayType._NestedTypes = Array.Empty<ReflectedType>();
-				arrayType._CustomAttributes = Array.Empty<CustomAttribute2>();
+				arrayType._CustomAttributes = Array.Empty<CustomAttributeRecord>();
 				match = arrayType;
 				this.AddArrayType(match);
 			}
@@ -423,7 +423,7 @@ namespace LogicToolkit.Editors
 				pointerType._BaseType = null;
 				pointerType._Interfaces = Array.Empty<ReflectedType>();
 				pointerType._NestedTypes = Array.Empty<ReflectedType>();
-				pointerType._CustomAttributes = Array.Empty<CustomAttribute2>();
+				pointerType._CustomAttributes = Array.Empty<CustomAttributeRecord>();
 				match = pointerType;
 				this.AddPointerType(match);
 			}
@@ -463,7 +463,7 @@ namespace LogicToolkit.Editors
 				byRefType._BaseType = null;
 				byRefType._Interfaces = Array.Empty<ReflectedType>();
 				byRefType._NestedTypes = Array.Empty<ReflectedType>();
-				byRefType._CustomAttributes = Array.Empty<CustomAttribute2>();
+				byRefType._CustomAttributes = Array.Empty<CustomAttributeRecord>();
 				match = byRefType;
 				this.AddByRefType(match);
 			}
@@ -866,7 +866,7 @@ namespace Reflection
 	using Mono.Cecil;
 
 	[Serializable]
-	internal class CustomAttributeModel : CustomAttribute2
+	internal class CustomAttributeModel : CustomAttributeRecord
 	{
 		[UnityEngine.SerializeReference] private ReflectedType _AttributeType;
 		private ArgumentValue[] _ConstructorArguments;
