@@ -9,11 +9,11 @@ namespace Connectors
     /// "Int32*".
     /// </summary>
     [Serializable]
-    class PointerType2 : ElementTypeBase
+    class PointerTypeModel : ElementTypeBase
     {
         public override bool IsPointer() => true;
 
-        public PointerType2(ReflectedType elementType) : base(elementType)
+        public PointerTypeModel(ReflectedType elementType) : base(elementType)
         {
             // Visibility is always Public, whatever the element type's visibility is.
             attributeFlags = TypeAttributes.Public;

@@ -564,7 +564,7 @@ namespace Metadata
             else if (typeReference is PointerType pointerType)
             {
                 var elementType = GetSymbol(NormalizeTypeReference(pointerType.ElementType));
-                var pointerModel = new PointerType2(elementType);
+                var pointerModel = new PointerTypeModel(elementType);
                 pointerModel.SetMetadataCache(metadataCache);
                 typeModel = pointerModel;
             }

@@ -417,7 +417,7 @@ namespace LogicToolkit.Editors
 			// interfaces, nested types or attributes.
 			if (!this.GenericPointerMatchingFound(elementType, out var match))
 			{
-				var pointerType = new PointerType2(elementType);
+				var pointerType = new PointerTypeModel(elementType);
 				pointerType.SetMetadataCache(this);
 				pointerType._DeclaringType = null;
 				pointerType._BaseType = null;
