@@ -11,7 +11,7 @@ namespace Connectors
     /// assembly-qualified name, and it always counts as containing generic parameters.
     /// </summary>
     [Serializable]
-    internal class GenericParameter2 : TypeModel, INameProvider
+    internal class GenericParameterModel : TypeModel, INameProvider
     {
         private string _this_name;
         [SpecialName]
@@ -58,7 +58,7 @@ namespace Connectors
             else
                 return DeclaringType().Namespace();
         }
-        public GenericParameter2(string name)
+        public GenericParameterModel(string name)
         {
             _this_name = name;
             attributeFlags = TypeAttributes.Public;

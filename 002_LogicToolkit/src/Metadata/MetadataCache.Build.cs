@@ -540,7 +540,7 @@ namespace Metadata
             TypeModel typeModel;
             if (typeReference is GenericParameter genericParameter)
             {
-                var parameterModel = new GenericParameter2(typeReference.Name);
+                var parameterModel = new GenericParameterModel(typeReference.Name);
                 parameterModel.SetMetadataCache(metadataCache);
                 parameterModel.position = genericParameter.Position;
                 parameterModel.genericAttributes = (System.Reflection.GenericParameterAttributes)genericParameter.Attributes;
