@@ -586,7 +586,7 @@ namespace Metadata
 			if (otherType == null) return false;
 			if (otherType.Equals(type)) return true; // same type
 			if (otherType.IsDerivedFrom(type)) return true; // base class
-			// An interface is matched by checking whether the model contains it, not by walking a
+			// An interface is matched by checking whether the model implements it, not by walking a
 			// class hierarchy.
 			if (type.IsInterface) return otherType.ImplementsInterface(type);
 			// A generic parameter matches only when every one of its constraints matches the
