@@ -873,7 +873,7 @@ namespace Reflection
 		public override ReflectedType GetAttributeType() => _AttributeType;
 		public override IReadOnlyList<ArgumentValue> GetArguments() => _ConstructorArguments;
 
-		private static ArgumentValue[] GetParams(MetadataCacheBuilder builder,
+		private static ArgumentValue[] CreateArgumentValues(MetadataCacheBuilder builder,
 			System.Collections.Generic.IList<Mono.Cecil.CustomAttributeArgument> constructorArguments)
 		{
 			if (constructorArguments.Count == 0) return Array.Empty<ArgumentValue>();
@@ -902,7 +902,7 @@ namespace Reflection
 				}
 				else if (value is System.Collections.Generic.IList<Mono.Cecil.CustomAttributeArgument> listArguments)
 				{
-					value = GetParams(builder, listArguments);
+					value = CreateArgumentValues(builder, listArguments);
 				}
 				else if (value != null && !value.GetType().IsPrimitive && !(value is string))
 				{
@@ -924,7 +924,7 @@ namespace Reflection
 
 			if (attribute.HasConstructorArguments)
 			{
-				this._ConstructorArguments = GetParams(builder, attribute.ConstructorArguments);
+				this._ConstructorArguments = CreateArgumentValues(builder, attribute.ConstructorArguments);
 			}
 			else
 			{
@@ -941,7 +941,7 @@ namespace Reflection
 			// never returns null.
 			if (constructorArguments != null && constructorArguments.Count != 0)
 			{
-				this._ConstructorArguments = GetParams(builder, constructorArguments);
+				this._ConstructorArguments = CreateArgumentValues(builder, constructorArguments);
 			}
 			else
 			{
