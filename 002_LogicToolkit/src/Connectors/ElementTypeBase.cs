@@ -71,7 +71,7 @@ namespace Connectors
 
         string INameProvider.Label()
         {
-                switch (__labelSpellingState)
+                switch (_labelCacheState)
                 {
                     case CacheState.Unset:
 
@@ -89,15 +89,15 @@ namespace Connectors
                             }
                             AppendSuffix(sb);
 
-                            __labelSpellingValue = sb.ToString();
-                            __labelSpellingState = CacheState.Setted;
+                            _labelCacheValue = sb.ToString();
+                            _labelCacheState = CacheState.Setted;
                         }
                         break;
                     case CacheState.Null:
-                        __labelSpellingValue = null;
+                        _labelCacheValue = null;
                         break;
                 }
-                return __labelSpellingValue;
+                return _labelCacheValue;
         }
 
         public override bool ContainsGenericParameters() => _ElementType.ContainsGenericParameters();
@@ -113,8 +113,8 @@ namespace Connectors
         private CacheState _fullNameCacheState = CacheState.Unset;
         private string _fullNameCacheValue = null;
 
-        private CacheState __labelSpellingState = CacheState.Unset;
-        private string __labelSpellingValue = null;
+        private CacheState _labelCacheState = CacheState.Unset;
+        private string _labelCacheValue = null;
         public ElementTypeBase(ReflectedType elementType)
         {
             this._ElementType = elementType;

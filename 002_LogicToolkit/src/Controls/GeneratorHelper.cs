@@ -551,7 +551,7 @@ namespace Controls
                     // When IsStatic() is true and the method carries ExtensionAttribute, the
                     // first parameter (the extended instance) is left out of the list. The
                     // separator is placed by comparing against firstParameter, not zero.
-                    if (bridgedMethodInfo2.IsStatic() && bridgedMethodInfo2.HasCustomAttribute(typeof(ExtensionAttribute), false))
+                    if (bridgedMethodInfo.IsStatic() && bridgedMethodInfo.HasCustomAttribute(typeof(ExtensionAttribute), false))
                     {
                         firstParameter = 1;
                     }
@@ -1385,8 +1385,8 @@ namespace Controls
             // method candidates
             foreach (PropertyAccessor bridgedMethod in bridgedType.GetMethods())
             {
-                if (bridgedMethod2.HasGenericParameters() || bridgedMethod2.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedMethod2.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
-                !IsLegalSignature(bridgedMethod2))
+                if (bridgedMethod.HasGenericParameters() || bridgedMethod.HasCustomAttribute(typeof(ObsoleteAttribute), false) || bridgedMethod.HasCustomAttribute(typeof(IgnoreGeneratorAttribute), false) ||
+                !IsLegalSignature(bridgedMethod))
                 {
                     continue;
                 }
