@@ -5,34 +5,33 @@ using Localization;
 using LogicToolkit.Editors;
 using Metadata;
 using Reflection;
-using JSerializable = UnityEngine.SerializeReference;
 
 namespace Connectors
 {
     [Serializable]
     abstract partial class TypeModel : ReflectedType
     {
-        [JSerializable] internal AssemblyInfo _Assembly;
+        [UnityEngine.SerializeReference] internal AssemblyInfo _Assembly;
         internal TypeAttributes attributeFlags;
         internal int hashCodeValue;
         internal bool nestedFlag;
         internal bool valueTypeFlag;
 
-        [JSerializable] internal ReflectedType _BaseType;
-        [JSerializable] internal ReflectedType _DeclaringType;
-        [JSerializable] internal ReflectedType[] _Interfaces;
-        [JSerializable] internal ReflectedType[] _NestedTypes;
-        [JSerializable] internal ReflectedType[] _GenericArguments;
+        [UnityEngine.SerializeReference] internal ReflectedType _BaseType;
+        [UnityEngine.SerializeReference] internal ReflectedType _DeclaringType;
+        [UnityEngine.SerializeReference] internal ReflectedType[] _Interfaces;
+        [UnityEngine.SerializeReference] internal ReflectedType[] _NestedTypes;
+        [UnityEngine.SerializeReference] internal ReflectedType[] _GenericArguments;
 
-        [JSerializable] internal CustomAttributeRecord[] _CustomAttributes;
+        [UnityEngine.SerializeReference] internal CustomAttributeRecord[] _CustomAttributes;
 
-        [JSerializable] internal ReflectedType[] _GenericParameterConstraints;
+        [UnityEngine.SerializeReference] internal ReflectedType[] _GenericParameterConstraints;
 
-        [JSerializable] internal FieldRecord[] _Fields;
-        [JSerializable] internal PropertyDescriptor[] _Properties;
-        [JSerializable] internal MemberRecord[] _Constructors;
-        [JSerializable] internal PropertyAccessor[] _Methods;
-        [JSerializable] internal EventRecord[] _Events;
+        [UnityEngine.SerializeReference] internal FieldRecord[] _Fields;
+        [UnityEngine.SerializeReference] internal PropertyDescriptor[] _Properties;
+        [UnityEngine.SerializeReference] internal MemberRecord[] _Constructors;
+        [UnityEngine.SerializeReference] internal PropertyAccessor[] _Methods;
+        [UnityEngine.SerializeReference] internal EventRecord[] _Events;
 
         System.Type _Type;
         string _assemblyQualifiedNameValue;
