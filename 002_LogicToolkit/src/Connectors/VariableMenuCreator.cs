@@ -7,7 +7,6 @@ using UnityEngine;
 using LogicToolkit;
 using LogicToolkit.Editors;
 using App.Blackboard.Data;
-using Blackboard2;
 using ComponentTypes;
 using Controls;
 using Localization;

@@ -1,5 +1,4 @@
 using App.Blackboard.Data;
-using Blackboard2;
 using Connectors;
 using Controls;
 using Localization;

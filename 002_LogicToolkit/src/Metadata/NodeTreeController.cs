@@ -4,7 +4,6 @@ using System.Reflection;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Blackboard2;
 using PropertyDrawers;
 using Reflection;
 using Localization;

@@ -90,7 +90,7 @@ namespace Metadata
         {
             try
             {
-                if (_valueGetter is Blackboard2.ValueTextProvider valueGetterEx)
+                if (_valueGetter is ValueTextProvider valueGetterEx)
                 {
                     return valueGetterEx.GetValueObjectString() ?? StringTable.GetString243();
                 }

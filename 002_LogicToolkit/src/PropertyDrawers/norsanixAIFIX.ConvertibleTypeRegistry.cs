@@ -4,7 +4,6 @@ using UnityEngine;
 using LogicToolkit;
 using Localization;
 using ComponentTypes;
-using Blackboard2;
 
 namespace PropertyDrawers
 {

@@ -3,7 +3,6 @@ using UnityEditor;
 using UnityEngine.UIElements;
 using Metadata;
 using ComponentTypes;
-using Blackboard2;
 
 namespace PropertyDrawers
 {

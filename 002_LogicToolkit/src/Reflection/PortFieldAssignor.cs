@@ -7,7 +7,6 @@ using LogicToolkit.Editors;
 using App.Blackboard.Data;
 using Metadata;
 using ComponentTypes;
-using Blackboard2;
 
 namespace Reflection
 {

@@ -6,7 +6,6 @@ using LogicToolkit.Editors;
 using PropertyDrawers;
 using Metadata;
 using Connectors;
-using Blackboard2;
 
 namespace Reflection
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Blackboard.Data;
-using Blackboard2;
 using ComponentTypes;
 using Connectors;
 using Controls;

@@ -11,7 +11,6 @@ using Metadata;
 using PropertyDrawers;
 using Localization;
 using Controls;
-using Blackboard2;
 using ComponentTypes;
 
 namespace LogicToolkit.Editors

@@ -1,4 +1,4 @@
-namespace Blackboard2
+namespace Metadata
 {
     /// <summary>
     /// A value source that writes its own value text; the value view asks it before falling back
