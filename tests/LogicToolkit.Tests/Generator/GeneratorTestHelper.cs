@@ -11,7 +11,7 @@ using Microsoft.CodeAnalysis.Text;
 namespace LogicToolkit.Tests.Generator
 {
     /// <summary>
-    /// Runs the script generator (004) through Roslyn's generator driver over a small compilation
+    /// Runs the script generator through Roslyn's generator driver over a small compilation
     /// named "Game", with the generator's additional file given as text.
     /// </summary>
     internal static class GeneratorTestHelper
