@@ -2286,7 +2286,7 @@ namespace LogicToolkit.Editors
             foreach (NodeEditor nodeEditor in m_nodeIdToNodeEditor.Values)
             {
                 // Nodes in the filter result are passed true and others false.
-                nodeEditor.SetDimmed(nodeEditors.Contains(nodeEditor));
+                nodeEditor.SetHighlighted(nodeEditors.Contains(nodeEditor));
             }
         }
 

@@ -471,7 +471,7 @@ namespace LogicToolkit.Editors
         {
             yield break;
         }
-        internal void SetDimmed(bool isHighlighted)
+        internal void SetHighlighted(bool isHighlighted)
         {
             // Nodes not highlighted get half opacity; ResetOpacity clears the inline value so
             // the stylesheet takes over again.
