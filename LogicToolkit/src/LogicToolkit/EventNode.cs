@@ -87,6 +87,11 @@ namespace LogicToolkit
             base.OnDeactivated();
 
             var component = _Component.GetManagedReference();
+            if (component is IActionNotifier eventComponent)
+            {
+                eventComponent.RemoveCompletedHandler(EventDispatched);
+            }
+
             if (component is IActivatable actionComponent)
             {
                 actionComponent.IsActive = false;

@@ -12,7 +12,7 @@ namespace LogicToolkit.Tests.Runtime
         /// <summary>
         /// Events.asset, played as the player does: Invoke Event "Hit" (of the event interface Hits.asset)
         /// on the player itself, then on the player in the variable Target; Receive Event logs the
-        /// arguments and the sender.
+        /// arguments and the sender, once a hit also after the receiver is stopped and played again.
         /// </summary>
         [Fact]
         public void InvokeEventReachesReceiversWithArguments()
@@ -43,6 +43,11 @@ namespace LogicToolkit.Tests.Runtime
                 again.SetVariableOverride<LogicPlayerBase>(targetId, receiver);
                 again.Play();
                 Assert.Equal(new[] { "self", "7", "Again (LogicToolkit.LogicPlayer)" }, logs);
+
+                // Played again, it receives each hit once.
+                logs.Clear();
+                receiver.Play();
+                Assert.Equal(new[] { "self", "7", "Events (LogicToolkit.LogicPlayer)" }, logs);
             });
         }
     }
