@@ -118,8 +118,8 @@ internal abstract partial class DataPortConnectorBase : WirePortConnector, IData
 
     private bool IsDataTypeConnectable(Type otherType, PortType portType)
     {
-        Type targetType = portType == PortType.Output ? DataType : otherType;
-        Type sourceType = portType == PortType.Output ? otherType : DataType;
+        Type targetType = portType == PortType.Output ? otherType : DataType;
+        Type sourceType = portType == PortType.Output ? DataType : otherType;
         return CanConnectTypes(sourceType, targetType);
     }
 

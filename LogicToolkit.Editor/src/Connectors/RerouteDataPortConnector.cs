@@ -61,13 +61,13 @@ internal partial class RerouteDataPortConnector : RerouteConnector, IDataPortCon
     }
 
     /// <summary>
-    /// This mirrors DataPortConnectorBase: an output port is the target of the check, and an input
-    /// port is the source.
+    /// This mirrors DataPortConnectorBase: an output port is the source of the check, and an input
+    /// port is the target.
     /// </summary>
     private bool IsDataTypeConnectable(Type otherType, PortType portType)
     {
-        Type targetType = portType == PortType.Output ? DataType : otherType;
-        Type sourceType = portType == PortType.Output ? otherType : DataType;
+        Type targetType = portType == PortType.Output ? otherType : DataType;
+        Type sourceType = portType == PortType.Output ? DataType : otherType;
         return DataPortConnectorBase.CanConnectTypes(sourceType, targetType);
     }
 
