@@ -441,16 +441,17 @@ namespace Reflection
 
             WireView ghostWire = m_ConvertWire.DragWire;
 
+            // The loose end is the one opposite the port the drag started from.
             switch (PortType)
             {
                 case PortType.Output:
-                    ghostWire.StartPoint = endPoint;
-                    ghostWire.StartDirection = endDirection;
+                    ghostWire.EndPoint = endPoint;
+                    ghostWire.EndDirection = endDirection;
                     break;
                 case PortType.Input:
                 case PortType.Reroute:
-                    ghostWire.EndPoint = endPoint;
-                    ghostWire.EndDirection = endDirection;
+                    ghostWire.StartPoint = endPoint;
+                    ghostWire.StartDirection = endDirection;
                     break;
             }
 
