@@ -80,22 +80,19 @@ namespace Connectors
                     string valueTypeClass = SearchUtility.GetNonGenericName(PortValueType);
                     wireChip.AddToClassList(valueTypeClass);
 
-                    // The start always follows the real wire; only the end is redirected to the
-                    // current step.
+                    // The start always follows the real wire. The end follows it too until it is
+                    // redirected to the current step's input execute port, when one is found.
                     wireChip.StartPoint = DragWire.StartPoint;
                     wireChip.StartDirection = DragWire.StartDirection;
+                    wireChip.EndPoint = DragWire.EndPoint;
+                    wireChip.EndDirection = DragWire.EndDirection;
+
+                    wireChip.ApplyLayout();
 
                     ExecuteWire executeWire = CurrentWire as ExecuteWire;
                     if (executeWire?.flowNode != null)
                     {
                         OnStepChanged(executeWire.flowNode);
-                    }
-                    else
-                    {
-                        wireChip.EndPoint = DragWire.EndPoint;
-                        wireChip.EndDirection = DragWire.EndDirection;
-
-                        wireChip.ApplyLayout();
                     }
 
                     // Added to the overlay layer after its points are set; layout completes on
