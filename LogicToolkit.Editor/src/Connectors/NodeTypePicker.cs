@@ -173,10 +173,9 @@ namespace PropertyDrawers
         public static bool TryGetTargetField(Type type, out string fieldName, out Type dataPortType)
         {
             fieldName = GetTargetFieldName(type);
-            // The field lookup is assumed to succeed, and the field must carry ReturnTypeAttribute
-            // to be registered.
+            // A type without that field, or whose field lacks TargetTypeAttribute, is not registered.
             var field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            var returnAttribute = field.GetCustomAttribute<Internal.TargetTypeAttribute>();
+            var returnAttribute = field?.GetCustomAttribute<Internal.TargetTypeAttribute>();
             if (returnAttribute is not null)
             {
                 dataPortType = returnAttribute.TargetType;
