@@ -198,14 +198,19 @@ namespace LogicToolkit.Editors
 
             static MatchInfo AsMatchInfo(Internal.BlackboardLinkInstance x)
             {
-                // Matching and sorting both call GetInstanceAsset().name, which throws if a link
-                // has no asset.
-                return new MatchInfo(x.GetInstanceAsset().name, null, null, null);
+                // Matching and sorting both go by the asset's name; a link with no asset has an
+                // empty name.
+                return new MatchInfo(GetName(x), null, null, null);
             }
 
             static int CompareByName(Internal.BlackboardLinkInstance a, Internal.BlackboardLinkInstance b)
             {
-                return a.GetInstanceAsset().name.CompareTo(b.GetInstanceAsset().name);
+                return GetName(a).CompareTo(GetName(b));
+            }
+
+            static string GetName(Internal.BlackboardLinkInstance x)
+            {
+                return x.GetInstanceAsset() != null ? x.GetInstanceAsset().name : string.Empty;
             }
         }
 
