@@ -7,8 +7,8 @@ namespace Metadata
     internal class TypedObjectPool<T> : global::System.IDisposable where T : class
     {
         /// <summary>
-        /// Holds the idle items, despite CountActive reading its count; Get removes from it and
-        /// Release adds to it.
+        /// Holds the idle items, whose count CountInactive reads; Get removes from it and Release
+        /// adds to it.
         /// </summary>
         internal readonly global::System.Collections.Generic.List<T> Items;
         private readonly global::System.Action<T> actionOnGet;
@@ -26,7 +26,7 @@ namespace Metadata
         {
             get
             {
-                return CountAll - CountActive;
+                return Items.Count;
             }
         }
 
@@ -34,7 +34,7 @@ namespace Metadata
         {
             get
             {
-                return Items.Count;
+                return CountAll - CountInactive;
             }
         }
 
@@ -116,7 +116,7 @@ namespace Metadata
             actionOnRelease?.Invoke(item);
             // Once maxSize items are idle, further releases go to actionOnDestroy and are not
             // kept. For example, with maxSize 2 and two idle items, a third release is destroyed.
-            if (CountActive < maxSize)
+            if (CountInactive < maxSize)
             {
                 Items.Add(item);
             }
