@@ -91,7 +91,7 @@ namespace App.Blackboard.Data
         void _OnContextMenu(ContextualMenuPopulateEvent evt)
         {
             var menu = evt.menu;
-            menu.AppendAction(ShortcutUtility.GetLocalizedMenuText("Delete"), _ =>
+            menu.AppendAction(ShortcutUtility.GetLocalizedMenuText(Localization.StringTable.GetString53()), _ =>
             {
                 RefreshNameField();
             }, _ => DropdownMenuAction.Status.Normal);
